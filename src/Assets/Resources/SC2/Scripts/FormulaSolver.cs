@@ -148,9 +148,9 @@ public class FormulaSolver
         if (toprint!=null)toprint.Add("INITIAL:" + _formula);
         int itcount = 0;
         foreach (var tp in new(string name, int paramcount, string replace)[] {
-                ("min(", 2,"{0}min{1}"),
-                ("max(", 2,"{0}max{1}"),
-                ("clamp(", 3,"({0}max{1})min{2}") // clamp(v,a,b) -> max(a,min(v,b))
+                ("min(", 2,"{0}min {1}"),
+                ("max(", 2,"{0}max {1}"),
+                ("clamp(", 3,"({0}max {1})min {2}") // clamp(v,a,b) -> max(a,min(v,b))
             })
         {
             while (itcount++ < 10000)
@@ -485,7 +485,7 @@ public class FormulaSolver
             optimizerecursive(op.left, toprint);
             if (op.left.type == 'C' && op.right.type == 'C' && op.type != 'P' && op.type != 'A')
             {
-                optimizeresolve(op);
+                optimizeresolve(op.left); optimizeresolve(op.right); optimizeresolve(op);
                 op.value = op.result;
                 if (toprint != null) toprint.Add("OPTIMIZED " + op.left.ToString() + op.ToString() + op.right.ToString() + "  to " + op.value.ToString());
                 op.type = 'C'; op.left = null; op.right = null;

@@ -1,0 +1,280 @@
+// Stand-in for the Unity player loop: keeps the scene's objects, calls the MonoBehaviour messages,
+// steps coroutines, Invoke and deferred Destroy, and advances Time. The program paces frames to real
+// time (Run); a test steps frames directly (Step).
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Reflection;
+
+namespace UnityEngine
+{
+    public static class Engine
+    {
+        static readonly List<GameObject> objects = new List<GameObject>();
+        static readonly List<MonoBehaviour> behaviours = new List<MonoBehaviour>();
+        static readonly List<(Object obj, float time)> destroys = new List<(Object, float)>();
+        class Invocation { public MonoBehaviour target; public string method; public float time; public float repeat; }
+        static readonly List<Invocation> invokes = new List<Invocation>();
+        static readonly Dictionary<(Type, string), MethodInfo> methods = new Dictionary<(Type, string), MethodInfo>();
+        static float fixedaccum;
+        internal static bool quitting;
+        // run after each fixed step (physics)
+        internal static event Action fixedstep;
+
+        // forgets the whole scene and restarts the clock (tests)
+        public static void Reset()
+        {
+            foreach (GameObject g in objects.ToArray()) g.destroyed = true;
+            objects.Clear(); behaviours.Clear(); destroys.Clear(); invokes.Clear();
+            fixedaccum = 0f; quitting = false;
+            Time.reset();
+        }
+
+        // runs frames paced to real time until Application.Quit()
+        public static void Run()
+        {
+            Stopwatch sw = Stopwatch.StartNew();
+            double last = 0;
+            while (!quitting)
+            {
+                int fps = Application.targetFrameRate > 0 ? Application.targetFrameRate : 60;
+                double frame = 1.0 / fps;
+                double now = sw.Elapsed.TotalSeconds;
+                if (now - last < frame) { System.Threading.Thread.Sleep(Math.Max(0, (int)((frame - (now - last)) * 1000))); continue; }
+                float dt = (float)Math.Min(now - last, Time.maximumDeltaTime);
+                last = now;
+                Step(dt);
+            }
+            foreach (MonoBehaviour mb in behaviours.ToArray()) if (!mb.destroyed) call(mb, "OnApplicationQuit", null);
+        }
+
+        // one frame of dt seconds: fixed steps, Start, Update, coroutines, Invoke, LateUpdate, OnGUI, end of frame
+        public static void Step(float dt = 0.02f)
+        {
+            Time.advance(dt);
+            fixedaccum += dt * Time.timeScale;
+            while (fixedaccum >= Time.fixedDeltaTime - 1e-6f)
+            {
+                fixedaccum -= Time.fixedDeltaTime;
+                Time.infixed = true;
+                Time.fixedTime += Time.fixedDeltaTime;
+                foreach (MonoBehaviour mb in running()) if (mb.started) call(mb, "FixedUpdate", null);
+                fixedstep?.Invoke();
+                Time.infixed = false;
+                stepcoroutines(Coroutine.Phase.Fixed);
+            }
+            foreach (MonoBehaviour mb in running())
+                if (!mb.started) { mb.started = true; object r = call(mb, "Start", null); if (r is System.Collections.IEnumerator e) mb.StartCoroutine(e); }
+            foreach (MonoBehaviour mb in running()) call(mb, "Update", null);
+            stepcoroutines(Coroutine.Phase.Update);
+            stepinvokes();
+            foreach (MonoBehaviour mb in running()) call(mb, "LateUpdate", null);
+            foreach (MonoBehaviour mb in running()) call(mb, "OnGUI", null);
+            stepcoroutines(Coroutine.Phase.EndOfFrame);
+            stepdestroys();
+        }
+
+        static List<MonoBehaviour> running()
+        {
+            var list = new List<MonoBehaviour>();
+            foreach (MonoBehaviour mb in behaviours)
+                if (!mb.destroyed && mb.awoken && mb.isActiveAndEnabled) list.Add(mb);
+            return list;
+        }
+        static void stepcoroutines(Coroutine.Phase phase)
+        {
+            foreach (MonoBehaviour mb in behaviours.ToArray())
+            {
+                if (mb.destroyed || mb.coroutines.Count == 0 || !mb.gameObject.activeInHierarchy) continue;
+                foreach (Coroutine c in mb.coroutines.ToArray()) guard(() => c.step(phase));
+            }
+        }
+        static void stepinvokes()
+        {
+            foreach (Invocation inv in invokes.ToArray())
+            {
+                if (inv.target.destroyed) { invokes.Remove(inv); continue; }
+                if (Time.time < inv.time) continue;
+                if (inv.repeat > 0f) inv.time += inv.repeat; else invokes.Remove(inv);
+                if (inv.target.isActiveAndEnabled || inv.repeat <= 0f) call(inv.target, inv.method, null);
+            }
+        }
+        static void stepdestroys()
+        {
+            foreach (var d in destroys.ToArray())
+            {
+                if (Time.time + 1e-6f < d.time) continue;
+                destroys.Remove(d);
+                if (!d.obj.destroyed) d.obj.destroynow();
+            }
+        }
+
+        internal static void scheduleDestroy(Object obj, float t) { destroys.Add((obj, Time.time + t)); }
+        internal static void invoke(MonoBehaviour mb, string method, float time, float repeat) { invokes.Add(new Invocation { target = mb, method = method, time = Time.time + time, repeat = repeat }); }
+        internal static void cancelinvoke(MonoBehaviour mb, string method) { invokes.RemoveAll(i => i.target == mb && (method == null || i.method == method)); }
+        internal static bool isinvoking(MonoBehaviour mb, string method) => invokes.Exists(i => i.target == mb && (method == null || i.method == method));
+
+        // calls a message method by name (any visibility, with or without its one argument); exceptions are logged as Unity does
+        internal static object call(MonoBehaviour mb, string name, object arg)
+        {
+            MethodInfo m = find(mb.GetType(), name);
+            if (m == null) return null;
+            object result = null;
+            guard(() => result = m.Invoke(mb, m.GetParameters().Length == 0 ? null : new[] { arg }));
+            return result;
+        }
+        static MethodInfo find(Type t, string name)
+        {
+            if (methods.TryGetValue((t, name), out MethodInfo m)) return m;
+            for (Type x = t; x != null && m == null && x != typeof(MonoBehaviour); x = x.BaseType)
+                foreach (MethodInfo mi in x.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                    if (mi.Name == name && mi.GetParameters().Length <= 1) { m = mi; if (mi.GetParameters().Length == 0) break; }
+            methods[(t, name)] = m;
+            return m;
+        }
+        static void guard(Action a)
+        {
+            try { a(); }
+            catch (TargetInvocationException e) { Debug.LogException(e.InnerException ?? e); }
+            catch (Exception e) { Debug.LogException(e); }
+        }
+
+        internal static void register(GameObject go) { if (!objects.Contains(go)) objects.Add(go); }
+        internal static void unregister(GameObject go) { objects.Remove(go); }
+
+        // a MonoBehaviour was added: Awake and OnEnable at once when its object is active
+        internal static void added(Component c)
+        {
+            if (!(c is MonoBehaviour mb)) return;
+            behaviours.Add(mb);
+            if (mb.gameObject.activeInHierarchy) wake(mb);
+        }
+        static void wake(MonoBehaviour mb)
+        {
+            if (mb.destroyed) return;
+            if (!mb.awoken) { mb.awoken = true; call(mb, "Awake", null); }
+            if (!mb.destroyed && mb.enabled && mb.gameObject.activeInHierarchy) call(mb, "OnEnable", null);
+        }
+        internal static void activechanged(GameObject go, bool active)
+        {
+            foreach (MonoBehaviour mb in go.GetComponentsInChildren<MonoBehaviour>(true))
+            {
+                if (active) { if (mb.gameObject.activeInHierarchy) wake(mb); }
+                else if (mb.awoken && mb.enabled) call(mb, "OnDisable", null);
+            }
+        }
+        internal static void enablechanged(MonoBehaviour mb, bool enabled)
+        {
+            if (enabled) wake(mb);
+            else call(mb, "OnDisable", null);
+        }
+        internal static void componentdestroyed(Component c, bool wasactive)
+        {
+            if (c is MonoBehaviour mb)
+            {
+                if (wasactive && mb.enabled && mb.awoken) call(mb, "OnDisable", null);
+                if (mb.awoken) call(mb, "OnDestroy", null);
+                mb.StopAllCoroutines();
+                behaviours.Remove(mb);
+                invokes.RemoveAll(i => i.target == mb);
+            }
+            c.destroyed = true;
+            if (!(c is Transform)) c.gameObject.components.Remove(c);
+        }
+        // after Instantiate: the copies join the scene and wake
+        internal static void activatetree(Object copy)
+        {
+            GameObject root = copy as GameObject ?? (copy as Component)?.gameObject;
+            if (root == null) return;
+            foreach (Transform t in root.GetComponentsInChildren<Transform>(true)) register(t.gameObject);
+            foreach (MonoBehaviour mb in root.GetComponentsInChildren<MonoBehaviour>(true))
+            {
+                mb.awoken = false; mb.started = false;
+                mb.coroutines.Clear();
+                behaviours.Add(mb);
+                if (mb.gameObject.activeInHierarchy) wake(mb);
+            }
+        }
+
+        internal static List<T> findall<T>(bool includeInactive) where T : Object
+        {
+            var list = new List<T>();
+            foreach (GameObject g in objects.ToArray())
+            {
+                if (g.destroyed || (!includeInactive && !g.activeInHierarchy)) continue;
+                if (g is T tg) { list.Add(tg); continue; }
+                foreach (Component c in g.components) if (!c.destroyed && c is T t) list.Add(t);
+            }
+            return list;
+        }
+        internal static GameObject findgameobject(string name)
+        {
+            if (name == null) return null;
+            if (name.Contains("/"))
+            {
+                string[] parts = name.TrimStart('/').Split(new[] { '/' }, 2);
+                foreach (GameObject g in objects) if (!g.destroyed && g.transform.parent == null && g.name == parts[0] && g.activeInHierarchy)
+                    { Transform t = g.transform.Find(parts[1]); if (t != null && t.gameObject.activeInHierarchy) return t.gameObject; }
+                return null;
+            }
+            foreach (GameObject g in objects) if (!g.destroyed && g.name == name && g.activeInHierarchy) return g;
+            return null;
+        }
+        internal static GameObject findtagged(string tag, bool activeonly)
+        {
+            foreach (GameObject g in objects) if (!g.destroyed && g.tag == tag && (!activeonly || g.activeInHierarchy)) return g;
+            return null;
+        }
+        internal static GameObject[] findalltagged(string tag) => objects.FindAll(g => !g.destroyed && g.tag == tag && g.activeInHierarchy).ToArray();
+
+        // engine types: those of this stand-in's assemblies, not the game's own
+        internal static bool isenginetype(Type t) => t.Assembly == typeof(Engine).Assembly;
+        internal static Transform placeholderchild(Transform parent, string name)
+        {
+            GameObject g = new GameObject(name) { placeholder = true };
+            g.transform.setparentraw(parent);
+            return g.transform;
+        }
+        // a blank object standing in for scene or prefab content
+        public static GameObject Placeholder(string name)
+        {
+            GameObject g = new GameObject(name) { placeholder = true };
+            return g;
+        }
+    }
+
+    public static class Time
+    {
+        static readonly Stopwatch clock = Stopwatch.StartNew();
+        static float _time, _unscaled, _dt = 0.02f, _unscaleddt = 0.02f;
+        internal static bool infixed;
+
+        public static float time => infixed ? fixedTime : _time;
+        public static double timeAsDouble => time;
+        public static float unscaledTime => _unscaled;
+        public static float deltaTime => infixed ? fixedDeltaTime : _dt;
+        public static float unscaledDeltaTime => _unscaleddt;
+        public static float smoothDeltaTime => _dt;
+        public static float fixedDeltaTime { get; set; } = 0.02f;
+        public static float fixedUnscaledDeltaTime => fixedDeltaTime;
+        public static float fixedTime { get; internal set; }
+        public static float maximumDeltaTime { get; set; } = 0.3333333f;
+        public static float timeScale { get; set; } = 1f;
+        public static int frameCount { get; private set; }
+        public static float realtimeSinceStartup => (float)clock.Elapsed.TotalSeconds;
+        public static double realtimeSinceStartupAsDouble => clock.Elapsed.TotalSeconds;
+        public static float timeSinceLevelLoad => _time;
+        public static bool inFixedTimeStep => infixed;
+
+        internal static void advance(float dt)
+        {
+            frameCount++;
+            _unscaleddt = dt; _unscaled += dt;
+            _dt = dt * timeScale; _time += _dt;
+        }
+        internal static void reset()
+        {
+            _time = 0; _unscaled = 0; _dt = 0.02f; _unscaleddt = 0.02f; frameCount = 0; fixedTime = 0; timeScale = 1f; fixedDeltaTime = 0.02f;
+        }
+    }
+}

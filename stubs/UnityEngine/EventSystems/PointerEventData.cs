@@ -1,0 +1,17 @@
+// Stand-in for UnityEngine.EventSystems pointer events.
+namespace UnityEngine.EventSystems
+{
+    public class BaseEventData { }
+    public class PointerEventData : BaseEventData
+    {
+        public enum InputButton { Left = 0, Right = 1, Middle = 2 }
+        public InputButton button { get; set; }
+        public Vector2 position { get; set; }
+        public Vector2 delta { get; set; }
+    }
+    public interface IEventSystemHandler { }
+    public interface IBeginDragHandler : IEventSystemHandler { void OnBeginDrag(PointerEventData eventData); }
+    public interface IDragHandler : IEventSystemHandler { void OnDrag(PointerEventData eventData); }
+    public interface IEndDragHandler : IEventSystemHandler { void OnEndDrag(PointerEventData eventData); }
+    public abstract class UIBehaviour : MonoBehaviour { }
+}
