@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
-using System.Runtime.Remoting.Messaging;
 using System;
 using Steamworks;
 using Photon.Pun;

@@ -1,7 +1,6 @@
 using System;
 using System.Diagnostics;
 using UnityEngine;
-using FilesFunctions;
 public partial class SHIP_Control : MonoBehaviour
 {
     void FixedUpdate()
