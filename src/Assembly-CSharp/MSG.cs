@@ -1,0 +1,28 @@
+// Message types (the first byte of a message on the wire, the number in each Msg_ class's name).
+public enum MSG : byte {
+  POS = 0, JOINREQUEST = 1, JOINREPLY = 2, CONFIRM_RECEIVED = 3, SYNC_SHIELDS = 4, KICKORBAN = 7,
+  PLAYERCONNECTIONSTATE = 8, SYNC_PLSTATS = 9, CHAT = 10, CHAT_PRIVATE = 11, CUBE_SPAWN = 12, QUERRY_MISSION = 13,
+  PING = 14, PONG = 15, SYNC_SHIPPOS = 16, PRESS_BUTTON = 17, DEDI_CMD = 18, ITEM_SPAWN = 19, FIRE_REQUEST = 20,
+  SPAWN_SHIP = 21, SYNC_SHIPSTATS = 23, SYNC_SHIPDOCKEDINVENTORYS = 24, PLAYER_INVUPDATE = 25, PROJ_SPAWN = 26,
+  SYNC_PROJ = 27, PROJ_DESPAWN = 28, UNIVERSE_DATA = 29, MJUMP = 30, ASTEROID_CHANGE = 31, MISSION_UPDATE = 32,
+  SYNC_ALL_POS = 33, PRESS_BUTTON_VEH = 34, VEHICLE_SPAWN = 35, SYNC_VEHPOS = 36, BUIlD = 37, WAVE = 38, LOCK = 39,
+  UPD_VEHIINV = 40, SYNC_WAVEINTERVAL = 41, UPDATE_HULL = 42, SYNC_MARKER = 43, COMPCMD = 44, DESTROYSHIP = 45,
+  LOSEREP = 46, INTERACTVFX = 47, AIMTURRET = 48, FIXDESYNC = 49, SPAWNSHIP = 50, CREATIVE = 51, BRING = 52,
+  DISCONNECT = 53, UPDATEPLANNED = 54, TASKINV_INV = 55, TASKINV_RESPONSE = 56, CHANGE_BREACH = 57, SPAWN_BREACH = 58,
+  UPDATE_SHIPHPMAX = 59, UPDATE_BLOCK_TEXT = 60, PICKUP = 61, UPDATEVEHICLESTATS = 62
+}
+
+// Byte positions: ACTION/ACTION1/CONID in a message on the wire (Utils.serializeNetMsg); the others index the int arrays
+// of a player's position (Msg_0_Plpos.p, Msg_33_Updapos.pl, from PLAYER_Control.networkupdate) and stats (Msg_28_Updplstats.p).
+public enum MSG_byte {
+  ACTION = 0, ACTION1 = 1, CONID = 1,
+  POSX = 0, POSY = 1, POSZ = 2, ROTX = 3, ROTY = 4, ROTZ = 5, CENTERX = 6, CENTERY = 7, CENTERZ = 8,
+  HEADROT = 9, DOCKEDSHIP = 10, DOCKEDVEH = 11, HITMAG = 12,
+  FOOD = 0, HEALTH = 1, WATER = 2, TOILET = 3, MORALE = 4, SLEEP = 5, OXYGEN = 6
+}
+
+// Fields of a player's line (NETWORK_Control.MPPlayer.serialize and the host's line in Msg_2_Joinreply); field 0 is the connection id.
+public enum ServerLine {
+  LIGHT = 1, SUIT = 2, POSE = 3, POSX = 4, POSY = 5, POSZ = 6, ROTX = 7, ROTY = 8, ROTZ = 9, HEADROT = 10,
+  DOCKEDSHIP = 11, DOCKEDVEHI = 12, COLOR = 13, HEADTYPE = 14, NAME = 15, HITMAG = 16, HELDITEMID = 17
+}

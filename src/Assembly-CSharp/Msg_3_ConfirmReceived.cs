@@ -1,0 +1,10 @@
+using System;
+
+[Serializable]
+public class Msg_3_ConfirmReceived : NetMsg {
+  public byte msgtype { get { return 3; } }
+  public static bool reliable = false;
+  public bool isreliable { get { return reliable; } }
+
+  public byte msgindex;
+}//End of class msg.
