@@ -7,8 +7,6 @@ using System.Linq;
 public partial class GAME_Control : MonoBehaviour
 {
 
-    public delegate void intDelegate(int i);
-
     private void netpossyncserver_playerstats()
     {
         if (netctrl.gamestage < 5 || netctrl.isserver == false || netctrl.cansend == false) { return; }

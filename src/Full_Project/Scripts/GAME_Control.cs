@@ -330,8 +330,6 @@ public partial class GAME_Control : MonoBehaviour
 
     List<DelayPair> delayrunlist = new List<DelayPair>();
 
-    public delegate void intDelegate(int value);
-
     public class Batch
     {
         public bool enabled = false;
