@@ -599,7 +599,7 @@ public partial class GAME_Control : MonoBehaviour {
 
 
 	//Create a new sector in db. Should be saved at some point.
-	void generatesector(int sectorid, int galaxyid, bool spawnplayership) {
+	void generatesector(int sectorid, int galaxyid, bool spawnplayership = false) {
 		Stored_Sector sector = new Stored_Sector();
 		sector.loaded = false;
 		sector.galaxyid = galaxyid;

@@ -629,7 +629,7 @@ public partial class GAME_Control : MonoBehaviour
         }
         return false;
     }
-    public void addcustomanimation(ANIMTYPE type, Vector3 end, float time, GameObject parent, bool removeexistent)
+    public void addcustomanimation(ANIMTYPE type, Vector3 end, float time, GameObject parent, bool removeexistent = false)
     {
         if(type == ANIMTYPE.MOVEFROMTO || type == ANIMTYPE.ROTFROMTO || type == ANIMTYPE.SCALEFROMTO)
         {
@@ -979,7 +979,7 @@ public partial class GAME_Control : MonoBehaviour
     private void discordonupdate()
     {
     }
-    private void discordcommand(String type, String message1, String message2)
+    private void discordcommand(String type, String message1 = "", String message2 = "")
     {
     }
     public void discordtryanyway()

@@ -6,7 +6,7 @@ using System;
 
 public partial class GAME_Control : MonoBehaviour
 {
-    public void reputationloss(int amount, int faction, int otherfaction, bool request)
+    public void reputationloss(int amount, int faction, int otherfaction, bool request = false)
     {
         if(amount != 0 && faction != otherfaction && otherfaction != 0 && otherfaction != 5)
         {

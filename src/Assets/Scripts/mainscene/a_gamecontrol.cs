@@ -171,7 +171,7 @@ public partial class GAME_Control : MonoBehaviour {
 	
 	
 	// 20-jun-21: use pos as input instead of vector3, to allow streaming
-	public void spawnasteroid(int id, Vec3 pos, bool initwithfullhp, int[] changes, bool request) {
+	public void spawnasteroid(int id, Vec3 pos, bool initwithfullhp, int[] changes, bool request = true) {
 		
 		
 		pos.RoundSelf();

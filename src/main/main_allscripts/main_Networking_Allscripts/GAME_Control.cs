@@ -344,7 +344,7 @@ public partial class GAME_Control : MonoBehaviour
         adding.staticspeed = avelo.magnitude;
     }
 
-    public void spawnitem(int requestedid, Item _item, Vec3 localposition, bool isore, int parent, bool request)
+    public void spawnitem(int requestedid, Item _item, Vec3 localposition, bool isore, int parent, bool request = false)
     {
         if(_item.type == 0 || _item.size == 0)
         {
@@ -513,7 +513,7 @@ public partial class GAME_Control : MonoBehaviour
         }
     }
 
-    public void spawnmarker(int id, Vec3 position, string uiname, string uiimage, string action, long dist, int followid, string followname, bool alwaysshow, bool request)
+    public void spawnmarker(int id, Vec3 position, string uiname, string uiimage, string action = "", long dist = 200, int followid = -1, string followname = "", bool alwaysshow = false, bool request = true) //dist 200: reach distance of a mission beacon
     {
         if(id < 0)
         {
@@ -570,7 +570,7 @@ public partial class GAME_Control : MonoBehaviour
         canvctrl.targettingset("markers");
     }
     
-    public void removemarker(int id, bool request)
+    public void removemarker(int id, bool request = true)
     {
         foreach(SHIP_Control s in ships.Values)
         {

@@ -749,7 +749,7 @@ public partial class GAME_Control : MonoBehaviour
         spawnship(shipclass, faction, allowai, allowcrew, shipname, pos, rot, center, allowloot, despawnable);
     }
 
-    public int spawnship(string shipclass, int faction, bool allowai, bool allowcrew, string shipname, Vec3 pos, Vec3 rot, Vec3 center, bool allowloot, bool despawnable)
+    public int spawnship(string shipclass, int faction, bool allowai, bool allowcrew, string shipname, Vec3 pos, Vec3 rot, Vec3 center, bool allowloot, bool despawnable = false)
     {
         if (!netctrl.isserver)
         {
