@@ -163,6 +163,12 @@ public partial class DATA_Control : MonoBehaviour
         audioparent = new GameObject("LIST AUDIO");
         initialload = true;
         loadsettings();
+        //each installation gets its own player id
+        if (playerinfo.playerid == 0)
+        {
+            playerinfo.playerid = new System.Random().Next(1, int.MaxValue);
+            savesettings(false, true, false);
+        }
         readbindings();
         long meshloadms = 0;
         vanilladata = readvanilla(ref meshloadms);
