@@ -6,7 +6,7 @@ using System;
 
 public partial class GAME_Control : MonoBehaviour
 {
-    public void reputationloss(int amount, int faction, int otherfaction, bool request)
+    public void reputationloss(int amount, int faction, int otherfaction, bool request = false)
     {
         if(amount != 0 && faction != otherfaction && otherfaction != 0 && otherfaction != 5)
         {
@@ -329,8 +329,6 @@ public partial class GAME_Control : MonoBehaviour
     public Batch batch = new Batch();
 
     List<DelayPair> delayrunlist = new List<DelayPair>();
-
-    public delegate void intDelegate(int value);
 
     public class Batch
     {
