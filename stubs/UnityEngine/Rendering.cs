@@ -1,14 +1,26 @@
 // Stand-in for Unity's rendering objects: meshes, materials and renderers keep the values set on them and draw nothing.
+// Mesh bounds and normals are computed for real (physics uses mesh bounds).
 using System.Collections.Generic;
 
 namespace UnityEngine
 {
+    public enum MotionVectorGenerationMode { Camera, Object, ForceNoMotion }
+
     public class Mesh : Object
     {
+        int[] _triangles = new int[0];
         public Vector3[] vertices { get; set; } = new Vector3[0];
-        public int[] triangles { get; set; } = new int[0];
+        // as in Unity, assigning triangles recalculates the bounds
+        public int[] triangles { get => _triangles; set { _triangles = value ?? new int[0]; RecalculateBounds(); } }
         public Vector3[] normals { get; set; } = new Vector3[0];
         public Vector2[] uv { get; set; } = new Vector2[0];
+        public Vector2[] uv2 { get; set; } = new Vector2[0];
+        public Color[] colors { get; set; } = new Color[0];
+        public Color32[] colors32
+        {
+            get { var c = new Color32[colors.Length]; for (int i = 0; i < c.Length; i++) c[i] = colors[i]; return c; }
+            set { var c = new Color[value?.Length ?? 0]; for (int i = 0; i < c.Length; i++) c[i] = value[i]; colors = c; }
+        }
         public Bounds bounds { get; set; }
 
         public void RecalculateBounds()
@@ -18,6 +30,23 @@ namespace UnityEngine
             Vector3 min = v[0], max = v[0];
             foreach (Vector3 p in v) { min = Vector3.Min(min, p); max = Vector3.Max(max, p); }
             bounds = new Bounds((min + max) * 0.5f, max - min);
+        }
+
+        // each vertex gets the normalized sum of the (area weighted) normals of its triangles
+        public void RecalculateNormals()
+        {
+            Vector3[] v = vertices;
+            var n = new Vector3[v.Length];
+            int[] t = _triangles;
+            for (int i = 0; i + 2 < t.Length; i += 3)
+            {
+                int a = t[i], b = t[i + 1], c = t[i + 2];
+                if (a >= v.Length || b >= v.Length || c >= v.Length) continue;
+                Vector3 f = Vector3.Cross(v[b] - v[a], v[c] - v[a]);
+                n[a] += f; n[b] += f; n[c] += f;
+            }
+            for (int i = 0; i < n.Length; i++) n[i] = n[i].normalized;
+            normals = n;
         }
 
         // the unit shapes of GameObject.CreatePrimitive, as bounds
@@ -31,8 +60,11 @@ namespace UnityEngine
     public class Material : Object
     {
         public Material() { }
-        public Material(Material source) { if (source != null) { name = source.name; color = source.color; } }
+        public Material(Shader shader) { this.shader = shader; }
+        public Material(Material source) { if (source != null) { name = source.name; shader = source.shader; color = source.color; mainTexture = source.mainTexture; } }
+        public Shader shader { get; set; }
         public Color color { get; set; } = Color.white;
+        public Texture mainTexture { get; set; }
     }
 
     public class Renderer : Component
@@ -40,8 +72,20 @@ namespace UnityEngine
         public bool enabled { get; set; } = true;
         public Material sharedMaterial { get; set; }
         public Material material { get => sharedMaterial; set => sharedMaterial = value; }
+        public Material[] sharedMaterials { get => sharedMaterial != null ? new[] { sharedMaterial } : new Material[0]; set => sharedMaterial = value != null && value.Length > 0 ? value[0] : null; }
+        public Material[] materials { get => sharedMaterials; set => sharedMaterials = value; }
+        public Rendering.ShadowCastingMode shadowCastingMode { get; set; } = Rendering.ShadowCastingMode.On;
+        public bool receiveShadows { get; set; } = true;
+        public Rendering.ReflectionProbeUsage reflectionProbeUsage { get; set; } = Rendering.ReflectionProbeUsage.BlendProbes;
+        public Rendering.LightProbeUsage lightProbeUsage { get; set; } = Rendering.LightProbeUsage.BlendProbes;
+        public MotionVectorGenerationMode motionVectorGenerationMode { get; set; } = MotionVectorGenerationMode.Object;
+        public int sortingOrder { get; set; }
     }
     public class MeshRenderer : Renderer { }
+    public class SkinnedMeshRenderer : Renderer
+    {
+        public Mesh sharedMesh { get; set; }
+    }
     public class MeshFilter : Component
     {
         public Mesh sharedMesh { get; set; }
@@ -49,12 +93,44 @@ namespace UnityEngine
     }
     public class SpriteRenderer : Renderer
     {
+        public Sprite sprite { get; set; }
         public Color color { get; set; } = Color.white;
     }
-    public class SpriteMask : Renderer { }
+    public class SpriteMask : Renderer
+    {
+        public Sprite sprite { get; set; }
+    }
+
     public class TextMesh : Component
     {
-        public string text { get; set; } = "";
+        string _text = "";
+        public string text { get => _text; set => _text = value ?? ""; }
         public Color color { get; set; } = Color.white;
+        public Font font { get; set; }
+        public int fontSize { get; set; }
+        public TextAnchor anchor { get; set; }
+        public TextAlignment alignment { get; set; }
+        public float lineSpacing { get; set; } = 1f;
     }
+
+    public struct LOD
+    {
+        public float screenRelativeTransitionHeight;
+        public Renderer[] renderers;
+        public LOD(float screenRelativeTransitionHeight, Renderer[] renderers) { this.screenRelativeTransitionHeight = screenRelativeTransitionHeight; this.renderers = renderers; }
+    }
+    public class LODGroup : Component
+    {
+        LOD[] lods = new LOD[0];
+        public bool enabled { get; set; } = true;
+        public void SetLODs(LOD[] lods) { this.lods = (LOD[])(lods ?? new LOD[0]).Clone(); }
+        public void RecalculateBounds() { }
+    }
+}
+
+namespace UnityEngine.Rendering
+{
+    public enum ShadowCastingMode { Off, On, TwoSided, ShadowsOnly }
+    public enum ReflectionProbeUsage { Off, BlendProbes, BlendProbesAndSkybox, Simple }
+    public enum LightProbeUsage { Off = 0, BlendProbes = 1, UseProxyVolume = 2, CustomProvided = 4 }
 }

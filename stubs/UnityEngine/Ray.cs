@@ -1,0 +1,10 @@
+// Stand-in for UnityEngine.Ray (owned by unity-core; written here because Camera.ScreenPointToRay needs it).
+namespace UnityEngine
+{
+    public struct Ray
+    {
+        public Ray(Vector3 origin, Vector3 direction) { this.origin = origin; this.direction = direction.normalized; }
+        public Vector3 origin { get; }
+        public Vector3 direction { get; }
+    }
+}
