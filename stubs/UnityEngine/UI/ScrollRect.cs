@@ -6,7 +6,10 @@ namespace UnityEngine.UI
     public class ScrollRect : UIBehaviour, IBeginDragHandler, IDragHandler, IEndDragHandler
     {
         bool dragging;
+        public enum ScrollbarVisibility { Permanent, AutoHide, AutoHideAndExpandViewport }
         public RectTransform content { get; set; }
+        public bool vertical { get; set; } = true;
+        public ScrollbarVisibility verticalScrollbarVisibility { get; set; }
         public Vector2 normalizedPosition { get; set; }
         public float verticalNormalizedPosition { get => normalizedPosition.y; set => normalizedPosition = new Vector2(normalizedPosition.x, value); }
         public float horizontalNormalizedPosition { get => normalizedPosition.x; set => normalizedPosition = new Vector2(value, normalizedPosition.y); }

@@ -1,0 +1,36 @@
+// Stand-in for UnityEngine.UI.Dropdown: its options and chosen index; setting value raises onValueChanged.
+using System;
+using System.Collections.Generic;
+using UnityEngine.Events;
+
+namespace UnityEngine.UI
+{
+    // without options (scene content the stand-in does not have) the value is kept as set
+    public class Dropdown : Selectable
+    {
+        public class OptionData
+        {
+            public OptionData() { }
+            public OptionData(string text) { this.text = text; }
+            public string text { get; set; }
+        }
+        [Serializable] public class DropdownEvent : UnityEvent<int> { }
+
+        int _value;
+        public List<OptionData> options { get; set; } = new List<OptionData>();
+        public DropdownEvent onValueChanged { get; set; } = new DropdownEvent();
+        public int value { get => _value; set => set(value, true); }
+        public void SetValueWithoutNotify(int input) => set(input, false);
+        void set(int input, bool notify)
+        {
+            int v = options.Count > 0 ? Mathf.Clamp(input, 0, options.Count - 1) : input;
+            if (_value == v) return;
+            _value = v;
+            if (notify) onValueChanged.Invoke(v);
+        }
+        public void AddOptions(List<string> options) { foreach (string o in options) this.options.Add(new OptionData(o)); }
+        public void AddOptions(List<OptionData> options) => this.options.AddRange(options);
+        public void ClearOptions() { options.Clear(); _value = 0; }
+        public void RefreshShownValue() { }
+    }
+}

@@ -1,0 +1,38 @@
+// Stand-in for UnityEngine.UI.InputField: its text, focus and events; setting text raises onValueChanged,
+// leaving the field raises onEndEdit.
+using System;
+using UnityEngine.Events;
+using UnityEngine.EventSystems;
+
+namespace UnityEngine.UI
+{
+    public class InputField : Selectable, IPointerClickHandler
+    {
+        [Serializable] public class OnChangeEvent : UnityEvent<string> { }
+        [Serializable] public class SubmitEvent : UnityEvent<string> { }
+
+        string _text = "";
+        bool focused;
+        public OnChangeEvent onValueChanged { get; set; } = new OnChangeEvent();
+        public SubmitEvent onEndEdit { get; set; } = new SubmitEvent();
+        public SubmitEvent onSubmit { get; set; } = new SubmitEvent();
+        public string text { get => _text; set => set(value, true); }
+        public void SetTextWithoutNotify(string input) => set(input, false);
+        void set(string input, bool notify)
+        {
+            input ??= "";
+            if (_text == input) return;
+            _text = input;
+            if (notify) onValueChanged.Invoke(input);
+        }
+        public bool isFocused => focused;
+        public void ActivateInputField() { if (isActiveAndEnabled && IsInteractable()) focused = true; }
+        public void DeactivateInputField()
+        {
+            if (!focused) return;
+            focused = false;
+            onEndEdit.Invoke(_text);
+        }
+        public virtual void OnPointerClick(PointerEventData eventData) { if (clickable(eventData)) ActivateInputField(); }
+    }
+}
