@@ -1,4 +1,6 @@
-// UnityEngine.Assertions and UnityEngine.Networking: the game imports them and uses nothing from them,
-// so each holds one empty type to make the namespace exist.
+// Namespaces the game imports and uses nothing from (UnityEngine.Assertions, UnityEngine.Networking,
+// UnityEngine.Animations, HighlightPlus), so each holds one empty type to make the namespace exist.
 namespace UnityEngine.Assertions { internal static class NamespaceMarker { } }
 namespace UnityEngine.Networking { internal static class NamespaceMarker { } }
+namespace UnityEngine.Animations { internal static class NamespaceMarker { } }
+namespace HighlightPlus { internal static class NamespaceMarker { } }

@@ -1,0 +1,15 @@
+// Stand-in for UnityEngine.Animator: keeps its parameters (bools, pending triggers); nothing is animated.
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public class Animator : Behaviour
+    {
+        readonly Dictionary<string, bool> bools = new Dictionary<string, bool>();
+        readonly HashSet<string> triggers = new HashSet<string>();
+        public void SetTrigger(string name) => triggers.Add(name);
+        public void ResetTrigger(string name) => triggers.Remove(name);
+        public void SetBool(string name, bool value) => bools[name] = value;
+        public bool GetBool(string name) => bools.TryGetValue(name, out bool v) && v;
+    }
+}
