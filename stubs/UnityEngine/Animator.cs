@@ -5,11 +5,18 @@ namespace UnityEngine
 {
     public class Animator : Behaviour
     {
-        readonly Dictionary<string, bool> bools = new Dictionary<string, bool>();
-        readonly HashSet<string> triggers = new HashSet<string>();
+        Dictionary<string, bool> bools = new Dictionary<string, bool>();
+        HashSet<string> triggers = new HashSet<string>();
         public void SetTrigger(string name) => triggers.Add(name);
         public void ResetTrigger(string name) => triggers.Remove(name);
         public void SetBool(string name, bool value) => bools[name] = value;
         public bool GetBool(string name) => bools.TryGetValue(name, out bool v) && v;
+        internal override Object clone(Dictionary<object, object> map)
+        {
+            var c = (Animator)base.clone(map);
+            c.bools = new Dictionary<string, bool>(bools);
+            c.triggers = new HashSet<string>(triggers);
+            return c;
+        }
     }
 }

@@ -1,6 +1,7 @@
 // Stand-in for UnityEngine.ParticleSystem: its modules keep the values set on them; no particle is simulated or drawn.
 // As in Unity, a module is a struct that reads and writes its particle system, so a copy still sets the system.
 using System;
+using System.Collections.Generic;
 
 namespace UnityEngine
 {
@@ -39,7 +40,7 @@ namespace UnityEngine
             public Vector3 startSize3D { get; set; }
         }
 
-        class MainData
+        class MainData : ModuleData
         {
             public float duration = 5f, startSpeed = 5f;
             public bool loop = true, playOnAwake = true, startSize3D;
@@ -71,7 +72,7 @@ namespace UnityEngine
             public MinMaxCurve startSizeZ { get => d.startSizeZ; set => d.startSizeZ = value; }
         }
 
-        class ShapeData
+        class ShapeData : ModuleData
         {
             public bool enabled = true;
             public ParticleSystemShapeType shapeType = ParticleSystemShapeType.Cone;
@@ -89,7 +90,7 @@ namespace UnityEngine
             public Vector3 scale { get => d.scale; set => d.scale = value; }
         }
 
-        class EmissionData { public bool enabled = true; public MinMaxCurve rateOverTime = 10f; }
+        class EmissionData : ModuleData { public bool enabled = true; public MinMaxCurve rateOverTime = 10f; }
         public struct EmissionModule
         {
             readonly EmissionData d;
@@ -98,7 +99,7 @@ namespace UnityEngine
             public float rateOverTimeMultiplier { get => d.rateOverTime.multiplier; set => d.rateOverTime.multiplier = value; }
         }
 
-        class ColorData { public bool enabled; public MinMaxGradient color = new MinMaxGradient(Color.white); }
+        class ColorData : ModuleData { public bool enabled; public MinMaxGradient color = new MinMaxGradient(Color.white); }
         public struct ColorOverLifetimeModule
         {
             readonly ColorData d;
@@ -107,7 +108,7 @@ namespace UnityEngine
             public MinMaxGradient color { get => d.color; set => d.color = value; }
         }
 
-        class SizeData { public bool enabled; public MinMaxCurve size = 1f; }
+        class SizeData : ModuleData { public bool enabled; public MinMaxCurve size = 1f; }
         public struct SizeOverLifetimeModule
         {
             readonly SizeData d;
@@ -116,12 +117,23 @@ namespace UnityEngine
             public MinMaxCurve size { get => d.size; set => d.size = value; }
         }
 
-        readonly MainData maindata = new MainData();
-        readonly ShapeData shapedata = new ShapeData();
-        readonly EmissionData emissiondata = new EmissionData();
-        readonly ColorData colordata = new ColorData();
-        readonly SizeData sizedata = new SizeData();
+        MainData maindata = new MainData();
+        ShapeData shapedata = new ShapeData();
+        EmissionData emissiondata = new EmissionData();
+        ColorData colordata = new ColorData();
+        SizeData sizedata = new SizeData();
         Particle[] particles = new Particle[0];
+
+        // a copy gets its own module values
+        internal override Object clone(Dictionary<object, object> map)
+        {
+            var c = (ParticleSystem)base.clone(map);
+            c.maindata = (MainData)c.maindata.copy(); c.shapedata = (ShapeData)c.shapedata.copy(); c.emissiondata = (EmissionData)c.emissiondata.copy();
+            c.colordata = (ColorData)c.colordata.copy(); c.sizedata = (SizeData)c.sizedata.copy();
+            c.particles = (Particle[])particles.Clone();
+            return c;
+        }
+        class ModuleData { public object copy() => MemberwiseClone(); }
 
         public MainModule main => new MainModule(this);
         public ShapeModule shape => new ShapeModule(this);

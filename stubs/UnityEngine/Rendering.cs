@@ -1,5 +1,6 @@
 // Stand-in for Unity's rendering objects: meshes, materials and renderers keep the values set on them and draw nothing.
-// Mesh bounds and normals are computed for real (physics uses mesh bounds).
+// Mesh bounds and normals are computed for real (physics uses mesh bounds). As in Unity, the mesh's
+// arrays are copied in and out, so changing an array got from a mesh does not change the mesh.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -8,24 +9,29 @@ namespace UnityEngine
 
     public class Mesh : Object
     {
+        Vector3[] _vertices = new Vector3[0], _normals = new Vector3[0];
+        Vector2[] _uv = new Vector2[0], _uv2 = new Vector2[0];
+        Color[] _colors = new Color[0];
         int[] _triangles = new int[0];
-        public Vector3[] vertices { get; set; } = new Vector3[0];
+        static T[] copy<T>(T[] a) => a == null ? new T[0] : (T[])a.Clone();
+
+        public Vector3[] vertices { get => copy(_vertices); set => _vertices = copy(value); }
         // as in Unity, assigning triangles recalculates the bounds
-        public int[] triangles { get => _triangles; set { _triangles = value ?? new int[0]; RecalculateBounds(); } }
-        public Vector3[] normals { get; set; } = new Vector3[0];
-        public Vector2[] uv { get; set; } = new Vector2[0];
-        public Vector2[] uv2 { get; set; } = new Vector2[0];
-        public Color[] colors { get; set; } = new Color[0];
+        public int[] triangles { get => copy(_triangles); set { _triangles = copy(value); RecalculateBounds(); } }
+        public Vector3[] normals { get => copy(_normals); set => _normals = copy(value); }
+        public Vector2[] uv { get => copy(_uv); set => _uv = copy(value); }
+        public Vector2[] uv2 { get => copy(_uv2); set => _uv2 = copy(value); }
+        public Color[] colors { get => copy(_colors); set => _colors = copy(value); }
         public Color32[] colors32
         {
-            get { var c = new Color32[colors.Length]; for (int i = 0; i < c.Length; i++) c[i] = colors[i]; return c; }
-            set { var c = new Color[value?.Length ?? 0]; for (int i = 0; i < c.Length; i++) c[i] = value[i]; colors = c; }
+            get { var c = new Color32[_colors.Length]; for (int i = 0; i < c.Length; i++) c[i] = _colors[i]; return c; }
+            set { var c = new Color[value?.Length ?? 0]; for (int i = 0; i < c.Length; i++) c[i] = value[i]; _colors = c; }
         }
         public Bounds bounds { get; set; }
 
         public void RecalculateBounds()
         {
-            Vector3[] v = vertices;
+            Vector3[] v = _vertices;
             if (v.Length == 0) { bounds = new Bounds(Vector3.zero, Vector3.zero); return; }
             Vector3 min = v[0], max = v[0];
             foreach (Vector3 p in v) { min = Vector3.Min(min, p); max = Vector3.Max(max, p); }
@@ -35,7 +41,7 @@ namespace UnityEngine
         // each vertex gets the normalized sum of the (area weighted) normals of its triangles
         public void RecalculateNormals()
         {
-            Vector3[] v = vertices;
+            Vector3[] v = _vertices;
             var n = new Vector3[v.Length];
             int[] t = _triangles;
             for (int i = 0; i + 2 < t.Length; i += 3)
@@ -46,7 +52,7 @@ namespace UnityEngine
                 n[a] += f; n[b] += f; n[c] += f;
             }
             for (int i = 0; i < n.Length; i++) n[i] = n[i].normalized;
-            normals = n;
+            _normals = n;
         }
 
         // the unit shapes of GameObject.CreatePrimitive, as bounds

@@ -45,6 +45,13 @@ namespace TMPro
             onEndEdit.Invoke(_text);
         }
         public virtual void OnPointerClick(PointerEventData eventData) { if (clickable(eventData)) ActivateInputField(); }
+        internal override UnityEngine.Object clone(Dictionary<object, object> map)
+        {
+            var c = (TMP_InputField)base.clone(map);
+            c.focused = false;
+            c.onValueChanged = new OnChangeEvent(); c.onEndEdit = new SubmitEvent(); c.onSubmit = new SubmitEvent();
+            return c;
+        }
     }
 
     // without options (scene content the stand-in does not have) the value is kept as set
@@ -74,5 +81,12 @@ namespace TMPro
         public void AddOptions(List<OptionData> options) => this.options.AddRange(options);
         public void ClearOptions() { options.Clear(); _value = 0; }
         public void RefreshShownValue() { }
+        internal override UnityEngine.Object clone(Dictionary<object, object> map)
+        {
+            var c = (TMP_Dropdown)base.clone(map);
+            c.options = options.ConvertAll(o => new OptionData(o.text));
+            c.onValueChanged = new DropdownEvent();
+            return c;
+        }
     }
 }

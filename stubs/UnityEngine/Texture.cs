@@ -1,6 +1,7 @@
 // Stand-in for Unity's textures, sprites, shaders and fonts: plain objects that keep their values.
 // Texture2D keeps its pixels; LoadImage takes the size from a PNG or JPEG header and decodes no pixels.
 using System;
+using System.Collections.Generic;
 
 namespace UnityEngine
 {
@@ -41,6 +42,7 @@ namespace UnityEngine
             Array.Copy(colors, pixels, pixels.Length);
         }
         public void Apply() { }
+        internal override Object clone(Dictionary<object, object> map) { var c = (Texture2D)base.clone(map); c.pixels = (Color[])pixels.Clone(); return c; }
     }
 
     public static class ImageConversion

@@ -29,5 +29,12 @@ namespace UnityEngine.EventSystems
         public virtual void OnPointerDown(PointerEventData eventData) => execute(EventTriggerType.PointerDown, eventData);
         public virtual void OnPointerUp(PointerEventData eventData) => execute(EventTriggerType.PointerUp, eventData);
         public virtual void OnPointerClick(PointerEventData eventData) => execute(EventTriggerType.PointerClick, eventData);
+        // a copy keeps its entries but not their listeners (added at run time)
+        internal override Object clone(Dictionary<object, object> map)
+        {
+            var c = (EventTrigger)base.clone(map);
+            c.triggers = triggers.ConvertAll(e => new Entry { eventID = e.eventID });
+            return c;
+        }
     }
 }

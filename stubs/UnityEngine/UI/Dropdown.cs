@@ -32,5 +32,13 @@ namespace UnityEngine.UI
         public void AddOptions(List<OptionData> options) => this.options.AddRange(options);
         public void ClearOptions() { options.Clear(); _value = 0; }
         public void RefreshShownValue() { }
+        // a copy keeps the options but not the listeners (added at run time)
+        internal override Object clone(Dictionary<object, object> map)
+        {
+            var c = (Dropdown)base.clone(map);
+            c.options = options.ConvertAll(o => new OptionData(o.text));
+            c.onValueChanged = new DropdownEvent();
+            return c;
+        }
     }
 }

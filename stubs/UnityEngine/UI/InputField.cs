@@ -1,6 +1,7 @@
 // Stand-in for UnityEngine.UI.InputField: its text, focus and events; setting text raises onValueChanged,
 // leaving the field raises onEndEdit.
 using System;
+using System.Collections.Generic;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
 
@@ -34,5 +35,13 @@ namespace UnityEngine.UI
             onEndEdit.Invoke(_text);
         }
         public virtual void OnPointerClick(PointerEventData eventData) { if (clickable(eventData)) ActivateInputField(); }
+        // a copy starts unfocused and without the listeners (added at run time)
+        internal override Object clone(Dictionary<object, object> map)
+        {
+            var c = (InputField)base.clone(map);
+            c.focused = false;
+            c.onValueChanged = new OnChangeEvent(); c.onEndEdit = new SubmitEvent(); c.onSubmit = new SubmitEvent();
+            return c;
+        }
     }
 }

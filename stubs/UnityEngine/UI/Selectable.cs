@@ -1,6 +1,8 @@
 // Stand-in for UnityEngine.UI's controls: they keep their values and events; a test clicks by invoking them.
 // Setting a value through its setter raises onValueChanged as Unity does; the WithoutNotify forms do not.
+// Listeners are added at run time, which Instantiate does not copy: a copy starts with empty events.
 using System;
+using System.Collections.Generic;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
 
@@ -19,6 +21,7 @@ namespace UnityEngine.UI
         [Serializable] public class ButtonClickedEvent : UnityEvent { }
         public ButtonClickedEvent onClick { get; set; } = new ButtonClickedEvent();
         public virtual void OnPointerClick(PointerEventData eventData) { if (clickable(eventData)) onClick.Invoke(); }
+        internal override Object clone(Dictionary<object, object> map) { var c = (Button)base.clone(map); c.onClick = new ButtonClickedEvent(); return c; }
     }
 
     public class Toggle : Selectable, IPointerClickHandler
@@ -35,6 +38,7 @@ namespace UnityEngine.UI
             if (notify) onValueChanged.Invoke(value);
         }
         public virtual void OnPointerClick(PointerEventData eventData) { if (clickable(eventData)) isOn = !isOn; }
+        internal override Object clone(Dictionary<object, object> map) { var c = (Toggle)base.clone(map); c.onValueChanged = new ToggleEvent(); return c; }
     }
 
     // the range comes from scene content, which the stand-in does not have: until a range is set
@@ -58,6 +62,7 @@ namespace UnityEngine.UI
             _value = v;
             if (notify) onValueChanged.Invoke(v);
         }
+        internal override Object clone(Dictionary<object, object> map) { var c = (Slider)base.clone(map); c.onValueChanged = new SliderEvent(); return c; }
     }
 
     public class Scrollbar : Selectable
@@ -74,5 +79,6 @@ namespace UnityEngine.UI
             _value = v;
             if (notify) onValueChanged.Invoke(v);
         }
+        internal override Object clone(Dictionary<object, object> map) { var c = (Scrollbar)base.clone(map); c.onValueChanged = new ScrollEvent(); return c; }
     }
 }
