@@ -2,13 +2,13 @@ using System;
 using UnityEngine;
 
 // Double precision position or rotation, as the universe and the network keep them.
+// A value type: callers pass default(Vec3) for a zero vector.
 [Serializable]
-public class Vec3 {
+public partial struct Vec3 {
   public double x;
   public double y;
   public double z;
 
-  public Vec3() { }
   public Vec3(double _x, double _y, double _z) { x = _x; y = _y; z = _z; }
   public Vec3(Vec3 v) { x = v.x; y = v.y; z = v.z; }
   public Vec3(Vector3 v) { x = v.x; y = v.y; z = v.z; }
@@ -19,7 +19,6 @@ public class Vec3 {
   public Vec3 GetOptimized() { return new Vec3(this).RoundSelf(); }
   public Vec3 RoundSelf() { x = Math.Round(x, 3); y = Math.Round(y, 3); z = Math.Round(z, 3); return this; }
   public static bool isDifferent(Vec3 a, Vec3 b, double tolerance) {
-    if (a == null || b == null) return !ReferenceEquals(a, b);
     return Math.Abs(a.x - b.x) > tolerance || Math.Abs(a.y - b.y) > tolerance || Math.Abs(a.z - b.z) > tolerance;
   }
 
