@@ -26,7 +26,7 @@ public class Universe {
   public ConfigData storedmoddata = new ConfigData();
   public Player[] storedplayers = new Player[0];
   public MissionStore[] storedmissions = new MissionStore[0];
-  public int[] pltransform = new int[8]; // host player position*100, euler, ship id, vehicle id
+  public int[] pltransform = { 0, 0, 0, 0, 0, 0, -1, -1 }; // host player position*100, euler, ship id (-1 none), vehicle id (-1 none)
   public Vec3 center3;
   public int currentgalaxy;
   public int currentsector;
