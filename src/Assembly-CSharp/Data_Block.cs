@@ -56,7 +56,7 @@ public class Data_Block {
   public string disassemblerecipeid;
   public string upgraderecipeid;
   public string scraprecipeid;
-  public Data_Recipe dismantlerecipe;
+  public Data_Recipe dismantlerecipe = new Data_Recipe();
   public Data_Block_Weapdata blockweapondata;
 
   // set at loading
