@@ -102,7 +102,7 @@ public partial class PLAYER_Control : MonoBehaviour
 
     private Collider[] hitdowncolliders;
 
-    public InteractData interact;
+    public InteractData interact = new InteractData();
 
     [HideInInspector] public bool flashlighton;
 

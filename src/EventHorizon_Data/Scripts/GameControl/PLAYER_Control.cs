@@ -7,6 +7,7 @@ using Steamworks;
 public partial class PLAYER_Control : MonoBehaviour
 {
     //helper for interactions - make sure its
+#if false //InteractData is the class in Scripts/SHIP/Ship.2.cs
     public struct InteractData
     {
         public int entityid;
@@ -33,6 +34,7 @@ public partial class PLAYER_Control : MonoBehaviour
             entitytype = EntityType.Nothing;
         }
     }
+#endif
 
     void playermove_drive_old(float normtime)
     {
