@@ -971,7 +971,7 @@ public partial class PLAYER_Control : MonoBehaviour
         updateequippeditem(false, false);
     }
 
-    public IEnumerator blockplayer(float time, bool useimage)
+    public IEnumerator blockplayer(float time, bool useimage = false)
     {
         if (!playerblock)
         {

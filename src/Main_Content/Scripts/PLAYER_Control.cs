@@ -398,7 +398,7 @@ public partial class PLAYER_Control : MonoBehaviour {
 		}
 		refs.ui.shipinvtemplate.transform.parent.gameObject.GetComponent<RectTransform>().sizeDelta = new Vector2(400,-posy+55);
 	}
-	public void updateequippeditem(bool forcereset, bool lockplayer) {
+	public void updateequippeditem(bool forcereset = false, bool lockplayer = false) {
 		crouchspeedmulty = 1f;
 		if(inv[1][beltselect].type == 0 || magboots == 6) {
 			this.lastequipmat = "none";

@@ -118,7 +118,7 @@ public partial class PLAYER_Control : MonoBehaviour
 		giveitem(new Item{type = datactrl.itemiddata[id].index, size = itemsize}, trybeltfirst, updateequipped);
 	}
 
-	public void giveitem(string id, int itemsize, bool trybeltfirst, bool updateequipped)
+	public void giveitem(string id, int itemsize, bool trybeltfirst = false, bool updateequipped = true)
 	{
 		if(!datactrl.itemdata.ContainsKey(id))
 		{
@@ -265,7 +265,7 @@ public partial class PLAYER_Control : MonoBehaviour
 		return string.Join("!", parts);
 	}
 
-	public static Item[] deserializeitems(string inv, int size, string error)
+	public static Item[] deserializeitems(string inv, int size, string error = "")
 	{
 		string[] parts = inv.Split('!');
 		Item[] invset = new Item[size + 1];

@@ -724,7 +724,7 @@ public partial class PLAYER_Control : MonoBehaviour
 
 
     //NETWORKING
-    public int[] networkupdate(bool bypass)
+    public int[] networkupdate(bool bypass = false)
     {
         if (netctrl.gamestage < 5)
         {
