@@ -100,7 +100,7 @@ public partial class PLAYER_Control : MonoBehaviour
     private GameObject buildobject;
     private GameObject selectrotateto;
 
-    private Collider[] hitdowncolliders;
+    private Collider[] hitdowncolliders = new Collider[1];
 
     public InteractData interact = new InteractData();
 
@@ -218,7 +218,7 @@ public partial class PLAYER_Control : MonoBehaviour
     public List<string> craftersinrange;//list of crafting npcs in range, used as server op assistant in PDA
     private int _legsanimstate;
     private float lastpopuptextstamp;
-    private Queue<PopUpTextTask> taskpopup;
+    private Queue<PopUpTextTask> taskpopup = new Queue<PopUpTextTask>();
     private float counterhitmarker;
     private bool hideplayernames;
     public bool shownamesonproximityonly;
