@@ -375,4 +375,596 @@ public partial class PLAYER_Control : MonoBehaviour
         }
     }
     #endregion
+
+    #region survival
+    //survival stats over time: needs drop, seats and beds restore, lack of oxygen, food or water hurts
+    void playerstatus()
+    {
+        float dt = Time.deltaTime;
+        if (dt <= 0f)
+        {
+            return;
+        }
+        string cause = null;
+        playerfood -= FOODRATE * dt;
+        playerwater -= WATERRATE * dt;
+        playertoilet -= TOILETRATE * dt;
+        playersleep += (seatsleep > 0f ? seatsleep : -SLEEPRATE) * dt;
+
+        int unmet = (playerfood < 520f ? 1 : 0) + (playerwater < 20f ? 1 : 0) + (playersleep < 20f ? 1 : 0) + (playertoilet < 20f ? 1 : 0);
+        playermorale += (seatmorale - unmet * MORALERATE) * dt;
+
+        //oxygen: the suit is used where the air is not breathable
+        bool breathable = playershipoxygen >= maxsuito2 * 0.5f;
+        if (suiton && !breathable)
+        {
+            playersuitoxygen -= dt;
+        }
+        float o2 = suiton ? playersuitoxygen : playershipoxygen;
+
+        //damage, not in creative flight nor in the first seconds of the game
+        if (magboots != 9 && Time.realtimeSinceStartup - startgamestamp > 5f)
+        {
+            if (o2 < maxsuito2 / 10f)
+            {
+                playerhealth -= (o2 > 10f ? 2f : 10f) * dt;
+                cause = "suffocation";
+            }
+            if (playerfood <= 0f)
+            {
+                playerhealth -= 0.2f * dt;
+                cause = cause ?? "starvation";
+            }
+            if (playerwater <= 0f)
+            {
+                playerhealth -= 0.3f * dt;
+                cause = cause ?? "dehydration";
+            }
+        }
+
+        playerhealth = Mathf.Clamp(playerhealth, -1f, 100f);
+        playerfood = Mathf.Clamp(playerfood, 0f, 2600f);
+        playerwater = Mathf.Clamp(playerwater, 0f, 100f);
+        playersleep = Mathf.Clamp(playersleep, 0f, 100f);
+        playertoilet = Mathf.Clamp(playertoilet, 0f, 100f);
+        playermorale = Mathf.Clamp(playermorale, 0f, 100f);
+        playersuitoxygen = Mathf.Clamp(playersuitoxygen, 0f, maxsuito2);
+
+        //sync the rounded stats to the server when they change
+        int h = Mathf.RoundToInt(playerhealth), f = Mathf.RoundToInt(playerfood), w = Mathf.RoundToInt(playerwater),
+            s = Mathf.RoundToInt(playersleep), t = Mathf.RoundToInt(playertoilet), m = Mathf.RoundToInt(playermorale),
+            o = Mathf.RoundToInt(playersuitoxygen);
+        if (h != lastplayerhealth || f != lastplayerfood || w != lastplayerwater || s != lastplayersleep || t != lastplayertoilet
+            || m != lastplayermorale || o != lastplayersuitoxygen)
+        {
+            lastplayerhealth = h;
+            lastplayerfood = f;
+            lastplayerwater = w;
+            lastplayersleep = s;
+            lastplayertoilet = t;
+            lastplayermorale = m;
+            lastplayersuitoxygen = o;
+            networkcomands("updstats");
+        }
+
+        if (playerhealth <= 0f)
+        {
+            killplayer(cause ?? "injuries");
+        }
+    }
+
+    public void takedamage(int dmg)
+    {
+        if (magboots == 9 || dmg == 0)
+        {
+            return;
+        }
+        playerhealth -= dmg;
+        animhelmetx += UnityEngine.Random.Range(-dmg, dmg);
+        animhelmety += UnityEngine.Random.Range(-dmg, dmg);
+        if (playerhealth <= 0f)
+        {
+            killplayer("shot");
+        }
+    }
+
+    //death: tell everyone, respawn at the closest ship of the faction (or a planet) with the stats restored
+    public void killplayer(string reason)
+    {
+        if (magboots == 9)
+        {
+            playerhealth = Mathf.Max(playerhealth, 1f);
+            return;
+        }
+        if (magboots == 5 || magboots == 6)
+        {
+            setmagboots(20);
+        }
+        else if (magboots == 10)
+        {
+            setmagboots(22);
+        }
+        if (interact.isinteracting)
+        {
+            selectlastraw = null;
+            keyupdate("stopgui");
+        }
+        popuptitle("<color=red>You died</color> (" + reason + ")");
+        string line = datactrl.playerinfo.name + " died (" + reason + ").";
+        printinchat(line);
+        if (netctrl.cansend)
+        {
+            Msg_10_Chat msg = new Msg_10_Chat { text = line, sender = datactrl.playerinfo.name };
+            if (netctrl.isserver)
+            {
+                netctrl.sendtoclients(msg);
+            }
+            else
+            {
+                netctrl.sendtoserver(msg);
+            }
+        }
+
+        Vector3 spawn = transf.position;
+        bool found = false;
+        float distmin = float.MaxValue;
+        foreach (SHIP_Control ship in gamectrl.ships.Values)
+        {
+            if (ship.shipfaction == playerfaction)
+            {
+                float dist = (ship.transf.position - transf.position).sqrMagnitude;
+                if (dist < distmin)
+                {
+                    distmin = dist;
+                    spawn = ship.getplspawnpos().getVector3();
+                    found = true;
+                }
+            }
+        }
+        if (!found)
+        {
+            foreach (PLANET_Control planet in gamectrl.planets.Values)
+            {
+                var list = planet.getspawnpoints(1);
+                if (list.Count > 0)
+                {
+                    spawn = list[0];
+                    break;
+                }
+            }
+        }
+        transf.position = spawn;
+        gamectrl.grandparentcontrol();
+        transf.position = spawn;
+        if (localrb != null)
+        {
+            localrb.linearVelocity = Vector3.zero;
+            localrb.angularVelocity = Vector3.zero;
+        }
+        searchforparent();
+
+        playerhealth = 100f;
+        playerfood = Mathf.Max(playerfood, 1300f);
+        playerwater = Mathf.Max(playerwater, 50f);
+        playersleep = Mathf.Max(playersleep, 50f);
+        playertoilet = Mathf.Max(playertoilet, 50f);
+        playermorale = Mathf.Max(playermorale, 50f);
+        if (suiton)
+        {
+            playersuitoxygen = maxsuito2;
+        }
+        startgamestamp = Time.realtimeSinceStartup;
+        setmagboots(2);
+        networkcomands("updstats");
+    }
+    #endregion
+
+    #region states
+    //0 spacewalk, 1 magnetic walk, 2 magnetic boots floating, 3 magnetic flight, 4 ladder, 5 seat, 6 cockpit,
+    //8 planet gravity, 9 creative flight, 10 rover seat; 20 leave seat/cockpit, 21 leave cockpit to seat,
+    //22 leave rover, 30 leave creative flight
+    public void setmagboots(int type)
+    {
+        int last = magboots;
+        if (type == 21)
+        {
+            if (last == 6)
+            {
+                _stopdrive();
+                magboots = 5;
+                _setpose();
+                updateequippeditem(false);
+                canvctrl.targettingset("check");
+                networkcomands("updmags");
+            }
+            return;
+        }
+        if (type == 20)
+        {
+            type = 1;
+        }
+        else if (type == 22 || type == 30)
+        {
+            type = 2;
+        }
+        if (type == 6 && last != 5 && last != 6)
+        {
+            return;
+        }
+        if (last == 6 && type != 6)
+        {
+            _stopdrive();
+        }
+        if ((last == 5 || last == 6) && type != 5 && type != 6)
+        {
+            _leaveseat();
+        }
+        if (last == 10 && type != 10)
+        {
+            _leaverover();
+        }
+        if (type == 5 && last != 5 && last != 6 && !_enterseat())
+        {
+            return;
+        }
+        if (type == 6 && last != 6 && !_startdrive())
+        {
+            return;
+        }
+        if (type == 10 && last != 10 && !_enterrover())
+        {
+            return;
+        }
+
+        magboots = type;
+        _setrigidbody(type);
+        _setpose();
+        if (last != type && (last == 6 || type == 6))
+        {
+            updateequippeditem(false);
+            canvctrl.targettingset("check");
+        }
+        if (type == 1 && (last == 0 || last == 3 || last == 9))
+        {
+            rotatetoid();
+        }
+        if (type == 0 && last != 0 && last != 3 && transf != null)
+        {
+            //spacewalk turns the whole body, it takes the head's pitch
+            transf.rotation = refs.pl.head.rotation;
+            refs.pl.head.localRotation = Quaternion.identity;
+        }
+        networkcomands("updmags");
+    }
+
+    bool _enterseat()
+    {
+        if (!gamectrl.ships.ContainsKey(interact.entityid))
+        {
+            return false;
+        }
+        SHIP_Control ship = gamectrl.ships[interact.entityid];
+        seatshipid = ship.shipid;
+        seatblockid = interact.blockid;
+        seatblocktype = interact.blocktype;
+        seatscript = null;
+        ship.scripts[seatblocktype].TryGetValue(seatblockid, out seatscript);
+        Data_Block block = datactrl.blockiddata[seatblocktype];
+        seatblackscreen = block.crosshair != null && block.crosshair.Contains("c_sleep");
+        seatsleep = seatblackscreen ? BEDSLEEP : 0f;
+        seatmorale = SEATMORALE;
+        lastplseatpos = transf.localPosition;
+        lastplseatrot = transf.localEulerAngles;
+        _setrigidbody(5);
+        //the seat places the player (cockpits), else sit on the seat's subcomp
+        if (seatscript == null || !seatscript.cmd(CMD.MOBILESEAT, 0, 1, true))
+        {
+            Transform seat = ship.cubes[seatblockid].cube.transform;
+            foreach (Transform child in seat)
+            {
+                if (child.gameObject.name.StartsWith("SUBCOMP-100"))
+                {
+                    seat = child;
+                    break;
+                }
+            }
+            transf.position = seat.position;
+            transf.rotation = seat.rotation;
+        }
+        refs.pl.head.localRotation = Quaternion.identity;
+        gamectrl.audiomanager("select");
+        return true;
+    }
+
+    void _leaveseat()
+    {
+        transf.localPosition = lastplseatpos;
+        transf.localEulerAngles = lastplseatrot;
+        refs.pl.head.localRotation = Quaternion.identity;
+        seatscript = null;
+        seatblocktype = 0;
+        seatblockid = -1;
+        seatshipid = -1;
+        seatsleep = 0f;
+        seatmorale = 0f;
+        seatblackscreen = false;
+    }
+
+    bool _startdrive()
+    {
+        if (seatscript == null || !gamectrl.ships.ContainsKey(seatshipid))
+        {
+            return false;
+        }
+        if (seatscript is COMP_Cockpit_Legacy)
+        {
+            drivecockpit_old = (COMP_Cockpit_Legacy)seatscript;
+        }
+        else
+        {
+            drivecockpit = seatscript;
+        }
+        drivecockpit_ship = gamectrl.ships[seatshipid];
+        drivelocked = false;
+        stampstarteddriving = Utils.now;
+        if (drivecockpit != null)
+        {
+            drivecockpit.cmd(CMD.STARTDRIVE, 0, 0, true);
+        }
+        targetfov = 80;
+        RenderSettings.ambientIntensity = datactrl.appsettings.d7 * 0.01f;
+        showdriveui = true;
+        return true;
+    }
+
+    void _stopdrive()
+    {
+        int shipid = drivecockpit_ship != null ? drivecockpit_ship.shipid : seatshipid;
+        if (drivelocked)
+        {
+            drivelocked = false;
+            gamectrl.lockedblocks.Remove("drive-" + shipid);
+            if (netctrl.cansend)
+            {
+                Msg_39_LockEntity msg = new Msg_39_LockEntity { lockstring = "drive" + shipid, lockvalue = datactrl.playerinfo.name, islock = false };
+                if (netctrl.isserver)
+                {
+                    netctrl.sendtoclients(msg, true);
+                }
+                else
+                {
+                    netctrl.sendtoserver(msg, true);
+                }
+            }
+        }
+        if (drivecockpit != null && !drivecockpit.Equals(null))
+        {
+            drivecockpit.cmd(CMD.STOPDRIVE, 0, 0, true);
+        }
+        drivecockpit = null;
+        drivecockpit_old = null;
+        drivecockpit_ship = null;
+        refs.pl.head.localPosition = new Vector3(0, 1.2f, 0.043f);
+        refs.pl.head.localRotation = Quaternion.identity;
+        targetfov = 60 + datactrl.appsettings.p1 * 10;
+        RenderSettings.ambientIntensity = datactrl.appsettings.d6 * 0.01f;
+    }
+
+    //seatblocktype is the rover seat (1 two way, 2 four way, 3 turret, 4 bed), set by the caller
+    bool _enterrover()
+    {
+        IVehicle v = select != null ? select.GetComponent<IVehicle>() : null;
+        if (v == null && gamectrl.vehicles.ContainsKey(interact.entityid))
+        {
+            v = gamectrl.vehicles[interact.entityid];
+        }
+        if (v == null)
+        {
+            seatblocktype = 0;
+            return false;
+        }
+        if (!v.canseat(seatblocktype))
+        {
+            popuptext("Seat is taken.");
+            seatblocktype = 0;
+            return false;
+        }
+        drivevehicle = v;
+        lastplseatpos = v.transf.InverseTransformPoint(transf.position);
+        v.componentsend(1, seatblocktype, 0, datactrl.playerinfo.playerid, true);
+        seatblackscreen = seatblocktype == 4;
+        seatsleep = seatblackscreen ? BEDSLEEP : 0f;
+        seatmorale = SEATMORALE;
+        _setrigidbody(10);
+        return true;
+    }
+
+    void _leaverover()
+    {
+        if (drivevehicle != null && !drivevehicle.Equals(null))
+        {
+            drivevehicle.componentsend(14, seatblocktype, 0, 0, true);
+            transf.position = drivevehicle.transf.TransformPoint(lastplseatpos);
+            transf.rotation = drivevehicle.transf.rotation;
+        }
+        drivevehicle = null;
+        seatblocktype = 0;
+        seatsleep = 0f;
+        seatmorale = 0f;
+        seatblackscreen = false;
+        refs.pl.head.localRotation = Quaternion.identity;
+        searchforparent();
+    }
+
+    void _setrigidbody(int type)
+    {
+        if (localrb == null)
+        {
+            return;
+        }
+        bool placed = type == 5 || type == 6 || type == 9 || type == 10;
+        bool freerot = type == 0 || type == 3;
+        if (placed || !freerot)
+        {
+            localrb.angularVelocity = Vector3.zero;
+        }
+        if (placed)
+        {
+            localrb.linearVelocity = Vector3.zero;
+        }
+        localrb.isKinematic = placed;
+        localrb.angularDamping = freerot ? 2f : 10f;
+        localrb.linearDamping = type == 0 || type == 2 || type == 3 ? 0.5f : type == 4 ? 10f : 4f;
+    }
+
+    //the pose other players see (Msg_9)
+    void _setpose()
+    {
+        if (magboots == 5 || magboots == 6 || magboots == 10)
+        {
+            poseformp = seatblackscreen ? POSE.SLEEP : POSE.SEAT;
+        }
+        else if (magboots == 1 || magboots == 4 || magboots == 8)
+        {
+            poseformp = iscrouching ? POSE.CROUCH : POSE.STAND;
+        }
+        else
+        {
+            poseformp = POSE.FLOAT;
+        }
+    }
+
+    public void crouch(bool on)
+    {
+        if (transf == null)
+        {
+            iscrouching = false;
+            return;
+        }
+        if (on && (magboots == 5 || magboots == 6 || magboots == 10))
+        {
+            return;
+        }
+        if (!on && iscrouching && Physics.CheckSphere(transf.TransformPoint(new Vector3(0, 1.1f, 0.04f)), 0.2f, layercrouch))
+        {
+            popuptext("Not enough room to stand up.");
+            return;
+        }
+        iscrouching = on;
+        CapsuleCollider col = transf.GetComponent<CapsuleCollider>();
+        if (col != null)
+        {
+            col.center = on ? new Vector3(0, 0.07f, 0.04f) : new Vector3(0, 0.42f, 0.04f);
+            col.height = on ? 0.95f : 1.8f;
+        }
+        Vector3 head = refs.pl.head.localPosition;
+        refs.pl.head.localPosition = new Vector3(head.x, on ? 0.45f : 1.2f, head.z);
+        _setpose();
+        networkcomands("updmags");
+    }
+
+    //suit on: the suit inventory opens; off: its items go to the backpack and belt
+    public void setsuit(bool on, bool instant)
+    {
+        suiton = on;
+        refs.pl.helmet.gameObject.SetActive(on);
+        if (!instant && inv != null)
+        {
+            if (on)
+            {
+                if (inv[3] == null || inv[3].Length == 0)
+                {
+                    inv[3] = new Item[suitinvsize + 1];
+                    for (int i = 0; i < inv[3].Length; i++)
+                    {
+                        inv[3][i] = new Item();
+                    }
+                }
+            }
+            else if (inv[3] != null && inv[3].Length > 0)
+            {
+                Item[] suitinv = inv[3];
+                inv[3] = new Item[0];
+                for (int i = 1; i < suitinv.Length; i++)
+                {
+                    if (suitinv[i].type > 0)
+                    {
+                        giveitem(suitinv[i], false, false);
+                    }
+                }
+            }
+            countitems();
+            canvctrl.updateinventory();
+            updateequippeditem(false, false);
+            networkcomands("updinv");
+            gamectrl.audiomanager("zipperopen");
+        }
+        networkcomands("updsuit");
+    }
+
+    public void setflashlight(bool on)
+    {
+        flashlighton = on;
+        Light light = refs.pl.head.GetComponentInChildren<Light>();
+        if (light != null)
+        {
+            light.enabled = on;
+        }
+        networkcomands("updlight");
+    }
+
+    //turns the player to stand on the ship or vehicle found under or around it
+    void rotatetoid()
+    {
+        if (selectrotateto == null || transf == null)
+        {
+            return;
+        }
+        Transform target = selectrotateto.transform;
+        transf.rotation = Quaternion.FromToRotation(transf.up, target.up) * transf.rotation;
+    }
+
+    //the crafting area the player stands in lists the crafters around it
+    void checkcraftingarea()
+    {
+        List<string> found = null;
+        if (dockedidship > -1 && gamectrl.ships.ContainsKey(dockedidship))
+        {
+            SHIP_Control ship = gamectrl.ships[dockedidship];
+            for (int i = 0; i < ship.scripts.Length && found == null; i++)
+            {
+                foreach (IComp comp in ship.scripts[i].Values)
+                {
+                    if (comp is COMP_CraftingArea && comp.cmd(CMD.AMIINSIDESETCRAFTERS, 0, 0, false))
+                    {
+                        found = craftersinrange;
+                        break;
+                    }
+                }
+            }
+        }
+        List<string> crafters = found == null ? new List<string>() : new List<string>(found);
+        //the crafter the player is using
+        if (interact.isinteracting && interact.activecraft && interact.entitytype == 1 && datactrl.blockiddata.ContainsKey(interact.blocktype))
+        {
+            string identifier = datactrl.blockiddata[interact.blocktype].identifier;
+            if (!crafters.Contains(identifier))
+            {
+                crafters.Add(identifier);
+            }
+        }
+        craftersinrange = crafters;
+        string[] cache = crafters.ToArray();
+        bool changed = craftersinrangecache == null || craftersinrangecache.Length != cache.Length;
+        for (int i = 0; !changed && i < cache.Length; i++)
+        {
+            changed = craftersinrangecache[i] != cache[i];
+        }
+        craftersinrangecache = cache;
+        if (changed && interact.isinteracting)
+        {
+            canvctrl.updateinventory();
+        }
+    }
+    #endregion
 }
