@@ -967,4 +967,246 @@ public partial class PLAYER_Control : MonoBehaviour
         }
     }
     #endregion
+
+    #region animation
+    //right hand states (R-Equipitem, R-Zoomweapon, R-Zoompda), other actions are triggers
+    public void animator(string type)
+    {
+        Animator anim = refs.pl.anim;
+        if (type == "equip")
+        {
+            astateequip = true;
+            anim.SetBool("R-Equipitem", true);
+        }
+        else if (type == "unequip")
+        {
+            if (astatezoom)
+            {
+                animator("unzoom");
+            }
+            astateequip = false;
+            anim.SetBool("R-Equipitem", false);
+        }
+        else if (type == "togglezoom")
+        {
+            animator(astatezoom ? "unzoom" : "zoom");
+        }
+        else if (type == "zoom")
+        {
+            astatezoom = true;
+            anim.SetBool("R-Zoomweapon", true);
+        }
+        else if (type == "unzoom")
+        {
+            astatezoom = false;
+            anim.SetBool("R-Zoomweapon", false);
+            if (magboots != 6 && magboots != 11)
+            {
+                targetfov = 60 + datactrl.appsettings.p1 * 10;
+            }
+        }
+        else if (type == "pda")
+        {
+            astatepda = true;
+            anim.SetBool("R-Zoompda", true);
+        }
+        else if (type == "unpda")
+        {
+            astatepda = false;
+            anim.SetBool("R-Zoompda", false);
+        }
+        else
+        {
+            anim.SetTrigger("R-" + type);
+        }
+    }
+
+    //per frame: legs idle when not walking, camera shake
+    void animonupdate()
+    {
+        int legs = !astatewalk ? 0 : astaterun ? 2 : 1;
+        if (legs != _legsanimstate)
+        {
+            if (legs == 0)
+            {
+                refs.pl.anim.ResetTrigger("P-Walk");
+                refs.pl.anim.ResetTrigger("P-Run");
+            }
+            _legsanimstate = legs;
+        }
+        astateiszoomlow = currentfov < 40;
+        if (camshacke)
+        {
+            animhelmetx += UnityEngine.Random.Range(-4f, 4f);
+            animhelmety += UnityEngine.Random.Range(-4f, 4f);
+        }
+    }
+
+    //the lift moved the player
+    public void elevatorshacke()
+    {
+        if (!camshacke)
+        {
+            StartCoroutine(_elevatorshacke());
+        }
+    }
+
+    IEnumerator _elevatorshacke()
+    {
+        camshacke = true;
+        yield return new WaitForSeconds(0.5f);
+        camshacke = false;
+    }
+
+    //speed of the player's frame (ship, docked vehicle or itself) and the dust around it
+    void spacedustupdate()
+    {
+        if (transf == null || spacedustparticle == null)
+        {
+            return;
+        }
+        Vector3 velo = localrb != null ? localrb.linearVelocity : Vector3.zero;
+        if (dockedidship > -1 && gamectrl.ships.ContainsKey(dockedidship))
+        {
+            velo = gamectrl.ships[dockedidship].rb.linearVelocity;
+        }
+        else if (dockedidvehicle > -1 && gamectrl.vehicles.ContainsKey(dockedidvehicle))
+        {
+            int dockedid = gamectrl.vehicles[dockedidvehicle].dockedid;
+            if (dockedid > -1 && gamectrl.ships.ContainsKey(dockedid))
+            {
+                velo = gamectrl.ships[dockedid].rb.linearVelocity;
+            }
+        }
+        globalspeed2 = velo.sqrMagnitude;
+
+        bool inspace = !inatmosphere;
+        _setactive(refs.pl.spacedust.gameObject, inspace);
+        _setactive(refs.pl.velocitydust.gameObject, inspace && globalspeed2 > 400f);
+        _setactive(refs.pl.atmoparticles.gameObject, inatmospherewithdrag && globalspeed2 > 100f);
+        if (!inspace || Time.frameCount % 10 != 0)
+        {
+            return;
+        }
+        //dust left behind comes back ahead
+        Vector3 center = transf.position;
+        Vector3 ahead = globalspeed2 > 1f ? velo.normalized * 100f : Vector3.zero;
+        bool changed = false;
+        for (int i = 0; i < spacedustparticle.Length; i++)
+        {
+            if ((spacedustparticle[i].position - center).sqrMagnitude > 350f * 350f)
+            {
+                int p1 = UnityEngine.Random.Range(1, 3) == 2 ? 1 : -1;
+                int p2 = UnityEngine.Random.Range(1, 3) == 2 ? 1 : -1;
+                int p3 = UnityEngine.Random.Range(1, 3) == 2 ? 1 : -1;
+                Vector3 offset = new Vector3(UnityEngine.Random.Range(30f, 200f) * p1, UnityEngine.Random.Range(30f, 200f) * p2, UnityEngine.Random.Range(30f, 200f) * p3);
+                spacedustparticle[i].position = center + ahead + offset;
+                changed = true;
+            }
+        }
+        if (changed)
+        {
+            refs.pl.spacedust.SetParticles(spacedustparticle, spacedustparticle.Length);
+        }
+    }
+
+    void _setactive(GameObject go, bool active)
+    {
+        if (go.activeSelf != active)
+        {
+            go.SetActive(active);
+        }
+    }
+    #endregion
+
+    #region items
+    //ship cargo fetch done (server direct, clients by Msg_56): action "fetch", "equip", "equipbuild;x;y;z", "craft;count;recipe"
+    public void onItemFetchedResult(Item[] items, bool result, string action)
+    {
+        if (!result || items == null)
+        {
+            popuptext("Not enough items.");
+            return;
+        }
+        string[] act = action.Split(';');
+        if (act[0] == "craft" && act.Length > 2)
+        {
+            craftrecipe(act[2], int.Parse(act[1]), items);
+            return;
+        }
+        int fetchedtype = 0;
+        int fetchedcount = 0;
+        bool onetype = true;
+        foreach (Item i in items)
+        {
+            if (i == null || i.type <= 0 || i.size <= 0)
+            {
+                continue;
+            }
+            onetype &= fetchedtype == 0 || fetchedtype == i.type;
+            fetchedtype = i.type;
+            fetchedcount += i.size;
+            giveitem(i, false, false);
+        }
+        countitems();
+        if (act[0] == "equip" && fetchedtype > 0)
+        {
+            searchitemandequip(fetchedtype, false, false);
+        }
+        else if (act[0] == "equipbuild" && fetchedtype > 0 && act.Length > 3)
+        {
+            StartCoroutine(_reequipafterbuild(fetchedtype, int.Parse(act[1]), int.Parse(act[2]), int.Parse(act[3]), true));
+        }
+        else if (fetchedcount > 0)
+        {
+            popuptext("<color=orange>Fetched</color> " + fetchedcount + " " + (onetype ? datactrl.itemiddata[fetchedtype].name + (fetchedcount > 1 ? "(s)" : "") : "items") + ".");
+        }
+        gamectrl.audiomanager("select");
+        networkcomands("updinv");
+        canvctrl.updateinventory();
+        updateequippeditem(false, false);
+    }
+
+    //F6: the ship the player is in, saved as a new design in Ships/
+    void saveship()
+    {
+        if (dockedidship < 0 || !gamectrl.ships.ContainsKey(dockedidship))
+        {
+            popuptext("Must be in a ship to save it.");
+            return;
+        }
+        Data_Shipclass ship = gamectrl.ships[dockedidship].saveship(true, false);
+        string filename = datactrl.getshipfilename();
+        ship.shipclass = filename;
+        ship._filename = filename + ".json";
+        ship.isexternalfile = true;
+        datactrl.writeshipfile(ship._filename, JsonUtility.ToJson(ship));
+        if (!datactrl.designdata.ContainsKey(ship.shipclass))
+        {
+            datactrl.designdata.Add(ship.shipclass, ship);
+            datactrl.appendshiptoshiptocreativelist(ship);
+        }
+        popuptext("Ship saved as Ships/" + ship._filename);
+    }
+
+    //creative menu: spawn a ship design in front of the player
+    public void creativeships(string shipname)
+    {
+        runcommand("/spawnship " + shipname);
+    }
+
+    //creative menu: "rover", "fighter", "escape pod"
+    public void creativevehicle(string type)
+    {
+        int vehicletype = type == "rover" ? 1 : type == "fighter" ? 2 : type == "escape pod" ? 3 : -1;
+        if (vehicletype < 0)
+        {
+            Debug.LogWarning("Unknown vehicle type:" + type);
+            return;
+        }
+        Transform head = refs.pl.head;
+        gamectrl.spawnvehicle(vehicletype, playerfaction, new Vec3(head.position + head.forward * 5), new Vec3(transf.eulerAngles), true);
+        popuptext("Spawned " + type + ".");
+    }
+    #endregion
 }
