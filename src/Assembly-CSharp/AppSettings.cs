@@ -10,15 +10,6 @@ public class AppSettings {
   public int graphics_bloom = 1, graphics_ambientalocclusion = 1, graphics_starlight = 1, preferences_shiftrun;
 }
 
-// The local player's identity (Data/PlayerSettings.json).
-[Serializable]
-public class PlayerInfo {
-  public string name = "Player";
-  public int playerid;
-  public int color;
-  public int headtype;
-}
-
 // The local player's scores (Data/PlayerScores).
 [Serializable]
 public class PlayerScores {

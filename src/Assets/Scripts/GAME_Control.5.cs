@@ -4,16 +4,6 @@ using Random = UnityEngine.Random;
 
 public partial class GAME_Control : MonoBehaviour
 {
-    //values of netctrl.gamestage the update loop compares with (0=spacemenu .. 5=gameon)
-    static class GameStage
-    {
-        public const int Menu = 0;
-        public const int Sandbox = 5;
-    }
-
-    //SectorEntity.type, in the order PDA_Control.drawsector draws them
-    enum SectEntType { center, asteroidbelt, station, planet, unknown }
-
     //////////////
     /// ITEMS DROPPED INSIDE SHIPS
     ///
