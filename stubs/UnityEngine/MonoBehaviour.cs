@@ -21,7 +21,12 @@ namespace UnityEngine
             return c;
         }
         public Coroutine StartCoroutine(string methodName) => StartCoroutine(methodName, null);
-        public Coroutine StartCoroutine(string methodName, object value) => StartCoroutine((IEnumerator)Engine.call(this, methodName, value));
+        public Coroutine StartCoroutine(string methodName, object value)
+        {
+            Coroutine c = StartCoroutine((IEnumerator)Engine.call(this, methodName, value));
+            if (c != null) c.methodname = methodName;
+            return c;
+        }
         public void StopCoroutine(Coroutine routine) { if (routine != null) { routine.finished = true; coroutines.Remove(routine); } }
         public void StopCoroutine(IEnumerator routine)
         {
