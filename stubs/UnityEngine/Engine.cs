@@ -27,7 +27,7 @@ namespace UnityEngine
             foreach (GameObject g in objects.ToArray()) g.destroyed = true;
             objects.Clear(); behaviours.Clear(); destroys.Clear(); invokes.Clear();
             fixedaccum = 0f; quitting = false;
-            Time.reset();
+            Time.reset(); Physics.reset(); Input.reset();
         }
 
         // runs frames paced to real time until Application.Quit()
@@ -48,10 +48,13 @@ namespace UnityEngine
             foreach (MonoBehaviour mb in behaviours.ToArray()) if (!mb.destroyed) call(mb, "OnApplicationQuit", null);
         }
 
-        // one frame of dt seconds: fixed steps, Start, Update, coroutines, Invoke, LateUpdate, OnGUI, end of frame
+        // one frame of dt seconds: Start, fixed steps (FixedUpdate, physics), Update, coroutines, Invoke, LateUpdate,
+        // OnGUI, end of frame (deferred Destroy, the keys' Down and Up edges end)
         public static void Step(float dt = 0.02f)
         {
             Time.advance(dt);
+            foreach (MonoBehaviour mb in running())
+                if (!mb.started) { mb.started = true; object r = call(mb, "Start", null); if (r is System.Collections.IEnumerator e) mb.StartCoroutine(e); }
             fixedaccum += dt * Time.timeScale;
             while (fixedaccum >= Time.fixedDeltaTime - 1e-6f)
             {
@@ -59,19 +62,19 @@ namespace UnityEngine
                 Time.infixed = true;
                 Time.fixedTime += Time.fixedDeltaTime;
                 foreach (MonoBehaviour mb in running()) if (mb.started) call(mb, "FixedUpdate", null);
+                Physics.simulate(Time.fixedDeltaTime);
                 fixedstep?.Invoke();
                 Time.infixed = false;
                 stepcoroutines(Coroutine.Phase.Fixed);
             }
-            foreach (MonoBehaviour mb in running())
-                if (!mb.started) { mb.started = true; object r = call(mb, "Start", null); if (r is System.Collections.IEnumerator e) mb.StartCoroutine(e); }
-            foreach (MonoBehaviour mb in running()) call(mb, "Update", null);
+            foreach (MonoBehaviour mb in running()) if (mb.started) call(mb, "Update", null);
             stepcoroutines(Coroutine.Phase.Update);
             stepinvokes();
-            foreach (MonoBehaviour mb in running()) call(mb, "LateUpdate", null);
-            foreach (MonoBehaviour mb in running()) call(mb, "OnGUI", null);
+            foreach (MonoBehaviour mb in running()) if (mb.started) call(mb, "LateUpdate", null);
+            foreach (MonoBehaviour mb in running()) if (mb.started) call(mb, "OnGUI", null);
             stepcoroutines(Coroutine.Phase.EndOfFrame);
             stepdestroys();
+            Input.endframe();
         }
 
         static List<MonoBehaviour> running()
@@ -145,6 +148,8 @@ namespace UnityEngine
         // a MonoBehaviour was added: Awake and OnEnable at once when its object is active
         internal static void added(Component c)
         {
+            c.onadded();
+            Physics.register(c);
             if (!(c is MonoBehaviour mb)) return;
             behaviours.Add(mb);
             if (mb.gameObject.activeInHierarchy) wake(mb);
@@ -159,8 +164,13 @@ namespace UnityEngine
         {
             foreach (MonoBehaviour mb in go.GetComponentsInChildren<MonoBehaviour>(true))
             {
-                if (active) { if (mb.gameObject.activeInHierarchy) wake(mb); }
-                else if (mb.awoken && mb.enabled) call(mb, "OnDisable", null);
+                if (active) { if (mb.gameObject.activeInHierarchy) wake(mb); continue; }
+                // objects below go that were inactive themselves were not active before either
+                bool was = true;
+                for (Transform t = mb.transform; t != null && t != go.transform; t = t.parent) was &= t.gameObject.activeSelf;
+                if (!was) continue;
+                mb.StopAllCoroutines();
+                if (mb.awoken && mb.enabled) call(mb, "OnDisable", null);
             }
         }
         internal static void enablechanged(MonoBehaviour mb, bool enabled)
@@ -178,6 +188,7 @@ namespace UnityEngine
                 behaviours.Remove(mb);
                 invokes.RemoveAll(i => i.target == mb);
             }
+            Physics.unregister(c);
             c.destroyed = true;
             if (!(c is Transform)) c.gameObject.components.Remove(c);
         }
@@ -187,6 +198,7 @@ namespace UnityEngine
             GameObject root = copy as GameObject ?? (copy as Component)?.gameObject;
             if (root == null) return;
             foreach (Transform t in root.GetComponentsInChildren<Transform>(true)) register(t.gameObject);
+            foreach (Component c in root.GetComponentsInChildren<Component>(true)) Physics.register(c);
             foreach (MonoBehaviour mb in root.GetComponentsInChildren<MonoBehaviour>(true))
             {
                 mb.awoken = false; mb.started = false;
@@ -240,6 +252,47 @@ namespace UnityEngine
         {
             GameObject g = new GameObject(name) { placeholder = true };
             return g;
+        }
+
+        // fills a scene object's references as the scene file would have them (the player stand-in and tests):
+        // each empty serialized field of a Unity object type gets a blank placeholder, and so do those inside
+        // [Serializable] holders (made when missing) and in arrays and lists (kept at their length; missing
+        // ones become empty). The game's own MonoBehaviours are never made up: such fields stay empty.
+        public static void FillReferences(MonoBehaviour behaviour) => fill(behaviour, behaviour.GetType(), 0);
+        static void fill(object obj, Type t, int depth)
+        {
+            foreach (FieldInfo f in Serial.fields(t))
+            {
+                object v = f.GetValue(obj);
+                object nv = fillvalue(v, f.FieldType, f.Name, depth);
+                if (!ReferenceEquals(nv, v) || f.FieldType.IsValueType) f.SetValue(obj, nv);
+            }
+        }
+        static object fillvalue(object v, Type t, string name, int depth)
+        {
+            Type e = Serial.elementtype(t);
+            if (e != null)
+            {
+                System.Collections.IList list = (System.Collections.IList)v ?? (t.IsArray ? Array.CreateInstance(e, 0) : (System.Collections.IList)Activator.CreateInstance(t));
+                for (int i = 0; i < list.Count; i++) list[i] = fillvalue(list[i], e, name + i, depth);
+                return list;
+            }
+            if (typeof(Object).IsAssignableFrom(t)) return v is Object o && o ? v : (object)PlaceholderOf(t, name) ?? v;
+            if (!Serial.holder(t) || depth >= Serial.maxdepth) return v;
+            object h = v ?? Serial.create(t);
+            fill(h, t, depth + 1);
+            return h;
+        }
+        // a blank object of an engine type (a component on a placeholder object of its own); null for the
+        // game's own types and the bases a game's script may stand behind
+        public static Object PlaceholderOf(Type type, string name)
+        {
+            if (!isenginetype(type) || type.IsAbstract || type == typeof(Component) || type == typeof(Behaviour) || type == typeof(MonoBehaviour)) return null;
+            if (type == typeof(GameObject)) return Placeholder(name);
+            if (typeof(Component).IsAssignableFrom(type)) return Placeholder(name).GetComponent(type);
+            Object o = (Object)Activator.CreateInstance(type, true);
+            o.name = name;
+            return o;
         }
     }
 

@@ -86,6 +86,8 @@ namespace UnityEngine
         }
 
         public T GetComponent<T>() => (T)(object)GetComponent(typeof(T));
+        // a component the object has, never made up for a placeholder
+        internal T existing<T>() where T : Component { foreach (Component c in components) if (!c.destroyed && c is T t) return t; return null; }
         public Component GetComponent(Type type)
         {
             foreach (Component c in components)
@@ -137,14 +139,16 @@ namespace UnityEngine
         public T GetComponentInParent<T>(bool includeInactive)
         {
             for (Transform t = _transform; t != null; t = t.parent)
-                foreach (Component c in t.gameObject.components) if (!c.destroyed && c is T r) return r;
+                if (includeInactive || t.gameObject.activeInHierarchy)
+                    foreach (Component c in t.gameObject.components) if (!c.destroyed && c is T r) return r;
             return default;
         }
         public T[] GetComponentsInParent<T>(bool includeInactive = false)
         {
             var list = new List<T>();
             for (Transform t = _transform; t != null; t = t.parent)
-                foreach (Component c in t.gameObject.components) if (!c.destroyed && c is T r) list.Add(r);
+                if (includeInactive || t.gameObject.activeInHierarchy)
+                    foreach (Component c in t.gameObject.components) if (!c.destroyed && c is T r) list.Add(r);
             return list.ToArray();
         }
 
@@ -194,6 +198,8 @@ namespace UnityEngine
     {
         GameObject _gameObject;
         internal void attach(GameObject go) { _gameObject = go; }
+        // AddComponent's own work of a component type (a collider taking its mesh's size, ...)
+        internal virtual void onadded() { }
 
         public GameObject gameObject => _gameObject;
         public Transform transform => _gameObject?.transform;
@@ -216,6 +222,18 @@ namespace UnityEngine
         public T[] GetComponentsInParent<T>(bool includeInactive = false) => _gameObject.GetComponentsInParent<T>(includeInactive);
         public void SendMessage(string methodName) => _gameObject.SendMessage(methodName);
         public void SendMessage(string methodName, object value, SendMessageOptions options = SendMessageOptions.RequireReceiver) => _gameObject.SendMessage(methodName, value, options);
+
+        // a MonoBehaviour of the game is copied as Unity's Instantiate does: a new instance, then its
+        // serialized fields (Cloner.copy); other fields keep what the constructor gave them
+        internal override Object clone(Dictionary<object, object> map)
+        {
+            if (!(this is MonoBehaviour mb) || Engine.isenginetype(GetType())) return base.clone(map);
+            MonoBehaviour copy = (MonoBehaviour)Activator.CreateInstance(GetType(), true);
+            copy.enabled = mb.enabled;
+            copy.hideFlags = hideFlags;
+            map[this] = copy;
+            return copy;
+        }
 
         internal override void destroynow()
         {

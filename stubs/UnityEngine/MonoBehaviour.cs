@@ -15,9 +15,14 @@ namespace UnityEngine
         public Coroutine StartCoroutine(IEnumerator routine)
         {
             if (routine == null) throw new NullReferenceException("routine is null");
+            if (!gameObject.activeInHierarchy)
+            {
+                Debug.LogError("Coroutine couldn't be started because the the game object '" + name + "' is inactive!");
+                return null;
+            }
             Coroutine c = new Coroutine(this, routine);
             coroutines.Add(c);
-            c.step(Coroutine.Phase.Update);
+            try { c.step(Coroutine.Phase.Update); } catch (Exception e) { Debug.LogException(e); }
             return c;
         }
         public Coroutine StartCoroutine(string methodName) => StartCoroutine(methodName, null);
@@ -96,7 +101,10 @@ namespace UnityEngine
             {
                 if (owner == null || owner.destroyed) { finish(); return; }
                 IEnumerator top = stack.Peek();
-                bool more = top.MoveNext();
+                bool more;
+                // an exception ends the whole coroutine (the engine logs it)
+                try { more = top.MoveNext(); }
+                catch { finish(); throw; }
                 if (!more) { stack.Pop(); continue; }
                 object y = top.Current;
                 if (y is IEnumerator nested && !(y is CustomYieldInstruction)) { stack.Push(nested); continue; }

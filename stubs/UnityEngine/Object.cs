@@ -124,12 +124,21 @@ namespace UnityEngine
         {
             var map = new Dictionary<object, object>(ReferenceEqualityComparer.Instance);
             GameObject rootgo = original as GameObject ?? (original as Component)?.gameObject;
+            // the copy is named as Unity names it
             if (rootgo == null)
-                return original.clone(map);
+            {
+                Object c = original.clone(map);
+                c.name = original.name + "(Clone)";
+                return c;
+            }
             GameObject gocopy = copytree(rootgo, map);
+            gocopy.name = rootgo.name + "(Clone)";
             foreach (var pair in new List<KeyValuePair<object, object>>(map))
                 if (pair.Value is Component c && !(c is Transform))
-                    remap(c, map);
+                {
+                    if (c is MonoBehaviour && !Engine.isenginetype(c.GetType())) Serial.copyfields(pair.Key, c, map);
+                    else remap(c, map);
+                }
             return original is GameObject ? gocopy : (Object)map[original];
         }
         static GameObject copytree(GameObject src, Dictionary<object, object> map)

@@ -77,10 +77,9 @@ namespace UnityEngine
         // a blank asset: a prefab is a placeholder object kept out of the scene
         static Object placeholder(string name, Type type)
         {
-            if (type.IsAbstract || !Engine.isenginetype(type) || typeof(Component).IsAssignableFrom(type)) return null;
-            if (type == typeof(GameObject)) { GameObject g = Engine.Placeholder(name); Engine.unregister(g); return g; }
-            Object o = (Object)Activator.CreateInstance(type, true);
-            o.name = name;
+            if (typeof(Component).IsAssignableFrom(type)) return null;
+            Object o = Engine.PlaceholderOf(type, name);
+            if (o is GameObject g) Engine.unregister(g);
             return o;
         }
     }

@@ -133,11 +133,15 @@ namespace UnityEngine
         public Vector3 TransformDirection(float x, float y, float z) => TransformDirection(new Vector3(x, y, z));
         public Vector3 InverseTransformDirection(Vector3 d) => Quaternion.Inverse(rotation) * d;
         public Vector3 InverseTransformDirection(float x, float y, float z) => InverseTransformDirection(new Vector3(x, y, z));
-        public Vector3 TransformVector(Vector3 v) => rotation * Vector3.Scale(lossyScale, v);
+        public Vector3 TransformVector(Vector3 v)
+        {
+            Vector3 r = lrot * Vector3.Scale(lscale, v);
+            return _parent == null ? r : _parent.TransformVector(r);
+        }
         public Vector3 InverseTransformVector(Vector3 v)
         {
-            Vector3 r = Quaternion.Inverse(rotation) * v; Vector3 s = lossyScale;
-            return new Vector3(s.x != 0 ? r.x / s.x : 0, s.y != 0 ? r.y / s.y : 0, s.z != 0 ? r.z / s.z : 0);
+            Vector3 r = Quaternion.Inverse(lrot) * (_parent == null ? v : _parent.InverseTransformVector(v));
+            return new Vector3(lscale.x != 0 ? r.x / lscale.x : 0, lscale.y != 0 ? r.y / lscale.y : 0, lscale.z != 0 ? r.z / lscale.z : 0);
         }
 
         public void Translate(Vector3 translation) => Translate(translation, Space.Self);
