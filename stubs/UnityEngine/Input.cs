@@ -1,5 +1,5 @@
 // Stand-in for UnityEngine.Input, KeyCode, Touch, Screen and Cursor. Nothing is pressed unless a test or the
-// player stand-in sets it with SetKey / SetAxis / SetMousePosition; a key's Down and Up last one frame
+// player stand-in sets it with SetKey / SetAxis / SetMousePosition / SetTouches; a key's Down lasts one frame
 // (Engine.Step ends the frame). The screen has a fixed size that SetResolution changes.
 using System.Collections.Generic;
 
@@ -53,20 +53,17 @@ namespace UnityEngine
 
     public struct Touch
     {
-        public int fingerId { get; set; }
-        public Vector2 position { get; set; }
         public int tapCount { get; set; }
     }
 
     public static class Input
     {
-        static readonly HashSet<KeyCode> held = new HashSet<KeyCode>(), down = new HashSet<KeyCode>(), up = new HashSet<KeyCode>();
+        static readonly HashSet<KeyCode> held = new HashSet<KeyCode>(), down = new HashSet<KeyCode>();
         static readonly Dictionary<string, float> axes = new Dictionary<string, float>();
         static readonly List<Touch> touchlist = new List<Touch>();
 
         public static bool GetKey(KeyCode key) => held.Contains(key);
         public static bool GetKeyDown(KeyCode key) => down.Contains(key);
-        public static bool GetKeyUp(KeyCode key) => up.Contains(key);
         public static float GetAxis(string axisName) => axes.TryGetValue(axisName, out float v) ? v : 0f;
         public static Vector3 mousePosition { get; private set; }
         public static Touch[] touches => touchlist.ToArray();
@@ -76,18 +73,18 @@ namespace UnityEngine
         public static void SetKey(KeyCode key, bool pressed)
         {
             if (pressed) { if (held.Add(key)) down.Add(key); }
-            else if (held.Remove(key)) up.Add(key);
+            else held.Remove(key);
         }
         public static void SetAxis(string axisName, float value) { axes[axisName] = value; }
         public static void SetMousePosition(Vector3 position) { mousePosition = position; }
         public static void SetTouches(params Touch[] touches) { touchlist.Clear(); touchlist.AddRange(touches); }
 
-        // end of a frame: the Down and Up edges are over
-        internal static void endframe() { down.Clear(); up.Clear(); }
+        // end of a frame: the Down edges are over
+        internal static void endframe() { down.Clear(); }
         internal static void reset() { held.Clear(); endframe(); axes.Clear(); touchlist.Clear(); mousePosition = Vector3.zero; }
     }
 
-    public enum CursorLockMode { None, Locked, Confined }
+    public enum CursorLockMode { None, Locked }
 
     public static class Cursor
     {
@@ -99,10 +96,9 @@ namespace UnityEngine
     {
         public static int width { get; private set; } = 1920;
         public static int height { get; private set; } = 1080;
-        public static bool fullScreen { get; set; } = true;
         public static void SetResolution(int width, int height, bool fullscreen)
         {
-            Screen.width = width; Screen.height = height; fullScreen = fullscreen;
+            Screen.width = width; Screen.height = height;
         }
     }
 }

@@ -27,7 +27,7 @@ namespace UnityEngine
         }
 
         public static T FromJson<T>(string json) => (T)FromJson(json, typeof(T));
-        public static object FromJson(string json, Type type)
+        static object FromJson(string json, Type type)
         {
             if (string.IsNullOrEmpty(json)) return null;
             if (type.IsAbstract || typeof(Object).IsAssignableFrom(type)) throw new ArgumentException("Cannot deserialize JSON to new instances of type '" + type.Name + ".'");

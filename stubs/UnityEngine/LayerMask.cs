@@ -27,7 +27,6 @@ namespace UnityEngine
             if (string.IsNullOrEmpty(layerName)) return -1;
             return Array.IndexOf(names, layerName);
         }
-        public static string LayerToName(int layer) => layer >= 0 && layer < 32 ? names[layer] : "";
         public static int GetMask(params string[] layerNames)
         {
             int mask = 0;

@@ -17,7 +17,6 @@ namespace UnityEngine
         public float staticFriction { get; set; } = 0.6f;
         public float bounciness { get; set; }
         public PhysicsMaterialCombine frictionCombine { get; set; }
-        public PhysicsMaterialCombine bounceCombine { get; set; }
     }
 
     public class Collider : Component
@@ -25,18 +24,6 @@ namespace UnityEngine
         public bool enabled { get; set; } = true;
         public bool isTrigger { get; set; }
         public PhysicsMaterial sharedMaterial { get; set; }
-        public Rigidbody attachedRigidbody => gameObject.GetComponentInParent<Rigidbody>();
-        // the world box around the collider
-        public Bounds bounds
-        {
-            get
-            {
-                if (!shape(out Shape s)) return new Bounds(transform.position, Vector3.zero);
-                Vector3 r = s.q * Vector3.right * s.h.x, u = s.q * Vector3.up * s.h.y, f = s.q * Vector3.forward * s.h.z;
-                Vector3 e = new Vector3(Math.Abs(r.x) + Math.Abs(u.x) + Math.Abs(f.x), Math.Abs(r.y) + Math.Abs(u.y) + Math.Abs(f.y), Math.Abs(r.z) + Math.Abs(u.z) + Math.Abs(f.z));
-                return new Bounds(s.c, e * 2f);
-            }
-        }
         // the collider in world space; false when it has no shape (a mesh collider without mesh)
         internal virtual bool shape(out Shape s) { s = default; return false; }
         internal bool active => !destroyed && enabled && gameObject != null && gameObject.activeInHierarchy;
@@ -104,16 +91,11 @@ namespace UnityEngine
     public struct ContactPoint
     {
         public Vector3 point { get; internal set; }
-        public Vector3 normal { get; internal set; }
-        public Collider thisCollider { get; internal set; }
-        public Collider otherCollider { get; internal set; }
     }
     public class Collision
     {
         public Collider collider { get; internal set; }
         public GameObject gameObject => collider?.gameObject;
-        public Transform transform => collider?.transform;
-        public Rigidbody rigidbody => collider?.attachedRigidbody;
         public Vector3 relativeVelocity { get; internal set; }
         public ContactPoint[] contacts { get; internal set; } = new ContactPoint[0];
     }
@@ -124,8 +106,6 @@ namespace UnityEngine
         public Ray(Vector3 origin, Vector3 direction) { m_Origin = origin; m_Direction = direction.normalized; }
         public Vector3 origin { get => m_Origin; set => m_Origin = value; }
         public Vector3 direction { get => m_Direction; set => m_Direction = value.normalized; }
-        public Vector3 GetPoint(float distance) => m_Origin + m_Direction * distance;
-        public override string ToString() => "Origin: " + m_Origin + ", Dir: " + m_Direction;
     }
 
     public struct RaycastHit
@@ -135,7 +115,6 @@ namespace UnityEngine
         public float distance { get; set; }
         public Collider collider { get; internal set; }
         public Transform transform => collider?.transform;
-        public Rigidbody rigidbody => collider?.attachedRigidbody;
     }
 
     public static class Physics
@@ -165,6 +144,7 @@ namespace UnityEngine
         // one fixed step of the bodies, then the joints
         internal static void simulate(float dt)
         {
+            foreach (Joint j in joints.ToArray()) j.hold();
             foreach (Rigidbody rb in bodies.ToArray()) rb.step(dt);
             foreach (Joint j in joints.ToArray()) j.step();
         }
@@ -183,8 +163,6 @@ namespace UnityEngine
 
         public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
             => Raycast(origin, direction, out RaycastHit _, maxDistance, layerMask, queryTriggerInteraction);
-        public static bool Raycast(Ray ray, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-            => Raycast(ray.origin, ray.direction, out RaycastHit _, maxDistance, layerMask, queryTriggerInteraction);
         public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
             => Raycast(ray.origin, ray.direction, out hitInfo, maxDistance, layerMask, queryTriggerInteraction);
         // the nearest collider the ray enters (not one it starts inside) within maxDistance

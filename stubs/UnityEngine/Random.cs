@@ -24,7 +24,7 @@ namespace UnityEngine
         }
 
         // 0..1, both ends included
-        public static float value => (next() & 0x007FFFFFu) / 8388607f;
+        static float value => (next() & 0x007FFFFFu) / 8388607f;
 
         // min and max included
         public static float Range(float minInclusive, float maxInclusive) => minInclusive + (maxInclusive - minInclusive) * value;

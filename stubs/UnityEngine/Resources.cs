@@ -11,13 +11,9 @@ namespace UnityEngine
     public class TextAsset : Object
     {
         readonly byte[] data;
-        public TextAsset() : this("") { }
-        public TextAsset(string text) { data = Encoding.UTF8.GetBytes(text ?? ""); }
         internal TextAsset(byte[] bytes) { data = bytes; }
 
         public string text => Encoding.UTF8.GetString(data);
-        public byte[] bytes => data;
-        public override string ToString() => text;
     }
 
     public static class Resources
@@ -29,7 +25,7 @@ namespace UnityEngine
 
         public static Object Load(string path) => Load(path, typeof(Object));
         public static T Load<T>(string path) where T : Object => (T)Load(path, typeof(T));
-        public static Object Load(string path, Type systemTypeInstance)
+        static Object Load(string path, Type systemTypeInstance)
         {
             if (loaded.TryGetValue((path, systemTypeInstance), out Object o) && o) return o;
             o = null;

@@ -6,8 +6,6 @@ using System;
 
 namespace UnityEngine
 {
-    public enum ForceMode { Force = 0, Impulse = 1, VelocityChange = 2, Acceleration = 5 }
-
     public class Rigidbody : Component
     {
         const float sleepthreshold = 0.005f, sleeptime = 0.4f;
@@ -15,8 +13,8 @@ namespace UnityEngine
         float _mass = 1f;
         bool sleeping;
         float still;
-        // collected until the next step: forces (N), velocity changes, torques (N m), angular velocity changes
-        Vector3 force, dv, torque, torqueimpulse, dw;
+        // forces (N) and torques (N m) collected until the next step
+        Vector3 force, torque;
         Quaternion? moverotation;
         Vector3? inertia;
 
@@ -31,35 +29,15 @@ namespace UnityEngine
         public Vector3 position { get => transform.position; set => transform.position = value; }
         public Quaternion rotation { get => transform.rotation; set => transform.rotation = value; }
 
-        public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force)
-        {
-            switch (mode)
-            {
-                case ForceMode.Force: this.force += force; break;
-                case ForceMode.Acceleration: this.force += force * _mass; break;
-                case ForceMode.Impulse: dv += force / _mass; break;
-                default: dv += force; break;
-            }
-            WakeUp();
-        }
-        public void AddTorque(Vector3 torque, ForceMode mode = ForceMode.Force)
-        {
-            switch (mode)
-            {
-                case ForceMode.Force: this.torque += torque; break;
-                case ForceMode.Acceleration: dw += torque * Time.fixedDeltaTime; break;
-                case ForceMode.Impulse: torqueimpulse += torque; break;
-                default: dw += torque; break;
-            }
-            WakeUp();
-        }
+        public void AddForce(Vector3 force) { this.force += force; WakeUp(); }
+        public void AddTorque(Vector3 torque) { this.torque += torque; WakeUp(); }
         public void MoveRotation(Quaternion rot) { moverotation = rot; }
 
         public bool IsSleeping() => sleeping;
         public void Sleep() { sleeping = true; v = w = Vector3.zero; clear(); }
         public void WakeUp() { sleeping = false; still = 0f; }
 
-        void clear() { force = dv = torque = torqueimpulse = dw = Vector3.zero; }
+        void clear() { force = torque = Vector3.zero; }
 
         // the inertia of a solid box around the body's colliders (unit inertia without colliders)
         Vector3 inertiatensor()
@@ -98,9 +76,9 @@ namespace UnityEngine
             if (destroyed || !gameObject.activeInHierarchy) return;
             if (moverotation.HasValue) { transform.rotation = moverotation.Value; moverotation = null; }
             if (isKinematic || sleeping) { clear(); return; }
-            bool pushed = force != Vector3.zero || dv != Vector3.zero || torque != Vector3.zero || torqueimpulse != Vector3.zero || dw != Vector3.zero;
-            v += (force / _mass + (useGravity ? Physics.gravity : Vector3.zero)) * dt + dv;
-            w += angular(torque * dt + torqueimpulse) + dw;
+            bool pushed = force != Vector3.zero || torque != Vector3.zero;
+            v += (force / _mass + (useGravity ? Physics.gravity : Vector3.zero)) * dt;
+            w += angular(torque * dt);
             clear();
             v *= Math.Max(0f, 1f - linearDamping * dt);
             w *= Math.Max(0f, 1f - angularDamping * dt);
@@ -132,20 +110,25 @@ namespace UnityEngine
 
         internal override void onadded() { if (gameObject.existing<Rigidbody>() == null) gameObject.AddComponent<Rigidbody>(); }
 
+        // before the bodies move: a new joint takes the place its body has against the connected one
+        internal void hold()
+        {
+            Rigidbody rb = gameObject.existing<Rigidbody>();
+            if (held || destroyed || rb == null) return;
+            Quaternion oq = _connected ? _connected.rotation : Quaternion.identity;
+            relpos = Quaternion.Inverse(oq) * (rb.position - (_connected ? _connected.position : Vector3.zero));
+            relrot = Quaternion.Inverse(oq) * rb.rotation;
+            held = true;
+        }
         // after the bodies moved: this body is put back where it was against the connected one
-        internal virtual void step()
+        internal void step()
         {
             Rigidbody rb = gameObject.existing<Rigidbody>();
             if (destroyed || rb == null || !gameObject.activeInHierarchy) return;
+            hold();
             Rigidbody other = _connected;
             Vector3 op = other ? other.position : Vector3.zero, ov = other ? other.linearVelocity : Vector3.zero, ow = other ? other.angularVelocity : Vector3.zero;
             Quaternion oq = other ? other.rotation : Quaternion.identity;
-            if (!held)
-            {
-                relpos = Quaternion.Inverse(oq) * (rb.position - op);
-                relrot = Quaternion.Inverse(oq) * rb.rotation;
-                held = true;
-            }
             Vector3 p = op + oq * relpos;
             rb.follow(p, oq * relrot, ov + Vector3.Cross(ow, p - op), ow);
         }
