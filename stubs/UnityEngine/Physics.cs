@@ -24,6 +24,7 @@ namespace UnityEngine
         public bool enabled { get; set; } = true;
         public bool isTrigger { get; set; }
         public PhysicsMaterial sharedMaterial { get; set; }
+        public PhysicsMaterial material { get => sharedMaterial; set => sharedMaterial = value; }
         // the collider in world space; false when it has no shape (a mesh collider without mesh)
         internal virtual bool shape(out Shape s) { s = default; return false; }
         internal bool active => !destroyed && enabled && gameObject != null && gameObject.activeInHierarchy;
