@@ -24,7 +24,7 @@ namespace UnityEngine
         // forgets the whole scene and restarts the clock (tests)
         public static void Reset()
         {
-            foreach (GameObject g in objects.ToArray()) g.destroyed = true;
+            foreach (GameObject g in objects.ToArray()) { g.destroyed = true; foreach (Component c in g.components) c.destroyed = true; }
             objects.Clear(); behaviours.Clear(); destroys.Clear(); invokes.Clear();
             fixedaccum = 0f; quitting = false;
             Time.reset(); Physics.reset(); Input.reset();

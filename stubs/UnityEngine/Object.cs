@@ -68,8 +68,8 @@ namespace UnityEngine
         {
             if (!alive(original)) throw new ArgumentException("The Object you want to instantiate is null.");
             Object copy = Cloner.copy(original);
-            if (copy is GameObject g) g.transform.SetParent(null, true);
-            else if (copy is Component c && c.gameObject != null) c.transform.SetParent(null, true);
+            Transform t = copy is GameObject g ? g.transform : (copy as Component)?.transform;
+            if (t != null) placeworld(t, original);
             Engine.activatetree(copy);
             return copy;
         }
@@ -81,15 +81,17 @@ namespace UnityEngine
             Transform t = copy is GameObject g ? g.transform : (copy as Component)?.transform;
             if (t != null)
             {
-                Transform src = original is GameObject og ? og.transform : ((Component)original).transform;
-                Vector3 lp = src.localPosition; Quaternion lr = src.localRotation; Vector3 ls = src.localScale;
-                Vector3 wp = src.position; Quaternion wr = src.rotation;
-                t.SetParent(parent, false);
-                if (instantiateInWorldSpace) { t.position = wp; t.rotation = wr; }
-                else { t.localPosition = lp; t.localRotation = lr; t.localScale = ls; }
+                if (instantiateInWorldSpace) placeworld(t, original);
+                t.SetParent(parent, instantiateInWorldSpace);
             }
             Engine.activatetree(copy);
             return copy;
+        }
+        // the copy (a root) where the original is in the world, at its world scale
+        static void placeworld(Transform t, Object original)
+        {
+            Transform src = original is GameObject og ? og.transform : ((Component)original).transform;
+            t.localPosition = src.position; t.localRotation = src.rotation; t.localScale = src.lossyScale;
         }
         public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) => Instantiate(original, position, rotation, null);
         public static Object Instantiate(Object original, Vector3 position, Quaternion rotation, Transform parent)
