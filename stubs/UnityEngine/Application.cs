@@ -36,3 +36,14 @@ namespace UnityEngine
         internal static void raiselog(string text, string stack, LogType type) => logMessageReceived?.Invoke(text, stack, type);
     }
 }
+
+namespace UnityEngine
+{
+    // Stand-in for UnityEngine.Ping: this machine has no internet, so a ping sends nothing and never completes.
+    public sealed class Ping
+    {
+        public Ping(string address) { ip = address; }
+        public string ip { get; }
+        public bool isDone => false;
+    }
+}
