@@ -15,13 +15,23 @@ namespace UnityEngine
         public Coroutine StartCoroutine(IEnumerator routine)
         {
             if (routine == null) throw new NullReferenceException("routine is null");
+            if (!gameObject.activeInHierarchy)
+            {
+                Debug.LogError("Coroutine couldn't be started because the the game object '" + name + "' is inactive!");
+                return null;
+            }
             Coroutine c = new Coroutine(this, routine);
             coroutines.Add(c);
-            c.step(Coroutine.Phase.Update);
+            try { c.step(Coroutine.Phase.Update); } catch (Exception e) { Debug.LogException(e); }
             return c;
         }
         public Coroutine StartCoroutine(string methodName) => StartCoroutine(methodName, null);
-        public Coroutine StartCoroutine(string methodName, object value) => StartCoroutine((IEnumerator)Engine.call(this, methodName, value));
+        public Coroutine StartCoroutine(string methodName, object value)
+        {
+            Coroutine c = StartCoroutine((IEnumerator)Engine.call(this, methodName, value));
+            if (c != null) c.methodname = methodName;
+            return c;
+        }
         public void StopCoroutine(Coroutine routine) { if (routine != null) { routine.finished = true; coroutines.Remove(routine); } }
         public void StopCoroutine(IEnumerator routine)
         {
@@ -91,7 +101,10 @@ namespace UnityEngine
             {
                 if (owner == null || owner.destroyed) { finish(); return; }
                 IEnumerator top = stack.Peek();
-                bool more = top.MoveNext();
+                bool more;
+                // an exception ends the whole coroutine (the engine logs it)
+                try { more = top.MoveNext(); }
+                catch { finish(); throw; }
                 if (!more) { stack.Pop(); continue; }
                 object y = top.Current;
                 if (y is IEnumerator nested && !(y is CustomYieldInstruction)) { stack.Push(nested); continue; }
