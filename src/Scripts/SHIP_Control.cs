@@ -5,7 +5,7 @@ using UnityEngine;
 
 public partial class SHIP_Control : MonoBehaviour
 {
-    public Data_Shipclass saveship(bool designonly, bool formp)
+    public Data_Shipclass saveship(bool designonly = false, bool formp = false)
     {
         Data_Shipclass contents = new Data_Shipclass();
 

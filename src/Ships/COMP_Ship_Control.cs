@@ -696,7 +696,7 @@ public partial class SHIP_Control : MonoBehaviour
         onShieldsChanged?.Invoke();
     }
 
-    public long refill(string type, int gr, long amount, bool preventoverdraw)
+    public long refill(string type, int gr, long amount = 0, bool preventoverdraw = false)
     {
         if (type == "vent")
         {

@@ -367,7 +367,7 @@ public partial class SHIP_Control : MonoBehaviour {
 		}
 	}
 
-	public void triggerinteractvfx(int blockid, bool start, bool request){
+	public void triggerinteractvfx(int blockid, bool start, bool request = true){
 		Data_Block blockdata = datactrl.blockiddata [cubes [blockid].type];
 		if (!blockdata.interactvfx) {
 			return;

@@ -51,7 +51,7 @@ public partial class SHIP_Control : MonoBehaviour {
         }
         return null;
     }
-    public void                  networkcommand(string cmd, long value, string design, bool request) {
+    public void                  networkcommand(string cmd, long value = 0, string design = "", bool request = true) {
         if (netctrl.isserver) {
             bool netbroadcastneeded = true;
                  if (cmd.StartsWith("refill_"))  { string block = cmd.Replace("refill_", ""); gridid[datactrl.griddata[block].id].tempconsume -= value; calculateupkeep(); netbroadcastneeded = false; }
