@@ -430,72 +430,7 @@ public partial class SHIP_Control : MonoBehaviour
 		float t2 = hullthickness;
 		List<Vector3> hullmin = new List<Vector3>();
 		List<Vector3> hullmax = new List<Vector3>();
-		//hull: faces between inside and outside cells, merged per plane, as slabs outside the volume
-		int[] dims = new int[] { nx, nd, nz };
-		for (int axis = 0; axis < 3; axis++)
-		{
-			int ua = axis == 0 ? 1 : 0;
-			int va = axis == 2 ? 1 : 2;
-			for (int sign = -1; sign <= 1; sign += 2)
-			{
-				for (int k = 0; k < dims[axis]; k++)
-				{
-					bool[,] mask = new bool[dims[ua], dims[va]];
-					bool any = false;
-					for (int u = 0; u < dims[ua]; u++)
-					{
-						for (int v = 0; v < dims[va]; v++)
-						{
-							int[] c = new int[3];
-							c[axis] = k; c[ua] = u; c[va] = v;
-							if (!occat(occ, c[0], c[1], c[2])) { continue; }
-							c[axis] += sign;
-							if (occat(occ, c[0], c[1], c[2])) { continue; }
-							mask[u, v] = true;
-							any = true;
-						}
-					}
-					if (!any) { continue; }
-					foreach (int[] r in mergerects(mask, dims[ua], dims[va]))
-					{
-						int[] lo = new int[3];
-						int[] hi = new int[3];
-						lo[axis] = k; hi[axis] = k;
-						lo[ua] = r[0]; hi[ua] = r[0] + r[2] - 1;
-						lo[va] = r[1]; hi[va] = r[1] + r[3] - 1;
-						Vector3 bmin = cellmin(lo, ox, oz, basey, deckheight);
-						Vector3 bmax = cellmax(hi, ox, oz, basey, deckheight);
-						//slab outside the plane
-						float plane = sign > 0 ? bmax[axis] : bmin[axis];
-						bmin[axis] = sign > 0 ? plane : plane - t2;
-						bmax[axis] = sign > 0 ? plane + t2 : plane;
-						//close the outer edges: grow where the cells beyond the edge are outside too
-						int[] tang = new int[] { ua, va };
-						for (int ti = 0; ti < 2; ti++)
-						{
-							int ta = tang[ti];
-							for (int end = -1; end <= 1; end += 2)
-							{
-								bool free = true;
-								int oa = tang[1 - ti];
-								for (int o = lo[oa]; o <= hi[oa] && free; o++)
-								{
-									int[] c = new int[3];
-									c[axis] = k + sign;
-									c[ta] = end < 0 ? lo[ta] - 1 : hi[ta] + 1;
-									c[oa] = o;
-									free = !occat(occ, c[0], c[1], c[2]);
-								}
-								if (!free) { continue; }
-								if (end < 0) { bmin[ta] -= t2; } else { bmax[ta] += t2; }
-							}
-						}
-						hullmin.Add(bmin);
-						hullmax.Add(bmax);
-					}
-				}
-			}
-		}
+		hullslabs(occ, ox, oz, basey, deckheight, t2, hullmin, hullmax);
 
 		//walls: rot 0 along x on the +z side of cells x+1..x+len, rot 1 along z on the -x side of cells z..z+len-1
 		List<Vector3> wallmin = new List<Vector3>();
@@ -628,6 +563,77 @@ public partial class SHIP_Control : MonoBehaviour
 		}
 		onShipDesignChanged?.Invoke();
 		return "ok";
+	}
+
+	/// hull: faces between inside and outside cells, merged per plane, as slabs of thickness t2 outside the volume
+	static void hullslabs(bool[,,] occ, int ox, int oz, int basey, int deckheight, float t2, List<Vector3> min, List<Vector3> max)
+	{
+		int nd = occ.GetLength(0), nx = occ.GetLength(1), nz = occ.GetLength(2);
+		int[] dims = new int[] { nx, nd, nz };
+		for (int axis = 0; axis < 3; axis++)
+		{
+			int ua = axis == 0 ? 1 : 0;
+			int va = axis == 2 ? 1 : 2;
+			for (int sign = -1; sign <= 1; sign += 2)
+			{
+				for (int k = 0; k < dims[axis]; k++)
+				{
+					bool[,] mask = new bool[dims[ua], dims[va]];
+					bool any = false;
+					for (int u = 0; u < dims[ua]; u++)
+					{
+						for (int v = 0; v < dims[va]; v++)
+						{
+							int[] c = new int[3];
+							c[axis] = k; c[ua] = u; c[va] = v;
+							if (!occat(occ, c[0], c[1], c[2])) { continue; }
+							c[axis] += sign;
+							if (occat(occ, c[0], c[1], c[2])) { continue; }
+							mask[u, v] = true;
+							any = true;
+						}
+					}
+					if (!any) { continue; }
+					foreach (int[] r in mergerects(mask, dims[ua], dims[va]))
+					{
+						int[] lo = new int[3];
+						int[] hi = new int[3];
+						lo[axis] = k; hi[axis] = k;
+						lo[ua] = r[0]; hi[ua] = r[0] + r[2] - 1;
+						lo[va] = r[1]; hi[va] = r[1] + r[3] - 1;
+						Vector3 bmin = cellmin(lo, ox, oz, basey, deckheight);
+						Vector3 bmax = cellmax(hi, ox, oz, basey, deckheight);
+						//slab outside the plane
+						float plane = sign > 0 ? bmax[axis] : bmin[axis];
+						bmin[axis] = sign > 0 ? plane : plane - t2;
+						bmax[axis] = sign > 0 ? plane + t2 : plane;
+						//close the outer edges: grow where the cells beyond the edge are outside too
+						int[] tang = new int[] { ua, va };
+						for (int ti = 0; ti < 2; ti++)
+						{
+							int ta = tang[ti];
+							for (int end = -1; end <= 1; end += 2)
+							{
+								bool free = true;
+								int oa = tang[1 - ti];
+								for (int o = lo[oa]; o <= hi[oa] && free; o++)
+								{
+									int[] c = new int[3];
+									c[axis] = k + sign;
+									c[ta] = end < 0 ? lo[ta] - 1 : hi[ta] + 1;
+									c[oa] = o;
+									free = !occat(occ, c[0], c[1], c[2]);
+								}
+								if (!free) { continue; }
+								if (end < 0) { bmin[ta] -= t2; } else { bmax[ta] += t2; }
+							}
+						}
+						min.Add(bmin);
+						max.Add(bmax);
+					}
+				}
+			}
+		}
 	}
 
 	static bool occat(bool[,,] occ, int x, int d, int z)
