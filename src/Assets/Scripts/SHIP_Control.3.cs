@@ -523,9 +523,9 @@ public partial class SHIP_Control : MonoBehaviour
 		isinsidecenter = volcorner.ToArray();
 		isinsidesize = volsize.ToArray();
 		isinsidedeck = voldeck.ToArray();
-		setboxes(hullparentmesh, hullparentcol, hullcols, hullmin, hullmax, "HULL-" + shipid);
-		setboxes(wallparent, wallparent, wallcols, wallmin, wallmax, "WALL-" + shipid);
-		setboxes(decksepparatorparent, decksepparatorparent, deckcols, floormin, floormax, "DECK-" + shipid);
+		setboxes(hullparentmesh, hullparentcol, hullcols, hullmin, hullmax, "hull-" + shipid);
+		setboxes(wallparent, wallparent, wallcols, wallmin, wallmax, "walls-" + shipid);
+		setboxes(decksepparatorparent, decksepparatorparent, deckcols, floormin, floormax, "decks-" + shipid);
 		MeshFilter lodfilter = lodmesh.GetComponent<MeshFilter>();
 		if (lodfilter != null) { lodfilter.sharedMesh = hullparentmesh.GetComponent<MeshFilter>().sharedMesh; }
 
@@ -718,7 +718,7 @@ public partial class SHIP_Control : MonoBehaviour
 	}
 
 	/// one mesh of boxes on the mesh object, one box collider each on the collider object
-	void setboxes(GameObject meshobj, GameObject colobj, List<BoxCollider> cols, List<Vector3> min, List<Vector3> max, string colname)
+	void setboxes(GameObject meshobj, GameObject colobj, List<BoxCollider> cols, List<Vector3> min, List<Vector3> max, string meshname)
 	{
 		Vector3[] vertices = new Vector3[min.Count * 24];
 		Vector3[] normals = new Vector3[min.Count * 24];
@@ -749,14 +749,13 @@ public partial class SHIP_Control : MonoBehaviour
 			}
 		}
 		Mesh mesh = new Mesh();
-		mesh.name = colname;
+		mesh.name = meshname;
 		mesh.vertices = vertices;
 		mesh.normals = normals;
 		mesh.triangles = triangles;
 		mesh.RecalculateBounds();
 		MeshFilter filter = meshobj.GetComponent<MeshFilter>();
 		if (filter != null) { filter.sharedMesh = mesh; }
-		colobj.name = colname;
 		for (int x = 0, len = min.Count - cols.Count; x < len; x++)
 		{
 			BoxCollider col = colobj.AddComponent<BoxCollider>();
