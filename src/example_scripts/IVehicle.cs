@@ -32,6 +32,7 @@ public interface IVehicle
     int getsuito2(int index);
     Vector3 getseatpos(int seatblocktype);
     Quaternion getseatrot(int seatblocktype);
+    bool canseat(int seattype);
     void move(int keyw, int keyd, int keysp, float keymx, float keymy, float keymz, bool keysh, bool keym0);
     int isposinside(Vector3 pos);
     void componentsend(int button, int type, int state, int amount, bool request);

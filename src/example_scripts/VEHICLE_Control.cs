@@ -286,6 +286,11 @@ public class VEHICLE_Control : MonoBehaviour, IVehicle
     {
         return seat(seatblocktype).rotation;
     }
+    //the driver seat takes one player, the others stay free
+    public bool canseat(int seattype)
+    {
+        return seattype != 1 || !states[0];
+    }
     public void move(int keyw, int keyd, int keysp, float keymx, float keymy, float keymz, bool keysh, bool keym0)
     {
         if (ele < consumeele) { return; }

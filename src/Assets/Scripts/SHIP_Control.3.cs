@@ -33,12 +33,12 @@ public partial class SHIP_Control : MonoBehaviour
 
 	//------------------------------TEMPLATES------------------------------
 	/// name of the design order the part came from, "" once the part was changed
-	string templatecomps = "";
-	string templatedesign = "";
-	string templatewalls = "";
-	string templatefloors = "";
-	string templatemiss = "";
-	string templatedialog = "";
+	[HideInInspector] public string templatecomps = "";
+	[HideInInspector] public string templatedesign = "";
+	[HideInInspector] public string templatewalls = "";
+	[HideInInspector] public string templatefloors = "";
+	[HideInInspector] public string templatemiss = "";
+	[HideInInspector] public string templatedialog = "";
 	[HideInInspector] public string planneddesign = "";
 	List<Vector6Int> planneddesignvolume = new List<Vector6Int>();
 

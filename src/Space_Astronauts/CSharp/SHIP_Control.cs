@@ -275,7 +275,7 @@ public partial class SHIP_Control : MonoBehaviour
                     {
                         numplayersinside += 3;
                     }
-                    for (int i = 0; i < netctrl.mpplayers.Count; i++)
+                    for (int i = 0; i < netctrl.mpplayers.Length; i++)
                     {
                         if (netctrl.mpplayers[i].inuse && !netctrl.mpplayers[i].hashelmet && netctrl.mpplayers[i].dockedshipid == shipid)//multiplayer
                         {
