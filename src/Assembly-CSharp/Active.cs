@@ -22,6 +22,7 @@ public class Active_Asteroid {
 // An asteroid of an asteroid field.
 public class Active_StaticAsteroid {
   public int index;
+  public int hp = 100;
   public GameObject asteroid;
 }
 

@@ -50,7 +50,7 @@ public class Data_Item_Weapon {
   public float firerate = 1;
   public float multiplier = 1;
   public float spread;
-  public float aimzoom;
+  public int aimzoom;
   public string aimanim;
   public float backrecoil;
   public float hrecoil;

@@ -20,6 +20,7 @@ public class Data_Shipclass {
   public string floors = "";
   public int hullthickness;
   public int deckheight;
+  public float[] plspawnpos; // where a teleported player stands: position, euler
   public string comps;
   public string storestate;
   public string storeinv;

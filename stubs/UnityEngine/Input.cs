@@ -58,12 +58,13 @@ namespace UnityEngine
 
     public static class Input
     {
-        static readonly HashSet<KeyCode> held = new HashSet<KeyCode>(), down = new HashSet<KeyCode>();
+        static readonly HashSet<KeyCode> held = new HashSet<KeyCode>(), down = new HashSet<KeyCode>(), up = new HashSet<KeyCode>();
         static readonly Dictionary<string, float> axes = new Dictionary<string, float>();
         static readonly List<Touch> touchlist = new List<Touch>();
 
         public static bool GetKey(KeyCode key) => held.Contains(key);
         public static bool GetKeyDown(KeyCode key) => down.Contains(key);
+        public static bool GetKeyUp(KeyCode key) => up.Contains(key);
         public static float GetAxis(string axisName) => axes.TryGetValue(axisName, out float v) ? v : 0f;
         public static Vector3 mousePosition { get; private set; }
         public static Touch[] touches => touchlist.ToArray();
@@ -73,14 +74,14 @@ namespace UnityEngine
         public static void SetKey(KeyCode key, bool pressed)
         {
             if (pressed) { if (held.Add(key)) down.Add(key); }
-            else held.Remove(key);
+            else if (held.Remove(key)) up.Add(key);
         }
         public static void SetAxis(string axisName, float value) { axes[axisName] = value; }
         public static void SetMousePosition(Vector3 position) { mousePosition = position; }
         public static void SetTouches(params Touch[] touches) { touchlist.Clear(); touchlist.AddRange(touches); }
 
-        // end of a frame: the Down edges are over
-        internal static void endframe() { down.Clear(); }
+        // end of a frame: the Down and Up edges are over
+        internal static void endframe() { down.Clear(); up.Clear(); }
         internal static void reset() { held.Clear(); endframe(); axes.Clear(); touchlist.Clear(); mousePosition = Vector3.zero; }
     }
 

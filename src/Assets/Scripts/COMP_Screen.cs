@@ -300,7 +300,7 @@ public class COMP_Screen : IComp
         {
             if (gamectrl.asteroids.ContainsKey(shipctrl.targetid))
             {
-                ASTE_Control ctrl = gamectrl.asteroids[shipctrl.targetid];
+                Active_Asteroid ctrl = gamectrl.asteroids[shipctrl.targetid];
             }
         }
 

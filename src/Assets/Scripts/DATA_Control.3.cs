@@ -126,8 +126,10 @@ public partial class DATA_Control : MonoBehaviour
     [HideInInspector]
     public List<int> subsystweap, subsystengi, subsystsh;
     //block groups: names and ids
-    readonly string[] groupfeed1 = new string[] { "reactors", "turbines", "generators", "solarpanels", "fuelcells", "fusion", "singularity", "batteries", "transformers", "electrolyzers", "shields", "mfms", "rcs", "boosters", "gyros", "apturrets", "cpns", "aicore" };
-    readonly int[] groupfeed2 = new int[] { 1, 2, 3, 4, 5, 6, 7, 8, 9, 10, 11, 12, 13, 14, 15, 16, 17, 18 };
+    [HideInInspector]
+    public readonly string[] groupfeed1 = new string[] { "reactors", "turbines", "generators", "solarpanels", "fuelcells", "fusion", "singularity", "batteries", "transformers", "electrolyzers", "shields", "mfms", "rcs", "boosters", "gyros", "apturrets", "cpns", "aicore" };
+    [HideInInspector]
+    public readonly int[] groupfeed2 = new int[] { 1, 2, 3, 4, 5, 6, 7, 8, 9, 10, 11, 12, 13, 14, 15, 16, 17, 18 };
 
     //ship size classes by volume
     [HideInInspector]

@@ -306,7 +306,7 @@ public partial class GAME_Control : MonoBehaviour
       acttyp.Add((dd.preferinitwithfull) ? 1 : 0);
       if(dd.changes != null)
       {
-        for(int i = 0; i < dd.changes.Length; i++)
+        for(int i = 0; i < dd.changes.Count; i++)
         {
           acttyp.Add(dd.changes[i]);
         }

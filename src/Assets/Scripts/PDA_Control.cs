@@ -122,7 +122,7 @@ public class PDA_Control : MonoBehaviour
         float num2 = this.gamectrl.galaxymap.sectors[sectorid].py;
         child.GetComponent<RectTransform>().anchoredPosition = new Vector2(num * 640f + 7f, num2 * -650f - 23f);
     }
-    public void drawsector(List<SectorEntity> map, bool justclear)
+    public void drawsector(List<SectorEntity> map, bool justclear = false)
     {
         for (int i = 2; i < this.refs.pda.map_sector_area.transform.parent.childCount; i++)
         {
@@ -323,7 +323,7 @@ public class PDA_Control : MonoBehaviour
             }
         }
     }
-    public void updatemission(bool clear)
+    public void updatemission(bool clear = false)
     {
         for (int i = 1; i < this.refs.pda.mission.transform.parent.childCount; i++)
         {

@@ -43,7 +43,7 @@ public partial class SHIP_Control : MonoBehaviour {
                 return;
             }
 
-            gamectrl.reputationloss(2f * datactrl.blockiddata [foundrun.type].maxhp, faction, shipfaction);
+            gamectrl.reputationloss(2 * datactrl.blockiddata [foundrun.type].maxhp, faction, shipfaction);
 
 			Data_Block targetdata = datactrl.blockdata[actdata.upgraderecipe.output];
 			Vector3Int pos = foundcube.transform.localPosition.RoundToInt ();

@@ -85,7 +85,7 @@ public partial class PLAYER_Control : MonoBehaviour
 							bool flag13 = !this.hideplayernames;
 							if (flag13)
 							{
-								using (List<NETWORK_Control.MPPlayer>.Enumerator enumerator3 = netctrl.mpplayers.GetEnumerator())
+								using (IEnumerator<NETWORK_Control.MPPlayer> enumerator3 = ((IEnumerable<NETWORK_Control.MPPlayer>)netctrl.mpplayers).GetEnumerator())
 								{
 									while (enumerator3.MoveNext())
 									{
@@ -409,7 +409,7 @@ public partial class PLAYER_Control : MonoBehaviour
 														bool isbreach = data_Block.isbreach;
 														if (isbreach)
 														{
-															List<Ingredient> ingred = datactrl.recipedata["fixbreachblock"].ingred;
+															Ingredient[] ingred = datactrl.recipedata["fixbreachblock"].ingred;
 															string text5 = "";
 															foreach (Ingredient ingredient in ingred)
 															{
@@ -449,7 +449,7 @@ public partial class PLAYER_Control : MonoBehaviour
 															bool flag59 = data_Block.index == 175;
 															if (flag59)
 															{
-																List<Ingredient> ingred2 = datactrl.recipedata["adddeck"].ingred;
+																Ingredient[] ingred2 = datactrl.recipedata["adddeck"].ingred;
 																string text6 = "";
 																foreach (Ingredient ingredient2 in ingred2)
 																{
@@ -592,7 +592,7 @@ public partial class PLAYER_Control : MonoBehaviour
                                                         bool flag66 = data_Recipe != null;
                                                         if (flag66)
                                                         {
-                                                            List<Ingredient> ingred3 = data_Recipe.ingred;
+                                                            Ingredient[] ingred3 = data_Recipe.ingred;
                                                             foreach (Ingredient ingredient4 in ingred3)
                                                             {
                                                                 text8 = text8 + ingredient4.count.ToString() + "*" + datactrl.itemiddata[ingredient4.type].name + "  ";

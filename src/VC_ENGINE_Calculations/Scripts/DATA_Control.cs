@@ -551,7 +551,7 @@ public partial class DATA_Control : MonoBehaviour
         return mesh;
     }
 
-    public Vector3 parsevector3(string x, string y, string z, int errid, int errdata)
+    public Vector3 parsevector3(string x, string y, string z, int errid = 0, int errdata = 0)
     {
         float px = 0, py = 0, pz = 0;
         if (!float.TryParse(x, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out px) || !float.TryParse(y, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out py) || !float.TryParse(z, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out pz))
