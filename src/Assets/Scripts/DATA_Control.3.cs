@@ -127,9 +127,9 @@ public partial class DATA_Control : MonoBehaviour
     public List<int> subsystweap, subsystengi, subsystsh;
     //block groups: names and ids
     [HideInInspector]
-    public readonly string[] groupfeed1 = new string[] { "reactors", "turbines", "generators", "solarpanels", "fuelcells", "fusion", "singularity", "batteries", "transformers", "electrolyzers", "shields", "mfms", "rcs", "boosters", "gyros", "apturrets", "cpns", "aicore" };
+    public readonly string[] groupfeed1 = new string[] { "reactors", "turbines", "generators", "solarpanels", "fuelcells", "fusion", "singularity", "batteries", "transformers", "electrolyzers", "shields", "mfms", "rcs", "boosters", "gyros", "apturrets", "cpns", "aicore", "antennas", "lifts", "gatlings", "rocketlaunchers", "railguns", "plasmaguns", "hookguns" };
     [HideInInspector]
-    public readonly int[] groupfeed2 = new int[] { 1, 2, 3, 4, 5, 6, 7, 8, 9, 10, 11, 12, 13, 14, 15, 16, 17, 18 };
+    public readonly int[] groupfeed2 = new int[] { 1, 2, 3, 4, 5, 6, 7, 8, 9, 10, 11, 12, 13, 14, 15, 16, 17, 18, 19, 20, 22, 23, 24, 25, 26 };
 
     //ship size classes by volume
     [HideInInspector]
