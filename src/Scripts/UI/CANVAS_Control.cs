@@ -603,7 +603,7 @@ public class CANVAS_Control : MonoBehaviour
         {
             return;
         }
-        InteractData it = plctrl.interact;
+        var it = plctrl.interact;
         int et = it.entitytype;
         bool open = it.isinteracting;
         bool invopen = open && (et == 13 || et == 23 || et == 25 || et == 15 || it.activeinv || it.activecraft);
