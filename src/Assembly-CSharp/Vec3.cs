@@ -1,9 +1,10 @@
 using System;
 using UnityEngine;
 
-// Double precision position or rotation, as the universe and the network keep them; default(Vec3) is zero.
+// Double precision position or rotation, as the universe and the network keep them.
+// A value type: callers pass default(Vec3) for a zero vector.
 [Serializable]
-public struct Vec3 {
+public partial struct Vec3 {
   public double x;
   public double y;
   public double z;
