@@ -298,30 +298,30 @@ public class CANVAS_Control : MonoBehaviour
         bool load = opencanvas == 16;
         if (load && (selectedsave < 0 || selectedsave >= datactrl.saves.Length))
         {
-            refs.menu.notification.text = "Select a save to load.";
+            refuse("Select a save to load.");
             return;
         }
         if (!load)
         {
             if (!datactrl.gametypedata.ContainsKey(gametype))
             {
-                refs.menu.notification.text = "Select a game type.";
+                refuse("Select a game type.");
                 return;
             }
             if (!validname(savename))
             {
-                refs.menu.notification.text = "Invalid save name.";
+                refuse("Invalid save name.");
                 return;
             }
             if (datactrl.fileexists("Saves", savename + ".asv"))
             {
-                refs.menu.notification.text = "A save with that name already exists.";
+                refuse("A save with that name already exists.");
                 return;
             }
         }
         if (multisingle == 2 && netprovider == NetProvider.STEAM && !Steam.isConnected)
         {
-            refs.menu.notification.text = "Steam is not running.";
+            refuse("Steam is not running.");
             return;
         }
         Universe univ;
@@ -352,6 +352,12 @@ public class CANVAS_Control : MonoBehaviour
         refs.menu.notification.text = "";
         togglecanvas(-1);
         gamectrl.StartGameServer(!load, univ, gamectrl.batch.port, gamectrl.batch.autoportforward, netprovider, wavecount);
+    }
+
+    void refuse(string reason)
+    {
+        refs.menu.notification.text = reason;
+        Debug.LogWarning("Game not started: " + reason);
     }
 
     static bool validname(string name)
