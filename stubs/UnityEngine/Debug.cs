@@ -38,7 +38,7 @@ namespace UnityEngine
             string text = message == null ? "Null" : message.ToString();
             if (stack == null) stack = Environment.StackTrace;
             TextWriter w = type == LogType.Log ? Console.Out : Console.Error;
-            lock (w) w.WriteLine((type == LogType.Log ? "" : type + ": ") + text);
+            lock (w) w.WriteLine((type == LogType.Log ? "" : type + ": ") + text + (type == LogType.Exception ? "\n" + stack : ""));
             Application.raiselog(text, stack, type);
         }
     }

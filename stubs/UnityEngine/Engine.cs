@@ -254,6 +254,14 @@ namespace UnityEngine
             return g;
         }
 
+        // a scene object sits in a container of the scene (as the templates of lists do)
+        static GameObject sceneplaceholder(string name)
+        {
+            GameObject g = Placeholder(name);
+            g.transform.setparentraw(Placeholder(name + "-parent").transform);
+            return g;
+        }
+
         // fills a scene object's references as the scene file would have them (the player stand-in and tests):
         // each empty serialized field of a Unity object type gets a blank placeholder, and so do those inside
         // [Serializable] holders (made when missing) and in arrays and lists (kept at their length; missing
@@ -288,8 +296,8 @@ namespace UnityEngine
         public static Object PlaceholderOf(Type type, string name)
         {
             if (!isenginetype(type) || type.IsAbstract || type == typeof(Component) || type == typeof(Behaviour) || type == typeof(MonoBehaviour)) return null;
-            if (type == typeof(GameObject)) return Placeholder(name);
-            if (typeof(Component).IsAssignableFrom(type)) return Placeholder(name).GetComponent(type);
+            if (type == typeof(GameObject)) return sceneplaceholder(name);
+            if (typeof(Component).IsAssignableFrom(type)) return sceneplaceholder(name).GetComponent(type);
             Object o = (Object)Activator.CreateInstance(type, true);
             o.name = name;
             return o;

@@ -12,6 +12,8 @@ namespace UnityEngine
     {
         readonly byte[] data;
         internal TextAsset(byte[] bytes) { data = bytes; }
+        // a blank text asset of the scene (empty text)
+        internal TextAsset() : this(new byte[0]) { }
 
         public string text => Encoding.UTF8.GetString(data);
     }
