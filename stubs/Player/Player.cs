@@ -4,7 +4,7 @@
 // Application.Quit().
 using UnityEngine;
 
-public static class Player
+public static class UnityPlayer
 {
     // the scene: one root object holding the game's two scene components; they wake in this order
     public static GameObject BuildScene()

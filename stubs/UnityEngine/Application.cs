@@ -34,6 +34,7 @@ namespace UnityEngine
         public static void OpenURL(string url) { Debug.Log("OpenURL: " + url); }
 
         internal static void raiselog(string text, string stack, LogType type) => logMessageReceived?.Invoke(text, stack, type);
+        internal static void resetlog() { logMessageReceived = null; }
     }
 }
 

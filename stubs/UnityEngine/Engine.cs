@@ -27,7 +27,7 @@ namespace UnityEngine
             foreach (GameObject g in objects.ToArray()) { g.destroyed = true; foreach (Component c in g.components) c.destroyed = true; }
             objects.Clear(); behaviours.Clear(); destroys.Clear(); invokes.Clear();
             fixedaccum = 0f; quitting = false;
-            Time.reset(); Physics.reset(); Input.reset();
+            Time.reset(); Physics.reset(); Input.reset(); Application.resetlog();
         }
 
         // runs frames paced to real time until Application.Quit()

@@ -1,0 +1,46 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using UnityEngine;
+
+// The game started as stubs/Player starts it, in a fresh scene and its own data folder; a test steps its frames.
+public sealed class TestGame : IDisposable
+{
+    public readonly string data;
+    public readonly List<string> errors = new List<string>();
+    public GameObject root;
+
+    public TestGame(string data = null, bool start = true)
+    {
+        Engine.Reset();
+        this.data = data ?? Path.Combine(Path.GetTempPath(), "adrorium-test-" + Guid.NewGuid().ToString("N"));
+        Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", this.data);
+        Application.logMessageReceived += (text, stack, type) => { if (type == LogType.Error || type == LogType.Exception) errors.Add(text + "\n" + stack); };
+        if (start) root = UnityPlayer.BuildScene();
+    }
+
+    public T get<T>() where T : Component => root.GetComponent<T>();
+    public GAME_Control game => get<GAME_Control>();
+    public DATA_Control datactrl => get<DATA_Control>();
+    public CANVAS_Control canvctrl => get<CANVAS_Control>();
+    public PLAYER_Control plctrl => get<PLAYER_Control>();
+    public NETWORK_Control netctrl => get<NETWORK_Control>();
+    public REFERENCES_Control refs => get<REFERENCES_Control>();
+
+    // frames of 0.02 s
+    public void step(int frames = 1) { for (int i = 0; i < frames; i++) Engine.Step(0.02f); }
+    // steps until the condition holds or the frames run out
+    public bool stepuntil(Func<bool> done, int frames = 1000)
+    {
+        for (int i = 0; i < frames && !done(); i++) step();
+        return done();
+    }
+    // a key held for one frame, then let go
+    public void press(KeyCode key) { Input.SetKey(key, true); step(); Input.SetKey(key, false); step(); }
+
+    public void Dispose()
+    {
+        Engine.Reset();
+        try { Directory.Delete(data, true); } catch (IOException) { }
+    }
+}
