@@ -81,6 +81,8 @@ namespace UnityEngine
             Component c = (Component)Activator.CreateInstance(componentType, true);
             c.attach(this);
             components.Add(c);
+            // a particle system comes with its renderer, as in Unity
+            if (c is ParticleSystem && existing<ParticleSystemRenderer>() == null) AddComponent(typeof(ParticleSystemRenderer));
             Engine.added(c);
             return c;
         }
