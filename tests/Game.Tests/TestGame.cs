@@ -15,6 +15,14 @@ public sealed class TestGame : IDisposable
         Engine.Reset();
         this.data = data ?? Path.Combine(Path.GetTempPath(), "adrorium-test-" + Guid.NewGuid().ToString("N"));
         Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", this.data);
+        // its own Photon and Steam hubs, away from any other game on this machine
+        foreach (string port in new[] { "PHOTON_PORT", "STEAM_PORT" })
+        {
+            var l = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            l.Start();
+            Environment.SetEnvironmentVariable(port, ((System.Net.IPEndPoint)l.LocalEndpoint).Port.ToString());
+            l.Stop();
+        }
         Application.logMessageReceived += (text, stack, type) => { if (type == LogType.Error || type == LogType.Exception) errors.Add(text + "\n" + stack); };
         if (start) root = UnityPlayer.BuildScene();
     }
