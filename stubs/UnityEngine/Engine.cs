@@ -167,7 +167,7 @@ namespace UnityEngine
                 if (active) { if (mb.gameObject.activeInHierarchy) wake(mb); continue; }
                 // objects below go that were inactive themselves were not active before either
                 bool was = true;
-                for (Transform t = mb.transform; t != null && t != go.transform; t = t.parent) was &= t.gameObject.activeSelf;
+                for (Transform t = mb.transform; t != null && t != go.transform; t = t.parentraw) was &= t.gameObject.activeSelf;
                 if (!was) continue;
                 mb.StopAllCoroutines();
                 if (mb.awoken && mb.enabled) call(mb, "OnDisable", null);
@@ -225,7 +225,7 @@ namespace UnityEngine
             if (name.Contains("/"))
             {
                 string[] parts = name.TrimStart('/').Split(new[] { '/' }, 2);
-                foreach (GameObject g in objects) if (!g.destroyed && g.transform.parent == null && g.name == parts[0] && g.activeInHierarchy)
+                foreach (GameObject g in objects) if (!g.destroyed && g.transform.parentraw == null && g.name == parts[0] && g.activeInHierarchy)
                     { Transform t = g.transform.Find(parts[1]); if (t != null && t.gameObject.activeInHierarchy) return t.gameObject; }
                 return null;
             }
@@ -254,12 +254,18 @@ namespace UnityEngine
             return g;
         }
 
-        // a scene object sits in a container of the scene (as the templates of lists do)
+        // a scene object sits in containers of the scene (as the templates of lists do), made on request
         static GameObject sceneplaceholder(string name)
         {
             GameObject g = Placeholder(name);
-            g.transform.setparentraw(Placeholder(name + "-parent").transform);
+            g.sceneobject = true;
             return g;
+        }
+        internal static void placeholderparent(Transform t)
+        {
+            GameObject p = sceneplaceholder(t.gameObject.name + "-parent");
+            t.setparentraw(p.transform);
+            t.gameObject.sceneobject = false;
         }
 
         // fills a scene object's references as the scene file would have them (the player stand-in and tests):

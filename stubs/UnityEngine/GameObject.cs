@@ -12,6 +12,8 @@ namespace UnityEngine
         internal bool activeself = true;
         // a blank scene or prefab object: engine components and children are made on request
         internal bool placeholder;
+        // a placeholder of the scene file (not a copy): its parents are made on request
+        internal bool sceneobject;
         Transform _transform;
 
         public GameObject() : this("New Game Object") { }
@@ -39,7 +41,7 @@ namespace UnityEngine
         {
             get
             {
-                for (Transform t = _transform; t != null; t = t.parent)
+                for (Transform t = _transform; t != null; t = t.parentraw)
                     if (!t.gameObject.activeself || t.gameObject.destroyed) return false;
                 return true;
             }
@@ -140,7 +142,7 @@ namespace UnityEngine
         public T GetComponentInParent<T>() => GetComponentInParent<T>(false);
         public T GetComponentInParent<T>(bool includeInactive)
         {
-            for (Transform t = _transform; t != null; t = t.parent)
+            for (Transform t = _transform; t != null; t = t.parentraw)
                 if (includeInactive || t.gameObject.activeInHierarchy)
                     foreach (Component c in t.gameObject.components) if (!c.destroyed && c is T r) return r;
             return default;
@@ -148,7 +150,7 @@ namespace UnityEngine
         public T[] GetComponentsInParent<T>(bool includeInactive = false)
         {
             var list = new List<T>();
-            for (Transform t = _transform; t != null; t = t.parent)
+            for (Transform t = _transform; t != null; t = t.parentraw)
                 if (includeInactive || t.gameObject.activeInHierarchy)
                     foreach (Component c in t.gameObject.components) if (!c.destroyed && c is T r) list.Add(r);
             return list.ToArray();

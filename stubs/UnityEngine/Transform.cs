@@ -31,7 +31,13 @@ namespace UnityEngine
             if (p != null) p.children.Add(this);
         }
 
-        public Transform parent { get => _parent; set => SetParent(value, true); }
+        internal Transform parentraw => _parent;
+        // a scene placeholder sits in containers of the scene: its parents are made on request
+        public Transform parent
+        {
+            get { if (_parent == null && gameObject != null && gameObject.sceneobject) Engine.placeholderparent(this); return _parent; }
+            set => SetParent(value, true);
+        }
         public Transform root { get { Transform t = this; while (t._parent != null) t = t._parent; return t; } }
         public int childCount => children.Count;
         public bool hasChanged { get; set; }
@@ -39,6 +45,7 @@ namespace UnityEngine
         public void SetParent(Transform p) => SetParent(p, true);
         public void SetParent(Transform p, bool worldPositionStays)
         {
+            gameObject.sceneobject = false;
             if (p == _parent) return;
             for (Transform t = p; t != null; t = t._parent) if (t == this) return;
             Vector3 wp = position; Quaternion wr = rotation; Vector3 ws = lossyScale;

@@ -351,6 +351,7 @@ public class CANVAS_Control : MonoBehaviour
         netctrl.ismultiplayer = multisingle == 2;
         refs.menu.notification.text = "";
         togglecanvas(-1);
+        netctrl.isserver = true;//who starts the game hosts it: the sector loads as the server
         gamectrl.StartGameServer(!load, univ, gamectrl.batch.port, gamectrl.batch.autoportforward, netprovider, wavecount);
     }
 
@@ -635,7 +636,7 @@ public class CANVAS_Control : MonoBehaviour
         Item[] items = plctrl.inv[invtype];
         List<SlotUI> list = slots[invtype];
         GameObject template = invtype == 1 ? refs.ui.belttemplate : invtype == 2 ? refs.ui.backpacktemplate : invtype == 3 ? refs.ui.suittemplate : refs.ui.cargotemplate;
-        int count = items == null ? 0 : items.Length - 1;//slot 0 is not shown
+        int count = items == null || items.Length == 0 ? 0 : items.Length - 1;//slot 0 is not shown
         while (list.Count > count)
         {
             Destroy(list[list.Count - 1].go);
