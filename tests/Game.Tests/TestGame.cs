@@ -43,6 +43,18 @@ public sealed class TestGame : IDisposable
         for (int i = 0; i < frames && !done(); i++) step();
         return done();
     }
+    // a new single-player game through the new-game menu's setters and its start button (J6)
+    public void newgame(string gametype = "survival", string seed = "42", string savename = "test")
+    {
+        step(20);//the player's start-up (PLAYER_Control.initAwake) takes its frames
+        canvctrl.togglecanvas(1);
+        canvctrl.setgametype(gametype);
+        canvctrl.setseed(seed);
+        canvctrl.setsavename(savename);
+        canvctrl.startgame();
+        step(5);
+    }
+
     // a key held for one frame, then let go
     public void press(KeyCode key) { Input.SetKey(key, true); step(); Input.SetKey(key, false); step(); }
 
