@@ -145,6 +145,17 @@ public class REFERENCES_Control : MonoBehaviour
     //Scene defaults: templates and in-game panels hidden
     public void init()
     {
+        //the shield's sides 1 fore, 2 starboard, 3 aft, 4 port, 5 dorsal, 6 ventral: faces of a unit box that spawnhull fits around the hull
+        Vector3[] faces = new Vector3[] { Vector3.forward, Vector3.right, Vector3.back, Vector3.left, Vector3.up, Vector3.down };
+        for (int i = 0; i < faces.Length; i++)
+        {
+            GameObject side = prefab.shieldprefab.transform.GetChild(i).gameObject;
+            side.name = "SHIELD-" + (i + 1);
+            side.layer = LayerMask.NameToLayer("Shield");
+            BoxCollider col = side.AddComponent<BoxCollider>();
+            col.center = faces[i] * 0.5f;
+            col.size = Vector3.one - Vector3.Scale(faces[i], faces[i]) * 0.99f;
+        }
         foreach (GameObject go in new GameObject[] { menu.gametypetemplate, menu.manualmenutemplate, menu.manualpdatemplate, menu.modtemplate, menu.savetemplate, menu.servertemplate,
             ui.targettemplate, ui.playerlisttemplate, ui.belttemplate, ui.backpacktemplate, ui.suittemplate, ui.cargotemplate, ui.crafttabtemplate, ui.craftrecipetemplate,
             ui.creativetemplate, ui.designcreativetemplate, ui.designpdatemplate, ui.shipinvtemplate, pda.roster, pda.bantemplate, pda.mission, pda.diplo_template,

@@ -1,7 +1,7 @@
 // Stand-in for UnityEngine.LayerMask: a bit mask of the 32 layers and the names of the layers.
 // The project's layer settings are not part of the source, so this stand-in holds the table: Unity's
 // built-in layers, and the layers the game names, at the numbers its code also uses directly
-// (11 buttons, 12 items, 13 hooks, 23 Shield, 31 ore).
+// (11 buttons, 12 items, 13 hooks, 17 asteroids, 23 Shield, 31 ore).
 using System;
 
 namespace UnityEngine
@@ -14,7 +14,7 @@ namespace UnityEngine
         static readonly string[] names = {
             "Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI", "", "",
             "Player", "OtherPlayer", "ShipHull", "Button", "Item", "HookGun", "ShipInt", "ShipWall",
-            "ShipIntNoCol", "Effect", "Asteroid", "Planet", "Vehicle", "ShipRB", "VehicleRB", "Shield",
+            "ShipIntNoCol", "Asteroid", "Effect", "Planet", "Vehicle", "ShipRB", "VehicleRB", "Shield",
             "Build", "ShipLOD", "", "", "", "", "", "Ore" };
 
         public int value { get => m_Mask; set => m_Mask = value; }

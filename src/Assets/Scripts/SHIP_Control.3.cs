@@ -540,6 +540,19 @@ public partial class SHIP_Control : MonoBehaviour
 			}
 		}
 		shiplength = maxdist + hullthickness;
+		//the shield around the hull, 2 clear of it on each side
+		if (shieldcomps != null && shieldcomps[1] != null && volcorner.Count > 0)
+		{
+			Vector3 lo = volcorner[0], hi = volcorner[0] + volsize[0];
+			for (int i = 1; i < volcorner.Count; i++)
+			{
+				lo = Vector3.Min(lo, volcorner[i]);
+				hi = Vector3.Max(hi, volcorner[i] + volsize[i]);
+			}
+			Transform shield = shieldcomps[1].transform.parent;
+			shield.localPosition = (lo + hi) * 0.5f;
+			shield.localScale = hi - lo + Vector3.one * (2 * hullthickness + 4);
+		}
 		int lowx = int.MaxValue, highx = int.MinValue, lowz = int.MaxValue, highz = int.MinValue;
 		for (int d = 0; d < nd; d++)
 		{
