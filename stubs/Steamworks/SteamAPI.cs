@@ -247,7 +247,7 @@ namespace Steamworks
                     {
                         ulong from = r.ReadUInt64();
                         byte[] payload = r.ReadBytes(r.ReadInt32());
-                        if (payload[0] == 1) { drop(from); return; }    // the user closed the session
+                        if (payload[0] == 1) { sessions.Remove(from); return; }    // the user closed the session; what it sent before is still read
                         var p = (from, (int)payload[1], payload[2..]);
                         Session s = session(from);
                         if (s.accepted) { packets.Add(p); return; }
