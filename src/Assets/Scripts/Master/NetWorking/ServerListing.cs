@@ -72,12 +72,14 @@ internal class ServerListing
                 CSteamID lobbyid = SteamMatchmaking.GetLobbyByIndex(a);
                 Debug.Log("RESULT:  lobby " + a + ": " + lobbyid +" "+ SteamMatchmaking.GetLobbyData(lobbyid, "name") + " " + SteamMatchmaking.GetLobbyData(lobbyid, "HostAdressKey"));
                 SteamMatchmaking.RequestLobbyData(lobbyid);
-                lobbies[a] = JsonUtility.FromJson<ServerListInfo>(SteamMatchmaking.GetLobbyData(lobbyid, "serverinfo"));
+                string info = SteamMatchmaking.GetLobbyData(lobbyid, "serverinfo");
+                if (info.Length == 0) continue;//listed before its host set the info
+                lobbies[a] = JsonUtility.FromJson<ServerListInfo>(info);
                 lobbies[a].plcount = SteamMatchmaking.GetNumLobbyMembers(lobbyid);
                 lobbies[a].provider = NetProvider.STEAM;
                 lobbies[a].roomid = lobbyid.m_SteamID.ToString() ?? "";
             }
-            cachesteamservers = lobbies;
+            cachesteamservers = System.Array.FindAll(lobbies, l => l != null);
         }        
 
     }
