@@ -24,7 +24,7 @@ public class REFERENCES_Control : MonoBehaviour
         public Dropdown graphics_bloom, graphics_ambientalocclusion, graphics_starlight, preferences_shiftrun;
         public Slider d5, d6, d7, a1, a2, a3, p2;
         public Text texaud1, texaud2, texaud3, texframelimit, texmousesen, textbrightness, textdrivebrightness;
-        public Button[] defaultsettings = new Button[3];//setdefaultsettings(index)
+        public Button[] defaultsettings = new Button[4];//setdefaultsettings(index): low, medium, high, ultra
         public Button btn_resetsettings, btn_resetbindings, btn_quit;
         public Dropdown photonregion;
         //player
@@ -165,6 +165,10 @@ public class REFERENCES_Control : MonoBehaviour
         plctrl = GetComponent<PLAYER_Control>();
         datactrl = GetComponent<DATA_Control>();
         pdactrl = GetComponent<PDA_Control>();
+
+        //the mod list as the scene holds it: the vanilla entry (child 0) above the template (child 1), the mods below
+        Transform modlist = menu.modtemplate.transform.parent;
+        if (modlist.childCount < 2) Instantiate(menu.modtemplate, modlist).transform.SetAsFirstSibling();
 
         //menu panels
         for (int i = 0; i < menu.canvasbuttons.Length; i++)
