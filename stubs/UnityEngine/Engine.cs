@@ -71,6 +71,7 @@ namespace UnityEngine
             stepcoroutines(Coroutine.Phase.Update);
             stepinvokes();
             foreach (MonoBehaviour mb in running()) if (mb.started) call(mb, "LateUpdate", null);
+            GUI.labels.Clear();
             foreach (MonoBehaviour mb in running()) if (mb.started) call(mb, "OnGUI", null);
             stepcoroutines(Coroutine.Phase.EndOfFrame);
             stepdestroys();

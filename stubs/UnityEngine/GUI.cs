@@ -1,4 +1,5 @@
-// Stand-in for Unity's immediate-mode GUI (OnGUI): styles keep their values; labels and textures draw nothing.
+// Stand-in for Unity's immediate-mode GUI (OnGUI): styles keep their values; labels and textures draw nothing,
+// the texts of the labels of the frame's OnGUI are kept (labels) for a test to read.
 namespace UnityEngine
 {
     public class GUIStyleState
@@ -12,7 +13,8 @@ namespace UnityEngine
     }
     public static class GUI
     {
-        public static void Label(Rect position, string text, GUIStyle style = null) { }
+        public static readonly System.Collections.Generic.List<string> labels = new System.Collections.Generic.List<string>();
+        public static void Label(Rect position, string text, GUIStyle style = null) { labels.Add(text); }
         public static void DrawTexture(Rect position, Texture image) { }
     }
 }
