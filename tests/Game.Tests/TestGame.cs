@@ -7,12 +7,14 @@ using UnityEngine;
 public sealed class TestGame : IDisposable
 {
     public readonly string data;
+    readonly bool owndata;//a folder the test passes in outlives the game (a next start reads it)
     public readonly List<string> errors = new List<string>();
     public GameObject root;
 
     public TestGame(string data = null, bool start = true)
     {
         Engine.Reset();
+        owndata = data == null;
         this.data = data ?? Path.Combine(Path.GetTempPath(), "adrorium-test-" + Guid.NewGuid().ToString("N"));
         Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", this.data);
         // its own Photon and Steam hubs, away from any other game on this machine
@@ -61,6 +63,6 @@ public sealed class TestGame : IDisposable
     public void Dispose()
     {
         Engine.Reset();
-        try { Directory.Delete(data, true); } catch (IOException) { }
+        if (owndata) try { Directory.Delete(data, true); } catch (IOException) { }
     }
 }
