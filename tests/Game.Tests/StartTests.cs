@@ -17,6 +17,8 @@ public class StartTests
         Assert.True(g.refs.menu.canvmenu.activeSelf);
         Assert.False(g.refs.menu.canvplayer.activeSelf);
         Assert.StartsWith("Pre-Alpha v0.11.1(b", g.refs.menu.fpsversion.text);
+        Assert.Equal((int)UnityEngine.KeyCode.W, g.plctrl.bindings[0, 1]);//bindings read (defaults)
+        Assert.Equal("Vanilla mod", g.refs.menu.modtemplate.transform.parent.GetChild(0).GetChild(1).GetChild(0).GetComponent<UnityEngine.UI.Text>().text);//mods listed
         Assert.True(File.Exists(Path.Combine(g.data, "Data", "GameSettings.json")));
     }
 }
