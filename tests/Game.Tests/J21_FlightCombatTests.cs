@@ -242,3 +242,116 @@ public class J21_FlightCombatTests
         Assert.Empty(g.errors);
     }
 }
+
+// J21 over the network: a guest at the cockpit of the host's ship fires (Msg_20), the host's shots breach a target (Msg_58).
+public class J21_MultiplayerCombatTests
+{
+    class GameProcess : System.Runtime.Loader.AssemblyLoadContext
+    {
+        static readonly string[] own = { "Assembly-CSharp", "UnityEngine", "Photon", "Steamworks", "Player", "Game.Tests" };
+        public GameProcess(string name) : base(name) { }
+        protected override Assembly Load(AssemblyName name) =>
+            Array.IndexOf(own, name.Name) >= 0 ? LoadFromAssemblyPath(System.IO.Path.Combine(AppContext.BaseDirectory, name.Name + ".dll")) : null;
+        public dynamic game(int playerid, string name) =>
+            Activator.CreateInstance(LoadFromAssemblyName(new AssemblyName("Game.Tests")).GetType("MPCrew"), playerid, name);
+    }
+    readonly Xunit.Abstractions.ITestOutputHelper o;
+    public J21_MultiplayerCombatTests(Xunit.Abstractions.ITestOutputHelper o) { this.o = o; }
+    dynamic host, guest;
+    void until(Func<bool> done, string what)
+    {
+        var end = DateTime.UtcNow.AddSeconds(30);
+        while (!done())
+        {
+            if (DateTime.UtcNow > end) { o.WriteLine("HOST:\n" + (string)host.mp.log + "\nGUEST:\n" + (string)guest.mp.log); Assert.Fail("timed out waiting for " + what); }
+            host.mp.step();
+            guest.mp.step();
+            System.Threading.Thread.Sleep(1);
+        }
+    }
+
+    [Fact]
+    public void GuestAtTheCockpitFiresAndBothSeeTheBreaches()
+    {
+        foreach (string port in new[] { "PHOTON_PORT", "STEAM_PORT" })
+        {
+            var l = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            l.Start();
+            Environment.SetEnvironmentVariable(port, ((System.Net.IPEndPoint)l.LocalEndpoint).Port.ToString());
+            l.Stop();
+        }
+        host = new GameProcess("host").game(11, "Hosty");
+        guest = new GameProcess("guest").game(22, "Guesty");
+        try
+        {
+            until(() => host.mp.online("PHOTON") && guest.mp.online("PHOTON"), "the menus online");
+            host.mp.hostgame("PHOTON", "");
+            until(() => host.mp.stage == 5, "the host's game");
+            guest.mp.joinpassword("");
+            until(() => ((string)guest.mp.servers).Contains("Hosty"), "the server in the list");
+            guest.mp.join("Hosty");
+            until(() => guest.mp.stage == 5, "the join");
+
+            //the guest powers the cockpit of the host's ship (Msg_17): the host's cockpit is on too
+            guest.seat();
+            until(() => host.powered && guest.powered, "the cockpit powered");
+            Assert.True(guest.driving);
+            int target = host.target();
+            until(() => guest.hasship(target), "the target on the guest");
+            guest.press(250);
+            guest.press(21);
+            until(() => host.sys(250), "the turrets open on the host");
+
+            //the guest fires (Msg_20), the host's shots breach the target (Msg_58)
+            guest.fire(true);
+            until(() => host.breaches(target) > 0, "a breach on the host");
+            guest.fire(false);
+            until(() => guest.breaches(target) == host.breaches(target), "the breaches on the guest");
+            Assert.Equal((string)host.breachlist(target), (string)guest.breachlist(target));
+
+            //the target blown up on the host is gone on the guest too
+            host.selfdestruct(target);
+            Assert.False(host.hasship(target));
+            until(() => !guest.hasship(target), "the target gone on the guest");
+            Assert.Equal("", (string)host.mp.errors + (string)guest.mp.errors);
+        }
+        finally { host?.mp.Dispose(); guest?.mp.Dispose(); }
+    }
+}
+
+// one game of the crew, in its own load context (J09's MPGame), and its ship's cockpit
+public class MPCrew
+{
+    public readonly MPGame mp;
+    readonly TestGame g;
+    public MPCrew(int playerid, string name)
+    {
+        mp = new MPGame(playerid, name);
+        g = Flight.field<TestGame>(mp, "g");
+    }
+    SHIP_Control ship => g.game.ships.Values.First(s => s.shipclass == "playership");
+    IComp cockpit => ship.scripts[14].Values.First();
+    public void seat()
+    {
+        g.refs.ui.startupoverlay.GetComponent<EventTrigger>().OnPointerClick(null);
+        g.plctrl.interact.entitytype = 1;
+        g.plctrl.interact.entityid = ship.shipid;
+        g.plctrl.interact.blockid = cockpit.BLOCKID;
+        g.plctrl.interact.blocktype = 14;
+        g.plctrl.setmagboots(5);
+        Input.SetKey(KeyCode.Tab, true); g.step(); Input.SetKey(KeyCode.Tab, false); g.step();
+        Flight.press(g, cockpit, 0);
+    }
+    public bool powered => cockpit.cmd(CMD.ISACTIVE, 0, 0, false);
+    public bool driving => g.plctrl.magboots == 6;
+    public int cockpitstate => ship.cubes[cockpit.BLOCKID].state;
+    public void press(int b) => Flight.press(g, cockpit, b);
+    public bool sys(int b) => ship.sys_get(b);
+    public void fire(bool on) => Input.SetKey(KeyCode.Mouse0, on);
+    public int target() => Flight.target(g, ship, "playership", false, Quaternion.identity).shipid;
+    public bool hasship(int id) => g.game.ships.ContainsKey(id);
+    public int breaches(int id) => g.game.ships.ContainsKey(id) ? g.game.ships[id].breaches.Count : -1;
+    public string breachlist(int id) => string.Join(",", g.game.ships[id].breaches.Values.OrderBy(b => b.id).Select(b => b.id + ":" + b.damage + "@" + b.localpos + "/" + b.direction));
+    // the ship's self-destruct going off
+    public void selfdestruct(int id) => g.game.ships[id].networkcommand("voice", 15, "", true);
+}
