@@ -377,15 +377,15 @@ public class CANVAS_Control : MonoBehaviour
         return true;
     }
 
-    //Same seed, same hash on every run
+    //Same seed, same hash on every run; spread over the whole range (the galaxy uses seedhash / 10000)
     static int hashseed(string text)
     {
-        int h = 0;
+        uint h = 2166136261;
         foreach (char c in text)
         {
-            h = unchecked(h * 31 + c);
+            h = unchecked((h ^ c) * 16777619);
         }
-        return h & int.MaxValue;
+        return (int)(h & int.MaxValue);
     }
 
     //Fills the player profile controls
