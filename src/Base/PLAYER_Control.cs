@@ -707,6 +707,7 @@ public partial class PLAYER_Control : MonoBehaviour
                 return "<color=yellow>(Server)Incorrect playerid.</color>";
             }
             gamectrl.batch.adminplayers.Add(pid);
+            return "<color=yellow>(Server)Added admin:" + pid + "</color>";
         }
         else if (text.StartsWith("/dedi removeadmin"))
         {
@@ -725,6 +726,7 @@ public partial class PLAYER_Control : MonoBehaviour
                 return "<color=yellow>(Server)Incorrect playerid.</color>";
             }
             gamectrl.batch.adminplayers.Remove(pid);
+            return "<color=yellow>(Server)Removed admin:" + pid + "</color>";
         }
         else if (text.StartsWith("/dedi ban"))
         {
@@ -765,6 +767,7 @@ public partial class PLAYER_Control : MonoBehaviour
                 return "<color=yellow>(Server)Incorrect playerid.</color>";
             }
             gamectrl.batch.blacklist.Remove(pid);
+            return "<color=yellow>(Server)Unbanned:" + pid + "</color>";
         }
         else if (text.StartsWith("/dedi fps"))
         {
