@@ -25,15 +25,17 @@ public static class PhotonNetwork
     static readonly Queue<Action> local = new Queue<Action>();
     static GameObject handler;
 
-    public static bool connected => link != null && link.alive;
-    public static bool connecting => isconnecting;
+    // a new scene (a test's engine reset) does not keep the last scene's connection: its handler is gone
+    public static bool connected => link != null && link.alive && handler != null;
+    public static bool connecting => isconnecting && handler != null;
     public static bool connectedAndReady => connected && !isconnecting;
     public static bool insideLobby => connectedAndReady && room == null;
     public static bool inRoom => connected && room != null;
 
     public static bool ConnectToRegion(CloudRegionCode region, string gameVersion)
     {
-        if (connected || isconnecting) return false;
+        if (connected || connecting) return false;
+        if (link != null) { link.close(); leftroom(); rooms = new RoomInfo[0]; local.Clear(); }
         ensurehandler();
         isconnecting = true;
         long start = DateTime.UtcNow.Ticks;
