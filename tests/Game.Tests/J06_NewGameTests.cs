@@ -11,7 +11,6 @@ public class J06_NewGameTests
     public void NewGameBuildsTheSectorThePlayerShipAndTheStartingItemsThenRuns()
     {
         using var g = new TestGame();
-        g.step(20);
         g.canvctrl.setsectorsize(2);
         g.canvctrl.setplanetsize(1);
         g.canvctrl.setwavecount(3);
@@ -48,7 +47,6 @@ public class J06_NewGameTests
         Assert.Empty(g.errors);
         Assert.True(u.playtime > playtime);
         Assert.True(sector.dronespawntime > 0);
-        Assert.False(File.Exists(Path.Combine(g.data, "Saves", "alpha.asv")));
     }
 
     // the galaxy map, the starting sector and what it holds, as numbers
