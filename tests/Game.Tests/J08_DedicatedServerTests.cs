@@ -103,6 +103,33 @@ public class J08_DedicatedServerTests
         }
     }
 
+    [Fact]
+    public void ASaveOfTheNameIsLoadedInsteadOfANewGame()
+    {
+        // a save of seed 42 made by a game here, in the server's folder
+        using var g = new TestGame();
+        g.newgame("survival", "42", "kept");
+        g.refs.ui.escbuton3.GetComponent<Button>().onClick.Invoke();
+        string sector = "(id:" + g.game.univ.currentsector + ")";
+        string data = g.data + "-server";
+        Directory.CreateDirectory(Path.Combine(data, "Saves"));
+        File.Copy(Path.Combine(g.data, "Saves", "kept.asv"), Path.Combine(data, "Saves", "kept.asv"));
+        try
+        {
+            // seed 77 would start in another sector
+            using var server = new Server(data, "-batchmode", "-savename=kept", "-gametype=survival", "-seed=77");
+            var end = DateTime.UtcNow.AddSeconds(20);
+            while (!server.log.Contains("SERVER STARTED") && DateTime.UtcNow < end) Thread.Sleep(50);
+            Assert.Contains("Load sector ", server.log);
+            Assert.Contains(sector, server.log);
+            Assert.Contains("SERVER STARTED", server.log);
+        }
+        finally
+        {
+            Directory.Delete(data, true);
+        }
+    }
+
     [Theory]
     [InlineData("-maxplayers=abc", "Invalid format for maxplayers:-maxplayers=abc")]
     [InlineData("-adminplayers=5,x", "Invalid format for adminplayers:-adminplayers=5,x")]
