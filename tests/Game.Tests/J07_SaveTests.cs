@@ -52,6 +52,7 @@ public class J07_SaveTests
         Assert.True((g.plctrl.transf.position - pos).magnitude < 0.02f, "position " + g.plctrl.transf.position + " saved at " + pos);
         Assert.Equal(shipsbefore, ships(g));
         Assert.True((g.game.ships[0].transf.position - shippos).magnitude < 0.02f);//kept to the centimetre
+        Assert.True(g.game.ships[0].isposinside(g.game.ships[0].transf.TransformPoint(new Vector3(0, 1.2f, 0))) > -1);//its hull and decks are back
         Assert.Equal(asteroids, g.game.asteroids.Count);
         Assert.Equal("m_start", Assert.Single(g.game.missions.Values).identifier);
     }
