@@ -51,7 +51,7 @@ public partial class SHIP_Control : MonoBehaviour
         contents.planneddesign = planneddesign;
         contents.walls = forcewalls ? wallstosave : templatewalls;
         contents.floors = forcefloors ? floorstosave : templatefloors;
-        contents.hullthickness = (int)thicknesstosave;
+        contents.hullthickness = Mathf.RoundToInt(thicknesstosave);
         contents.deckheight = deckheighttosave;
         contents.dockship = dockship;
         contents.dockport = dockport;
