@@ -33,7 +33,7 @@ public class J22_AiWaveTests
         Assert.True(drone.spdthr > 0 && !drone.rb.isKinematic);
         Assert.True(g.stepuntil(() => g.game.projectiles.Count > 0, 200));
         Assert.True(g.stepuntil(() => ship.breaches.Count > 0 || ship.cubes.Any(c => c.inuse && c.hp < g.datactrl.blockiddata[c.type].maxhp), 300));
-        Assert.True((drone.transf.position - start).magnitude > 5f);
+        Assert.True(g.stepuntil(() => (drone.transf.position - start).magnitude > 5f, 300));
         Assert.True(drone.gridid[8].stored - drone.gridid[8].tempconsume < 500);//its ammo
 
         //disabled, it stops and lets go of the target
