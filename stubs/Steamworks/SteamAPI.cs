@@ -96,7 +96,8 @@ namespace Steamworks
         public static bool SendP2PPacket(CSteamID steamIDRemote, byte[] pubData, uint cubData, EP2PSend eP2PSendType, int nChannel = 0)
         {
             if (Steam.link == null || !Steam.link.alive) return false;
-            Steam.session(steamIDRemote.m_SteamID).accepted = true;
+            // sending opens the session, unless the user closed it on us (until it talks again or we enter a lobby)
+            if (!Steam.remoteclosed.Contains(steamIDRemote.m_SteamID)) Steam.session(steamIDRemote.m_SteamID).accepted = true;
             Steam.send(Op.SEND, w =>
             {
                 w.Write(1); w.Write(steamIDRemote.m_SteamID);
@@ -131,6 +132,7 @@ namespace Steamworks
             s.accepted = true;
             Steam.packets.AddRange(s.held);
             s.held.Clear();
+            if (s.closed) Steam.sessions.Remove(steamIDRemote.m_SteamID);
             return true;
         }
 
@@ -156,12 +158,14 @@ namespace Steamworks
     // the state of this process's Steam: the hub link, lobbies, P2P sessions and packets, results waiting for RunCallbacks
     internal static class Steam
     {
-        public class Session { public bool accepted; public List<(ulong from, int channel, byte[] data)> held = new List<(ulong, int, byte[])>(); }
+        public class Session { public bool accepted, closed; public List<(ulong from, int channel, byte[] data)> held = new List<(ulong, int, byte[])>(); }
         const ulong LOBBYBASE = 0x0186000000000000UL;
 
         public static Link link;
         public static CSteamID me;
         public static readonly Queue<Action> callbacks = new Queue<Action>();
+        // users that closed their session with us
+        public static readonly HashSet<ulong> remoteclosed = new HashSet<ulong>();
         public static readonly Queue<bool> entering = new Queue<bool>();    // a create (true) or join (false) waits for its answer
         public static readonly Dictionary<ulong, GroupInfo> mine = new Dictionary<ulong, GroupInfo>();
         public static List<GroupInfo> list = new List<GroupInfo>();
@@ -218,7 +222,7 @@ namespace Steamworks
                         bool created = entering.Count > 0 && entering.Dequeue();
                         GroupInfo g = ok ? Wire.readgroup(r, true) : null;
                         ulong id = ok ? lobbyid(name).m_SteamID : 0;
-                        if (ok) mine[id] = g;
+                        if (ok) { mine[id] = g; remoteclosed.Clear(); }
                         if (created) callbacks.Enqueue(() => Callback<LobbyCreated_t>.raise(new LobbyCreated_t { m_eResult = ok ? EResult.k_EResultOK : EResult.k_EResultFail, m_ulSteamIDLobby = id }));
                         if (ok || !created) callbacks.Enqueue(() => Callback<LobbyEnter_t>.raise(new LobbyEnter_t
                         {
@@ -247,7 +251,14 @@ namespace Steamworks
                     {
                         ulong from = r.ReadUInt64();
                         byte[] payload = r.ReadBytes(r.ReadInt32());
-                        if (payload[0] == 1) { sessions.Remove(from); return; }    // the user closed the session; what it sent before is still read
+                        if (payload[0] == 1)    // the user closed the session; what it sent before is still read, once accepted
+                        {
+                            if (sessions.TryGetValue(from, out Session c) && !c.accepted && c.held.Count > 0) c.closed = true;
+                            else sessions.Remove(from);
+                            remoteclosed.Add(from);
+                            return;
+                        }
+                        remoteclosed.Remove(from);
                         var p = (from, (int)payload[1], payload[2..]);
                         Session s = session(from);
                         if (s.accepted) { packets.Add(p); return; }
