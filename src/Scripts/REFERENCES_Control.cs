@@ -156,6 +156,17 @@ public class REFERENCES_Control : MonoBehaviour
             col.center = faces[i] * 0.5f;
             col.size = Vector3.one - Vector3.Scale(faces[i], faces[i]) * 0.99f;
         }
+        //the vehicles (2 fighter, 3 escape pod get their script on spawn): a root and, last, the body with its Rigidbody
+        if (prefab.vehicles.Length == 0)
+        {
+            prefab.vehicles = new GameObject[4];
+            for (int i = 0; i < prefab.vehicles.Length; i++)
+            {
+                prefab.vehicles[i] = new GameObject("VEHICLE-" + i);
+                new GameObject("RB").transform.SetParent(prefab.vehicles[i].transform);
+                prefab.vehicles[i].transform.GetChild(0).gameObject.AddComponent<Rigidbody>().useGravity = false;
+            }
+        }
         foreach (GameObject go in new GameObject[] { menu.gametypetemplate, menu.manualmenutemplate, menu.manualpdatemplate, menu.modtemplate, menu.savetemplate, menu.servertemplate,
             ui.targettemplate, ui.playerlisttemplate, ui.belttemplate, ui.backpacktemplate, ui.suittemplate, ui.cargotemplate, ui.crafttabtemplate, ui.craftrecipetemplate,
             ui.creativetemplate, ui.designcreativetemplate, ui.designpdatemplate, ui.shipinvtemplate, pda.roster, pda.bantemplate, pda.mission, pda.diplo_template,

@@ -27,7 +27,7 @@ public class J23_DockingTests
         ship.rb.linearVelocity = ship.rb.angularVelocity = Vector3.zero;
         g.step(5);
     }
-    static bool popup(TestGame g, string text) => g.stepuntil(() => Flight.popups(g).Contains(text), 100);
+    static bool popup(TestGame g, string text) => g.stepuntil(() => { System.Threading.Thread.Sleep(5); return Flight.popups(g).Contains(text); }, 400);//popups queue up in real time
     static FixedJoint joint(SHIP_Control s) => Flight.field<FixedJoint>(s, "rbjoint");
 
     [Fact]

@@ -27,7 +27,7 @@ public class J24_JumpTests
         return next;
     }
     static int side(TestGame g) => Array.FindIndex(g.game.galaxymap.sectors[g.game.univ.currentsector].neighbors, n => n != -1);
-    static bool popup(TestGame g, string text) => g.stepuntil(() => Flight.popups(g).Any(p => p.StartsWith(text)), 100);
+    static bool popup(TestGame g, string text) => g.stepuntil(() => { System.Threading.Thread.Sleep(5); return Flight.popups(g).Any(p => p.StartsWith(text)); }, 400);//popups queue up in real time
 
     [Fact]
     public void JumpButtonTakesTheShipToTheSectorAheadAndBack()

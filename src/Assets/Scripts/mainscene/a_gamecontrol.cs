@@ -83,7 +83,9 @@ public partial class GAME_Control : MonoBehaviour {
         if (!vehicles.ContainsKey(index)) {
             return;
         }
-        vehicles[index].destroyvehicle(false);
+        IVehicle v = vehicles[index];
+        vehicles.Remove(index);//destroyvehicle calls back here
+        v.destroyvehicle(false);
 
         if (netctrl.isserver) {
             netctrl.sendtorest(new Msg_62_RemoveVehicle() { id = index });
