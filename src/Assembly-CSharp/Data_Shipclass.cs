@@ -18,7 +18,7 @@ public class Data_Shipclass {
   public string planneddesign = "";
   public string walls = "";
   public string floors = "";
-  public int hullthickness;
+  public float hullthickness;
   public int deckheight;
   public float[] plspawnpos; // where a teleported player stands: position, euler
   public string comps;

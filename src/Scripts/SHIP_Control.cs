@@ -51,6 +51,8 @@ public partial class SHIP_Control : MonoBehaviour
         contents.planneddesign = planneddesign;
         contents.walls = forcewalls ? wallstosave : templatewalls;
         contents.floors = forcefloors ? floorstosave : templatefloors;
+        contents.hullthickness = thicknesstosave;
+        contents.deckheight = deckheighttosave;
         contents.dockship = dockship;
         contents.dockport = dockport;
         contents.despawnable = despawnable;
