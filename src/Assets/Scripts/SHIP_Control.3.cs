@@ -479,7 +479,7 @@ public partial class SHIP_Control : MonoBehaviour
 			}
 		}
 
-		//floors: plates under the next deck, on top of deck d
+		//floors: plates between deck d and the next, centred on the boundary as the walls are
 		List<Vector3> floormin = new List<Vector3>();
 		List<Vector3> floormax = new List<Vector3>();
 		for (int d = 0; d < floordecks.Count && d < nd; d++)
@@ -509,8 +509,8 @@ public partial class SHIP_Control : MonoBehaviour
 			}
 			foreach (int[] r in mergerects(mask, fx, fz))
 			{
-				floormin.Add(new Vector3(r[0] + fminx - 0.5f, top - 0.5f - t2, r[1] + fminz - 0.5f));
-				floormax.Add(new Vector3(r[0] + fminx + r[2] - 0.5f, top - 0.5f, r[1] + fminz + r[3] - 0.5f));
+				floormin.Add(new Vector3(r[0] + fminx - 0.5f, top - 0.5f - t2 * 0.5f, r[1] + fminz - 0.5f));
+				floormax.Add(new Vector3(r[0] + fminx + r[2] - 0.5f, top - 0.5f + t2 * 0.5f, r[1] + fminz + r[3] - 0.5f));
 			}
 		}
 
