@@ -55,6 +55,76 @@ public sealed class TestGame : IDisposable
         step(5);
     }
 
+    // a new multiplayer game hosted by this side, with one client (conid 1) connected that keeps what the host sends it
+    public void hostgame(string gametype = "survival", string seed = "42", string savename = "test")
+    {
+        canvctrl.setmultisingle(2);
+        newgame(gametype, seed, savename);
+        typeof(NETWORK_Control).GetField("netserver", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(netctrl, client);
+    }
+    public readonly Client client = new Client();
+    // the host's messages as a client receives them: type and JSON text
+    public sealed class Client : ServerAdapter
+    {
+        public readonly List<(byte type, string json)> got = new List<(byte, string)>();
+        public List<T> of<T>() where T : NetMsg, new()
+        {
+            byte type = new T().msgtype;
+            return got.FindAll(m => m.type == type).ConvertAll(m => JsonUtility.FromJson<T>(m.json));
+        }
+        void keep(byte[] data, int len)
+        {
+            byte[] d = (byte[])data.Clone();
+            byte type = d[0];
+            d[0] = (byte)'{'; d[1] = (byte)'"';
+            got.Add((type, System.Text.Encoding.UTF8.GetString(d, 0, len < 0 ? d.Length : len)));
+        }
+        public bool haspeers => true;
+        public int peercount => 1;
+        public byteArrIntIntDelegate onMsgReceived { get; set; }
+        public intDelegate onPeerConnected { get; set; }
+        public intStringDelegate onPeerDisconnected { get; set; }
+        public bool StartServer(int port, int maxconnections, ServerListInfo serverinfo) => true;
+        public void StopServer() { }
+        public void Update() { }
+        public void send(byte[] data, int len, bool reliable) => keep(data, len);
+        public void send(NetMsg msg) { byte[] d = Utils.serializeNetMsg(msg, true); keep(d, d.Length); }
+        public void sendToClient(byte[] data, int len, bool reliable, int conid) => keep(data, len);
+        public void sendToClient(NetMsg msg, int conid) => send(msg);
+        public void sendToClientsExceptCon(byte[] data, int len, bool reliable, int conid) { if (conid != 1) keep(data, len); }
+        public void sendToClientsExceptCon(NetMsg msg, int conid) { if (conid != 1) send(msg); }
+        public void confirmreceived(byte msgindex, int conid) { }
+        public void disconnectplayer(int conid) { }
+        public Vector2Int getnetwindowsize() => new Vector2Int();
+        public string getstats() => "";
+        public string getping() => "";
+    }
+    // a message from that client, as the host's adapter hands it on
+    public void fromclient(NetMsg msg)
+    {
+        byte[] d = Utils.serializeNetMsg(msg, false);
+        netctrl.decodemessageserver(d, d.Length, 1);
+    }
+
+    // the player stands at a point of a ship and looks at another (both in ship space), as walking and turning leave it
+    public void standlook(SHIP_Control ship, Vector3 stand, Vector3 look)
+    {
+        refs.pl.transf.position = ship.transf.TransformPoint(stand);
+        refs.pl.head.rotation = Quaternion.LookRotation(ship.transf.TransformPoint(look) - refs.pl.head.position);
+        step(2);
+    }
+
+    // the texts that popped up for the player (PLAYER_Control.popuptext), shown or waiting their turn
+    public List<string> popups()
+    {
+        var list = new List<string>();
+        foreach (Transform t in refs.vfx.textpopup.transform.parent)
+            if (t.gameObject != refs.vfx.textpopup && t.childCount > 0) list.Add(t.GetChild(0).GetComponent<UnityEngine.UI.Text>().text);
+        var queue = (System.Collections.IEnumerable)typeof(PLAYER_Control).GetField("taskpopup", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(plctrl);
+        foreach (object task in queue) list.Add((string)task.GetType().GetField("text").GetValue(task));
+        return list;
+    }
+
     // a key held for one frame, then let go
     public void press(KeyCode key) { Input.SetKey(key, true); step(); Input.SetKey(key, false); step(); }
 
