@@ -29,6 +29,7 @@ public class J17_BuildingTests
         foreach (int x in new[] { 0, 1 })
         {
             g.standlook(s, new Vector3(x, 0, 1.5f), new Vector3(x, -0.5f, 0));//down at the deck, in front of the wall at z=0.5
+            if (x == 1) g.press(KeyCode.Mouse1);//turn the ghost a quarter round x
             Assert.True(field<bool>(g.plctrl, "canplace"));
             Assert.Equal(new Vector3(x, 0, 1), field<GameObject>(g.plctrl, "buildobject").transform.localPosition);
             g.press(KeyCode.Mouse0);
@@ -38,7 +39,8 @@ public class J17_BuildingTests
         Assert.Equal(new[] { new Vector3(0, 0, 1), new Vector3(1, 0, 1) }, s.blocksbytype[10].Keys.Skip(batteries).Select(i => s.cubes[i].cube.transform.localPosition));
         Assert.Equal(0, g.plctrl.inv[1][2].type);
         Assert.Equal(15000, s.gridid[0].maxstore);//each battery stores 5000 aux
-        Assert.Equal(new[] { "-1,10|0,0,1,0", "-1,10|1,0,1,0" }, g.client.of<Msg_12_Spawnblock>().Select(m => m.comp));
+        Assert.Equal(90, Mathf.RoundToInt(s.cubes[s.blocksbytype[10].Keys.Last()].cube.transform.localEulerAngles.x));
+        Assert.Equal(new[] { "-1,10|0,0,1,0", "-1,10|1,0,1,1" }, g.client.of<Msg_12_Spawnblock>().Select(m => m.comp));
         Assert.Equal(15000, g.client.of<Msg_23_Updshipstats>().Last().change[0].values[3]);
         Assert.Empty(g.errors);
     }

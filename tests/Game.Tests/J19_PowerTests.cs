@@ -133,7 +133,8 @@ public class J19_PowerTests
         Assert.Equal(new[] { 0 }.Concat(on).Append(-1), msg.values);
         Assert.Contains(753, msg.values);
 
-        //this side missed the host's targeting computer: off here, on at the host
+        //a client's copy of the ship that missed a switch: this game's ship plays it (targeting turned off after the message),
+        //the message goes through the client's side of the network code (NETWORK_Control.processmsg5cl, syncstates)
         g.standlook(s, new Vector3(0.7f, 0, -2f), new Vector3(0.7f, 0.5f, -2.55f));
         g.press(KeyCode.Mouse0);
         Assert.Equal(0, s.systemstats[7, 53]);
