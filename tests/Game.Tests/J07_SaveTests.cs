@@ -30,7 +30,8 @@ public class J07_SaveTests
         Universe saved = JsonUtility.FromJson<Universe>(File.ReadAllText(savefile(g, "voyage")));
         Assert.Equal(("voyage", g.game.version, "42"), (saved.savename, saved.saveversion, saved.seed));
         Assert.Equal(55f, saved.storedplayers[0].stats.health);
-        Assert.Equal(new[] { Mathf.RoundToInt(pos.x * 100), Mathf.RoundToInt(pos.y * 100), Mathf.RoundToInt(pos.z * 100) }, saved.pltransform.Take(3));
+        Vector3 local = g.plctrl.transf.localPosition;//in the ship it stands in
+        Assert.Equal(new[] { Mathf.RoundToInt(local.x * 100), Mathf.RoundToInt(local.y * 100), Mathf.RoundToInt(local.z * 100), 0 }, saved.pltransform.Take(3).Append(saved.pltransform[6]));
 
         g.refs.ui.btn_esc_exitnosave.onClick.Invoke();
         g.step(2);
