@@ -14,6 +14,10 @@ public sealed class TestGame : IDisposable
     public TestGame(string data = null, bool start = true)
     {
         Engine.Reset();
+        // as in a fresh process: the last game's Photon listeners (static in PhotonNetwork and the game's PhotonCallbacks) go
+        PhotonNetwork.OnEventCall = null;
+        foreach (var f in typeof(PhotonCallbacks).GetFields(System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static))
+            if (typeof(Delegate).IsAssignableFrom(f.FieldType)) f.SetValue(null, null);
         owndata = data == null;
         this.data = data ?? Path.Combine(Path.GetTempPath(), "adrorium-test-" + Guid.NewGuid().ToString("N"));
         Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", this.data);
