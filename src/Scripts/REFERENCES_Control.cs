@@ -82,6 +82,7 @@ public class REFERENCES_Control : MonoBehaviour
         public GameObject belttemplate, backpacktemplate, suittemplate, cargotemplate, trashzone;
         public GameObject btn_inv_shipinv, btn_inv_backpack, btn_inv_equipment, btn_inv_close;
         public GameObject itemdescriptionpanel;
+        public Button[] btn_sort = new Button[5];//button i sorts inventory i (1 belt, 2 backpack, 3 suit, 4 cargo)
         //crafting and creative
         public GameObject crafttabtemplate, craftrecipetemplate, craftingitemdescription, creativetemplate, designcreativetemplate, designpdatemplate;
         //ship inventory
@@ -246,6 +247,11 @@ public class REFERENCES_Control : MonoBehaviour
         ui.btn_inv_backpack.GetComponent<Button>().onClick.AddListener(() => plctrl.keyupdate("startbackpack"));
         ui.btn_inv_equipment.GetComponent<Button>().onClick.AddListener(() => plctrl.keyupdate("startequipment"));
         ui.btn_inv_close.GetComponent<Button>().onClick.AddListener(() => plctrl.keyupdate("stopgui"));
+        for (int i = 1; i < ui.btn_sort.Length; i++)
+        {
+            int type = i;
+            if (ui.btn_sort[i] != null) ui.btn_sort[i].onClick.AddListener(() => plctrl.sort(type));
+        }
         ui.itemfetching.onValueChanged.AddListener((v) => plctrl.countshipitems());
         ui.itemfetchstore.onClick.AddListener(() => plctrl.storeitems(false, false));
         ui.itemfetchstack.onClick.AddListener(() => plctrl.storeitems(true, false));

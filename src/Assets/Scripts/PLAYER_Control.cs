@@ -22,7 +22,7 @@ public partial class PLAYER_Control : MonoBehaviour
     
     public Item[][] inv;
     
-    private Item dragitem;
+    private Item dragitem = new Item();
 
     [HideInInspector] public int[] itemcount;//the item count in your inventory
     [HideInInspector] public int[] shipitemcount;//the item count of all items in the ship inventory

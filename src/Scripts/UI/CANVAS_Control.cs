@@ -814,7 +814,7 @@ public class CANVAS_Control : MonoBehaviour
             string identifier = recipe.identifier;
             addevent(trigger, EventTriggerType.PointerEnter, (data) => onhoverrecipe(outp, 0));
             addevent(trigger, EventTriggerType.PointerExit, (data) => refs.ui.itemdescriptionpanel.SetActive(false));
-            addevent(trigger, EventTriggerType.PointerDown, (data) => plctrl.craftrecipe(identifier));
+            addevent(trigger, EventTriggerType.PointerDown, (data) => craft(c.recipe));
             craftlist.Add(c);
         }
         updatecraftavailability();
@@ -829,17 +829,35 @@ public class CANVAS_Control : MonoBehaviour
         }
         foreach (CraftUI c in craftlist)
         {
-            bool can = false;
-            foreach (string location in c.recipe.craftlocations)
-            {
-                can |= location == "handcraft" || (plctrl.craftersinrange != null && plctrl.craftersinrange.Contains(location));
-            }
+            bool can = atlocation(c.recipe);
             foreach (Ingredient ing in c.recipe.ingred)
             {
                 can &= havecount(ing.type) >= ing.count;
             }
             c.img.color = can ? Color.white : new Color(1f, 1f, 1f, 0.3f);
         }
+    }
+
+    //By hand, or at one of its crafters in range (a crafting area or the crafter in use)
+    bool atlocation(Data_Recipe recipe)
+    {
+        bool can = false;
+        foreach (string location in recipe.craftlocations)
+        {
+            can |= location == "handcraft" || (plctrl.craftersinrange != null && plctrl.craftersinrange.Contains(location));
+        }
+        return can;
+    }
+
+    //A press on a recipe crafts it where it can be made
+    void craft(Data_Recipe recipe)
+    {
+        if (!atlocation(recipe))
+        {
+            plctrl.popuptext("Craft it at: " + string.Join(", ", recipe.craftlocations) + ".");
+            return;
+        }
+        plctrl.craftrecipe(recipe.identifier);
     }
 
     //Creative item list; a press gives the item (a stack with the craft-all key)
