@@ -51,7 +51,7 @@ public class J14_InventoryTests
         Assert.Equal(11, p.inv[3].Length);
         Assert.Equal(0, Hands.count(g, "suitmk1"));
 
-        p.giveitem("ironore", 2800);
+        Hands.give(g, "ironore", 2800);
         g.step();
         Assert.All(p.inv[1].Skip(1).Concat(p.inv[2].Skip(1)).Where(i => i.type == 0), i => Assert.Fail("a free slot is left"));
         Assert.Equal((ore, 100), (p.inv[1][1].type, p.inv[1][1].size));
@@ -169,7 +169,7 @@ public class J14_InventoryTests
         var p = g.plctrl;
         var cargo = g.game.ships[0].storeinv[16];
         // store: stacks only of what the cargo holds, then everything
-        p.giveitem("ironore", 30);
+        Hands.give(g, "ironore", 30);
         g.refs.ui.itemfetchstack.onClick.Invoke();
         Assert.Equal(0, Hands.total(cargo));
         g.refs.ui.itemfetchstore.onClick.Invoke();
@@ -215,6 +215,8 @@ static class Hands
         g.step(30);
         return g;
     }
+    // items given as the creative menu gives them (counted)
+    public static void give(TestGame g, string item, int count) { g.plctrl.giveitem(item, count); g.plctrl.countitems(); }
     public static int id(TestGame g, string item) => g.datactrl.itemdata[item].index;
     public static int total(Item[] set) => set.Skip(1).Sum(i => i.type > 0 ? i.size : 0);
     public static int count(Item[] set, TestGame g, string item) => set.Skip(1).Where(i => i.type == id(g, item)).Sum(i => i.size);
@@ -262,15 +264,19 @@ static class Hands
         }
         return null;
     }
-    // the player stands before the thing (on its forward side, or the side given) and looks at it
+    // the player stands before the thing (on its forward side, or the side given) and looks at it: the body upright
+    // in the ship, the head turned
     public static void lookat(TestGame g, Transform target, float distance, Vector3? fromside = null)
     {
-        Transform body = g.plctrl.transf;
         Vector3 side = fromside ?? target.forward;
-        Vector3 from = target.position + side * distance;
-        Transform ship = g.game.ships[0].transf;
-        body.rotation = Quaternion.LookRotation(-side, Mathf.Abs(Vector3.Dot(side, ship.up)) > 0.9f ? ship.forward : ship.up);
-        g.refs.pl.head.localRotation = Quaternion.identity;
+        look(g, target.position + side * distance, -side);
+    }
+    public static void look(TestGame g, Vector3 from, Vector3 direction)
+    {
+        Transform body = g.plctrl.transf, ship = g.game.ships[0].transf;
+        Vector3 level = Vector3.ProjectOnPlane(direction, ship.up);
+        body.rotation = Quaternion.LookRotation(level.sqrMagnitude > 0.01f ? level : ship.forward, ship.up);
+        g.refs.pl.head.localRotation = Quaternion.Inverse(body.rotation) * Quaternion.LookRotation(direction, level.sqrMagnitude > 0.01f ? ship.up : -ship.forward);
         body.position += from - g.refs.pl.head.position;
         g.step(2);
     }
