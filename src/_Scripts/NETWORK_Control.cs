@@ -2058,7 +2058,7 @@ public class NETWORK_Control : MonoBehaviour
     {
         if (msg.action == "store")
         {
-            plctrl.onItemStoredResult(PLAYER_Control.deserializeitems(msg.stored, msg.storedlen, "[N1892.1]"), PLAYER_Control.deserializeitems(msg.remaining, msg.reminianglen, "[N1892.2]"));
+            plctrl.onItemStoredResult(PLAYER_Control.deserializeitems(msg.stored, msg.storedlen - 1, "[N1892.1]"), PLAYER_Control.deserializeitems(msg.remaining, msg.reminianglen - 1, "[N1892.2]"));//the lists without an inventory's slot 0
         }
         else if (msg.action == "fetch")
         {
