@@ -1898,7 +1898,7 @@ public class NETWORK_Control : MonoBehaviour
             return;
         }
         SHIP_Control sctrl = gamectrl.ships[msg.shipid];
-        if (sctrl.cubes.Length < msg.compid || !sctrl.cubes[msg.compid].inuse)
+        if (sctrl.cubes.Length <= msg.compid || !sctrl.cubes[msg.compid].inuse)
         {
             Debug.LogError("Missing block, id:" + msg.compid + " [N712]");
             return;

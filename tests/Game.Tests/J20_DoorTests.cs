@@ -1,0 +1,181 @@
+using System.Linq;
+using System.Threading;
+using UnityEngine;
+using Xunit;
+
+// J20: blocks that open, switch and move players: sign rotor, battle bridge, manual board, hatch, cargo door, airlock,
+// elevator, lifts.
+public class J20_DoorTests
+{
+    [Fact]
+    public void PressedBlocksSwitchTheirStateAndShareIt()
+    {
+        using var g = new TestGame();
+        var t = new J20(g);
+        var w = t.connect();
+        int sign = t.spawn(19, 6, 0, 0), bridge = t.spawn(121, 7, 0, 0), board = t.spawn(23, 8, 0, 0), hatch = t.spawn(34, 9, 0, 0);
+        int me = g.datactrl.playerinfo.playerid;
+
+        // sign rotor: each press flips it, the press goes to the others (Msg_17)
+        t.press(sign, 1);
+        Assert.Equal(1, t.state(sign));
+        Assert.True(g.game.hasanim(t.go(sign)));
+        t.press(sign, 1);
+        Assert.Equal(0, t.state(sign));
+        Assert.Equal(new[] { sign, sign }, w.of<Msg_17_Sendpress>().Select(m => m.blockid));
+
+        // battle bridge: the host switches it and sends the new state (Msg_49); lit buttons while up
+        t.press(bridge, 1);
+        Assert.Equal(1, t.state(bridge));
+        Assert.Same(g.refs.mat.bntmat[3], t.child(bridge, "BUTTON-2").GetComponent<MeshRenderer>().sharedMaterial);
+        t.press(bridge, 2);
+        Assert.Equal(0, t.state(bridge));
+        Assert.Equal(new[] { 1, 0 }, w.of<Msg_49_SyncCompState>().Where(m => m.blockid == bridge).Select(m => m.state));
+
+        // manual board: next and previous page, round the ends of the manual (manual_1, manual_2)
+        var image = t.child(board, "REF-IMAGE").GetComponent<SpriteRenderer>();
+        Assert.Equal(1, t.state(board));
+        t.press(board, 1);
+        Assert.Equal(2, t.state(board));
+        Assert.Same(g.datactrl.imagedata["manual_2"].sprite, image.sprite);
+        t.press(board, 1);
+        Assert.Equal(1, t.state(board));
+        t.press(board, 2);
+        Assert.Equal(2, t.state(board));
+        Assert.Equal(new[] { 2, 1, 2 }, w.of<Msg_49_SyncCompState>().Where(m => m.blockid == board).Select(m => m.state));
+
+        // hatch: opened by the player's use, busy while it moves, closed again after (Msg_44)
+        Assert.True(t.comp(hatch).cmd(CMD.ANY, -1, me, true));
+        Assert.Equal(1, t.state(hatch));
+        Assert.False(t.comp(hatch).cmd(CMD.ANY, -1, me, true));
+        Assert.Equal(1, t.state(hatch));
+        g.stepuntil(() => !g.game.hasanim(t.go(hatch)), 200);
+        Assert.True(t.comp(hatch).cmd(CMD.ANY, -1, me, true));
+        Assert.Equal(0, t.state(hatch));
+        Assert.Equal(new[] { 1, 0 }, w.of<Msg_44_Compcmd>().Where(m => m.compid == hatch).Select(m => m.data1));
+        Assert.Empty(g.errors);
+    }
+
+    [Fact]
+    public void CargoDoorOpensOnlyWithAirOutsideOrFromTheCockpitAndNotWhileOffline()
+    {
+        using var g = new TestGame();
+        var t = new J20(g);
+        var w = t.connect();
+        int cargo = t.spawn(166, 6, 0, 0);
+        Assert.True(t.child(cargo, "SCREEN").activeSelf);
+
+        // in space: the pressure difference stops the player
+        t.press(cargo, 1);
+        Assert.Equal(0, t.state(cargo));
+        Assert.Contains("Pressure difference too high! Override from cockpit.", t.popups());
+        Assert.Empty(w.of<Msg_17_Sendpress>());
+
+        // the cockpit's "all cargo doors open/close" overrides it
+        t.ship.updatebutton(554);
+        g.step();
+        Assert.Equal(1, t.state(cargo));
+        t.ship.updatebutton(555);
+        g.step();
+        Assert.Equal(0, t.state(cargo));
+
+        // on a planet with air the player opens and closes it; the others get the press with the new state
+        t.ship.planethaso2 = true;
+        t.press(cargo, 1);
+        Assert.Equal(1, t.state(cargo));
+        t.press(cargo, 1);
+        Assert.Equal(0, t.state(cargo));
+        Assert.Equal(new[] { 1, 0 }, w.of<Msg_17_Sendpress>().Select(m => m.buttontype));
+
+        // cargo doors switched off: screen dark, the press is refused
+        t.ship.updatebutton(547);
+        g.step();
+        Assert.False(t.child(cargo, "SCREEN").activeSelf);
+        t.press(cargo, 1);
+        Assert.Equal(0, t.state(cargo));
+        Assert.Contains("Cargodoors  are offline.\nStart them from cockpit.", t.popups());
+        Assert.Empty(g.errors);
+    }
+
+    // the airlock's state digits: outside atmosphere, power, door 1, door 2, dock, pressure
+    static int digit(int state, int pos) { for (int i = 0; i < pos; i++) state /= 10; return state % 10; }
+
+    [Fact]
+    public void AirlockCyclesOutAndInStepBySecondAndIsBusyMeanwhile()
+    {
+        using var g = new TestGame();
+        var t = new J20(g);
+        var w = t.connect();
+        int airlock = t.ship.blocksbytype[84].Keys.Single();
+        Assert.Equal(120010, t.state(airlock)); // powered, both doors closed, pressurized
+
+        // to outside: door 1 closed, air pumped out over four seconds, then door 2 opens
+        t.press(airlock, 38);
+        Assert.Equal(2, digit(t.state(airlock), 0)); // pumping out: 1..4, then 9
+        Assert.True(t.child(airlock, "LOCK").activeSelf);
+        t.press(airlock, 11);
+        Assert.Contains("*Busy*", t.popups());
+        Assert.True(g.stepuntil(() => !t.child(airlock, "LOCK").activeSelf, 400));
+        Assert.Equal(120219, t.state(airlock));
+        Assert.True(t.child(airlock, "BUTTON-22").activeSelf);
+        Assert.Equal(120312, w.of<Msg_49_SyncCompState>().Last().state);
+
+        // airlocks switched off: the buttons do nothing, the manual lever of door 1 lets the ship's air in (door 2 shuts)
+        t.ship.updatebutton(558);
+        g.step();
+        Assert.Equal(1, digit(t.state(airlock), 4));
+        t.press(airlock, 22);
+        Assert.Equal(110219, t.state(airlock));
+        long o2 = t.ship.gridid[4].stored;
+        t.press(airlock, 13);
+        Assert.Equal(115010, t.state(airlock));
+        Assert.True(g.stepuntil(() => t.ship.gridid[4].stored < o2 - 3900, 60)); // drawn at the grids' next tick
+        Assert.Empty(g.errors);
+    }
+
+    [Fact]
+    public void ElevatorAndLiftsCarryPlayersBetweenDecksWhilePowered()
+    {
+        using var g = new TestGame();
+        var t = new J20(g);
+        var w = t.connect();
+        int elevator = t.spawn(39, 6, 0, 0), lift1 = t.spawn(94, 8, 0, 0), lift2 = t.spawn(94, 8, 2, 0);
+
+        // the elevator goes up when a player steps on its lower pad, and tells the others (Msg_44 OPEN)
+        GameObject pad1 = t.child(elevator, "SUBCOMP-1-39"), pad2 = t.child(elevator, "SUBCOMP-2-39");
+        Collider pl = t.avatar(Vector3.zero);
+        pl.transform.position = pad1.transform.position;
+        t.trigger(pad1, pl, true);
+        Assert.True(g.game.hasanim(t.go(elevator)));
+        var m = w.of<Msg_44_Compcmd>().Single();
+        Assert.Equal((elevator, CMD.OPEN), (m.compid, m.cmd));
+        // someone standing on the lower pad keeps it from coming down
+        Thread.Sleep(600);
+        t.trigger(pad2, pl, true);
+        Assert.Contains("Elevator is obstructed.", t.popups());
+        Assert.Single(w.of<Msg_44_Compcmd>());
+
+        // lifts name each other on their screens; a call brings the cabin, a destination button sends it on
+        Assert.Equal("Destination-" + lift2, t.child(lift1, "BUTTON-" + lift2).GetComponentInChildren<TextMesh>().text);
+        Assert.Equal("BUTTON-" + lift1, t.go(lift2).GetComponentsInChildren<Transform>(true).First(x => x.name.StartsWith("BUTTON") && x.gameObject.activeSelf).name);
+        t.press(lift1, 0);
+        Assert.Equal((1, 0), (t.state(lift1), t.state(lift2)));
+        Assert.Contains("Something's comming!", t.popups());
+        t.press(lift1, lift2);
+        Assert.Equal((0, 1), (t.state(lift1), t.state(lift2)));
+        Assert.Equal(new[] { 0, lift2 }, w.of<Msg_17_Sendpress>().Select(x => x.buttonid));
+
+        // elevators and lifts switched off
+        t.ship.updatebutton(540);
+        g.step();
+        Thread.Sleep(600);
+        t.trigger(pad1, pl, true);
+        Assert.Contains("Elevator has no power. Start from cockpit.", t.popups());
+        Assert.Single(w.of<Msg_44_Compcmd>());
+        Assert.False(t.child(lift1, "SCREENS").activeSelf);
+        t.press(lift2, 0);
+        Assert.Equal((0, 1), (t.state(lift1), t.state(lift2)));
+        Assert.Contains("No power, start from cockpit.", t.popups());
+        Assert.Empty(g.errors);
+    }
+}
