@@ -74,13 +74,44 @@ public class J20
     public GameObject go(int index) => ship.cubes[index].cube;
     public GameObject child(int index, string name) => go(index).GetComponentsInChildren<Transform>(true).First(t => t.name == name).gameObject;
 
-    // the player presses a button of a block (PLAYER_Control's use key on a BUTTON-id part)
+    // a press as the cockpit's keys and the ship's code make it (pressButton with the player's id, to be shared)
     public void press(int index, int button, int buttontype = 1)
     {
         ship.scripts[ship.cubes[index].type][index].pressButton(button, buttontype, g.datactrl.playerinfo.playerid, true, false);
         g.step();
     }
 
+    // the player presses a button of a block: looks at its BUTTON-id part and presses the use key
+    public void click(int index, int button)
+    {
+        look(child(index, "BUTTON-" + button));
+        Assert.Equal((2, index, button), (g.plctrl.interact.type, g.plctrl.interact.blockid, g.plctrl.interact.buttonid));
+        g.press((KeyCode)g.plctrl.bindings[0, 18]);
+        g.step(4); // the player is held for 0.1 s after a press
+    }
+
+    // the player uses a part of a block (SUBCOMP-id) with the interact key
+    public void use(int index, string part, Vector3? face = null)
+    {
+        look(child(index, part), face);
+        Assert.Equal((1, index), (g.plctrl.interact.type, g.plctrl.interact.blockid));
+        g.press((KeyCode)g.plctrl.bindings[0, 24]);
+        g.step(4);
+    }
+
+    // the player stands before the face of a block that a part of it sits on (or the given face), and looks at the part
+    // (the interaction ray of PLAYER_Control.drawrays)
+    public void look(GameObject part, Vector3? face = null)
+    {
+        Transform block = part.transform;
+        while (!block.name.StartsWith("COMP-")) block = block.parent;
+        Vector3 local = block.InverseTransformPoint(part.transform.position);
+        face ??= Mathf.Abs(local.x) > Mathf.Abs(local.z) ? new Vector3(Mathf.Sign(local.x), 0, 0) : new Vector3(0, 0, Mathf.Sign(local.z));
+        Transform head = g.refs.pl.head;
+        head.position = part.transform.position + block.TransformDirection(face.Value) * 0.8f;
+        head.rotation = Quaternion.LookRotation(part.transform.position - head.position);
+        g.step();
+    }
     // what the player was told (the popups shown and queued)
     public List<string> popups()
     {
@@ -124,21 +155,18 @@ public class J20_ComponentTests
         int door = t.ship.blocksbytype[35].Keys.Single();
         Assert.Equal(2, t.state(door)); // powered, closed
 
-        t.press(door, 1);
+        t.click(door, 1);
         Assert.Equal(3, t.state(door));
         Assert.True(g.game.hasanim(t.go(door)));
         Assert.True(t.child(door, "BUTTON-2").activeSelf);
         Assert.False(t.child(door, "BUTTON-1").activeSelf);
         var m = w.of<Msg_49_SyncCompState>().Single();
         Assert.Equal((0, door, 3), (m.shipid, m.blockid, m.state));
-
-        t.press(door, 1); // already open: nothing changes
-        Assert.Equal(3, t.state(door));
-        t.press(door, 2);
+        t.click(door, 2);
         Assert.Equal(2, t.state(door));
 
         // automatic: opens while a player stands at it
-        t.press(door, 3);
+        t.click(door, 3);
         Assert.Equal(4, t.state(door));
         Collider pl = t.avatar(t.go(door).transform.localPosition);
         t.trigger(t.go(door), pl, true);
@@ -148,14 +176,18 @@ public class J20_ComponentTests
         Assert.Equal(4, t.state(door));
         Assert.Equal(new[] { 3, 2, 4, 5, 4 }, w.of<Msg_49_SyncCompState>().Select(x => x.state));
 
+        // a press that doesn't fit the state (open while automatic) changes nothing
+        t.press(door, 1);
+        Assert.Equal(4, t.state(door));
+
         // doors switched off at the console: closed, only the maintenance lever opens them halfway
         t.ship.updatebutton(549);
         g.step();
         Assert.Equal(0, t.state(door));
-        t.press(door, 1);
-        Assert.Equal(0, t.state(door));
-        t.press(door, 0);
+        Assert.True(t.child(door, "BUTTON-0").activeSelf);
+        t.click(door, 0);
         Assert.Equal(1, t.state(door));
+        Assert.Equal(5, w.of<Msg_49_SyncCompState>().Count(x => x.state > 1));
         Assert.Empty(g.errors);
     }
 

@@ -14,43 +14,43 @@ public class J20_DoorTests
         var t = new J20(g);
         var w = t.connect();
         int sign = t.spawn(19, 6, 0, 0), bridge = t.spawn(121, 7, 0, 0), board = t.spawn(23, 8, 0, 0), hatch = t.spawn(34, 9, 0, 0);
-        int me = g.datactrl.playerinfo.playerid;
 
         // sign rotor: each press flips it, the press goes to the others (Msg_17)
-        t.press(sign, 1);
+        t.click(sign, 1);
         Assert.Equal(1, t.state(sign));
         Assert.True(g.game.hasanim(t.go(sign)));
-        t.press(sign, 1);
+        t.click(sign, 1);
         Assert.Equal(0, t.state(sign));
         Assert.Equal(new[] { sign, sign }, w.of<Msg_17_Sendpress>().Select(m => m.blockid));
 
         // battle bridge: the host switches it and sends the new state (Msg_49); lit buttons while up
-        t.press(bridge, 1);
+        t.click(bridge, 1);
         Assert.Equal(1, t.state(bridge));
         Assert.Same(g.refs.mat.bntmat[3], t.child(bridge, "BUTTON-2").GetComponent<MeshRenderer>().sharedMaterial);
-        t.press(bridge, 2);
+        t.click(bridge, 2);
         Assert.Equal(0, t.state(bridge));
         Assert.Equal(new[] { 1, 0 }, w.of<Msg_49_SyncCompState>().Where(m => m.blockid == bridge).Select(m => m.state));
 
         // manual board: next and previous page, round the ends of the manual (manual_1, manual_2)
         var image = t.child(board, "REF-IMAGE").GetComponent<SpriteRenderer>();
         Assert.Equal(1, t.state(board));
-        t.press(board, 1);
+        t.click(board, 1);
         Assert.Equal(2, t.state(board));
         Assert.Same(g.datactrl.imagedata["manual_2"].sprite, image.sprite);
-        t.press(board, 1);
+        t.click(board, 1);
         Assert.Equal(1, t.state(board));
-        t.press(board, 2);
+        t.click(board, 2);
         Assert.Equal(2, t.state(board));
         Assert.Equal(new[] { 2, 1, 2 }, w.of<Msg_49_SyncCompState>().Where(m => m.blockid == board).Select(m => m.state));
 
-        // hatch: opened by the player's use, busy while it moves, closed again after (Msg_44)
-        Assert.True(t.comp(hatch).cmd(CMD.ANY, -1, me, true));
+        // hatch: opened by the player's use on its lid, busy while it moves, closed again after (Msg_44)
+        t.use(hatch, "SUBCOMP-188", Vector3.up);
         Assert.Equal(1, t.state(hatch));
-        Assert.False(t.comp(hatch).cmd(CMD.ANY, -1, me, true));
+        t.use(hatch, "SUBCOMP-188", Vector3.up);
         Assert.Equal(1, t.state(hatch));
+        Assert.Contains("Busy.", t.popups());
         g.stepuntil(() => !g.game.hasanim(t.go(hatch)), 200);
-        Assert.True(t.comp(hatch).cmd(CMD.ANY, -1, me, true));
+        t.use(hatch, "SUBCOMP-188", Vector3.up);
         Assert.Equal(0, t.state(hatch));
         Assert.Equal(new[] { 1, 0 }, w.of<Msg_44_Compcmd>().Where(m => m.compid == hatch).Select(m => m.data1));
         Assert.Empty(g.errors);
@@ -66,7 +66,7 @@ public class J20_DoorTests
         Assert.True(t.child(cargo, "SCREEN").activeSelf);
 
         // in space: the pressure difference stops the player
-        t.press(cargo, 1);
+        t.click(cargo, 1);
         Assert.Equal(0, t.state(cargo));
         Assert.Contains("Pressure difference too high! Override from cockpit.", t.popups());
         Assert.Empty(w.of<Msg_17_Sendpress>());
@@ -81,9 +81,9 @@ public class J20_DoorTests
 
         // on a planet with air the player opens and closes it; the others get the press with the new state
         t.ship.planethaso2 = true;
-        t.press(cargo, 1);
+        t.click(cargo, 1);
         Assert.Equal(1, t.state(cargo));
-        t.press(cargo, 1);
+        t.click(cargo, 1);
         Assert.Equal(0, t.state(cargo));
         Assert.Equal(new[] { 1, 0 }, w.of<Msg_17_Sendpress>().Select(m => m.buttontype));
 
@@ -91,7 +91,7 @@ public class J20_DoorTests
         t.ship.updatebutton(547);
         g.step();
         Assert.False(t.child(cargo, "SCREEN").activeSelf);
-        t.press(cargo, 1);
+        t.click(cargo, 1);
         Assert.Equal(0, t.state(cargo));
         Assert.Contains("Cargodoors  are offline.\nStart them from cockpit.", t.popups());
         Assert.Empty(g.errors);
@@ -101,33 +101,42 @@ public class J20_DoorTests
     static int digit(int state, int pos) { for (int i = 0; i < pos; i++) state /= 10; return state % 10; }
 
     [Fact]
-    public void AirlockCyclesOutAndInStepBySecondAndIsBusyMeanwhile()
+    public void AirlockPumpsOutStepBySecondOpensToSpaceAndIsBusyMeanwhile()
     {
         using var g = new TestGame();
         var t = new J20(g);
         var w = t.connect();
         int airlock = t.ship.blocksbytype[84].Keys.Single();
+        GameObject lockedsign = t.child(airlock, "LOCK");
         Assert.Equal(120010, t.state(airlock)); // powered, both doors closed, pressurized
+        t.click(airlock, 35);
+        Assert.Contains("<color=red>This will kill me!! I must equip the EVA suit first!</color>", t.popups());
+        Assert.Equal(120010, t.state(airlock));
+        g.plctrl.setsuit(true, false);
 
-        // to outside: door 1 closed, air pumped out over four seconds, then door 2 opens
-        t.press(airlock, 38);
-        Assert.Equal(2, digit(t.state(airlock), 0)); // pumping out: 1..4, then 9
-        Assert.True(t.child(airlock, "LOCK").activeSelf);
-        t.press(airlock, 11);
+        // pump out: four one-second steps to no pressure, the others get the new state
+        t.click(airlock, 35);
+        Assert.Equal(2, digit(t.state(airlock), 0));
+        Assert.True(lockedsign.activeSelf);
+        Assert.Equal(120012, w.of<Msg_49_SyncCompState>().Last().state);
+        t.click(airlock, 13);
         Assert.Contains("*Busy*", t.popups());
-        Assert.True(g.stepuntil(() => !t.child(airlock, "LOCK").activeSelf, 400));
+        Assert.True(g.stepuntil(() => !lockedsign.activeSelf, 300));
+        Assert.Equal(120019, t.state(airlock));
+
+        // the outer door opens only now
+        t.click(airlock, 21);
+        Assert.True(g.stepuntil(() => !lockedsign.activeSelf, 100));
         Assert.Equal(120219, t.state(airlock));
         Assert.True(t.child(airlock, "BUTTON-22").activeSelf);
-        Assert.Equal(120312, w.of<Msg_49_SyncCompState>().Last().state);
 
-        // airlocks switched off: the buttons do nothing, the manual lever of door 1 lets the ship's air in (door 2 shuts)
+        // airlocks switched off: screens dark, the manual lever of door 1 lets the ship's air in (door 2 shuts)
         t.ship.updatebutton(558);
         g.step();
-        Assert.Equal(1, digit(t.state(airlock), 4));
-        t.press(airlock, 22);
         Assert.Equal(110219, t.state(airlock));
+        Assert.False(t.child(airlock, "SCREENS").activeSelf);
         long o2 = t.ship.gridid[4].stored;
-        t.press(airlock, 13);
+        t.click(airlock, 13);
         Assert.Equal(115010, t.state(airlock));
         Assert.True(g.stepuntil(() => t.ship.gridid[4].stored < o2 - 3900, 60)); // drawn at the grids' next tick
         Assert.Empty(g.errors);
@@ -158,10 +167,10 @@ public class J20_DoorTests
         // lifts name each other on their screens; a call brings the cabin, a destination button sends it on
         Assert.Equal("Destination-" + lift2, t.child(lift1, "BUTTON-" + lift2).GetComponentInChildren<TextMesh>().text);
         Assert.Equal("BUTTON-" + lift1, t.go(lift2).GetComponentsInChildren<Transform>(true).First(x => x.name.StartsWith("BUTTON") && x.gameObject.activeSelf).name);
-        t.press(lift1, 0);
+        t.click(lift1, 0);
         Assert.Equal((1, 0), (t.state(lift1), t.state(lift2)));
         Assert.Contains("Something's comming!", t.popups());
-        t.press(lift1, lift2);
+        t.click(lift1, lift2);
         Assert.Equal((0, 1), (t.state(lift1), t.state(lift2)));
         Assert.Equal(new[] { 0, lift2 }, w.of<Msg_17_Sendpress>().Select(x => x.buttonid));
 
@@ -173,7 +182,7 @@ public class J20_DoorTests
         Assert.Contains("Elevator has no power. Start from cockpit.", t.popups());
         Assert.Single(w.of<Msg_44_Compcmd>());
         Assert.False(t.child(lift1, "SCREENS").activeSelf);
-        t.press(lift2, 0);
+        t.click(lift2, 0);
         Assert.Equal((0, 1), (t.state(lift1), t.state(lift2)));
         Assert.Contains("No power, start from cockpit.", t.popups());
         Assert.Empty(g.errors);
