@@ -106,7 +106,7 @@ public class J20
         Transform block = part.transform;
         while (!block.name.StartsWith("COMP-")) block = block.parent;
         Vector3 local = block.InverseTransformPoint(part.transform.position);
-        face ??= Mathf.Abs(local.x) > Mathf.Abs(local.z) ? new Vector3(Mathf.Sign(local.x), 0, 0) : new Vector3(0, 0, Mathf.Sign(local.z));
+        face ??= Mathf.Abs(local.x) > Mathf.Abs(local.z) + 0.01f ? new Vector3(Mathf.Sign(local.x), 0, 0) : new Vector3(0, 0, Mathf.Sign(local.z));
         Transform head = g.refs.pl.head;
         head.position = part.transform.position + block.TransformDirection(face.Value) * 0.8f;
         head.rotation = Quaternion.LookRotation(part.transform.position - head.position);
