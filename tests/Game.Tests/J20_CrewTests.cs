@@ -204,4 +204,26 @@ public class J20_CrewTests
         Assert.Empty(g.plctrl.craftersinrange);
         Assert.Empty(g.errors);
     }
+
+    [Fact]
+    public void ShowerRunsWhileSomeoneStandsInItAndTheOthersSeeIt()
+    {
+        using var g = new TestGame();
+        var t = new J20(g);
+        var w = t.connect();
+        int shower = t.spawn(25, 6, 0, 0);
+        GameObject block = t.go(shower);
+
+        Collider pl = t.avatar(block.transform.localPosition);
+        t.trigger(block, pl, true);
+        Assert.True(g.game.hasanim(block));
+        // someone else entering while it runs changes nothing
+        t.trigger(block, t.avatar(block.transform.localPosition), true);
+        pl.transform.localPosition += new Vector3(0, 0, 5);
+        foreach (Collider other in block.transform.parent.GetComponentsInChildren<Collider>().Where(c => c.name == "PLAYER-2"))
+            other.transform.localPosition += new Vector3(0, 0, 5);
+        t.trigger(block, pl, false);
+        Assert.Equal(new[] { 1, 2 }, w.of<Msg_49_SyncCompState>().Where(m => m.blockid == shower).Select(m => m.state));
+        Assert.Empty(g.errors);
+    }
 }
