@@ -174,6 +174,16 @@ public class J20_DoorTests
         Assert.Equal((0, 1), (t.state(lift1), t.state(lift2)));
         Assert.Equal(new[] { 0, lift2 }, w.of<Msg_17_Sendpress>().Select(x => x.buttonid));
 
+        // a lift deck renamed by the player looking at it: its own screen and the other lift's button show the name
+        t.look(t.child(lift2, "BUTTON-0"));
+        g.plctrl.onChatEntered("/renamelift Bridge");
+        g.step();
+        Assert.Equal("Bridge", t.child(lift2, "LOCATION").GetComponent<TextMesh>().text);
+        Assert.Equal("Bridge", t.child(lift1, "BUTTON-" + lift2).GetComponentInChildren<TextMesh>().text);
+        t.look(pad1);
+        g.plctrl.onChatEntered("/renamelift Cargo");
+        Assert.Contains("Not looking at a Lift block!", t.popups());
+
         // elevators and lifts switched off
         t.ship.updatebutton(540);
         g.step();

@@ -168,14 +168,21 @@ public class J20_ShipTests
         Assert.Equal(0, t.ship.systemstats[1, 53]);
         Assert.False(t.child(reactor, "GLOW").activeSelf);
 
-        // the holder shows the tool put in its first slot, and no more once it's taken
-        t.ship.storeinv[holder][1] = new Item { type = g.datactrl.itemdata["welder"].index, size = 1 };
-        t.comp(holder).cmd(CMD.ONINVUPDATE, 1, 0, false);
-        Assert.Equal(1, t.child(holder, "SLOT1").transform.childCount);
-        t.ship.storeinv[holder][1] = new Item();
-        t.comp(holder).cmd(CMD.ONINVUPDATE, 1, 0, false);
+        // the holder shows the tool the player puts in its first slot (from the belt), and no more once it's taken back
+        var plctrl = g.plctrl;
+        int welder = g.datactrl.itemdata["welder"].index;
+        plctrl.inv[2].First(i => i.type == welder).type = 0;
+        plctrl.inv[1][1] = new Item { type = welder, size = 1 };
+        plctrl.beltselect = 1;
+        t.use(holder, "SUBCOMP-101");
+        Assert.Equal(welder, t.ship.storeinv[holder][1].type);
+        Assert.Equal(0, plctrl.inv[1][1].type);
+        Assert.Equal(1, t.child(holder, "SUBCOMP-101").transform.childCount);
+        t.use(holder, "SUBCOMP-101");
         g.step();
-        Assert.Equal(0, t.child(holder, "SLOT1").transform.childCount);
+        Assert.Equal(0, t.ship.storeinv[holder][1].type);
+        Assert.Equal(welder, plctrl.inv[1][1].type);
+        Assert.Equal(0, t.child(holder, "SUBCOMP-101").transform.childCount);
 
         // the holiday decoration shows one of its five looks
         Assert.Single(Enumerable.Range(0, 5), i => t.child(holiday, "H" + i).activeSelf);
