@@ -112,6 +112,7 @@ public class J20
         head.rotation = Quaternion.LookRotation(part.transform.position - head.position);
         g.step();
     }
+
     // what the player was told (the popups shown and queued)
     public List<string> popups()
     {
@@ -122,7 +123,7 @@ public class J20
         return shown.Concat(queued).ToList();
     }
 
-    // a message as another game receives it over the network
+    // a message as it arrives over the network: from the host at a client, or from a client (connection 1) at the host
     public void receive(NetMsg msg, bool fromclient = false)
     {
         byte[] data = Utils.serializeNetMsg(msg, !fromclient);
@@ -141,6 +142,7 @@ public class J20
         col.radius = 0.3f;
         return col;
     }
+    // the engine's trigger message: a collider entered or left a trigger of the part
     public void trigger(GameObject part, Collider other, bool enter) { part.SendMessage(enter ? "OnTriggerEnter" : "OnTriggerExit", other); g.step(); }
 }
 

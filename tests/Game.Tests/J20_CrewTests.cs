@@ -217,12 +217,13 @@ public class J20_CrewTests
         Collider pl = t.avatar(block.transform.localPosition);
         t.trigger(block, pl, true);
         Assert.True(g.game.hasanim(block));
-        // someone else entering while it runs changes nothing
-        t.trigger(block, t.avatar(block.transform.localPosition), true);
+        // someone else stepping in while it runs changes nothing; it stops when both have left
+        Collider pl2 = t.avatar(block.transform.localPosition);
+        t.trigger(block, pl2, true);
         pl.transform.localPosition += new Vector3(0, 0, 5);
-        foreach (Collider other in block.transform.parent.GetComponentsInChildren<Collider>().Where(c => c.name == "PLAYER-2"))
-            other.transform.localPosition += new Vector3(0, 0, 5);
         t.trigger(block, pl, false);
+        pl2.transform.localPosition += new Vector3(0, 0, 5);
+        t.trigger(block, pl2, false);
         Assert.Equal(new[] { 1, 2 }, w.of<Msg_49_SyncCompState>().Where(m => m.blockid == shower).Select(m => m.state));
         Assert.Empty(g.errors);
     }
