@@ -50,9 +50,9 @@ public class J14_InventoryTests
         int ore = Hands.id(g, "ironore");
         // the suit from the suit dock opens the suit's slots
         Transform dock = g.game.ships[0].cubes[14].cube.transform;
-        Hands.lookat(g, dock.Find("SUBCOMP-190"), 0.8f);
+        Hands.lookat(g, Hands.part(dock, "SUBCOMP-190"), 0.8f);
         g.press(KeyCode.F);
-        Hands.lookat(g, dock.Find("SUBCOMP-200"), 0.8f);
+        Hands.lookat(g, Hands.part(dock, "SUBCOMP-200"), 0.8f);
         g.press(KeyCode.F);
         Assert.True(p.suiton);
         Assert.Equal(11, p.inv[3].Length);
@@ -76,7 +76,7 @@ public class J14_InventoryTests
         Assert.True(Hands.popup(g, "No space in inventory!!!!"));
 
         // the suit back on the dock: its slots close and what they held has nowhere to go but out
-        Hands.lookat(g, dock.Find("SUBCOMP-190"), 0.8f);
+        Hands.lookat(g, Hands.part(dock, "SUBCOMP-190"), 0.8f);
         g.press(KeyCode.F);
         Assert.False(p.suiton);
         Assert.Empty(p.inv[3]);
@@ -358,6 +358,8 @@ static class Hands
     public static int slot(TestGame g, int set, string item) => System.Array.FindIndex(g.plctrl.inv[set], i => i.type == id(g, item));
     public static Item dragged(TestGame g) => (Item)typeof(PLAYER_Control).GetField("dragitem", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(g.plctrl);
 
+    // a part of a block, however deep
+    public static Transform part(Transform block, string name) => block.GetComponentsInChildren<Transform>(true).First(t => t.name == name);
     public static Transform slotui(TestGame g, int set, int slot)
     {
         GameObject t = set == 1 ? g.refs.ui.belttemplate : set == 2 ? g.refs.ui.backpacktemplate : set == 3 ? g.refs.ui.suittemplate : g.refs.ui.cargotemplate;
