@@ -576,6 +576,7 @@ public partial class PLAYER_Control : MonoBehaviour
                 updateequippeditem(false);
                 canvctrl.targettingset("check");
                 networkcomands("updmags");
+                gamectrl.checkmission("magboots", magboots, 0, "", new Vec3(transf.position));
             }
             return;
         }
@@ -635,6 +636,7 @@ public partial class PLAYER_Control : MonoBehaviour
             refs.pl.head.localRotation = Quaternion.identity;
         }
         networkcomands("updmags");
+        gamectrl.checkmission("magboots", magboots, 0, "", new Vec3(transf.position));
     }
 
     bool _enterseat()
@@ -900,6 +902,7 @@ public partial class PLAYER_Control : MonoBehaviour
             gamectrl.audiomanager("zipperopen");
         }
         networkcomands("updsuit");
+        gamectrl.checkmission("spacesuit", on ? 1 : 0, 0, "", new Vec3(transf.position));
     }
 
     public void setflashlight(bool on)
@@ -911,6 +914,7 @@ public partial class PLAYER_Control : MonoBehaviour
             light.enabled = on;
         }
         networkcomands("updlight");
+        gamectrl.checkmission("flashlight", on ? 1 : 0, 0, "", new Vec3(transf.position));
     }
 
     //turns the player to stand on the ship or vehicle found under or around it
