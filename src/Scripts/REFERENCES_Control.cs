@@ -99,6 +99,7 @@ public class REFERENCES_Control : MonoBehaviour
         public Button[] tabbuttons = new Button[0];//button i shows tab i
         public GameObject map_galaxy_sector, map_sector_area, roster, bantemplate, mission, diplo_template;
         public GameObject designer_btn_save, designer_btn_saveas, designer_btn_clear, designer_btn_createnew, designer_btn_copy, designer_btn_paste, designer_btn_setasplanned, designer_btn_adddeck;
+        public GameObject designer_btn_current, designer_btn_planned;//show the current ship's hull, its planned hull
         public GameObject designer_input_saveas, designer_input_createnew, designer_shipimage, designer_templatedeck, designer_templateship;
         public Text designer_text_class;
         public Toggle designer_togglemirror;
@@ -155,6 +156,9 @@ public class REFERENCES_Control : MonoBehaviour
         }
         ui.texting.gameObject.SetActive(false);
         ui.dragimage.gameObject.SetActive(false);
+        //the PDA designer's deck list: the deck template, the add-deck button, then the decks
+        pda.designer_btn_adddeck.transform.SetParent(pda.designer_templatedeck.transform.parent, false);
+        pda.designer_btn_adddeck.transform.SetSiblingIndex(1);
 
         //the player: a body (rigidbody of 100 kg without gravity, capsule) with the head on top, cameras, hand and helmet on the head
         pl.rb = pl.transf.GetComponent<Rigidbody>();
@@ -288,5 +292,7 @@ public class REFERENCES_Control : MonoBehaviour
         pda.designer_btn_paste.GetComponent<Button>().onClick.AddListener(pdactrl.designer_paste);
         pda.designer_btn_setasplanned.GetComponent<Button>().onClick.AddListener(pdactrl.designer_saveplanneddesign);
         pda.designer_btn_adddeck.GetComponent<Button>().onClick.AddListener(pdactrl.designer_adddeck);
+        pda.designer_btn_current.GetComponent<Button>().onClick.AddListener(pdactrl.designer_loadcurrentship);
+        pda.designer_btn_planned.GetComponent<Button>().onClick.AddListener(pdactrl.designer_loadplanned);
     }
 }

@@ -77,7 +77,7 @@ namespace UnityEngine
 
     public class Sprite : Object
     {
-        internal Sprite() { }
+        internal Sprite() { texture = new Texture2D(); }//a blank sprite has a blank texture
         public Texture2D texture { get; private set; }
         public Rect rect { get; private set; }
 
