@@ -146,6 +146,21 @@ public class REFERENCES_Control : MonoBehaviour
     //Scene defaults: templates and in-game panels hidden
     public void init()
     {
+        //the PDA designer's deck list: the deck template, the add-deck button, then the decks
+        pda.designer_btn_adddeck.transform.SetParent(pda.designer_templatedeck.transform.parent, false);
+        pda.designer_btn_adddeck.transform.SetSiblingIndex(1);
+
+        //the shield's sides 1 fore, 2 starboard, 3 aft, 4 port, 5 dorsal, 6 ventral: faces of a unit box that spawnhull fits around the hull
+        Vector3[] faces = new Vector3[] { Vector3.forward, Vector3.right, Vector3.back, Vector3.left, Vector3.up, Vector3.down };
+        for (int i = 0; i < faces.Length; i++)
+        {
+            GameObject side = prefab.shieldprefab.transform.GetChild(i).gameObject;
+            side.name = "SHIELD-" + (i + 1);
+            side.layer = LayerMask.NameToLayer("Shield");
+            BoxCollider col = side.AddComponent<BoxCollider>();
+            col.center = faces[i] * 0.5f;
+            col.size = Vector3.one - Vector3.Scale(faces[i], faces[i]) * 0.99f;
+        }
         foreach (GameObject go in new GameObject[] { menu.gametypetemplate, menu.manualmenutemplate, menu.manualpdatemplate, menu.modtemplate, menu.savetemplate, menu.servertemplate,
             ui.targettemplate, ui.playerlisttemplate, ui.belttemplate, ui.backpacktemplate, ui.suittemplate, ui.cargotemplate, ui.crafttabtemplate, ui.craftrecipetemplate,
             ui.creativetemplate, ui.designcreativetemplate, ui.designpdatemplate, ui.shipinvtemplate, pda.roster, pda.bantemplate, pda.mission, pda.diplo_template,
@@ -156,22 +171,6 @@ public class REFERENCES_Control : MonoBehaviour
         }
         ui.texting.gameObject.SetActive(false);
         ui.dragimage.gameObject.SetActive(false);
-        //the PDA designer's deck list: the deck template, the add-deck button, then the decks
-        pda.designer_btn_adddeck.transform.SetParent(pda.designer_templatedeck.transform.parent, false);
-        pda.designer_btn_adddeck.transform.SetSiblingIndex(1);
-
-        //the player: a body (rigidbody of 100 kg without gravity, capsule) with the head on top, cameras, hand and helmet on the head
-        pl.rb = pl.transf.GetComponent<Rigidbody>();
-        pl.rb.mass = 100;
-        pl.rb.useGravity = false;
-        pl.transf.GetComponent<CapsuleCollider>();
-        pl.transf.gameObject.layer = LayerMask.NameToLayer("Player");
-        pl.head.SetParent(pl.transf, false);
-        pl.head.localPosition = new Vector3(0, 1.2f, 0.043f);
-        foreach (Component c in new Component[] { pl.hand, pl.helmet, pl.camera1, pl.camera2, pl.camera3, pl.camera4 })
-        {
-            c.transform.SetParent(pl.head, false);
-        }
     }
 
     //Wires the controls' events to the controllers
