@@ -56,11 +56,15 @@ public class J29_MissionTests
         }
         return false;
     }
-    // the player walks into a ship (the player's timer finds the ship around it)
-    static void walkinto(TestGame g, SHIP_Control ship)
+    // the player walks into a ship (the player's timer finds the ship around the head); the universe recentres on a
+    // player far out (grandparentcontrol, as /tp does)
+    internal static void walkinto(TestGame g, SHIP_Control ship)
     {
         g.plctrl.transf.position = ship.transf.TransformPoint(new Vector3(-1, 0, -1));
+        g.game.grandparentcontrol();
+        g.plctrl.transf.position = ship.transf.TransformPoint(new Vector3(-1, 0, -1));
         g.plctrl.transf.rotation = ship.transf.rotation;
+        g.refs.pl.head.position = ship.transf.TransformPoint(new Vector3(-1, 1, -1));
         g.step(30);
     }
 
@@ -126,7 +130,7 @@ public class J29_MissionTests
         g.step(2);
         int target = mission(g, "m_jump").objectives[3].data1[0].y;
         Assert.Contains(target, g.game.galaxymap.sectors[g.game.univ.currentsector].neighbors);
-        g.plctrl.onChatEntered("/tp playership");
+        walkinto(g, g.game.ships[0]);
         g.plctrl.onChatEntered("/mfmjump " + g.game.galaxymap.sectors[target].printindex);
         g.step(10);
         Assert.Equal(target, g.game.univ.currentsector);

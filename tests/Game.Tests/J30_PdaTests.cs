@@ -136,7 +136,9 @@ public class J30_PdaTests
     {
         using var g = new TestGame();
         g.newgame();
-        SHIP_Control ship = g.game.ships[g.plctrl.dockedidship];
+        SHIP_Control ship = g.game.ships[0];
+        J29_MissionTests.walkinto(g, ship);
+        Assert.Equal(ship.shipid, g.plctrl.dockedidship);
         click(g.refs.pda.designer_btn_current);
         Assert.Equal("playership", g.refs.pda.designer_text_class.text);
         Assert.False(g.refs.pda.designer_btn_save.activeSelf);//the hull is built, not edited here
@@ -160,6 +162,7 @@ public class J30_PdaTests
         Assert.Equal(new[] { "Deck 2", ">Deck 1<" }, decks(g));//the planner follows
 
         g.plctrl.transf.position += new Vector3(0, 500, 0);//out of the ship
+        g.refs.pl.head.position += new Vector3(0, 500, 0);
         g.step(30);
         Assert.Equal(-1, g.plctrl.dockedidship);
         click(g.refs.pda.designer_btn_setasplanned);
