@@ -155,6 +155,19 @@ public class REFERENCES_Control : MonoBehaviour
         }
         ui.texting.gameObject.SetActive(false);
         ui.dragimage.gameObject.SetActive(false);
+
+        //the player: a body (rigidbody of 100 kg without gravity, capsule) with the head on top, cameras, hand and helmet on the head
+        pl.rb = pl.transf.GetComponent<Rigidbody>();
+        pl.rb.mass = 100;
+        pl.rb.useGravity = false;
+        pl.transf.GetComponent<CapsuleCollider>();
+        pl.transf.gameObject.layer = LayerMask.NameToLayer("Player");
+        pl.head.SetParent(pl.transf, false);
+        pl.head.localPosition = new Vector3(0, 1.2f, 0.043f);
+        foreach (Component c in new Component[] { pl.hand, pl.helmet, pl.camera1, pl.camera2, pl.camera3, pl.camera4 })
+        {
+            c.transform.SetParent(pl.head, false);
+        }
     }
 
     //Wires the controls' events to the controllers

@@ -137,7 +137,7 @@ public partial class PLAYER_Control : MonoBehaviour
     [HideInInspector] public float playerfood, playerwater, playersleep, playertoilet, playermorale;
     [HideInInspector] public float playersuitoxygen, playershipoxygen;
     
-    public int maxsuito2;
+    public int maxsuito2 = 1080;
 
     private int lastplayerhealth;
     private int lastplayerfood, lastplayerwater, lastplayersleep, lastplayertoilet, lastplayermorale;
