@@ -57,6 +57,42 @@ public sealed class TestGame : IDisposable
 
     // a key held for one frame, then let go
     public void press(KeyCode key) { Input.SetKey(key, true); step(); Input.SetKey(key, false); step(); }
+    // a key held for some frames, then let go
+    public void hold(KeyCode key, int frames) { Input.SetKey(key, true); step(frames); Input.SetKey(key, false); step(); }
+
+    // the new game's start overlay clicked away: the player moves
+    public void closeoverlay() => refs.ui.startupoverlay.GetComponent<UnityEngine.EventSystems.EventTrigger>().OnPointerClick(null);
+    // a chat line as the player types it: the chat key opens the input, the text, the chat key sends
+    public void say(string text) { press(KeyCode.Return); refs.ui.textinginput.text = text; press(KeyCode.Return); }
+    // the lines printed in the chat
+    public List<string> chat()
+    {
+        var lines = new List<string>();
+        Transform area = refs.ui.texting.transform.parent;
+        for (int i = 0; i < area.childCount; i++)
+        {
+            if (area.GetChild(i).gameObject != refs.ui.texting.gameObject) lines.Add(area.GetChild(i).GetComponent<UnityEngine.UI.Text>().text);
+        }
+        return lines;
+    }
+    // the popup texts on the screen
+    public List<string> popups()
+    {
+        var texts = new List<string>();
+        Transform area = refs.vfx.textpopup.transform.parent;
+        for (int i = 0; i < area.childCount; i++)
+        {
+            if (area.GetChild(i).gameObject != refs.vfx.textpopup) texts.Add(area.GetChild(i).GetChild(0).GetComponent<UnityEngine.UI.Text>().text);
+        }
+        return texts;
+    }
+    // steps until a popup shows the text (popups follow each other at 0.3 s of real time), 5 s at most
+    public bool popup(string text)
+    {
+        var end = DateTime.UtcNow.AddSeconds(5);
+        while (!popups().Contains(text) && DateTime.UtcNow < end) step();
+        return popups().Contains(text);
+    }
 
     public void Dispose()
     {
