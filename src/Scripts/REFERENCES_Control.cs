@@ -168,6 +168,21 @@ public class REFERENCES_Control : MonoBehaviour
         {
             c.transform.SetParent(pl.head, false);
         }
+
+        //the vehicle prefabs by type, held out of play: 1 the rover (VEHICLE_Control, the driver seat SUBVEH-1, the body with the rigidbody last)
+        GameObject held = new GameObject("PREFABS");
+        held.SetActive(false);
+        GameObject rover = new GameObject("rover");
+        rover.transform.SetParent(held.transform, false);
+        rover.AddComponent<VEHICLE_Control>();
+        GameObject seat = new GameObject("SUBVEH-1");
+        seat.layer = LayerMask.NameToLayer("Vehicle");
+        seat.transform.SetParent(rover.transform, false);
+        seat.AddComponent<SphereCollider>().radius = 0.4f;
+        GameObject body = new GameObject("RB");
+        body.transform.SetParent(rover.transform, false);
+        body.AddComponent<Rigidbody>().useGravity = false;
+        prefab.vehicles = new GameObject[] { null, rover };
     }
 
     //Wires the controls' events to the controllers

@@ -21,7 +21,7 @@ public class J07_SaveTests
         g.plctrl.inv[2][15] = new Item { type = g.datactrl.itemdata["copperore"].index, size = 7 };
         g.plctrl.playerhealth = 55;
         g.plctrl.transf.position += new Vector3(3, 4, 5);
-        Vector3 pos = g.plctrl.transf.position;
+        Vector3 pos = g.plctrl.transf.position, local = g.plctrl.transf.localPosition;//in the ship, the save keeps the position on it
         string inv = inventory(g), shipsbefore = ships(g);
         Vector3 shippos = g.game.ships[0].transf.position;
         int asteroids = g.game.asteroids.Count;
@@ -30,7 +30,7 @@ public class J07_SaveTests
         Universe saved = JsonUtility.FromJson<Universe>(File.ReadAllText(savefile(g, "voyage")));
         Assert.Equal(("voyage", g.game.version, "42"), (saved.savename, saved.saveversion, saved.seed));
         Assert.Equal(55f, saved.storedplayers[0].stats.health);
-        Assert.Equal(new[] { Mathf.RoundToInt(pos.x * 100), Mathf.RoundToInt(pos.y * 100), Mathf.RoundToInt(pos.z * 100) }, saved.pltransform.Take(3));
+        Assert.Equal(new[] { Mathf.RoundToInt(local.x * 100), Mathf.RoundToInt(local.y * 100), Mathf.RoundToInt(local.z * 100) }, saved.pltransform.Take(3));
 
         g.refs.ui.btn_esc_exitnosave.onClick.Invoke();
         g.step(2);

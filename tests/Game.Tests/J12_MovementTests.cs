@@ -1,3 +1,4 @@
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -194,6 +195,42 @@ public class J12_MovementTests
         Assert.Equal(2, p.magboots);
         g.say("/godmode");
         Assert.Equal(9, p.magboots);
+        Assert.Empty(g.errors);
+    }
+
+    [Fact]
+    public void TheRoverFromTheCreativeMenuSeatsTheDriverAndMovesWithTheShipKeys()
+    {
+        using var g = play();
+        PLAYER_Control p = g.plctrl;
+        g.press(KeyCode.F1);
+        g.press(KeyCode.F3);
+        Transform list = g.refs.ui.designcreativetemplate.transform.parent;
+        list.Find("!GN0RE-ROVER").GetChild(1).GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+        g.press(KeyCode.F3);
+        IVehicle rover = Assert.Single(g.game.vehicles.Values);
+        Assert.Equal(1, rover.vehicletype);
+
+        //out of the ship to the rover's side, 5 m ahead of where the player looked
+        Transform seat = rover.transf.Find("SUBVEH-1");
+        g.flyto(seat.position - p.transf.right - p.transf.up * 1.2f);
+        g.lookat(seat.position);
+        Assert.True(p.interact.entitytype == 2, "at " + p.transf.position + " seat " + seat.position + " on " + p.interact.entitytype + "/" + p.interact.type + " " + p.interact.distance);
+        Assert.Equal(1, p.interact.blockid);
+        g.press(KeyCode.F);
+        Assert.Equal(10, p.magboots);
+        Assert.Same(rover, p.drivevehicle);
+        Assert.False(rover.canseat(1));
+
+        Vector3 start = rover.rbtransf.position, forward = rover.rbtransf.forward;
+        g.hold(KeyCode.W, 10);
+        Assert.True(Vector3.Dot(rover.rbtransf.position - start, forward) > 1f, "rover at " + rover.rbtransf.position + " from " + start);
+        Assert.True((p.transf.position - seat.position).magnitude < 0.01f);
+
+        g.press(KeyCode.F);
+        Assert.Equal(2, p.magboots);
+        Assert.Null(p.drivevehicle);
+        Assert.True(rover.canseat(1));
         Assert.Empty(g.errors);
     }
 }

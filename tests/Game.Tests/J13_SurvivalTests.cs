@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -14,36 +15,6 @@ public class J13_SurvivalTests
         g.closeoverlay();
         g.step(5);
         return g;
-    }
-
-    // the mouse turns the player and tilts the head to look at a point (one frame each; the mouse moves 2 degrees a unit)
-    static void lookat(TestGame g, Vector3 target)
-    {
-        Transform body = g.plctrl.transf, head = g.refs.pl.head;
-        Vector3 d = body.InverseTransformPoint(target) - head.localPosition;
-        Input.SetAxis("Axis 0", Mathf.Atan2(d.x, d.z) * Mathf.Rad2Deg / 2f);
-        g.step();
-        Input.SetAxis("Axis 0", 0f);
-        d = body.InverseTransformPoint(target) - head.localPosition;
-        float pitch = head.localEulerAngles.x > 180f ? head.localEulerAngles.x - 360f : head.localEulerAngles.x;
-        float down = Mathf.Atan2(-d.y, new Vector2(d.x, d.z).magnitude) * Mathf.Rad2Deg;
-        Input.SetAxis("Axis 1", -(down - pitch) / 2f);
-        g.step();
-        Input.SetAxis("Axis 1", 0f);
-        g.step();
-    }
-
-    // in creative flight the keys carry the player in straight lines (6 cm a frame): there, then on its boots again
-    static void flyto(TestGame g, Vector3 local)
-    {
-        PLAYER_Control p = g.plctrl;
-        g.press(KeyCode.F2);
-        Vector3 d = local - p.transf.localPosition;
-        g.hold(d.x > 0 ? KeyCode.D : KeyCode.A, Mathf.RoundToInt(Mathf.Abs(d.x) / 0.06f));
-        g.hold(d.z > 0 ? KeyCode.W : KeyCode.S, Mathf.RoundToInt(Mathf.Abs(d.z) / 0.06f));
-        g.hold(d.y > 0 ? KeyCode.Space : KeyCode.C, Mathf.RoundToInt(Mathf.Abs(d.y) / 0.06f));
-        g.press(KeyCode.F2);
-        g.step(20);
     }
 
     [Fact]
@@ -124,8 +95,8 @@ public class J13_SurvivalTests
         using var g = play();
         PLAYER_Control p = g.plctrl;
         g.press(KeyCode.F1);
-        flyto(g, new Vector3(-2f, 0f, -1.8f));
-        lookat(g, part(g, 71, "SUBCOMP-160").position);
+        g.flyto(g.game.ships[0].transf.TransformPoint(new Vector3(-2f, 0f, -1.8f)));
+        g.lookat(part(g, 71, "SUBCOMP-160").position);
         Assert.True(p.interact.subcompid == 160, "at " + p.transf.localPosition + " on " + p.interact.blocktype + "/" + p.interact.subcompid);
 
         g.press(KeyCode.F);
@@ -144,8 +115,8 @@ public class J13_SurvivalTests
         PLAYER_Control p = g.plctrl;
         g.press(KeyCode.F1);
         g.say("/halfstats");
-        flyto(g, new Vector3(-2f, 2f, -1.8f));
-        lookat(g, part(g, 30, "SUBCOMP-100").position);
+        g.flyto(g.game.ships[0].transf.TransformPoint(new Vector3(-2f, 2f, -1.8f)));
+        g.lookat(part(g, 30, "SUBCOMP-100").position);
         Assert.True(p.interact.subcompid == 100, "at " + p.transf.localPosition + " on " + p.interact.blocktype + "/" + p.interact.subcompid);
         g.press(KeyCode.F);
         Assert.Equal(5, p.magboots);
@@ -200,9 +171,9 @@ public class J13_SurvivalTests
         using var g = play();
         PLAYER_Control p = g.plctrl;
         g.press(KeyCode.F1);
-        flyto(g, new Vector3(-2.9f, 0f, 0.2f));
+        g.flyto(g.game.ships[0].transf.TransformPoint(new Vector3(-2.9f, 0f, 0.2f)));
         Transform store = part(g, 22, "SUBCOMP-190"), take = part(g, 22, "SUBCOMP-200");
-        lookat(g, store.position);
+        g.lookat(store.position);
         Assert.True(p.interact.subcompid == 190, "at " + p.transf.localPosition + " on " + p.interact.blocktype + "/" + p.interact.subcompid);
         g.press(KeyCode.F);
         Assert.True(g.popup("<color=#32CD32>Space Suit</color> assembled"));
@@ -210,7 +181,7 @@ public class J13_SurvivalTests
         Assert.False(p.suiton);
         //the dock fills the suit from the ship's oxygen every 3 s
         g.step(160);
-        lookat(g, take.position);
+        g.lookat(take.position);
         Assert.True(p.interact.subcompid == 200, "at " + p.transf.localPosition + " on " + p.interact.blocktype + "/" + p.interact.subcompid);
         g.press(KeyCode.F);
         Assert.True(p.suiton);
@@ -236,10 +207,24 @@ public class J13_SurvivalTests
 
         //back on the dock
         g.press(KeyCode.Tab);
-        lookat(g, store.position);
+        g.lookat(store.position);
         g.press(KeyCode.F);
         Assert.False(p.suiton);
         Assert.Equal(0f, p.playersuitoxygen);
         Assert.Empty(g.errors);
+    }
+
+    [Fact]
+    public void AGuestsStatsReachTheHostWhenTheirRoundedValuesChange()
+    {
+        var (host, guest) = PeerGame.pair();
+        try
+        {
+            PeerGame.both(host, guest, (Func<bool>)(() => ((string)guest.stats).StartsWith("2599,")));
+            PeerGame.both(host, guest, (Func<bool>)(() => host.record("Guesty") == guest.stats));
+            Assert.StartsWith("2599,100,100,", (string)host.record("Guesty"));
+            Assert.Equal("", host.errors + guest.errors);
+        }
+        finally { host.Dispose(); guest.Dispose(); }
     }
 }

@@ -88,6 +88,33 @@ public sealed class TestGame : IDisposable
         }
         return texts;
     }
+    // the mouse turns the player and tilts its head to look at a point (a frame each; the mouse turns 2 degrees a unit)
+    public void lookat(Vector3 target)
+    {
+        Transform body = plctrl.transf, head = refs.pl.head;
+        Vector3 d = body.InverseTransformPoint(target) - head.localPosition;
+        Input.SetAxis("Axis 0", Mathf.Atan2(d.x, d.z) * Mathf.Rad2Deg / 2f);
+        step();
+        Input.SetAxis("Axis 0", 0f);
+        d = body.InverseTransformPoint(target) - head.localPosition;
+        float pitch = head.localEulerAngles.x > 180f ? head.localEulerAngles.x - 360f : head.localEulerAngles.x;
+        float down = Mathf.Atan2(-d.y, new Vector2(d.x, d.z).magnitude) * Mathf.Rad2Deg;
+        Input.SetAxis("Axis 1", -(down - pitch) / 2f);
+        step();
+        Input.SetAxis("Axis 1", 0f);
+        step();
+    }
+    // creative flight (on with F2, creative on) carries the player 6 cm a frame along its own axes: to a point, then on its boots again
+    public void flyto(Vector3 target)
+    {
+        press(KeyCode.F2);
+        Vector3 d = plctrl.transf.InverseTransformVector(target - plctrl.transf.position);
+        hold(d.x > 0 ? KeyCode.D : KeyCode.A, Mathf.RoundToInt(Mathf.Abs(d.x) / 0.06f));
+        hold(d.z > 0 ? KeyCode.W : KeyCode.S, Mathf.RoundToInt(Mathf.Abs(d.z) / 0.06f));
+        hold(d.y > 0 ? KeyCode.Space : KeyCode.C, Mathf.RoundToInt(Mathf.Abs(d.y) / 0.06f));
+        press(KeyCode.F2);
+        step(20);
+    }
     // steps until a popup shows the text (popups follow each other at 0.3 s of real time), 5 s at most
     public bool popup(string text)
     {
