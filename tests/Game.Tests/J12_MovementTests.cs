@@ -48,6 +48,32 @@ public class J12_MovementTests
     }
 
     [Fact]
+    public void RunningIsFasterAndCrouchingLowersTheHead()
+    {
+        using var g = play();
+        PLAYER_Control p = g.plctrl;
+        Vector3 start = p.transf.localPosition;
+        g.hold(KeyCode.W, 40);
+        float walked = (p.transf.localPosition - start).magnitude;
+        g.step(30);
+        start = p.transf.localPosition;
+        Input.SetKey(KeyCode.LeftShift, true);
+        g.hold(KeyCode.W, 40);
+        Input.SetKey(KeyCode.LeftShift, false);
+        float ran = (p.transf.localPosition - start).magnitude;
+        Assert.True(ran > walked * 1.8f, "walked " + walked + " ran " + ran);
+
+        g.press(KeyCode.LeftControl);
+        Assert.True(p.iscrouching);
+        Assert.Equal(0.45f, g.refs.pl.head.localPosition.y, 3);
+        Assert.Equal(0.95f, p.transf.GetComponent<CapsuleCollider>().height, 3);
+        g.press(KeyCode.LeftControl);
+        Assert.False(p.iscrouching);
+        Assert.Equal(1.2f, g.refs.pl.head.localPosition.y, 3);
+        Assert.Empty(g.errors);
+    }
+
+    [Fact]
     public void TheMagsKeySwitchesBetweenJetpackAndMagneticBootsButNotWhileInTheInventory()
     {
         using var g = play();
@@ -75,6 +101,32 @@ public class J12_MovementTests
         Assert.True(p.interact.isinteracting);
         g.press(KeyCode.G);
         Assert.Equal(1, p.magboots);
+        Assert.Empty(g.errors);
+    }
+
+    [Fact]
+    public void FloatingOutsideTheBootsFlyAlongTheHullWithinTwoMetres()
+    {
+        using var g = play();
+        PLAYER_Control p = g.plctrl;
+        SHIP_Control ship = g.game.ships[0];
+        g.press(KeyCode.F1);
+        g.flyto(ship.transf.TransformPoint(new Vector3(0f, 0f, 6f)));
+        Assert.Equal(2, p.magboots);
+        //floating, the mouse turns the body: round to the bow's hull
+        mouse(g, "Axis 0", 1f, 90);
+        Assert.True(g.stepuntil(() => p.magboots == 3, 20));
+        Assert.Equal(5, p.interact.type);
+        Assert.True(p.interact.distance < 2f);
+
+        float z = p.transf.localPosition.z;
+        g.hold(KeyCode.W, 30);
+        Assert.True(p.transf.localPosition.z < z - 0.03f, "from " + z + " to " + p.transf.localPosition.z);
+        //away from it, floating again
+        Input.SetKey(KeyCode.S, true);
+        Assert.True(g.stepuntil(() => p.magboots == 2, 300));
+        Input.SetKey(KeyCode.S, false);
+        Assert.True(p.interact.distance > 2f);
         Assert.Empty(g.errors);
     }
 

@@ -215,6 +215,31 @@ public class J13_SurvivalTests
     }
 
     [Fact]
+    public void UnmetNeedsLowerMoraleHungerAndThirstHurtUntilDeath()
+    {
+        using var g = play();
+        PLAYER_Control p = g.plctrl;
+        //long without food and water
+        p.playerfood = 0;
+        p.playerwater = 0;
+        float health = p.playerhealth, morale = p.playermorale;
+        Assert.True(g.stepuntil(() => p.playerhealth < health, 3000));//hurt once the start's 5 s of grace are over
+        health = p.playerhealth;
+        morale = p.playermorale;
+        g.step(100);
+        Assert.InRange(health - p.playerhealth, 0.99f, 1.01f);
+        Assert.InRange(morale - p.playermorale, 0.079f, 0.081f);
+
+        p.playerhealth = 0.5f;
+        g.step(60);
+        Assert.Contains("Ann died (starvation).", g.chat());
+        Assert.Equal(100f, p.playerhealth);
+        Assert.InRange(p.playerfood, 1299f, 1300f);
+        Assert.InRange(p.playerwater, 49.9f, 50f);
+        Assert.Empty(g.errors);
+    }
+
+    [Fact]
     public void AGuestsStatsReachTheHostWhenTheirRoundedValuesChange()
     {
         var (host, guest) = PeerGame.pair();
