@@ -171,6 +171,34 @@ public class REFERENCES_Control : MonoBehaviour
         }
         ui.texting.gameObject.SetActive(false);
         ui.dragimage.gameObject.SetActive(false);
+
+        //the player: a body (rigidbody of 100 kg without gravity, capsule) with the head on top, cameras, hand and helmet on the head
+        pl.rb = pl.transf.GetComponent<Rigidbody>();
+        pl.rb.mass = 100;
+        pl.rb.useGravity = false;
+        pl.transf.GetComponent<CapsuleCollider>();
+        pl.transf.gameObject.layer = LayerMask.NameToLayer("Player");
+        pl.head.SetParent(pl.transf, false);
+        pl.head.localPosition = new Vector3(0, 1.2f, 0.043f);
+        foreach (Component c in new Component[] { pl.hand, pl.helmet, pl.camera1, pl.camera2, pl.camera3, pl.camera4 })
+        {
+            c.transform.SetParent(pl.head, false);
+        }
+
+        //the vehicle prefabs by type, held out of play: 1 the rover (VEHICLE_Control, the driver seat SUBVEH-1, the body with the rigidbody last)
+        GameObject held = new GameObject("PREFABS");
+        held.SetActive(false);
+        GameObject rover = new GameObject("rover");
+        rover.transform.SetParent(held.transform, false);
+        rover.AddComponent<VEHICLE_Control>();
+        GameObject seat = new GameObject("SUBVEH-1");
+        seat.layer = LayerMask.NameToLayer("Vehicle");
+        seat.transform.SetParent(rover.transform, false);
+        seat.AddComponent<SphereCollider>().radius = 0.4f;
+        GameObject body = new GameObject("RB");
+        body.transform.SetParent(rover.transform, false);
+        body.AddComponent<Rigidbody>().useGravity = false;
+        prefab.vehicles = new GameObject[] { null, rover };
     }
 
     //Wires the controls' events to the controllers
