@@ -82,6 +82,7 @@ public class REFERENCES_Control : MonoBehaviour
         public GameObject belttemplate, backpacktemplate, suittemplate, cargotemplate, trashzone;
         public GameObject btn_inv_shipinv, btn_inv_backpack, btn_inv_equipment, btn_inv_close;
         public GameObject itemdescriptionpanel;
+        public Button[] btn_sort = new Button[5];//button i sorts inventory i (1 belt, 2 backpack, 3 suit, 4 cargo)
         //crafting and creative
         public GameObject crafttabtemplate, craftrecipetemplate, craftingitemdescription, creativetemplate, designcreativetemplate, designpdatemplate;
         //ship inventory
@@ -99,6 +100,7 @@ public class REFERENCES_Control : MonoBehaviour
         public Button[] tabbuttons = new Button[0];//button i shows tab i
         public GameObject map_galaxy_sector, map_sector_area, roster, bantemplate, mission, diplo_template;
         public GameObject designer_btn_save, designer_btn_saveas, designer_btn_clear, designer_btn_createnew, designer_btn_copy, designer_btn_paste, designer_btn_setasplanned, designer_btn_adddeck;
+        public GameObject designer_btn_current, designer_btn_planned;//show the current ship's hull, its planned hull
         public GameObject designer_input_saveas, designer_input_createnew, designer_shipimage, designer_templatedeck, designer_templateship;
         public Text designer_text_class;
         public Toggle designer_togglemirror;
@@ -145,6 +147,21 @@ public class REFERENCES_Control : MonoBehaviour
     //Scene defaults: templates and in-game panels hidden
     public void init()
     {
+        //the PDA designer's deck list: the deck template, the add-deck button, then the decks
+        pda.designer_btn_adddeck.transform.SetParent(pda.designer_templatedeck.transform.parent, false);
+        pda.designer_btn_adddeck.transform.SetSiblingIndex(1);
+
+        //the shield's sides 1 fore, 2 starboard, 3 aft, 4 port, 5 dorsal, 6 ventral: faces of a unit box that spawnhull fits around the hull
+        Vector3[] faces = new Vector3[] { Vector3.forward, Vector3.right, Vector3.back, Vector3.left, Vector3.up, Vector3.down };
+        for (int i = 0; i < faces.Length; i++)
+        {
+            GameObject side = prefab.shieldprefab.transform.GetChild(i).gameObject;
+            side.name = "SHIELD-" + (i + 1);
+            side.layer = LayerMask.NameToLayer("Shield");
+            BoxCollider col = side.AddComponent<BoxCollider>();
+            col.center = faces[i] * 0.5f;
+            col.size = Vector3.one - Vector3.Scale(faces[i], faces[i]) * 0.99f;
+        }
         foreach (GameObject go in new GameObject[] { menu.gametypetemplate, menu.manualmenutemplate, menu.manualpdatemplate, menu.modtemplate, menu.savetemplate, menu.servertemplate,
             ui.targettemplate, ui.playerlisttemplate, ui.belttemplate, ui.backpacktemplate, ui.suittemplate, ui.cargotemplate, ui.crafttabtemplate, ui.craftrecipetemplate,
             ui.creativetemplate, ui.designcreativetemplate, ui.designpdatemplate, ui.shipinvtemplate, pda.roster, pda.bantemplate, pda.mission, pda.diplo_template,
@@ -155,6 +172,34 @@ public class REFERENCES_Control : MonoBehaviour
         }
         ui.texting.gameObject.SetActive(false);
         ui.dragimage.gameObject.SetActive(false);
+
+        //the player: a body (rigidbody of 100 kg without gravity, capsule) with the head on top, cameras, hand and helmet on the head
+        pl.rb = pl.transf.GetComponent<Rigidbody>();
+        pl.rb.mass = 100;
+        pl.rb.useGravity = false;
+        pl.transf.GetComponent<CapsuleCollider>();
+        pl.transf.gameObject.layer = LayerMask.NameToLayer("Player");
+        pl.head.SetParent(pl.transf, false);
+        pl.head.localPosition = new Vector3(0, 1.2f, 0.043f);
+        foreach (Component c in new Component[] { pl.hand, pl.helmet, pl.camera1, pl.camera2, pl.camera3, pl.camera4 })
+        {
+            c.transform.SetParent(pl.head, false);
+        }
+
+        //the vehicle prefabs by type, held out of play: 1 the rover (VEHICLE_Control, the driver seat SUBVEH-1, the body with the rigidbody last)
+        GameObject held = new GameObject("PREFABS");
+        held.SetActive(false);
+        GameObject rover = new GameObject("rover");
+        rover.transform.SetParent(held.transform, false);
+        rover.AddComponent<VEHICLE_Control>();
+        GameObject seat = new GameObject("SUBVEH-1");
+        seat.layer = LayerMask.NameToLayer("Vehicle");
+        seat.transform.SetParent(rover.transform, false);
+        seat.AddComponent<SphereCollider>().radius = 0.4f;
+        GameObject body = new GameObject("RB");
+        body.transform.SetParent(rover.transform, false);
+        body.AddComponent<Rigidbody>().useGravity = false;
+        prefab.vehicles = new GameObject[] { null, rover };
     }
 
     //Wires the controls' events to the controllers
@@ -250,6 +295,11 @@ public class REFERENCES_Control : MonoBehaviour
         ui.btn_inv_backpack.GetComponent<Button>().onClick.AddListener(() => plctrl.keyupdate("startbackpack"));
         ui.btn_inv_equipment.GetComponent<Button>().onClick.AddListener(() => plctrl.keyupdate("startequipment"));
         ui.btn_inv_close.GetComponent<Button>().onClick.AddListener(() => plctrl.keyupdate("stopgui"));
+        for (int i = 1; i < ui.btn_sort.Length; i++)
+        {
+            int type = i;
+            if (ui.btn_sort[i] != null) ui.btn_sort[i].onClick.AddListener(() => plctrl.sort(type));
+        }
         ui.itemfetching.onValueChanged.AddListener((v) => plctrl.countshipitems());
         ui.itemfetchstore.onClick.AddListener(() => plctrl.storeitems(false, false));
         ui.itemfetchstack.onClick.AddListener(() => plctrl.storeitems(true, false));
@@ -275,5 +325,7 @@ public class REFERENCES_Control : MonoBehaviour
         pda.designer_btn_paste.GetComponent<Button>().onClick.AddListener(pdactrl.designer_paste);
         pda.designer_btn_setasplanned.GetComponent<Button>().onClick.AddListener(pdactrl.designer_saveplanneddesign);
         pda.designer_btn_adddeck.GetComponent<Button>().onClick.AddListener(pdactrl.designer_adddeck);
+        pda.designer_btn_current.GetComponent<Button>().onClick.AddListener(pdactrl.designer_loadcurrentship);
+        pda.designer_btn_planned.GetComponent<Button>().onClick.AddListener(pdactrl.designer_loadplanned);
     }
 }
