@@ -13,7 +13,6 @@ public static class UnityPlayer
         game.SetActive(false);
         REFERENCES_Control refs = game.AddComponent<REFERENCES_Control>();
         Engine.FillReferences(refs);
-        refs.pl.head.SetParent(refs.pl.transf, false);//the player's head rides on its body
         game.AddComponent<GAME_Control>();
         game.SetActive(true);
         return game;

@@ -28,7 +28,7 @@ public class J17_BuildingTests
 
         foreach (int x in new[] { 0, 1 })
         {
-            g.standlook(s, new Vector3(x, 0, 1.5f), new Vector3(x, -0.5f, 0));//down at the deck, in front of the wall at z=0.5
+            g.standlook(s, new Vector3(x, 0, 2.5f), new Vector3(x, -0.5f, 1));//down at the deck, a step ahead
             if (x == 1) g.press(KeyCode.Mouse1);//turn the ghost a quarter round x
             Assert.True(field<bool>(g.plctrl, "canplace"));
             Assert.Equal(new Vector3(x, 0, 1), field<GameObject>(g.plctrl, "buildobject").transform.localPosition);
@@ -53,14 +53,14 @@ public class J17_BuildingTests
         Assert.Equal(1, s.blockcount[42]);
 
         //inside, but the ship has its computer core already
-        g.standlook(s, new Vector3(0, 0, 1.5f), new Vector3(0, -0.5f, 0));
+        g.standlook(s, new Vector3(0, 0, 2.5f), new Vector3(0, -0.5f, 1));
         Assert.True(field<bool>(g.plctrl, "canplace"));
         g.press(KeyCode.Mouse0);
         Assert.Equal(1, s.blockcount[42]);
-        Assert.Contains("<color=red>Only one instance of this block.</color>", g.popups());
+        Assert.True(g.popup("<color=red>Only one instance of this block.</color>"));
 
-        //outside, looking at the hull's front
-        g.standlook(s, new Vector3(0, 0, -6), new Vector3(0, 0.5f, -4.5f));
+        //outside: under the ship, looking up at its hull (the ghost's last try, by the head, stays clear of the body)
+        g.standlook(s, new Vector3(0, -3.65f, 0), new Vector3(0, -0.5f, 1));
         Assert.False(field<bool>(g.plctrl, "canplace"));
         Assert.Equal("<color=red>Can't build outside</color> the ship.", field<string>(g.plctrl, "buildprint"));
         g.press(KeyCode.Mouse0);

@@ -21,12 +21,13 @@ public class J18_ShipDataTests
         g.hostgame();
         g.step(5);
         SHIP_Control s = g.game.ships[0];
-        //a client builds two cargo boxes, fills one, switches the targeting computer off; the hull takes two hits
+        //a client builds two cargo boxes, fills one, switches the energy console on and the targeting computer off; the hull takes two hits
         g.fromclient(new Msg_12_Spawnblock { shipid = 0, comp = "-1,5|2,0,-2,0", parameters = Enumerable.Repeat("", 8).ToArray() });
         g.fromclient(new Msg_12_Spawnblock { shipid = 0, comp = "-1,5|2,0,2,8", parameters = Enumerable.Repeat("", 8).ToArray() });
         int box = s.blocksbytype[5].Keys.Last();
         int plate = g.datactrl.itemdata["ironplate"].index;
         g.fromclient(new Msg_24_Upshipdinv { shipid = 0, blockid = box, cargosize = 11, doinv = true, inv = "1," + plate + ",7!4," + plate + ",30" });
+        g.fromclient(new Msg_17_Sendpress { shipid = 0, blockid = 13, buttonid = 0, buttontype = 1 });//the energy console's power
         g.fromclient(new Msg_17_Sendpress { shipid = 0, blockid = 13, buttonid = 753, buttontype = 1 });
         collision(g, s, new Vector3(3.6f, 0, 1), 150);
         collision(g, s, new Vector3(-3.6f, 2, -2), 50);
@@ -49,7 +50,7 @@ public class J18_ShipDataTests
         Assert.Equal(180, Mathf.RoundToInt(s2.cubes[box].cube.transform.localEulerAngles.y));
         Assert.Equal(new[] { 7, 30 }, new[] { s2.storeinv[box][1].size, s2.storeinv[box][4].size });
         Assert.Equal("16|loot_cargo", saved.storeinv.Split('^')[0]);//the starting cargo keeps its loot until opened
-        Assert.Equal(0, s2.systemstats[7, 53]);
+        Assert.Equal((1, 0), (s2.cubes[13].state, s2.systemstats[7, 53]));
         Assert.Equal(s.gridid.Select(x => x.stored), s2.gridid.Select(x => x.stored));
         Assert.Equal(new[] { "150,3,(3.00, 0.00, 1.00)", "50,2,(-3.00, 2.00, -2.00)" }, s2.breaches_list.Select(b => b.damage + "," + b.direction + "," + b.localpos));
         Assert.Equal(("0|-3,-4,7,9|-3,-4,7,9", "-3,0,0,6|", "-3,-4,7,8|", 2), (s2.designtosave, s2.wallstosave, s2.floorstosave, s2.deckheighttosave));

@@ -16,6 +16,14 @@ public class J19_PowerTests
         return g.game.ships[0];
     }
 
+    // the player switches the energy console on (its power button at ship 1,0.3,-3.483)
+    static void console(TestGame g, SHIP_Control s)
+    {
+        g.standlook(s, new Vector3(1, 0, -4.2f), new Vector3(1, 0.3f, -3.483f));
+        g.press(KeyCode.Mouse0);
+        g.step(10);
+    }
+
     static long[] values(Grid x) => new[] { x.gen, x.cons, x.stored, x.maxstore };
 
     [Fact]
@@ -34,9 +42,10 @@ public class J19_PowerTests
         Assert.Equal(15000 - 3 * 3, o2.stored);
         Assert.Equal(new long[] { 100, 31, 4207, 5000 }, g.client.of<Msg_23_Updshipstats>().Last().change[0].values.Take(4));
 
-        //the energy console's button 753 (ship 0.7,0.5,-2.55)
+        //the energy console (ship 1,0,-3, its front to -z): power button, then 753
+        console(g, s);
         g.client.got.Clear();
-        g.standlook(s, new Vector3(0.7f, 0, -2f), new Vector3(0.7f, 0.5f, -2.55f));
+        g.standlook(s, new Vector3(0.7f, 0, -4.2f), new Vector3(0.7f, 0.5f, -3.483f));
         Assert.Equal(753, g.plctrl.interact.buttonid);
         g.press(KeyCode.Mouse0);
         Assert.Equal(0, s.systemstats[7, 53]);
@@ -85,7 +94,7 @@ public class J19_PowerTests
         g.step(50);
         Assert.Equal(1, g.plctrl.inv[1][2].size);
         Assert.Equal(o2.maxstore - 3 * ticks(), o2.stored);
-        Assert.Contains("<color=yellow>Already at full.</color>", g.popups());
+        Assert.True(g.popup("<color=yellow>Already at full.</color>"));
         Assert.Empty(g.errors);
     }
 
@@ -135,7 +144,8 @@ public class J19_PowerTests
 
         //a client's copy of the ship that missed a switch: this game's ship plays it (targeting turned off after the message),
         //the message goes through the client's side of the network code (NETWORK_Control.processmsg5cl, syncstates)
-        g.standlook(s, new Vector3(0.7f, 0, -2f), new Vector3(0.7f, 0.5f, -2.55f));
+        console(g, s);
+        g.standlook(s, new Vector3(0.7f, 0, -4.2f), new Vector3(0.7f, 0.5f, -3.483f));
         g.press(KeyCode.Mouse0);
         Assert.Equal(0, s.systemstats[7, 53]);
         byte[] data = Utils.serializeNetMsg(msg, true);

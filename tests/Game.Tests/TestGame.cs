@@ -120,17 +120,6 @@ public sealed class TestGame : IDisposable
         step(2);
     }
 
-    // the texts that popped up for the player (PLAYER_Control.popuptext), shown or waiting their turn
-    public List<string> popups()
-    {
-        var list = new List<string>();
-        foreach (Transform t in refs.vfx.textpopup.transform.parent)
-            if (t.gameObject != refs.vfx.textpopup && t.childCount > 0) list.Add(t.GetChild(0).GetComponent<UnityEngine.UI.Text>().text);
-        var queue = (System.Collections.IEnumerable)typeof(PLAYER_Control).GetField("taskpopup", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(plctrl);
-        foreach (object task in queue) list.Add((string)task.GetType().GetField("text").GetValue(task));
-        return list;
-    }
-
     // a key held for one frame, then let go
     public void press(KeyCode key) { Input.SetKey(key, true); step(); Input.SetKey(key, false); step(); }
     // a key held for some frames, then let go
