@@ -85,7 +85,7 @@ public class J13_SurvivalTests
     static Transform part(TestGame g, int blocktype, string name)
     {
         SHIP_Control ship = g.game.ships[0];
-        foreach (var c in ship.cubes) if (c != null && c.cube != null && c.cube.name.EndsWith("-" + blocktype)) return c.cube.transform.Find(name);
+        foreach (var c in ship.cubes) if (c != null && c.cube != null && c.cube.name.EndsWith("-" + blocktype)) return c.cube.GetComponentsInChildren<Transform>(true).First(t => t.name == name);
         return null;
     }
 

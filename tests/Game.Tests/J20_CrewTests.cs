@@ -25,14 +25,14 @@ public class J20_CrewTests
         t.click(tele, 1);
         t.ship.rb.linearVelocity = Vector3.zero;
         Assert.Contains("Can't teleport from moving ship.", t.popups());
-        Assert.Equal(before, pl.position);
+        Assert.True((pl.position - before).magnitude < 0.5f);//not sent (the moving ship may carry the player a little)
 
         // over to the wreck (it has no teleporter: its design's spawn point), and back with the return button
         t.click(tele, 1);
         Assert.True((pl.position - g.game.ships[wreck].transf.position).magnitude < 5);
         Assert.Contains("Woooshhh....", t.popups());
         t.click(tele, 30);
-        Assert.True((pl.position - t.go(tele).transform.TransformPoint(0.35f, 0, 0.58f)).magnitude < 0.01f);
+        Assert.True((pl.position - t.go(tele).transform.TransformPoint(0.35f, 0, 0.58f)).magnitude < 0.2f);//the body moves on in the frames after
         Assert.Equal(2, w.of<Msg_49_SyncCompState>().Count(m => m.blockid == tele));
 
         // teleporters switched off: the list empties
