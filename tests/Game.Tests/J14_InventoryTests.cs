@@ -424,7 +424,7 @@ static class Hands
         g.step();
     }
     // a text pops up (those close after another wait their turn, in real time)
-    public static bool popup(TestGame g, string text) => g.stepuntil(() => popups(g).Contains(text), 200);
+    public static bool popup(TestGame g, string text) => g.popup(text);
     // the texts that popped up and are still shown
     public static List<string> popups(TestGame g)
     {
