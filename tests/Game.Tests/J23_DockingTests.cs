@@ -27,7 +27,6 @@ public class J23_DockingTests
         ship.rb.linearVelocity = ship.rb.angularVelocity = Vector3.zero;
         g.step(5);
     }
-    static bool popup(TestGame g, string text) => g.stepuntil(() => { System.Threading.Thread.Sleep(5); return Flight.popups(g).Contains(text); }, 400);//popups queue up in real time
     static FixedJoint joint(SHIP_Control s) => Flight.field<FixedJoint>(s, "rbjoint");
 
     [Fact]
@@ -37,7 +36,7 @@ public class J23_DockingTests
         var (ship, ck, st) = beside(g);
 
         Flight.press(g, ck, 565);
-        Assert.True(popup(g, "Docking started."));
+        Assert.True(g.popup("Docking started."));
         Assert.Equal(st.shipid, ship.dockship);
         Assert.Equal(ship.shipid, st.dockship);
         approach(g, ship, st);
@@ -45,7 +44,7 @@ public class J23_DockingTests
         Assert.True(ship.dockrot.magnitude < 0.5f && ship.dockpos.magnitude < 0.05f);
 
         Flight.press(g, ck, 566);
-        Assert.True(popup(g, "<color=#32CD32>DOCKED!</color>"));
+        Assert.True(g.popup("<color=#32CD32>DOCKED!</color>"));
         Assert.True(ship.sys_get(566) && st.sys_get(566));
         Assert.Same(st.rb, joint(ship).connectedBody);
 
@@ -55,7 +54,7 @@ public class J23_DockingTests
         Assert.False(ship.sys_get(568) || st.sys_get(568));
 
         Flight.press(g, ck, 566);
-        Assert.True(popup(g, "<color=#32CD32>Undocked!</color>"));
+        Assert.True(g.popup("<color=#32CD32>Undocked!</color>"));
         g.step();
         Assert.False(ship.sys_get(566) || st.sys_get(566));
         Assert.Null(ship.rb.GetComponent<FixedJoint>());
@@ -69,7 +68,7 @@ public class J23_DockingTests
         var (ship, ck) = Flight.drive(g);
         //no target
         Flight.press(g, ck, 565);
-        Assert.True(popup(g, "Target required for docking."));
+        Assert.True(g.popup("Target required for docking."));
         Assert.Equal(-1, ship.dockship);
 
         g.plctrl.creative_debug1();
@@ -83,7 +82,7 @@ public class J23_DockingTests
         Assert.False(ship.candock);
         Assert.True(ship.dockpos.magnitude > 1);
         Flight.press(g, ck, 566);
-        Assert.True(popup(g, "Not in range."));
+        Assert.True(g.popup("Not in range."));
         Assert.False(ship.sys_get(566));
         Assert.Null(joint(ship));
 
@@ -91,7 +90,7 @@ public class J23_DockingTests
         approach(g, ship, st);
         Flight.press(g, ck, 558);
         Flight.press(g, ck, 566);
-        Assert.True(popup(g, "Airlocks offline."));
+        Assert.True(g.popup("Airlocks offline."));
         Assert.False(ship.sys_get(566));
         Assert.Null(joint(ship));
     }

@@ -27,7 +27,6 @@ public class J24_JumpTests
         return next;
     }
     static int side(TestGame g) => Array.FindIndex(g.game.galaxymap.sectors[g.game.univ.currentsector].neighbors, n => n != -1);
-    static bool popup(TestGame g, string text) => g.stepuntil(() => { System.Threading.Thread.Sleep(5); return Flight.popups(g).Any(p => p.StartsWith(text)); }, 400);//popups queue up in real time
 
     [Fact]
     public void JumpButtonTakesTheShipToTheSectorAheadAndBack()
@@ -72,24 +71,24 @@ public class J24_JumpTests
         //looking nowhere in particular
         Flight.place(ship, ship.transf.position, Quaternion.LookRotation(Vector3.down));
         Flight.press(g, ck, 366);
-        Assert.True(popup(g, "No sector ahead. Allign your ship!"));
+        Assert.True(g.popup("No sector ahead. Allign your ship!"));
 
         //aligned, but no wave beaten in a sector with waves
         align(g, ship, side(g));
         Flight.press(g, ck, 366);
-        Assert.True(popup(g, "Just passing by? Nope, defeat at least one wave."));
+        Assert.True(g.popup("Just passing by? Nope, defeat at least one wave."));
 
         //wave beaten, plasma short
         g.game.univ.currentsectorref.wavescleared = 1;
         ship.gridid[2].stored = 4000000;
         Flight.press(g, ck, 366);
-        Assert.True(popup(g, "Insufficient avialable plasma(4000/5000KW)"));
+        Assert.True(g.popup("Insufficient avialable plasma(4000/5000KW)"));
 
         //a scenario without jumps
         ship.gridid[2].stored = 6000000;
         g.datactrl.gametypedata[g.game.univ.gametype].preventmfmjumps = true;
         Flight.press(g, ck, 366);
-        Assert.True(popup(g, "MFM Jumps disabled in this scenario."));
+        Assert.True(g.popup("MFM Jumps disabled in this scenario."));
 
         Assert.Equal(home, g.game.univ.currentsector);
         Assert.Single(g.game.univ.sectors);
@@ -113,11 +112,11 @@ public class J24_JumpTests
         Button b = map.GetChild(2 + target).GetComponent<Button>();
         //a plain click tells of the sector
         b.onClick.Invoke();
-        Assert.True(popup(g, "Dificulty:"));
+        Assert.True(g.popup("Dificulty:"));
         //ctrl-click outside creative: the jump command is refused
         Input.SetKey(KeyCode.LeftControl, true);
         b.onClick.Invoke();
-        Assert.True(popup(g, "Enable creative first!"));
+        Assert.True(g.popup("Enable creative first!"));
         Assert.Equal(home, g.game.univ.currentsector);
         //creative on: ctrl-click jumps there
         g.plctrl.creative_debug1();

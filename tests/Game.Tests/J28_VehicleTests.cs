@@ -6,7 +6,6 @@ using Xunit;
 // Vehicles (J28): spawned from the creative menu, picked up as a roverblock item.
 public class J28_VehicleTests
 {
-    static bool popup(TestGame g, string text) => g.stepuntil(() => { System.Threading.Thread.Sleep(5); return Flight.popups(g).Contains(text); }, 400);//popups queue up in real time
 
     [Fact]
     public void CreativeSpawnsPodAndFighterAndPickupTurnsThePodIntoAnItem()
@@ -45,11 +44,11 @@ public class J28_VehicleTests
         //picking up what is not a vehicle, then a vehicle that is gone
         g.plctrl.interact.entitytype = 1;
         g.plctrl.onChatEntered("/pickupvehicle");
-        Assert.True(popup(g, "Not looking at a rover."));
+        Assert.True(g.popup("Not looking at a rover."));
         g.plctrl.interact.entitytype = 2;
         g.plctrl.interact.entityid = 7;
         g.plctrl.onChatEntered("/pickupvehicle");
-        Assert.True(popup(g, "Can't find vehicle 7"));
+        Assert.True(g.popup("Can't find vehicle 7"));
         Assert.Empty(g.game.vehicles);
     }
 }

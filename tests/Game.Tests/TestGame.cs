@@ -14,6 +14,10 @@ public sealed class TestGame : IDisposable
     public TestGame(string data = null, bool start = true)
     {
         Engine.Reset();
+        // as in a fresh process: the last game's Photon listeners (static in PhotonNetwork and the game's PhotonCallbacks) go
+        PhotonNetwork.OnEventCall = null;
+        foreach (var f in typeof(PhotonCallbacks).GetFields(System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static))
+            if (typeof(Delegate).IsAssignableFrom(f.FieldType)) f.SetValue(null, null);
         owndata = data == null;
         this.data = data ?? Path.Combine(Path.GetTempPath(), "adrorium-test-" + Guid.NewGuid().ToString("N"));
         Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", this.data);
@@ -57,8 +61,130 @@ public sealed class TestGame : IDisposable
         step(5);
     }
 
+    // a new multiplayer game hosted by this side, with one client (conid 1) connected that keeps what the host sends it
+    public void hostgame(string gametype = "survival", string seed = "42", string savename = "test")
+    {
+        canvctrl.setmultisingle(2);
+        newgame(gametype, seed, savename);
+        typeof(NETWORK_Control).GetField("netserver", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(netctrl, client);
+    }
+    public readonly Client client = new Client();
+    // the host's messages as a client receives them: type and JSON text
+    public sealed class Client : ServerAdapter
+    {
+        public readonly List<(byte type, string json)> got = new List<(byte, string)>();
+        public List<T> of<T>() where T : NetMsg, new()
+        {
+            byte type = new T().msgtype;
+            return got.FindAll(m => m.type == type).ConvertAll(m => JsonUtility.FromJson<T>(m.json));
+        }
+        void keep(byte[] data, int len)
+        {
+            byte[] d = (byte[])data.Clone();
+            byte type = d[0];
+            d[0] = (byte)'{'; d[1] = (byte)'"';
+            got.Add((type, System.Text.Encoding.UTF8.GetString(d, 0, len < 0 ? d.Length : len)));
+        }
+        public bool haspeers => true;
+        public int peercount => 1;
+        public byteArrIntIntDelegate onMsgReceived { get; set; }
+        public intDelegate onPeerConnected { get; set; }
+        public intStringDelegate onPeerDisconnected { get; set; }
+        public bool StartServer(int port, int maxconnections, ServerListInfo serverinfo) => true;
+        public void StopServer() { }
+        public void Update() { }
+        public void send(byte[] data, int len, bool reliable) => keep(data, len);
+        public void send(NetMsg msg) { byte[] d = Utils.serializeNetMsg(msg, true); keep(d, d.Length); }
+        public void sendToClient(byte[] data, int len, bool reliable, int conid) => keep(data, len);
+        public void sendToClient(NetMsg msg, int conid) => send(msg);
+        public void sendToClientsExceptCon(byte[] data, int len, bool reliable, int conid) { if (conid != 1) keep(data, len); }
+        public void sendToClientsExceptCon(NetMsg msg, int conid) { if (conid != 1) send(msg); }
+        public void confirmreceived(byte msgindex, int conid) { }
+        public void disconnectplayer(int conid) { }
+        public Vector2Int getnetwindowsize() => new Vector2Int();
+        public string getstats() => "";
+        public string getping() => "";
+    }
+    // a message from that client, as the host's adapter hands it on
+    public void fromclient(NetMsg msg)
+    {
+        byte[] d = Utils.serializeNetMsg(msg, false);
+        netctrl.decodemessageserver(d, d.Length, 1);
+    }
+
+    // the player stands at a point of a ship and looks at another (both in ship space), as walking and turning leave it
+    public void standlook(SHIP_Control ship, Vector3 stand, Vector3 look)
+    {
+        refs.pl.transf.position = ship.transf.TransformPoint(stand);
+        refs.pl.head.rotation = Quaternion.LookRotation(ship.transf.TransformPoint(look) - refs.pl.head.position);
+        step(2);
+    }
+
     // a key held for one frame, then let go
     public void press(KeyCode key) { Input.SetKey(key, true); step(); Input.SetKey(key, false); step(); }
+    // a key held for some frames, then let go
+    public void hold(KeyCode key, int frames) { Input.SetKey(key, true); step(frames); Input.SetKey(key, false); step(); }
+
+    // the new game's start overlay clicked away: the player moves
+    public void closeoverlay() => refs.ui.startupoverlay.GetComponent<UnityEngine.EventSystems.EventTrigger>().OnPointerClick(null);
+    // a chat line as the player types it: the chat key opens the input, the text, the chat key sends
+    public void say(string text) { press(KeyCode.Return); refs.ui.textinginput.text = text; press(KeyCode.Return); }
+    // the lines printed in the chat
+    public List<string> chat()
+    {
+        var lines = new List<string>();
+        Transform area = refs.ui.texting.transform.parent;
+        for (int i = 0; i < area.childCount; i++)
+        {
+            if (area.GetChild(i).gameObject != refs.ui.texting.gameObject) lines.Add(area.GetChild(i).GetComponent<UnityEngine.UI.Text>().text);
+        }
+        return lines;
+    }
+    // the popup texts on the screen
+    public List<string> popups()
+    {
+        var texts = new List<string>();
+        Transform area = refs.vfx.textpopup.transform.parent;
+        for (int i = 0; i < area.childCount; i++)
+        {
+            if (area.GetChild(i).gameObject != refs.vfx.textpopup) texts.Add(area.GetChild(i).GetChild(0).GetComponent<UnityEngine.UI.Text>().text);
+        }
+        return texts;
+    }
+    // the mouse turns the player and tilts its head to look at a point (a frame each; the mouse turns 2 degrees a unit)
+    public void lookat(Vector3 target)
+    {
+        Transform body = plctrl.transf, head = refs.pl.head;
+        Vector3 d = body.InverseTransformPoint(target) - head.localPosition;
+        Input.SetAxis("Axis 0", Mathf.Atan2(d.x, d.z) * Mathf.Rad2Deg / 2f);
+        step();
+        Input.SetAxis("Axis 0", 0f);
+        d = body.InverseTransformPoint(target) - head.localPosition;
+        float pitch = head.localEulerAngles.x > 180f ? head.localEulerAngles.x - 360f : head.localEulerAngles.x;
+        float down = Mathf.Atan2(-d.y, new Vector2(d.x, d.z).magnitude) * Mathf.Rad2Deg;
+        Input.SetAxis("Axis 1", -(down - pitch) / 2f);
+        step();
+        Input.SetAxis("Axis 1", 0f);
+        step();
+    }
+    // creative flight (on with F2, creative on) carries the player 6 cm a frame along its own axes: to a point, then on its boots again
+    public void flyto(Vector3 target)
+    {
+        press(KeyCode.F2);
+        Vector3 d = plctrl.transf.InverseTransformVector(target - plctrl.transf.position);
+        hold(d.x > 0 ? KeyCode.D : KeyCode.A, Mathf.RoundToInt(Mathf.Abs(d.x) / 0.06f));
+        hold(d.z > 0 ? KeyCode.W : KeyCode.S, Mathf.RoundToInt(Mathf.Abs(d.z) / 0.06f));
+        hold(d.y > 0 ? KeyCode.Space : KeyCode.C, Mathf.RoundToInt(Mathf.Abs(d.y) / 0.06f));
+        press(KeyCode.F2);
+        step(20);
+    }
+    // steps until a popup starts with the text (popups follow each other at 0.3 s of real time), 5 s at most
+    public bool popup(string text)
+    {
+        var end = DateTime.UtcNow.AddSeconds(5);
+        while (!popups().Exists(p => p.StartsWith(text)) && DateTime.UtcNow < end) step();
+        return popups().Exists(p => p.StartsWith(text));
+    }
 
     public void Dispose()
     {

@@ -22,7 +22,7 @@ public partial class PLAYER_Control : MonoBehaviour
     
     public Item[][] inv;
     
-    private Item dragitem;
+    private Item dragitem = new Item();
 
     [HideInInspector] public int[] itemcount;//the item count in your inventory
     [HideInInspector] public int[] shipitemcount;//the item count of all items in the ship inventory
@@ -137,7 +137,7 @@ public partial class PLAYER_Control : MonoBehaviour
     [HideInInspector] public float playerfood, playerwater, playersleep, playertoilet, playermorale;
     [HideInInspector] public float playersuitoxygen, playershipoxygen;
     
-    public int maxsuito2;
+    public int maxsuito2 = 1080;//the scene's value (Stopgame puts it back)
 
     private int lastplayerhealth;
     private int lastplayerfood, lastplayerwater, lastplayersleep, lastplayertoilet, lastplayermorale;
