@@ -10,9 +10,9 @@ using Xunit;
 static class Flight
 {
     // new game, overlay clicked away, seated at the cockpit (use on the seat, then the inventory key), cockpit powered
-    public static (SHIP_Control ship, IComp cockpit) drive(TestGame g)
+    public static (SHIP_Control ship, IComp cockpit) drive(TestGame g, bool host = false)
     {
-        g.newgame();
+        if (host) g.hostgame(); else g.newgame();
         g.refs.ui.startupoverlay.GetComponent<EventTrigger>().OnPointerClick(null);
         SHIP_Control ship = g.game.ships.Values.First(s => s.shipclass == "playership");
         int cockpit = Array.FindIndex(ship.cubes, c => c.inuse && c.type == 14);

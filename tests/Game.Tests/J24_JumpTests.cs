@@ -8,9 +8,9 @@ using Xunit;
 public class J24_JumpTests
 {
     // MFM drive powered (359, 364) at the cockpit of the starting ship
-    static (SHIP_Control, IComp) powered(TestGame g)
+    static (SHIP_Control, IComp) powered(TestGame g, bool host = false)
     {
-        var (ship, ck) = Flight.drive(g);
+        var (ship, ck) = Flight.drive(g, host);
         Flight.press(g, ck, 359);
         Flight.press(g, ck, 364);
         g.step(2);
@@ -32,7 +32,7 @@ public class J24_JumpTests
     public void JumpButtonTakesTheShipToTheSectorAheadAndBack()
     {
         using var g = new TestGame();
-        var (ship, ck) = powered(g);
+        var (ship, ck) = powered(g, true);
         int home = g.game.univ.currentsector, i = side(g);
         g.game.univ.currentsectorref.wavescleared = 1;//a wave beaten here
         SectorPosition next = align(g, ship, i);
@@ -47,6 +47,8 @@ public class J24_JumpTests
         Assert.Equal(ship.shipid, g.plctrl.dockedidship);
         Assert.Equal(systems + 1, g.datactrl.playerscores.Ssystems);
         Assert.Equal(plasma - 5000000, ship.gridid[2].stored - ship.gridid[2].tempconsume);
+        Msg_29_UnivDownload sent = Assert.Single(g.client.of<Msg_29_UnivDownload>());//the clients come along
+        Assert.Equal((next.index, ship.shipid), (sent.univ2.currentsector, sent.shipid));
 
         //back home: the stored sector is loaded, not generated again
         g.step(5);
