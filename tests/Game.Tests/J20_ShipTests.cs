@@ -167,6 +167,14 @@ public class J20_ShipTests
         // the reactor glows only while it runs (153)
         Assert.Equal(0, t.ship.systemstats[1, 53]);
         Assert.False(t.child(reactor, "GLOW").activeSelf);
+        g.press(KeyCode.F1);
+        g.say("/fillgrids");//its fuel store among them, at the next power tick
+        Assert.True(g.stepuntil(() => t.ship.gridid[7].on, 100));
+        long main = t.ship.gridid[1].gen;
+        foreach (int button in new[] { 150, 151, 152, 153 }) { t.ship.updatebutton(button); g.step(); }//on, heatsinks cooled and synced by the fuel, run
+        Assert.Equal(1, t.ship.systemstats[1, 53]);
+        Assert.True(t.child(reactor, "GLOW").activeSelf);
+        Assert.True(g.stepuntil(() => t.ship.gridid[1].gen == main + 500, 100), "main " + main + " -> " + t.ship.gridid[1].gen);
 
         // the holder shows the tool the player puts in its first slot (from the belt), and no more once it's taken back
         var plctrl = g.plctrl;
