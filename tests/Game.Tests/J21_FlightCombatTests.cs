@@ -209,6 +209,18 @@ public class J21_FlightCombatTests
     }
 
     [Fact]
+    public void AShotBlockTakesItsDamageWhateverItsIndexInTheShip()
+    {
+        using var g = new TestGame();
+        g.newgame();
+        SHIP_Control ship = g.game.ships[0];
+        int index = g.datactrl.blockiddata.Count + 10;//a ship of many blocks
+        ship.loadcube(index + ",10|2,0,2,0", Enumerable.Repeat("", 8).ToArray(), false, false, false, false, false);
+        g.game.projectilehit(1, ship.shipid, g.datactrl.itemdata["bullet33mm"].index, index, 10, 2, new Vec3(2, 0, 2), Vector3.up, false, -1, 1f, 0f, -1);
+        Assert.True(ship.cubes[index].hp < g.datactrl.blockiddata[10].maxhp, "hp " + ship.cubes[index].hp);
+    }
+
+    [Fact]
     public void ShotDownSubsystemsDisableAndSelfDestructDestroys()
     {
         using var g = new TestGame();

@@ -600,7 +600,7 @@ public partial class GAME_Control : MonoBehaviour
         {
             if(hittype == 1 && compindex > -1)
             {
-                if(comptype > datactrl.blockiddata.Count - 1 || !datactrl.blockiddata.ContainsKey(compindex))
+                if(comptype > datactrl.blockiddata.Count - 1 || !datactrl.blockiddata.ContainsKey(comptype))
                 {
                     compindex = -1;
                 }
