@@ -30,6 +30,15 @@ public class FormulaSolverTests
         Assert.Equal(-4f, FormulaSolver.process("a = 3; -a - 1", false).execute(0, 0, 0));
     }
 
+    [Fact]
+    public void MinusDivisionModuloAndNegatedPerlinKeepTheirOrder()
+    {
+        foreach (var (formula, expected) in new[] { ("a = 6; a - 2 + 3", 7f), ("a = 6; a - 2 - 3", 1f), ("a = 6; a * 3 - 4 / 2 + 1", 17f),
+            ("a = 6; a / 3 * 2", 4f), ("10 % 4", 2f), ("a = 6; a * 7 % 4", 2f) })
+            Assert.Equal(expected, FormulaSolver.process(formula, false).execute(0, 0, 0));
+        Assert.Equal(-Perlin(0.6f, 3.4f, 5.8f), FormulaSolver.process("-Perlin(2)", false).execute(0.3f, 1.7f, 2.9f), 5);
+    }
+
     [Theory]
     [InlineData("x + 1", "Can't use a variable(x) without/before definition")]
     [InlineData("a = 2", "Last instruction has to return a value, not asign a variable.")]

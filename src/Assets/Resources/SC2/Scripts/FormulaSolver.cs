@@ -229,6 +229,7 @@ public class FormulaSolver
             else if (fmla[ix] == '+') tree.Add(new Operation('+'));
             else if (fmla[ix] == '-') tree.Add(new Operation('-'));
             else if (fmla[ix] == '/') tree.Add(new Operation('/'));
+            else if (fmla[ix] == '%') tree.Add(new Operation('%'));
             else if (fmla[ix] == '*') tree.Add(new Operation('*'));
             else if (fmla[ix] == '^') tree.Add(new Operation('^'));
             else if (fmla[ix] == '(') tree.Add(new Operation('('));
@@ -271,7 +272,7 @@ public class FormulaSolver
 
         for (int ix = 0; ix < tree.Count - 1; ix++)
         {
-            if (tree[ix].type == '-' && tree[ix + 1].type == 'L' && (ix == 0 || System.Array.IndexOf<char>(canstartnegative, tree[ix - 1].type) > -1))
+            if (tree[ix].type == '-' && (tree[ix + 1].type == 'L' || tree[ix + 1].type == 'P' || tree[ix + 1].type == 'A') && (ix == 0 || System.Array.IndexOf<char>(canstartnegative, tree[ix - 1].type) > -1))
             {
                 if (toprint != null) toprint.Add("MERGED  " + tree[ix].ToString() + tree[ix + 1].ToString() + " to -1*" + tree[ix + 1].ToString());
                 tree[ix] = new Operation('C', -1f);
@@ -282,7 +283,7 @@ public class FormulaSolver
         for (int ix = 0; ix < tree.Count - 1; ix++)
         {
             if (tree[ix].type == '-' &&
-                (tree[ix + 1].type == 'C' || tree[ix + 1].type == 'P' || tree[ix + 1].type == 'A') &&
+                tree[ix + 1].type == 'C' &&
                 (ix == 0 || System.Array.IndexOf<char>(canstartnegative, tree[ix - 1].type) > -1)
                 ) {  
                 if (toprint != null) toprint.Add("MERGED " + tree[ix].ToString() + tree[ix + 1].ToString() + " to -" + tree[ix + 1].ToString()); 
@@ -323,7 +324,7 @@ public class FormulaSolver
                     } 
                     else if (tree[ix].type == '*' || tree[ix].type == '/' || tree[ix].type == '%')
                     {
-                        if ((ix == 1 || tree[ix - 2].type == '(' || System.Array.IndexOf<char>(ignore, tree[ix - 2].type) > -1) &&
+                        if ((ix == 1 || tree[ix - 2].type == '(' || tree[ix - 2].type == '+' || tree[ix - 2].type == '-' || (tree[ix - 2].type == '*' && tree[ix].type != '%')) &&
                             (ix == tree.Count - 2 || tree[ix + 2].type == ')' || System.Array.IndexOf<char>(ignore, tree[ix + 2].type) > -1))
                         {
                             if (toprint != null) toprint.Add("INITIAL MERGE:" + tree[ix - 1].ToString() + " " + tree[ix].ToString() + " " + tree[ix + 1].ToString() + " to C");
@@ -335,7 +336,7 @@ public class FormulaSolver
                     } 
                     else if (tree[ix].type == '-' || tree[ix].type == '+')
                     {
-                        if (ix == 1 || tree[ix - 2].type == '(' || tree[ix - 2].type == '+' || tree[ix - 2].type == '-')
+                        if (ix == 1 || tree[ix - 2].type == '(' || tree[ix - 2].type == '+')
                         {
                             if (ix == tree.Count - 2 || tree[ix + 2].type == ')' || tree[ix + 2].type == '+' || tree[ix + 2].type == '-')
                             {
