@@ -10,7 +10,6 @@ namespace UnityEngine
         public void SetTrigger(string name) => triggers.Add(name);
         public void ResetTrigger(string name) => triggers.Remove(name);
         public void SetBool(string name, bool value) => bools[name] = value;
-        public bool GetBool(string name) => bools.TryGetValue(name, out bool v) && v;
         internal override Object clone(Dictionary<object, object> map)
         {
             var c = (Animator)base.clone(map);

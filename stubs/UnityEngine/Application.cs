@@ -15,7 +15,6 @@ namespace UnityEngine
 
         // UNITY_PERSISTENT_DATA_PATH and UNITY_DATA_PATH name the folders; by default they lie under the user's home and the program
         public static string persistentDataPath => folder("UNITY_PERSISTENT_DATA_PATH", Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".config", "unity3d", "Adrorium"));
-        public static string dataPath => folder("UNITY_DATA_PATH", Path.Combine(AppContext.BaseDirectory, "Data"));
         static string folder(string variable, string fallback)
         {
             string p = Environment.GetEnvironmentVariable(variable);

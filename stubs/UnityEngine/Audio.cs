@@ -51,17 +51,3 @@ namespace UnityEngine
         public void Stop() { playing = false; }
     }
 }
-
-namespace UnityEngine.Audio
-{
-    public class AudioMixer : Object
-    {
-        readonly System.Collections.Generic.Dictionary<string, float> parameters = new System.Collections.Generic.Dictionary<string, float>();
-        public bool SetFloat(string name, float value) { parameters[name] = value; return true; }
-        public bool GetFloat(string name, out float value) => parameters.TryGetValue(name, out value);
-    }
-    public class AudioMixerGroup : Object
-    {
-        public AudioMixer audioMixer { get; internal set; }
-    }
-}

@@ -1,5 +1,4 @@
-// Stand-in for UnityEngine.Debug and Application: logging to the console and Application.logMessageReceived,
-// the data folders (from the environment), quitting, and the player's settings.
+// Stand-in for UnityEngine.Debug: logging to the console and to Application.logMessageReceived (Application.cs).
 using System;
 using System.IO;
 
@@ -15,23 +14,11 @@ namespace UnityEngine
 
     public static class Debug
     {
-        public static bool isDebugBuild => true;
         public static void Log(object message) => write(message, LogType.Log);
         public static void Log(object message, Object context) => write(message, LogType.Log);
-        public static void LogFormat(string format, params object[] args) => write(string.Format(format, args), LogType.Log);
         public static void LogWarning(object message) => write(message, LogType.Warning);
-        public static void LogWarning(object message, Object context) => write(message, LogType.Warning);
-        public static void LogWarningFormat(string format, params object[] args) => write(string.Format(format, args), LogType.Warning);
         public static void LogError(object message) => write(message, LogType.Error);
-        public static void LogError(object message, Object context) => write(message, LogType.Error);
-        public static void LogErrorFormat(string format, params object[] args) => write(string.Format(format, args), LogType.Error);
         public static void LogException(Exception exception) => write(exception.GetType().Name + ": " + exception.Message, LogType.Exception, exception.StackTrace);
-        public static void LogException(Exception exception, Object context) => LogException(exception);
-        public static void DrawLine(Vector3 start, Vector3 end) { }
-        public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration = 0f, bool depthTest = true) { }
-        public static void DrawRay(Vector3 start, Vector3 dir) { }
-        public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration = 0f, bool depthTest = true) { }
-        public static void Break() { }
 
         static void write(object message, LogType type, string stack = null)
         {

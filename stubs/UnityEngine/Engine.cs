@@ -1,5 +1,5 @@
 // Stand-in for the Unity player loop: keeps the scene's objects, calls the MonoBehaviour messages,
-// steps coroutines, Invoke and deferred Destroy, and advances Time. The program paces frames to real
+// steps coroutines and deferred Destroy, and advances Time. The program paces frames to real
 // time (Run); a test steps frames directly (Step).
 using System;
 using System.Collections.Generic;
@@ -13,8 +13,6 @@ namespace UnityEngine
         static readonly List<GameObject> objects = new List<GameObject>();
         static readonly List<MonoBehaviour> behaviours = new List<MonoBehaviour>();
         static readonly List<(Object obj, float time)> destroys = new List<(Object, float)>();
-        class Invocation { public MonoBehaviour target; public string method; public float time; public float repeat; }
-        static readonly List<Invocation> invokes = new List<Invocation>();
         static readonly Dictionary<(Type, string), MethodInfo> methods = new Dictionary<(Type, string), MethodInfo>();
         static float fixedaccum;
         internal static bool quitting;
@@ -25,7 +23,7 @@ namespace UnityEngine
         public static void Reset()
         {
             foreach (GameObject g in objects.ToArray()) { g.destroyed = true; foreach (Component c in g.components) c.destroyed = true; }
-            objects.Clear(); behaviours.Clear(); destroys.Clear(); invokes.Clear();
+            objects.Clear(); behaviours.Clear(); destroys.Clear();
             fixedaccum = 0f; quitting = false;
             Time.reset(); Physics.reset(); Input.reset(); Application.resetlog();
         }
@@ -48,7 +46,7 @@ namespace UnityEngine
             foreach (MonoBehaviour mb in behaviours.ToArray()) if (!mb.destroyed) call(mb, "OnApplicationQuit", null);
         }
 
-        // one frame of dt seconds: Start, fixed steps (FixedUpdate, physics), Update, coroutines, Invoke, LateUpdate,
+        // one frame of dt seconds: Start, fixed steps (FixedUpdate, physics), Update, coroutines, LateUpdate,
         // OnGUI, end of frame (deferred Destroy, the keys' Down and Up edges end)
         public static void Step(float dt = 0.02f)
         {
@@ -69,7 +67,6 @@ namespace UnityEngine
             }
             foreach (MonoBehaviour mb in running()) if (mb.started) call(mb, "Update", null);
             stepcoroutines(Coroutine.Phase.Update);
-            stepinvokes();
             foreach (MonoBehaviour mb in running()) if (mb.started) call(mb, "LateUpdate", null);
             GUI.labels.Clear();
             foreach (MonoBehaviour mb in running()) if (mb.started) call(mb, "OnGUI", null);
@@ -93,16 +90,6 @@ namespace UnityEngine
                 foreach (Coroutine c in mb.coroutines.ToArray()) guard(() => c.step(phase));
             }
         }
-        static void stepinvokes()
-        {
-            foreach (Invocation inv in invokes.ToArray())
-            {
-                if (inv.target.destroyed) { invokes.Remove(inv); continue; }
-                if (Time.time < inv.time) continue;
-                if (inv.repeat > 0f) inv.time += inv.repeat; else invokes.Remove(inv);
-                if (inv.target.isActiveAndEnabled || inv.repeat <= 0f) call(inv.target, inv.method, null);
-            }
-        }
         static void stepdestroys()
         {
             foreach (var d in destroys.ToArray())
@@ -114,9 +101,6 @@ namespace UnityEngine
         }
 
         internal static void scheduleDestroy(Object obj, float t) { destroys.Add((obj, Time.time + t)); }
-        internal static void invoke(MonoBehaviour mb, string method, float time, float repeat) { invokes.Add(new Invocation { target = mb, method = method, time = Time.time + time, repeat = repeat }); }
-        internal static void cancelinvoke(MonoBehaviour mb, string method) { invokes.RemoveAll(i => i.target == mb && (method == null || i.method == method)); }
-        internal static bool isinvoking(MonoBehaviour mb, string method) => invokes.Exists(i => i.target == mb && (method == null || i.method == method));
 
         // calls a message method by name (any visibility, with or without its one argument); exceptions are logged as Unity does
         internal static object call(MonoBehaviour mb, string name, object arg)
@@ -187,7 +171,6 @@ namespace UnityEngine
                 if (mb.awoken) call(mb, "OnDestroy", null);
                 mb.StopAllCoroutines();
                 behaviours.Remove(mb);
-                invokes.RemoveAll(i => i.target == mb);
             }
             Physics.unregister(c);
             c.destroyed = true;
@@ -233,12 +216,6 @@ namespace UnityEngine
             foreach (GameObject g in objects) if (!g.destroyed && g.name == name && g.activeInHierarchy) return g;
             return null;
         }
-        internal static GameObject findtagged(string tag, bool activeonly)
-        {
-            foreach (GameObject g in objects) if (!g.destroyed && g.tag == tag && (!activeonly || g.activeInHierarchy)) return g;
-            return null;
-        }
-        internal static GameObject[] findalltagged(string tag) => objects.FindAll(g => !g.destroyed && g.tag == tag && g.activeInHierarchy).ToArray();
 
         // engine types: those of this stand-in's assemblies, not the game's own
         internal static bool isenginetype(Type t) => t.Assembly == typeof(Engine).Assembly;
@@ -314,35 +291,28 @@ namespace UnityEngine
     public static class Time
     {
         static readonly Stopwatch clock = Stopwatch.StartNew();
-        static float _time, _unscaled, _dt = 0.02f, _unscaleddt = 0.02f;
+        static float _time, _unscaled, _dt = 0.02f;
         internal static bool infixed;
 
         public static float time => infixed ? fixedTime : _time;
-        public static double timeAsDouble => time;
         public static float unscaledTime => _unscaled;
         public static float deltaTime => infixed ? fixedDeltaTime : _dt;
-        public static float unscaledDeltaTime => _unscaleddt;
-        public static float smoothDeltaTime => _dt;
         public static float fixedDeltaTime { get; set; } = 0.02f;
-        public static float fixedUnscaledDeltaTime => fixedDeltaTime;
         public static float fixedTime { get; internal set; }
         public static float maximumDeltaTime { get; set; } = 0.3333333f;
         public static float timeScale { get; set; } = 1f;
         public static int frameCount { get; private set; }
         public static float realtimeSinceStartup => (float)clock.Elapsed.TotalSeconds;
-        public static double realtimeSinceStartupAsDouble => clock.Elapsed.TotalSeconds;
-        public static float timeSinceLevelLoad => _time;
-        public static bool inFixedTimeStep => infixed;
 
         internal static void advance(float dt)
         {
             frameCount++;
-            _unscaleddt = dt; _unscaled += dt;
+            _unscaled += dt;
             _dt = dt * timeScale; _time += _dt;
         }
         internal static void reset()
         {
-            _time = 0; _unscaled = 0; _dt = 0.02f; _unscaleddt = 0.02f; frameCount = 0; fixedTime = 0; timeScale = 1f; fixedDeltaTime = 0.02f;
+            _time = 0; _unscaled = 0; _dt = 0.02f; frameCount = 0; fixedTime = 0; timeScale = 1f; fixedDeltaTime = 0.02f;
         }
     }
 }

@@ -18,10 +18,6 @@ namespace UnityEngine
 
         public GameObject() : this("New Game Object") { }
         public GameObject(string name) : this(name, false) { }
-        public GameObject(string name, params Type[] components) : this(name, false)
-        {
-            foreach (Type t in components) AddComponent(t);
-        }
         internal GameObject(string name, bool cloning)
         {
             this.name = name;
@@ -35,7 +31,6 @@ namespace UnityEngine
         public GameObject gameObject => this;
         public int layer { get; set; }
         public string tag { get; set; } = "Untagged";
-        public bool isStatic { get; set; }
         public bool activeSelf => activeself;
         public bool activeInHierarchy
         {
@@ -46,7 +41,6 @@ namespace UnityEngine
                 return true;
             }
         }
-        public SceneManagement.Scene scene => SceneManagement.SceneManager.GetActiveScene();
 
         internal void settransform(Transform t)
         {
@@ -63,7 +57,6 @@ namespace UnityEngine
             bool now = activeInHierarchy;
             if (was != now) Engine.activechanged(this, now);
         }
-        public bool CompareTag(string tag) => this.tag == tag;
 
         public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
         public Component AddComponent(Type componentType)
@@ -100,20 +93,12 @@ namespace UnityEngine
                 return AddComponent(type);
             return null;
         }
-        public Component GetComponent(string type)
-        {
-            foreach (Component c in components)
-                if (!c.destroyed && c.GetType().Name == type) return c;
-            return null;
-        }
-        public bool TryGetComponent<T>(out T component) { component = GetComponent<T>(); return component != null; }
         public T[] GetComponents<T>()
         {
             var list = new List<T>();
             foreach (Component c in components) if (!c.destroyed && c is T t) list.Add(t);
             return list.ToArray();
         }
-        public void GetComponents<T>(List<T> results) { results.Clear(); results.AddRange(GetComponents<T>()); }
         public T GetComponentInChildren<T>() => GetComponentInChildren<T>(false);
         public T GetComponentInChildren<T>(bool includeInactive)
         {
@@ -139,24 +124,7 @@ namespace UnityEngine
             foreach (Component c in components) if (!c.destroyed && c is T t) list.Add(t);
             foreach (Transform child in _transform.children) child.gameObject.collect(list, includeInactive);
         }
-        public T GetComponentInParent<T>() => GetComponentInParent<T>(false);
-        public T GetComponentInParent<T>(bool includeInactive)
-        {
-            for (Transform t = _transform; t != null; t = t.parentraw)
-                if (includeInactive || t.gameObject.activeInHierarchy)
-                    foreach (Component c in t.gameObject.components) if (!c.destroyed && c is T r) return r;
-            return default;
-        }
-        public T[] GetComponentsInParent<T>(bool includeInactive = false)
-        {
-            var list = new List<T>();
-            for (Transform t = _transform; t != null; t = t.parentraw)
-                if (includeInactive || t.gameObject.activeInHierarchy)
-                    foreach (Component c in t.gameObject.components) if (!c.destroyed && c is T r) list.Add(r);
-            return list.ToArray();
-        }
 
-        public void SendMessage(string methodName) => SendMessage(methodName, null, SendMessageOptions.RequireReceiver);
         public void SendMessage(string methodName, object value, SendMessageOptions options = SendMessageOptions.RequireReceiver)
         {
             foreach (Component c in components.ToArray())
@@ -164,9 +132,6 @@ namespace UnityEngine
         }
 
         public static GameObject Find(string name) => Engine.findgameobject(name);
-        public static GameObject FindWithTag(string tag) => Engine.findtagged(tag, true);
-        public static GameObject FindGameObjectWithTag(string tag) => Engine.findtagged(tag, true);
-        public static GameObject[] FindGameObjectsWithTag(string tag) => Engine.findalltagged(tag);
         public static GameObject CreatePrimitive(PrimitiveType type)
         {
             GameObject go = new GameObject(type.ToString());
@@ -208,24 +173,12 @@ namespace UnityEngine
         public GameObject gameObject => _gameObject;
         public Transform transform => _gameObject?.transform;
         public override string name { get => _gameObject != null ? _gameObject.name : base.name; set { if (_gameObject != null) _gameObject.name = value; else base.name = value; } }
-        public string tag { get => _gameObject.tag; set => _gameObject.tag = value; }
         public bool CompareTag(string tag) => _gameObject.tag == tag;
 
         public T GetComponent<T>() => _gameObject.GetComponent<T>();
-        public Component GetComponent(Type type) => _gameObject.GetComponent(type);
-        public Component GetComponent(string type) => _gameObject.GetComponent(type);
-        public bool TryGetComponent<T>(out T component) => _gameObject.TryGetComponent(out component);
-        public T[] GetComponents<T>() => _gameObject.GetComponents<T>();
-        public void GetComponents<T>(List<T> results) => _gameObject.GetComponents(results);
         public T GetComponentInChildren<T>() => _gameObject.GetComponentInChildren<T>();
-        public T GetComponentInChildren<T>(bool includeInactive) => _gameObject.GetComponentInChildren<T>(includeInactive);
         public T[] GetComponentsInChildren<T>() => _gameObject.GetComponentsInChildren<T>();
         public T[] GetComponentsInChildren<T>(bool includeInactive) => _gameObject.GetComponentsInChildren<T>(includeInactive);
-        public T GetComponentInParent<T>() => _gameObject.GetComponentInParent<T>();
-        public T GetComponentInParent<T>(bool includeInactive) => _gameObject.GetComponentInParent<T>(includeInactive);
-        public T[] GetComponentsInParent<T>(bool includeInactive = false) => _gameObject.GetComponentsInParent<T>(includeInactive);
-        public void SendMessage(string methodName) => _gameObject.SendMessage(methodName);
-        public void SendMessage(string methodName, object value, SendMessageOptions options = SendMessageOptions.RequireReceiver) => _gameObject.SendMessage(methodName, value, options);
 
         // a MonoBehaviour of the game is copied as Unity's Instantiate does: a new instance, then its
         // serialized fields (Cloner.copy); other fields keep what the constructor gave them

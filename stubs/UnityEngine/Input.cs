@@ -1,5 +1,5 @@
 // Stand-in for UnityEngine.Input, KeyCode, Touch, Screen and Cursor. Nothing is pressed unless a test or the
-// player stand-in sets it with SetKey / SetAxis / SetMousePosition / SetTouches; a key's Down lasts one frame
+// player stand-in sets it with SetKey / SetAxis; a key's Down lasts one frame
 // (Engine.Step ends the frame). The screen has a fixed size that SetResolution changes.
 using System.Collections.Generic;
 
@@ -60,15 +60,14 @@ namespace UnityEngine
     {
         static readonly HashSet<KeyCode> held = new HashSet<KeyCode>(), down = new HashSet<KeyCode>(), up = new HashSet<KeyCode>();
         static readonly Dictionary<string, float> axes = new Dictionary<string, float>();
-        static readonly List<Touch> touchlist = new List<Touch>();
 
         public static bool GetKey(KeyCode key) => held.Contains(key);
         public static bool GetKeyDown(KeyCode key) => down.Contains(key);
         public static bool GetKeyUp(KeyCode key) => up.Contains(key);
         public static float GetAxis(string axisName) => axes.TryGetValue(axisName, out float v) ? v : 0f;
-        public static Vector3 mousePosition { get; private set; }
-        public static Touch[] touches => touchlist.ToArray();
-        public static int touchCount => touchlist.Count;
+        public static Vector3 mousePosition => Vector3.zero;
+        public static Touch[] touches => new Touch[0];
+        public static int touchCount => 0;
 
         // the stand-in's own setters
         public static void SetKey(KeyCode key, bool pressed)
@@ -77,12 +76,10 @@ namespace UnityEngine
             else if (held.Remove(key)) up.Add(key);
         }
         public static void SetAxis(string axisName, float value) { axes[axisName] = value; }
-        public static void SetMousePosition(Vector3 position) { mousePosition = position; }
-        public static void SetTouches(params Touch[] touches) { touchlist.Clear(); touchlist.AddRange(touches); }
 
         // end of a frame: the Down and Up edges are over
         internal static void endframe() { down.Clear(); up.Clear(); }
-        internal static void reset() { held.Clear(); endframe(); axes.Clear(); touchlist.Clear(); mousePosition = Vector3.zero; }
+        internal static void reset() { held.Clear(); endframe(); axes.Clear(); }
     }
 
     public enum CursorLockMode { None, Locked }

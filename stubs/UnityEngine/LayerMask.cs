@@ -6,21 +6,13 @@ using System;
 
 namespace UnityEngine
 {
-    [Serializable]
     public struct LayerMask
     {
-        int m_Mask;
-
         static readonly string[] names = {
             "Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI", "", "",
             "Player", "OtherPlayer", "ShipHull", "Button", "Item", "HookGun", "ShipInt", "ShipWall",
             "ShipIntNoCol", "Asteroid", "Effect", "Planet", "Vehicle", "ShipRB", "VehicleRB", "Shield",
             "Build", "ShipLOD", "", "", "", "", "", "Ore" };
-
-        public int value { get => m_Mask; set => m_Mask = value; }
-
-        public static implicit operator int(LayerMask mask) => mask.m_Mask;
-        public static implicit operator LayerMask(int intVal) => new LayerMask { m_Mask = intVal };
 
         public static int NameToLayer(string layerName)
         {

@@ -10,8 +10,6 @@ namespace UnityEngine
         internal bool awoken, started;
         internal readonly List<Coroutine> coroutines = new List<Coroutine>();
 
-        public bool useGUILayout { get; set; } = true;
-
         public Coroutine StartCoroutine(IEnumerator routine)
         {
             if (routine == null) throw new NullReferenceException("routine is null");
@@ -25,32 +23,8 @@ namespace UnityEngine
             try { c.step(Coroutine.Phase.Update); } catch (Exception e) { Debug.LogException(e); }
             return c;
         }
-        public Coroutine StartCoroutine(string methodName) => StartCoroutine(methodName, null);
-        public Coroutine StartCoroutine(string methodName, object value)
-        {
-            Coroutine c = StartCoroutine((IEnumerator)Engine.call(this, methodName, value));
-            if (c != null) c.methodname = methodName;
-            return c;
-        }
         public void StopCoroutine(Coroutine routine) { if (routine != null) { routine.finished = true; coroutines.Remove(routine); } }
-        public void StopCoroutine(IEnumerator routine)
-        {
-            foreach (Coroutine c in coroutines.ToArray())
-                if (c.routine == routine) StopCoroutine(c);
-        }
-        public void StopCoroutine(string methodName)
-        {
-            foreach (Coroutine c in coroutines.ToArray())
-                if (c.methodname == methodName) StopCoroutine(c);
-        }
         public void StopAllCoroutines() { foreach (Coroutine c in coroutines.ToArray()) StopCoroutine(c); }
-
-        public void Invoke(string methodName, float time) => Engine.invoke(this, methodName, time, -1f);
-        public void InvokeRepeating(string methodName, float time, float repeatRate) => Engine.invoke(this, methodName, time, repeatRate);
-        public void CancelInvoke() => Engine.cancelinvoke(this, null);
-        public void CancelInvoke(string methodName) => Engine.cancelinvoke(this, methodName);
-        public bool IsInvoking() => Engine.isinvoking(this, null);
-        public bool IsInvoking(string methodName) => Engine.isinvoking(this, methodName);
 
         public static void print(object message) => Debug.Log(message);
     }
@@ -62,7 +36,6 @@ namespace UnityEngine
         internal enum Phase { Update, Fixed, EndOfFrame }
         internal readonly MonoBehaviour owner;
         internal readonly IEnumerator routine;
-        internal string methodname;
         internal bool finished;
         readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
         object waiting;
@@ -142,24 +115,8 @@ namespace UnityEngine
         public WaitForSecondsRealtime(float time) { waitTime = time; }
         public override bool keepWaiting => Time.realtimeSinceStartup < until;
     }
-    public sealed class WaitUntil : CustomYieldInstruction
-    {
-        readonly Func<bool> predicate;
-        public WaitUntil(Func<bool> predicate) { this.predicate = predicate; }
-        public override bool keepWaiting => !predicate();
-    }
-    public sealed class WaitWhile : CustomYieldInstruction
-    {
-        readonly Func<bool> predicate;
-        public WaitWhile(Func<bool> predicate) { this.predicate = predicate; }
-        public override bool keepWaiting => predicate();
-    }
     public class AsyncOperation : YieldInstruction
     {
         public bool isDone { get; internal set; } = true;
-        public float progress => isDone ? 1f : 0f;
-        public bool allowSceneActivation { get; set; } = true;
-        public int priority { get; set; }
-        public event Action<AsyncOperation> completed { add { value?.Invoke(this); } remove { } }
     }
 }

@@ -7,7 +7,6 @@ namespace UnityEngine
 {
     public enum HideFlags { None = 0, HideInHierarchy = 1, HideInInspector = 2, DontSaveInEditor = 4, NotEditable = 8, DontSaveInBuild = 16, DontUnloadUnusedAsset = 32, DontSave = 52, HideAndDontSave = 61 }
     public enum FindObjectsSortMode { None, InstanceID }
-    public enum FindObjectsInactive { Exclude, Include }
 
     public class Object
     {
@@ -39,13 +38,6 @@ namespace UnityEngine
             if (!alive(obj)) return;
             Engine.scheduleDestroy(obj, t);
         }
-        public static void DestroyImmediate(Object obj) => DestroyImmediate(obj, false);
-        public static void DestroyImmediate(Object obj, bool allowDestroyingAssets)
-        {
-            if (!alive(obj)) return;
-            obj.destroynow();
-        }
-        public static void DontDestroyOnLoad(Object target) { }
 
         internal virtual void destroynow() { destroyed = true; }
 
@@ -73,7 +65,6 @@ namespace UnityEngine
             Engine.activatetree(copy);
             return copy;
         }
-        public static Object Instantiate(Object original, Transform parent) => Instantiate(original, parent, false);
         public static Object Instantiate(Object original, Transform parent, bool instantiateInWorldSpace)
         {
             if (!alive(original)) throw new ArgumentException("The Object you want to instantiate is null.");
@@ -109,14 +100,7 @@ namespace UnityEngine
             return copy;
         }
 
-        public static T FindObjectOfType<T>() where T : Object => FindFirstObjectByType<T>();
-        public static T FindObjectOfType<T>(bool includeInactive) where T : Object { foreach (T o in Engine.findall<T>(includeInactive)) return o; return null; }
-        public static T FindFirstObjectByType<T>() where T : Object { foreach (T o in Engine.findall<T>(false)) return o; return null; }
-        public static T FindAnyObjectByType<T>() where T : Object => FindFirstObjectByType<T>();
-        public static T[] FindObjectsOfType<T>() where T : Object => Engine.findall<T>(false).ToArray();
-        public static T[] FindObjectsOfType<T>(bool includeInactive) where T : Object => Engine.findall<T>(includeInactive).ToArray();
         public static T[] FindObjectsByType<T>(FindObjectsSortMode sortMode) where T : Object => Engine.findall<T>(false).ToArray();
-        public static T[] FindObjectsByType<T>(FindObjectsInactive findObjectsInactive, FindObjectsSortMode sortMode) where T : Object => Engine.findall<T>(findObjectsInactive == FindObjectsInactive.Include).ToArray();
     }
 
     // deep copy of an object tree: GameObjects with their children and components; references inside the tree are remapped

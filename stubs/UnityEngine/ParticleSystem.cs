@@ -31,7 +31,6 @@ namespace UnityEngine
             public MinMaxGradient(Color color) : this() { this.color = color; }
             public MinMaxGradient(Gradient gradient) : this() { this.gradient = gradient; }
             public static implicit operator MinMaxGradient(Color color) => new MinMaxGradient(color);
-            public static implicit operator MinMaxGradient(Gradient gradient) => new MinMaxGradient(gradient);
         }
         public struct Particle
         {
@@ -90,12 +89,11 @@ namespace UnityEngine
             public Vector3 scale { get => d.scale; set => d.scale = value; }
         }
 
-        class EmissionData : ModuleData { public bool enabled = true; public MinMaxCurve rateOverTime = 10f; }
+        class EmissionData : ModuleData { public MinMaxCurve rateOverTime = 10f; }
         public struct EmissionModule
         {
             readonly EmissionData d;
             internal EmissionModule(ParticleSystem ps) { d = ps.emissiondata; }
-            public bool enabled { get => d.enabled; set => d.enabled = value; }
             public float rateOverTimeMultiplier { get => d.rateOverTime.multiplier; set => d.rateOverTime.multiplier = value; }
         }
 
@@ -146,12 +144,6 @@ namespace UnityEngine
             int n = Math.Max(0, Math.Min(size, particles?.Length ?? 0));
             this.particles = new Particle[Math.Min(n, maindata.maxParticles)];
             Array.Copy(particles ?? new Particle[0], this.particles, this.particles.Length);
-        }
-        public int GetParticles(Particle[] particles)
-        {
-            int n = Math.Min(particles.Length, this.particles.Length);
-            Array.Copy(this.particles, particles, n);
-            return n;
         }
     }
 

@@ -67,9 +67,7 @@ namespace UnityEngine
     {
         public Material() { }
         public Material(Shader shader) { this.shader = shader; }
-        public Material(Material source) { if (source != null) { name = source.name; shader = source.shader; color = source.color; mainTexture = source.mainTexture; } }
         public Shader shader { get; set; }
-        public Color color { get; set; } = Color.white;
         public Texture mainTexture { get; set; }
     }
 
@@ -78,8 +76,6 @@ namespace UnityEngine
         public bool enabled { get; set; } = true;
         public Material sharedMaterial { get; set; }
         public Material material { get => sharedMaterial; set => sharedMaterial = value; }
-        public Material[] sharedMaterials { get => sharedMaterial != null ? new[] { sharedMaterial } : new Material[0]; set => sharedMaterial = value != null && value.Length > 0 ? value[0] : null; }
-        public Material[] materials { get => sharedMaterials; set => sharedMaterials = value; }
         public Rendering.ShadowCastingMode shadowCastingMode { get; set; } = Rendering.ShadowCastingMode.On;
         public bool receiveShadows { get; set; } = true;
         public Rendering.ReflectionProbeUsage reflectionProbeUsage { get; set; } = Rendering.ReflectionProbeUsage.BlendProbes;
@@ -102,16 +98,12 @@ namespace UnityEngine
         public Sprite sprite { get; set; }
         public Color color { get; set; } = Color.white;
     }
-    public class SpriteMask : Renderer
-    {
-        public Sprite sprite { get; set; }
-    }
+    public class SpriteMask : Renderer { }
 
     public class TextMesh : Component
     {
         string _text = "";
         public string text { get => _text; set => _text = value ?? ""; }
-        public Color color { get; set; } = Color.white;
         public Font font { get; set; }
         public int fontSize { get; set; }
         public TextAnchor anchor { get; set; }

@@ -38,11 +38,9 @@ namespace UnityEngine
             get { if (_parent == null && gameObject != null && gameObject.sceneobject) Engine.placeholderparent(this); return _parent; }
             set => SetParent(value, true);
         }
-        public Transform root { get { Transform t = this; while (t._parent != null) t = t._parent; return t; } }
         public int childCount => children.Count;
         public bool hasChanged { get; set; }
 
-        public void SetParent(Transform p) => SetParent(p, true);
         public void SetParent(Transform p, bool worldPositionStays)
         {
             gameObject.sceneobject = false;
@@ -60,9 +58,6 @@ namespace UnityEngine
             bool nowactive = gameObject.activeInHierarchy;
             if (wasactive != nowactive) Engine.activechanged(gameObject, nowactive);
         }
-        public void SetPositionAndRotation(Vector3 position, Quaternion rotation) { this.position = position; this.rotation = rotation; }
-        public void SetLocalPositionAndRotation(Vector3 localPosition, Quaternion localRotation) { lpos = localPosition; lrot = localRotation; }
-        public void DetachChildren() { foreach (Transform c in children.ToArray()) c.SetParent(null, true); }
 
         public Transform GetChild(int index)
         {
@@ -90,9 +85,6 @@ namespace UnityEngine
             }
             return cur;
         }
-        public Transform FindChild(string n) => Find(n);
-        public bool IsChildOf(Transform p) { for (Transform t = this; t != null; t = t._parent) if (t == p) return true; return false; }
-        public int GetSiblingIndex() => _parent != null ? _parent.children.IndexOf(this) : 0;
         public void SetSiblingIndex(int index)
         {
             if (_parent == null) return;
@@ -135,11 +127,8 @@ namespace UnityEngine
             Vector3 r = Quaternion.Inverse(lrot) * (local - lpos);
             return new Vector3(lscale.x != 0 ? r.x / lscale.x : 0, lscale.y != 0 ? r.y / lscale.y : 0, lscale.z != 0 ? r.z / lscale.z : 0);
         }
-        public Vector3 InverseTransformPoint(float x, float y, float z) => InverseTransformPoint(new Vector3(x, y, z));
         public Vector3 TransformDirection(Vector3 d) => rotation * d;
-        public Vector3 TransformDirection(float x, float y, float z) => TransformDirection(new Vector3(x, y, z));
         public Vector3 InverseTransformDirection(Vector3 d) => Quaternion.Inverse(rotation) * d;
-        public Vector3 InverseTransformDirection(float x, float y, float z) => InverseTransformDirection(new Vector3(x, y, z));
         public Vector3 TransformVector(Vector3 v)
         {
             Vector3 r = lrot * Vector3.Scale(lscale, v);
@@ -154,7 +143,6 @@ namespace UnityEngine
         public void Translate(Vector3 translation) => Translate(translation, Space.Self);
         public void Translate(Vector3 translation, Space relativeTo) { position += relativeTo == Space.World ? translation : TransformDirection(translation); }
         public void Translate(float x, float y, float z, Space relativeTo = Space.Self) => Translate(new Vector3(x, y, z), relativeTo);
-        public void Translate(Vector3 translation, Transform relativeTo) { position += relativeTo != null ? relativeTo.TransformDirection(translation) : translation; }
         public void Rotate(Vector3 eulers, Space relativeTo = Space.Self)
         {
             Quaternion q = Quaternion.Euler(eulers);

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.EventSystems.EventSystem: the current selection; no pointer is ever over the UI.
+// Stand-in for UnityEngine.EventSystems.EventSystem: the current selection.
 namespace UnityEngine.EventSystems
 {
     public class EventSystem : UIBehaviour
@@ -15,8 +15,6 @@ namespace UnityEngine.EventSystems
                 return _current;
             }
         }
-        public GameObject currentSelectedGameObject => selected;
         public void SetSelectedGameObject(GameObject selected, BaseEventData pointer = null) { this.selected = selected; }
-        public bool IsPointerOverGameObject() => false;
     }
 }

@@ -7,7 +7,7 @@ namespace UnityEngine.EventSystems
 {
     public enum EventTriggerType { PointerEnter = 0, PointerExit = 1, PointerDown = 2, PointerUp = 3, PointerClick = 4 }
 
-    public class EventTrigger : MonoBehaviour, IPointerEnterHandler, IPointerExitHandler, IPointerDownHandler, IPointerUpHandler, IPointerClickHandler
+    public class EventTrigger : MonoBehaviour
     {
         [Serializable] public class TriggerEvent : UnityEvent<BaseEventData> { }
         [Serializable]
@@ -27,7 +27,6 @@ namespace UnityEngine.EventSystems
         public virtual void OnPointerEnter(PointerEventData eventData) => execute(EventTriggerType.PointerEnter, eventData);
         public virtual void OnPointerExit(PointerEventData eventData) => execute(EventTriggerType.PointerExit, eventData);
         public virtual void OnPointerDown(PointerEventData eventData) => execute(EventTriggerType.PointerDown, eventData);
-        public virtual void OnPointerUp(PointerEventData eventData) => execute(EventTriggerType.PointerUp, eventData);
         public virtual void OnPointerClick(PointerEventData eventData) => execute(EventTriggerType.PointerClick, eventData);
         // a copy keeps its entries but not their listeners (added at run time)
         internal override Object clone(Dictionary<object, object> map)

@@ -19,19 +19,14 @@ namespace UnityEngine.UI
         int _value;
         public List<OptionData> options { get; set; } = new List<OptionData>();
         public DropdownEvent onValueChanged { get; set; } = new DropdownEvent();
-        public int value { get => _value; set => set(value, true); }
-        public void SetValueWithoutNotify(int input) => set(input, false);
-        void set(int input, bool notify)
+        public int value { get => _value; set => set(value); }
+        void set(int input)
         {
             int v = options.Count > 0 ? Mathf.Clamp(input, 0, options.Count - 1) : input;
             if (_value == v) return;
             _value = v;
-            if (notify) onValueChanged.Invoke(v);
+            onValueChanged.Invoke(v);
         }
-        public void AddOptions(List<string> options) { foreach (string o in options) this.options.Add(new OptionData(o)); }
-        public void AddOptions(List<OptionData> options) => this.options.AddRange(options);
-        public void ClearOptions() { options.Clear(); _value = 0; }
-        public void RefreshShownValue() { }
         // a copy keeps the options but not the listeners (added at run time)
         internal override Object clone(Dictionary<object, object> map)
         {

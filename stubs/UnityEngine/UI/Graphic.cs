@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.UI's drawn elements (Graphic, Text, Image, RawImage): they keep their values and draw nothing.
+// Stand-in for UnityEngine.UI's drawn elements (Graphic, Text, Image): they keep their values and draw nothing.
 using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
@@ -15,7 +15,6 @@ namespace UnityEngine.UI
     {
         string _text = "";
         public virtual string text { get => _text; set => _text = value ?? ""; }
-        public Font font { get; set; }
         public int fontSize { get; set; } = 14;
         public TextAnchor alignment { get; set; }
     }
@@ -25,10 +24,5 @@ namespace UnityEngine.UI
         public Sprite sprite { get; set; }
         public float fillAmount { get => _fill; set => _fill = Mathf.Clamp01(value); }
         float _fill = 1f;
-    }
-
-    public class RawImage : MaskableGraphic
-    {
-        public Texture texture { get; set; }
     }
 }

@@ -7,7 +7,7 @@ using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
 {
-    public class InputField : Selectable, IPointerClickHandler
+    public class InputField : Selectable
     {
         [Serializable] public class OnChangeEvent : UnityEvent<string> { }
         [Serializable] public class SubmitEvent : UnityEvent<string> { }
@@ -17,14 +17,13 @@ namespace UnityEngine.UI
         public OnChangeEvent onValueChanged { get; set; } = new OnChangeEvent();
         public SubmitEvent onEndEdit { get; set; } = new SubmitEvent();
         public SubmitEvent onSubmit { get; set; } = new SubmitEvent();
-        public string text { get => _text; set => set(value, true); }
-        public void SetTextWithoutNotify(string input) => set(input, false);
-        void set(string input, bool notify)
+        public string text { get => _text; set => set(value); }
+        void set(string input)
         {
             input ??= "";
             if (_text == input) return;
             _text = input;
-            if (notify) onValueChanged.Invoke(input);
+            onValueChanged.Invoke(input);
         }
         public bool isFocused => focused;
         public void ActivateInputField() { if (isActiveAndEnabled && IsInteractable()) focused = true; }

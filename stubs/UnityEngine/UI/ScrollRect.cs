@@ -3,7 +3,7 @@ using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
 {
-    public class ScrollRect : UIBehaviour, IBeginDragHandler, IDragHandler, IEndDragHandler
+    public class ScrollRect : UIBehaviour
     {
         bool dragging;
         public enum ScrollbarVisibility { Permanent, AutoHide, AutoHideAndExpandViewport }
@@ -12,7 +12,6 @@ namespace UnityEngine.UI
         public ScrollbarVisibility verticalScrollbarVisibility { get; set; }
         public Vector2 normalizedPosition { get; set; }
         public float verticalNormalizedPosition { get => normalizedPosition.y; set => normalizedPosition = new Vector2(normalizedPosition.x, value); }
-        public float horizontalNormalizedPosition { get => normalizedPosition.x; set => normalizedPosition = new Vector2(value, normalizedPosition.y); }
 
         public virtual void OnBeginDrag(PointerEventData eventData) { if (eventData.button == PointerEventData.InputButton.Left) dragging = true; }
         public virtual void OnDrag(PointerEventData eventData) { if (dragging && eventData.button == PointerEventData.InputButton.Left && content != null) content.localPosition += (Vector3)eventData.delta; }
