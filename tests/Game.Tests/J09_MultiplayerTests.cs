@@ -1,10 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
-using System.Net;
-using System.Net.Sockets;
-using System.Reflection;
-using System.Runtime.Loader;
 using System.Threading;
 using Steamworks;
 using UnityEngine;
@@ -14,159 +9,106 @@ using Xunit;
 // J9 and J10: two game processes in one test, each the game as stubs/Player builds it in its own load context (own statics,
 // engine loop and data folder); one hosts a multiplayer new game through the menu, the other finds it in the menu's server
 // list and joins, over the Photon or the Steamworks stand-in's loopback hub.
-public class J09_MultiplayerTests
+public class J09_MultiplayerTests : IDisposable
 {
-    class GameProcess : AssemblyLoadContext
-    {
-        static readonly string[] own = { "Assembly-CSharp", "UnityEngine", "Photon", "Steamworks", "Player", "Game.Tests" };
-        public GameProcess(string name) : base(name) { }
-        protected override Assembly Load(AssemblyName name) =>
-            Array.IndexOf(own, name.Name) >= 0 ? LoadFromAssemblyPath(Path.Combine(AppContext.BaseDirectory, name.Name + ".dll")) : null;
-        public dynamic game(int playerid, string name) =>
-            Activator.CreateInstance(LoadFromAssemblyName(new AssemblyName("Game.Tests")).GetType("MPGame"), playerid, name);
-    }
-
+    GamePair p;
     dynamic host, guest;
-    readonly Xunit.Abstractions.ITestOutputHelper output;
-    readonly DateTime t0 = DateTime.UtcNow;
-    public J09_MultiplayerTests(Xunit.Abstractions.ITestOutputHelper output) { this.output = output; }
 
     // both games up on fresh hub ports; the host runs a multiplayer new game
     void start(string provider, string password = "")
     {
-        foreach (string port in new[] { "PHOTON_PORT", "STEAM_PORT" })
-        {
-            var l = new TcpListener(IPAddress.Loopback, 0);
-            l.Start();
-            Environment.SetEnvironmentVariable(port, ((IPEndPoint)l.LocalEndpoint).Port.ToString());
-            l.Stop();
-        }
-        host = new GameProcess("host").game(11, "Hosty");
-        guest = new GameProcess("guest").game(22, "Guesty");
-        until(() => host.online(provider) && guest.online(provider), "the menus' " + provider + " icons");
+        p = new GamePair("MPGame");
+        host = p.host;
+        guest = p.guest;
+        p.until(() => host.online(provider) && guest.online(provider), "the menus' " + provider + " icons");
         host.hostgame(provider, password);
-        until(() => host.stage == 5, "the host's game");
-    }
-
-    // steps both games until the condition holds (20 s at most); the host steps every hostevery frames
-    void until(Func<bool> done, string what, int hostevery = 1)
-    {
-        output.WriteLine((DateTime.UtcNow - t0).TotalSeconds.ToString("0.00") + " waiting for " + what);
-        var end = DateTime.UtcNow.AddSeconds(20);
-        int frame = 0;
-        while (!done())
-        {
-            if (DateTime.UtcNow > end) { output.WriteLine("HOST:\n" + (string)host.log + "\nGUEST:\n" + (string)guest.log); Assert.Fail("timed out waiting for " + what); }
-            if (++frame % hostevery == 0) host.step();
-            guest.step();
-            Thread.Sleep(1);
-        }
+        p.until(() => host.stage == 5, "the host's game");
     }
 
     // the guest picks the host's line in the server list; true when it got in, false when refused
     bool join(string password = "")
     {
         guest.joinpassword(password);
-        until(() => guest.servers.Contains("Hosty"), "the server in the list", 10);//the list refreshes each 3 s of the menu
-        guest.join("Hosty");
-        Assert.Equal(2, guest.stage);
-        until(() => guest.stage == 5 || guest.stage == 0, "the join reply");
-        return guest.stage == 5;
+        return p.join();
     }
 
-    void stop()
-    {
-        host?.Dispose();
-        guest?.Dispose();
-    }
+    public void Dispose() => p?.Dispose();
 
     [Theory]
     [InlineData("PHOTON")]
     [InlineData("STEAM")]
     public void GuestJoinsFromTheListBothSeeEachOtherChatAndLeaveCleanly(string provider)
     {
-        try
-        {
-            start(provider);
-            Assert.True(join());
-            Assert.Contains(provider, guest.servers);
-            Assert.Equal("1:Guesty", host.seen);
-            Assert.Equal("0:Hosty", guest.seen);
-            Assert.Contains("Guesty has joined your crew.", host.chat);
-            Assert.Contains("Joined the crew.", guest.chat);
-            Assert.Equal(host.ships, guest.ships);
+        start(provider);
+        Assert.True(join());
+        Assert.Contains(provider, guest.servers);
+        Assert.Equal("1:Guesty", host.seen);
+        Assert.Equal("0:Hosty", guest.seen);
+        Assert.Contains("Guesty has joined your crew.", host.chat);
+        Assert.Contains("Joined the crew.", guest.chat);
+        Assert.Equal(host.ships, guest.ships);
 
-            guest.move(1.5f, 0, 0);
-            host.move(0, 0, -2f);
-            until(() => host.sees("Guesty") == guest.position && guest.sees("Hosty") == host.position, "the positions");
+        guest.move(1.5f, 0, 0);
+        host.move(0, 0, -2f);
+        p.until(() => host.sees("Guesty") == guest.position && guest.sees("Hosty") == host.position, "the positions");
 
-            guest.say("hello crew");
-            host.say("welcome aboard");
-            until(() => host.chat.Contains("Guesty: hello crew") && guest.chat.Contains("Hosty: welcome aboard"), "the chat");
+        guest.say("hello crew");
+        host.say("welcome aboard");
+        p.until(() => host.chat.Contains("Guesty: hello crew") && guest.chat.Contains("Hosty: welcome aboard"), "the chat");
 
-            guest.exit();
-            until(() => host.chat.Contains("Guesty has left for shore leave."), "the host to see the guest leave");
-            Assert.DoesNotContain("Guesty timed out.", host.chat);
-            Assert.Equal(0, guest.stage);
-            Assert.Equal("", guest.seen);
-            Assert.Equal("", host.seen);
-            Assert.Equal("Hosty:-1,Guesty:-1", host.records);
-            Assert.Equal("", host.errors + guest.errors);
-        }
-        finally { stop(); }
+        guest.exit();
+        p.until(() => host.chat.Contains("Guesty has left for shore leave."), "the host to see the guest leave");
+        Assert.DoesNotContain("Guesty timed out.", host.chat);
+        Assert.Equal(0, guest.stage);
+        Assert.Equal("", guest.seen);
+        Assert.Equal("", host.seen);
+        Assert.Equal("Hosty:-1,Guesty:-1", host.records);
+        Assert.Equal("", host.errors + guest.errors);
     }
 
     // a Steam lobby is listed before its host's next frame sets its "serverinfo"
     [Fact]
     public void SteamServerListDropsAGoneServerWhileTheNewLobbyHasNoInfoYet()
     {
-        try
-        {
-            start("STEAM");
-            until(() => guest.servers.Contains("<b>crew</b>"), "the server in the list", 10);
-            host.exit();
-            host.hostgame("STEAM", "", "crew2");
-            for (int i = 0; i < 400; i++) { guest.step(); Thread.Sleep(1); }//two refreshes of the list while the host waits
-            Assert.Equal("", guest.servers);
-            until(() => guest.servers.Contains("<b>crew2</b>"), "the new server in the list", 10);
-            Assert.DoesNotContain("<b>crew</b>", guest.servers);
-            Assert.Equal("", host.errors + guest.errors);
-        }
-        finally { stop(); }
+        start("STEAM");
+        p.until(() => guest.servers.Contains("<b>crew</b>"), "the server in the list", 10);
+        host.exit();
+        host.hostgame("STEAM", "", "crew2");
+        for (int i = 0; i < 400; i++) { guest.step(); Thread.Sleep(1); }//two refreshes of the list while the host waits
+        Assert.Equal("", guest.servers);
+        p.until(() => guest.servers.Contains("<b>crew2</b>"), "the new server in the list", 10);
+        Assert.DoesNotContain("<b>crew</b>", guest.servers);
+        Assert.Equal("", host.errors + guest.errors);
     }
 
     [Fact]
     public void AdmissionRefusesWrongPasswordTakenNameOtherVersionAndBannedPlayer()
     {
-        try
-        {
-            start("PHOTON", "secret");
-            Assert.False(join("wrong"));
-            Assert.Contains("password", guest.servers);
-            Assert.Equal("Unable to join\nInvalid password", guest.notification);
+        start("PHOTON", "secret");
+        Assert.False(join("wrong"));
+        Assert.Contains("password", guest.servers);
+        Assert.Equal("Unable to join\nInvalid password", guest.notification);
 
-            guest.rename("Hosty");
-            Assert.False(join("secret"));
-            Assert.Equal("Unable to join\nThe name 'Hosty' is already taken", guest.notification);
-            guest.rename("Guesty");
+        guest.rename("Hosty");
+        Assert.False(join("secret"));
+        Assert.Equal("Unable to join\nThe name 'Hosty' is already taken", guest.notification);
+        guest.rename("Guesty");
 
-            guest.version = "Pre-Alpha v0.10.9";
-            Assert.False(join("secret"));
-            Assert.Equal("Unable to join\nDifferent version(you:Pre-Alpha v0.10.9, server:Pre-Alpha v0.11.1)", guest.notification);
-            guest.version = host.version;
-            Assert.Equal(0, guest.stage);
-            Assert.Equal("", host.seen);
-            Assert.Equal("Hosty:-1", host.records);
+        guest.version = "Pre-Alpha v0.10.9";
+        Assert.False(join("secret"));
+        Assert.Equal("Unable to join\nDifferent version(you:Pre-Alpha v0.10.9, server:Pre-Alpha v0.11.1)", guest.notification);
+        guest.version = host.version;
+        Assert.Equal(0, guest.stage);
+        Assert.Equal("", host.seen);
+        Assert.Equal("Hosty:-1", host.records);
 
-            Assert.True(join("secret"));
-            host.roster("Guesty", 2);//the roster's ban button
-            until(() => guest.stage == 0 && host.seen == "", "the ban");
-            Assert.Equal("You have been banned.", guest.notification);
-            Assert.False(join("secret"));
-            Assert.Equal("Unable to join\nYou are banned. :/", guest.notification);
-            Assert.Equal("", host.errors + guest.errors);
-        }
-        finally { stop(); }
+        Assert.True(join("secret"));
+        host.roster("Guesty", 2);//the roster's ban button
+        p.until(() => guest.stage == 0 && host.seen == "", "the ban");
+        Assert.Equal("You have been banned.", guest.notification);
+        Assert.False(join("secret"));
+        Assert.Equal("Unable to join\nYou are banned. :/", guest.notification);
+        Assert.Equal("", host.errors + guest.errors);
     }
 
     [Theory]
@@ -174,28 +116,24 @@ public class J09_MultiplayerTests
     [InlineData("STEAM")]
     public void KickedGuestIsBackAtTheMenuAndReturnsToItsOwnRecord(string provider)
     {
-        try
-        {
-            start(provider);
-            Assert.True(join());
-            host.roster("Guesty", 1);//the roster's kick button
-            until(() => guest.stage == 0 && host.seen == "", "the kick");
-            Assert.Contains("Guesty has left for shore leave.", host.chat);
-            Assert.Equal("You have been kicked.", guest.notification);
-            Assert.Equal("", guest.seen);
-            Assert.Equal("Hosty:-1,Guesty:-1", host.records);
+        start(provider);
+        Assert.True(join());
+        host.roster("Guesty", 1);//the roster's kick button
+        p.until(() => guest.stage == 0 && host.seen == "", "the kick");
+        Assert.Contains("Guesty has left for shore leave.", host.chat);
+        Assert.Equal("You have been kicked.", guest.notification);
+        Assert.Equal("", guest.seen);
+        Assert.Equal("Hosty:-1,Guesty:-1", host.records);
 
-            Assert.True(join());
-            Assert.Contains("Guesty returned from shore leave.", host.chat);
-            Assert.Equal("Hosty:-1,Guesty:1", host.records);
-            Assert.Equal("1:Guesty", host.seen);
+        Assert.True(join());
+        Assert.Contains("Guesty returned from shore leave.", host.chat);
+        Assert.Equal("Hosty:-1,Guesty:1", host.records);
+        Assert.Equal("1:Guesty", host.seen);
 
-            host.exit();
-            until(() => guest.stage == 0, "the guest to see the host leave");
-            Assert.Equal("", guest.seen);
-            Assert.Equal("", host.errors + guest.errors);
-        }
-        finally { stop(); }
+        host.exit();
+        p.until(() => guest.stage == 0, "the guest to see the host leave");
+        Assert.Equal("", guest.seen);
+        Assert.Equal("", host.errors + guest.errors);
     }
 
     [Theory]
@@ -203,53 +141,36 @@ public class J09_MultiplayerTests
     [InlineData("STEAM")]
     public void LostReliableMessageIsResentAndArrivesOnce(string provider)
     {
-        try
-        {
-            start(provider);
-            Assert.True(join());
-            until(() => host.window == "0,0" && guest.window == "0,0", "the joins' confirmations");
+        start(provider);
+        Assert.True(join());
+        p.until(() => host.window == "0,0" && guest.window == "0,0", "the joins' confirmations");
 
-            guest.losing = true;
-            host.say("welcome aboard");
-            for (int i = 0; i < 10; i++) { host.step(); guest.step(); Thread.Sleep(5); }
-            guest.losing = false;
-            Assert.DoesNotContain("Hosty: welcome aboard", guest.chat);
-            Assert.NotEqual("0,0", host.window);//the host waits for the guest's confirmation
+        guest.losing = true;
+        host.say("welcome aboard");
+        for (int i = 0; i < 10; i++) { host.step(); guest.step(); Thread.Sleep(5); }
+        guest.losing = false;
+        Assert.DoesNotContain("Hosty: welcome aboard", guest.chat);
+        Assert.NotEqual("0,0", host.window);//the host waits for the guest's confirmation
 
-            until(() => guest.chat.Contains("Hosty: welcome aboard"), "the resent chat");
-            Assert.Contains("RESENDING:", host.log);
-            until(() => host.window == "0,0", "the confirmation");
-            for (int i = 0; i < 20; i++) { host.step(); guest.step(); Thread.Sleep(2); }
-            Assert.Single(guest.chat, (Predicate<string>)(l => l == "Hosty: welcome aboard"));
-            Assert.Equal("", host.errors + guest.errors);
-        }
-        finally { stop(); }
+        p.until(() => guest.chat.Contains("Hosty: welcome aboard"), "the resent chat");
+        Assert.Contains("RESENDING:", host.log);
+        p.until(() => host.window == "0,0", "the confirmation");
+        for (int i = 0; i < 20; i++) { host.step(); guest.step(); Thread.Sleep(2); }
+        Assert.Single(guest.chat, (Predicate<string>)(l => l == "Hosty: welcome aboard"));
+        Assert.Equal("", host.errors + guest.errors);
     }
 }
 
-// One game process, inside its own load context: the game as stubs/Player starts it, with its own data folder and player.
-public class MPGame : IDisposable
+// One game of J09's pair (see PeerGame): its menu, roster, players and chat, and a network that can lose what reaches it.
+public class MPGame : PeerGame
 {
-    readonly TestGame g;
-    readonly List<string> logs = new List<string>();
     public bool losing;//the network loses what reaches this game
 
-    public MPGame(int playerid, string name)
-    {
-        string photon = Environment.GetEnvironmentVariable("PHOTON_PORT"), steam = Environment.GetEnvironmentVariable("STEAM_PORT");
-        g = new TestGame(start: false);
-        Environment.SetEnvironmentVariable("PHOTON_PORT", photon);//the hub the other game uses too
-        Environment.SetEnvironmentVariable("STEAM_PORT", steam);
-        Directory.CreateDirectory(Path.Combine(g.data, "Data"));
-        File.WriteAllText(Path.Combine(g.data, "Data", "PlayerSettings.json"), JsonUtility.ToJson(new PlayerInfo { playerid = playerid, name = name, color = 2, headtype = 1 }));
-        Application.logMessageReceived += (text, stack, type) => logs.Add(type + ": " + text);
-        g.root = UnityPlayer.BuildScene();
-        g.step(20);
-    }
+    public MPGame(int playerid, string name) : base(playerid, name) { }
 
     static PhotonNetwork.EventCallback heldevents;
     static readonly byte[] lost = new byte[262143];
-    public void step()
+    public override void step()
     {
         if (losing && heldevents == null) { heldevents = PhotonNetwork.OnEventCall; PhotonNetwork.OnEventCall = null; }
         if (!losing && heldevents != null) { PhotonNetwork.OnEventCall = heldevents; heldevents = null; }
@@ -257,47 +178,13 @@ public class MPGame : IDisposable
         g.step();
     }
 
-    public string log => string.Join("\n", logs);
-    public string errors => string.Join("\n", g.errors);
-    public int stage => g.netctrl.gamestage;
     public string version { get => g.game.version; set => g.game.version = value; }
     public string notification => g.refs.menu.notification.text;
     public string window { get { Vector2Int w = g.netctrl.getnetwindowsize(); return w.x + "," + w.y; } }
-    public bool online(string provider) => (provider == "PHOTON" ? g.refs.menu.integrationphoton : g.refs.menu.integrationsteam).color == Color.green;
-
-    // a multiplayer new game through the new-game menu
-    public void hostgame(string provider, string password, string savename = "crew")
-    {
-        g.canvctrl.togglecanvas(1);
-        g.canvctrl.setgametype("survival");
-        g.canvctrl.setseed("42");
-        g.canvctrl.setsavename(savename);
-        g.canvctrl.setmultisingle(2);
-        g.canvctrl.setnetprovider(provider == "PHOTON" ? NetProvider.PHOTON : NetProvider.STEAM, true);
-        g.canvctrl.setpassword(password);
-        g.canvctrl.settogglepass(password.Length > 0);
-        g.canvctrl.startgame();
-    }
 
     // the menu's profile name and join password fields
     public void rename(string name) { g.refs.menu.playername.text = name; g.refs.menu.playername.onEndEdit.Invoke(name); }
     public void joinpassword(string password) { g.refs.menu.joinpassword.text = password; }
-
-    Transform serverrows => g.refs.menu.servertemplate.transform.parent;
-    public string servers
-    {
-        get
-        {
-            var l = new List<string>();
-            for (int i = 1; i < serverrows.childCount; i++) l.Add(serverrows.GetChild(i).GetChild(0).GetComponent<Text>().text);
-            return string.Join("\n", l);
-        }
-    }
-    public void join(string hostname)
-    {
-        for (int i = 1; i < serverrows.childCount; i++)
-            if (serverrows.GetChild(i).GetChild(0).GetComponent<Text>().text.Contains(hostname)) { serverrows.GetChild(i).GetChild(1).GetComponent<Button>().onClick.Invoke(); return; }
-    }
 
     // a button (1 kick, 2 ban) on the PDA roster's line of a player
     public void roster(string name, int button)
@@ -307,16 +194,6 @@ public class MPGame : IDisposable
             if (rows.GetChild(i).GetChild(0).GetComponent<Text>().text.Contains(name)) { rows.GetChild(i).GetChild(button).GetComponent<Button>().onClick.Invoke(); return; }
     }
 
-    // the other players' bodies here: connection:name
-    public string seen
-    {
-        get
-        {
-            var l = new List<string>();
-            foreach (NETWORK_Control.MPPlayer p in g.netctrl.mpplayers) if (p.inuse) l.Add(p.conid + ":" + p.name);
-            return string.Join(",", l);
-        }
-    }
     // the ships here: id:class:deck height of the hull built
     public string ships
     {
@@ -341,17 +218,5 @@ public class MPGame : IDisposable
     public void move(float x, float y, float z) { g.plctrl.transf.localPosition += new Vector3(x, y, z); }
 
     public void say(string text) { g.plctrl.onChatEntered(text); }
-    public List<string> chat
-    {
-        get
-        {
-            var l = new List<string>();
-            Transform lines = g.refs.ui.texting.transform.parent;
-            for (int i = 1; i < lines.childCount; i++) l.Add(lines.GetChild(i).GetComponent<Text>().text);
-            return l;
-        }
-    }
     public void exit() { g.plctrl.keyupdate("exit"); }
-
-    public void Dispose() { g.Dispose(); }
 }

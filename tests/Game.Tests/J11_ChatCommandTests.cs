@@ -1,12 +1,6 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
-using System.Reflection;
-using System.Runtime.Loader;
-using System.Threading;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -154,129 +148,43 @@ public class J11_ChatCommandTests
     [Fact]
     public void TheHostSwitchesCreativeOnAndOffForItsGuestsAndKicksThem()
     {
-        var (host, guest) = PeerGame.pair();
-        try
-        {
-            guest.press((int)KeyCode.F1);
-            Assert.False(guest.creative);
-            PeerGame.both(host, guest, (Func<bool>)(() => guest.popup("Creative disabled by host.")));
+        using var p = new GamePair("ChatPeerGame");
+        dynamic host = p.host, guest = p.guest;
+        p.crew();
 
-            host.press((int)KeyCode.F1);
-            host.say("/enablecreative");
-            PeerGame.both(host, guest, (Func<bool>)(() => host.popup("Enabled creative for other players.") && guest.popup("Creative enabled.")));
-            guest.press((int)KeyCode.F1);
-            Assert.True(guest.creative);
-            int welders = guest.welders;
-            guest.say("/giveitem welder 1");
-            Assert.Equal(welders + 1, guest.welders);
+        guest.press((int)KeyCode.F1);
+        Assert.False(guest.creative);
+        p.until(() => guest.popup("Creative disabled by host."), "the host's refusal");
 
-            host.say("/disablecreative");
-            PeerGame.both(host, guest, (Func<bool>)(() => guest.popup("Creative disabled.")));
-            Assert.False(guest.creative);
+        host.press((int)KeyCode.F1);
+        host.say("/enablecreative");
+        p.until(() => host.popup("Enabled creative for other players.") && guest.popup("Creative enabled."), "creative on for the guest");
+        guest.press((int)KeyCode.F1);
+        Assert.True(guest.creative);
+        int welders = guest.welders;
+        guest.say("/giveitem welder 1");
+        Assert.Equal(welders + 1, guest.welders);
 
-            host.say("/kick Guesty");
-            Assert.Contains("Kicked Guesty", (List<string>)host.chat);
-            PeerGame.both(host, guest, (Func<bool>)(() => guest.stage == 0));
-            Assert.Equal("", host.errors + guest.errors);
-        }
-        finally { host.Dispose(); guest.Dispose(); }
+        host.say("/disablecreative");
+        p.until(() => guest.popup("Creative disabled."), "creative off for the guest");
+        Assert.False(guest.creative);
+
+        host.say("/kick Guesty");
+        Assert.Contains("Kicked Guesty", (List<string>)host.chat);
+        p.until(() => guest.stage == 0, "the kick");
+        Assert.Equal("", host.errors + guest.errors);
     }
 }
 
-// A second game process (J11, J13): one game in its own load context, as stubs/Player starts it with its own data folder,
-// player and statics, on the Photon hub the test set up; hosts a multiplayer new game or joins one from the server list.
-public class PeerGame : IDisposable
+// A game of a GamePair (J11, J13): its player's keys, chat, creative mode and stats.
+public class ChatPeerGame : PeerGame
 {
-    class Context : AssemblyLoadContext
-    {
-        static readonly string[] own = { "Assembly-CSharp", "UnityEngine", "Photon", "Steamworks", "Player", "Game.Tests" };
-        public Context(string name) : base(name) { }
-        protected override Assembly Load(AssemblyName name) =>
-            Array.IndexOf(own, name.Name) >= 0 ? LoadFromAssemblyPath(Path.Combine(AppContext.BaseDirectory, name.Name + ".dll")) : null;
-    }
-    // the host and a guest on fresh hub ports, the host's game running
-    public static (dynamic host, dynamic guest) pair()
-    {
-        foreach (string port in new[] { "PHOTON_PORT", "STEAM_PORT" })
-        {
-            var l = new TcpListener(IPAddress.Loopback, 0);
-            l.Start();
-            Environment.SetEnvironmentVariable(port, ((IPEndPoint)l.LocalEndpoint).Port.ToString());
-            l.Stop();
-        }
-        dynamic host = start("host", 11, "Hosty"), guest = start("guest", 22, "Guesty");
-        both(host, guest, (Func<bool>)(() => host.online && guest.online));
-        host.hostgame();
-        both(host, guest, (Func<bool>)(() => host.stage == 5));
-        both(host, guest, (Func<bool>)(() => guest.listed("Hosty")));
-        guest.join("Hosty");
-        both(host, guest, (Func<bool>)(() => guest.stage == 5));
-        return (host, guest);
-    }
-    static dynamic start(string context, int playerid, string name) =>
-        Activator.CreateInstance(new Context(context).LoadFromAssemblyName(new AssemblyName("Game.Tests")).GetType("PeerGame"), playerid, name);
-    // both games step until the condition holds (20 s at most)
-    public static void both(dynamic a, dynamic b, Func<bool> done)
-    {
-        var end = DateTime.UtcNow.AddSeconds(20);
-        while (!done())
-        {
-            Assert.True(DateTime.UtcNow < end, "timed out; host:\n" + (string)a.log + "\nguest:\n" + (string)b.log);
-            a.step();
-            b.step();
-            Thread.Sleep(1);
-        }
-    }
-
-    readonly TestGame g;
-    readonly List<string> logs = new List<string>();
-
-    public PeerGame(int playerid, string name)
-    {
-        string photon = Environment.GetEnvironmentVariable("PHOTON_PORT"), steam = Environment.GetEnvironmentVariable("STEAM_PORT");
-        g = new TestGame(start: false);
-        Environment.SetEnvironmentVariable("PHOTON_PORT", photon);
-        Environment.SetEnvironmentVariable("STEAM_PORT", steam);
-        Directory.CreateDirectory(Path.Combine(g.data, "Data"));
-        File.WriteAllText(Path.Combine(g.data, "Data", "PlayerSettings.json"), JsonUtility.ToJson(new PlayerInfo { playerid = playerid, name = name }));
-        Application.logMessageReceived += (text, stack, type) => logs.Add(type + ": " + text);
-        g.root = UnityPlayer.BuildScene();
-        g.step(20);
-    }
-
-    public void step() => g.step();
-    public string log => string.Join("\n", logs);
-    public string errors => string.Join("\n", g.errors);
-    public int stage => g.netctrl.gamestage;
-    public bool online => g.refs.menu.integrationphoton.color == Color.green;
-    public void hostgame()
-    {
-        g.canvctrl.togglecanvas(1);
-        g.canvctrl.setgametype("survival");
-        g.canvctrl.setseed("42");
-        g.canvctrl.setsavename("crew");
-        g.canvctrl.setmultisingle(2);
-        g.canvctrl.setnetprovider(NetProvider.PHOTON, true);
-        g.canvctrl.startgame();
-    }
-    Transform serverrows => g.refs.menu.servertemplate.transform.parent;
-    public bool listed(string hostname)
-    {
-        g.refs.menu.serverlist.SetActive(true);
-        for (int i = 1; i < serverrows.childCount; i++) if (serverrows.GetChild(i).GetChild(0).GetComponent<Text>().text.Contains(hostname)) return true;
-        return false;
-    }
-    public void join(string hostname)
-    {
-        for (int i = 1; i < serverrows.childCount; i++)
-            if (serverrows.GetChild(i).GetChild(0).GetComponent<Text>().text.Contains(hostname)) serverrows.GetChild(i).GetChild(1).GetComponent<Button>().onClick.Invoke();
-    }
+    public ChatPeerGame(int playerid, string name) : base(playerid, name) { }
 
     // the player's keys (a KeyCode's number) and chat
     public void press(int key) => g.press((KeyCode)key);
     public void say(string text) => g.say(text);
     public bool popup(string text) => g.popups().Contains(text);
-    public List<string> chat => g.chat();
     public bool creative => g.plctrl.showdebug;
     public int welders { get { int n = 0, type = g.datactrl.itemdata["welder"].index; foreach (Item[] set in g.plctrl.inv) if (set != null) foreach (Item i in set) if (i.type == type) n += i.size; return n; } }
     // the player's stats rounded as Msg_28 carries them: food, health, water, toilet, morale, sleep, suit oxygen
@@ -295,5 +203,4 @@ public class PeerGame : IDisposable
         Player_Stats s = pl.stats;
         return string.Join(",", new[] { s.food, s.health, s.water, s.toilet, s.morale, s.sleep, s.oxygen }.Select(v => Mathf.RoundToInt(v)));
     }
-    public void Dispose() => g.Dispose();
 }

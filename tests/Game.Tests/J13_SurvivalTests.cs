@@ -242,14 +242,12 @@ public class J13_SurvivalTests
     [Fact]
     public void AGuestsStatsReachTheHostWhenTheirRoundedValuesChange()
     {
-        var (host, guest) = PeerGame.pair();
-        try
-        {
-            PeerGame.both(host, guest, (Func<bool>)(() => ((string)guest.stats).StartsWith("2599,")));
-            PeerGame.both(host, guest, (Func<bool>)(() => host.record("Guesty") == guest.stats));
-            Assert.StartsWith("2599,100,100,", (string)host.record("Guesty"));
-            Assert.Equal("", host.errors + guest.errors);
-        }
-        finally { host.Dispose(); guest.Dispose(); }
+        using var p = new GamePair("ChatPeerGame");
+        dynamic host = p.host, guest = p.guest;
+        p.crew();
+        p.until(() => ((string)guest.stats).StartsWith("2599,"), "the guest's stats");
+        p.until(() => host.record("Guesty") == guest.stats, "the stats on the host");
+        Assert.StartsWith("2599,100,100,", (string)host.record("Guesty"));
+        Assert.Equal("", host.errors + guest.errors);
     }
 }

@@ -1,12 +1,6 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
-using System.Reflection;
-using System.Runtime.Loader;
-using System.Threading;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
@@ -214,90 +208,51 @@ public class J14_InventoryTests
 // processes, each in its own load context, over the Photon stand-in's hub.
 public class J14_CargoFromAClientTests
 {
-    class GameProcess : AssemblyLoadContext
-    {
-        static readonly string[] own = { "Assembly-CSharp", "UnityEngine", "Photon", "Steamworks", "Player", "Game.Tests" };
-        public GameProcess(string name) : base(name) { }
-        protected override Assembly Load(AssemblyName name) =>
-            Array.IndexOf(own, name.Name) >= 0 ? LoadFromAssemblyPath(Path.Combine(AppContext.BaseDirectory, name.Name + ".dll")) : null;
-        public dynamic game(int playerid, string name) =>
-            Activator.CreateInstance(LoadFromAssemblyName(new AssemblyName("Game.Tests")).GetType("CrewGame"), playerid, name);
-    }
-
-    dynamic host, guest;
-    void until(Func<bool> done, string what)
-    {
-        var end = DateTime.UtcNow.AddSeconds(20);
-        while (!done())
-        {
-            if (DateTime.UtcNow > end) Assert.Fail("timed out waiting for " + what + "\n" + (string)host.state + "\n" + (string)guest.state + "\nHOST:\n" + (string)host.log + "\nGUEST:\n" + (string)guest.log);
-            host.step(); guest.step();
-            Thread.Sleep(1);
-        }
-    }
-
     [Fact]
     public void AGuestStoresFetchesAndCraftsFromTheHostsCargo()
     {
-        foreach (string port in new[] { "PHOTON_PORT", "STEAM_PORT" })
-        {
-            var l = new TcpListener(IPAddress.Loopback, 0);
-            l.Start();
-            Environment.SetEnvironmentVariable(port, ((IPEndPoint)l.LocalEndpoint).Port.ToString());
-            l.Stop();
-        }
-        host = new GameProcess("host").game(11, "Hosty");
-        guest = new GameProcess("guest").game(22, "Guesty");
-        try
-        {
-            until(() => host.online("PHOTON") && guest.online("PHOTON"), "the hub");
-            host.hostgame("PHOTON", "");
-            until(() => host.stage == 5, "the host's game");
-            guest.joinpassword("");
-            until(() => guest.servers.Contains("Hosty"), "the server list");
-            guest.join("Hosty");
-            until(() => guest.stage == 5 && guest.docked == 0, "the guest aboard");
+        using var p = new GamePair("CrewGame");
+        dynamic host = p.host, guest = p.guest;
+        p.crew();
+        p.until(() => guest.docked == 0, "the guest aboard");
 
-            // store: the guest drags its ore onto the ship's store zone (Msg_55 store, Msg_56 with what was stored)
-            guest.give("ironore", 10);
-            int ore = guest.count("ironore");
-            guest.dragtoship("ironore");
-            until(() => host.cargo("ironore") == ore && guest.shipcount("ironore") == ore, "the stored ore on both sides");
-            Assert.Equal(0, guest.count("ironore"));
-            until(() => guest.popped("<color=orange>Stored</color> " + ore + " Iron ore(s)."), "the guest's note");
+        // store: the guest drags its ore onto the ship's store zone (Msg_55 store, Msg_56 with what was stored)
+        guest.give("ironore", 10);
+        int ore = guest.count("ironore");
+        guest.dragtoship("ironore");
+        p.until(() => host.cargo("ironore") == ore && guest.shipcount("ironore") == ore, "the stored ore on both sides");
+        Assert.Equal(0, guest.count("ironore"));
+        p.until(() => guest.popped("<color=orange>Stored</color> " + ore + " Iron ore(s)."), "the guest's note");
 
-            // fetch 5 from the ship inventory panel (Msg_55 fetch, Msg_56 with the items)
-            guest.fetch("ironore");
-            until(() => guest.count("ironore") == 5, "the fetched ore");
-            Assert.Equal(ore - 5, host.cargo("ironore"));
+        // fetch 5 from the ship inventory panel (Msg_55 fetch, Msg_56 with the items)
+        guest.fetch("ironore");
+        p.until(() => guest.count("ironore") == 5, "the fetched ore");
+        Assert.Equal(ore - 5, host.cargo("ironore"));
 
-            // craft plates from the 5 carried and the rest in the cargo (fetched for the craft)
-            guest.craft("ironplate");
-            until(() => guest.count("ironplate") == ore / 2, "the plates");
-            Assert.Equal((0, 0), (host.cargo("ironore"), guest.count("ironore")));
+        // craft plates from the 5 carried and the rest in the cargo (fetched for the craft)
+        guest.craft("ironplate");
+        p.until(() => guest.count("ironplate") == ore / 2, "the plates");
+        Assert.Equal((0, 0), (host.cargo("ironore"), guest.count("ironore")));
 
-            // the host takes 5 of its 14 ore in the cargo while the guest's request for all 14 is on its way: refused, nothing used
-            host.store();
-            until(() => guest.shipcount("ironore") == 14, "the host's ore seen by the guest");
-            guest.craft("ironplate");
-            host.fetch("ironore");
-            until(() => guest.popped("Not enough items."), "the refusal");
-            Assert.Equal((ore / 2, 9, 5), (guest.count("ironplate"), host.cargo("ironore"), host.count("ironore")));
-            Assert.Equal("", host.errors + guest.errors);
-        }
-        finally { host.Dispose(); guest.Dispose(); }
+        // the host takes 5 of its 14 ore in the cargo while the guest's request for all 14 is on its way: refused, nothing used
+        host.store();
+        p.until(() => guest.shipcount("ironore") == 14, "the host's ore seen by the guest");
+        guest.craft("ironplate");
+        host.fetch("ironore");
+        p.until(() => guest.popped("Not enough items."), "the refusal");
+        Assert.Equal((ore / 2, 9, 5), (guest.count("ironplate"), host.cargo("ironore"), host.count("ironore")));
+        Assert.Equal("", host.errors + guest.errors);
     }
 }
 
-// One game of the crew (see MPGame), with the hands that work its inventory
-public class CrewGame : MPGame
+// One game of the crew (see PeerGame), with the hands that work its inventory
+public class CrewGame : PeerGame
 {
-    readonly TestGame g;
     public CrewGame(int playerid, string name) : base(playerid, name)
     {
-        g = (TestGame)typeof(MPGame).GetField("g", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(this);
         g.refs.pl.head.SetParent(g.refs.pl.transf, false);//TEMP until the scene has it
     }
+    public override string log => state + "\n" + base.log;
     public int docked => g.plctrl.dockedidship;
     public string state => "stage " + g.netctrl.gamestage + " docked " + g.plctrl.dockedidship + " faction " + g.plctrl.playerfaction + " ships " + string.Join(",", g.game.ships.Values.Select(s => s.shipid + ":" + s.shipfaction)) + " at " + g.plctrl.transf.position + " head " + g.refs.pl.head.position + " parent " + g.plctrl.transf.parent?.name + " fetch " + g.refs.ui.itemfetching.isOn + " " + g.refs.ui.itemfetchingcount.text + " ore " + count("ironore") + "/" + cargo("ironore") + "/" + shipcount("ironore") + " cargo " + string.Join(",", g.game.ships[0].storeinv[16].Select(i => i.type + "x" + i.size)) + " popups " + string.Join("|", Hands.popups(g));
     public int count(string item) => Hands.count(g, item);

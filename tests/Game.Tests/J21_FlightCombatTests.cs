@@ -258,51 +258,15 @@ public class J21_FlightCombatTests
 // J21 over the network: a guest at the cockpit of the host's ship fires (Msg_20), the host's shots breach a target (Msg_58).
 public class J21_MultiplayerCombatTests
 {
-    class GameProcess : System.Runtime.Loader.AssemblyLoadContext
-    {
-        static readonly string[] own = { "Assembly-CSharp", "UnityEngine", "Photon", "Steamworks", "Player", "Game.Tests" };
-        public GameProcess(string name) : base(name) { }
-        protected override Assembly Load(AssemblyName name) =>
-            Array.IndexOf(own, name.Name) >= 0 ? LoadFromAssemblyPath(System.IO.Path.Combine(AppContext.BaseDirectory, name.Name + ".dll")) : null;
-        public dynamic game(int playerid, string name) =>
-            Activator.CreateInstance(LoadFromAssemblyName(new AssemblyName("Game.Tests")).GetType("MPCrew"), playerid, name);
-    }
-    readonly Xunit.Abstractions.ITestOutputHelper o;
-    public J21_MultiplayerCombatTests(Xunit.Abstractions.ITestOutputHelper o) { this.o = o; }
-    dynamic host, guest;
-    void until(Func<bool> done, string what)
-    {
-        var end = DateTime.UtcNow.AddSeconds(30);
-        while (!done())
-        {
-            if (DateTime.UtcNow > end) { o.WriteLine("HOST:\n" + (string)host.mp.log + "\nGUEST:\n" + (string)guest.mp.log); Assert.Fail("timed out waiting for " + what); }
-            host.mp.step();
-            guest.mp.step();
-            System.Threading.Thread.Sleep(1);
-        }
-    }
-
     [Fact]
     public void GuestAtTheCockpitFiresAndBothSeeTheBreaches()
     {
-        foreach (string port in new[] { "PHOTON_PORT", "STEAM_PORT" })
-        {
-            var l = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
-            l.Start();
-            Environment.SetEnvironmentVariable(port, ((System.Net.IPEndPoint)l.LocalEndpoint).Port.ToString());
-            l.Stop();
-        }
-        host = new GameProcess("host").game(11, "Hosty");
-        guest = new GameProcess("guest").game(22, "Guesty");
+        var p = new GamePair("MPCrew", seconds: 30);
+        dynamic host = p.host, guest = p.guest;
+        void until(Func<bool> done, string what) => p.until(done, what);
         try
         {
-            until(() => host.mp.online("PHOTON") && guest.mp.online("PHOTON"), "the menus online");
-            host.mp.hostgame("PHOTON", "");
-            until(() => host.mp.stage == 5, "the host's game");
-            guest.mp.joinpassword("");
-            until(() => ((string)guest.mp.servers).Contains("Hosty"), "the server in the list");
-            guest.mp.join("Hosty");
-            until(() => guest.mp.stage == 5, "the join");
+            p.crew();
 
             //the guest powers the cockpit of the host's ship (Msg_17): the host's cockpit is on too
             guest.seat();
@@ -325,22 +289,16 @@ public class J21_MultiplayerCombatTests
             host.selfdestruct(target);
             Assert.False(host.hasship(target));
             until(() => !guest.hasship(target), "the target gone on the guest");
-            Assert.Equal("", (string)host.mp.errors + (string)guest.mp.errors);
+            Assert.Equal("", (string)host.errors + (string)guest.errors);
         }
-        finally { host?.mp.Dispose(); guest?.mp.Dispose(); }
+        finally { p.Dispose(); }
     }
 }
 
-// one game of the crew, in its own load context (J09's MPGame), and its ship's cockpit
-public class MPCrew
+// one game of the crew, in its own load context (see PeerGame), and its ship's cockpit
+public class MPCrew : PeerGame
 {
-    public readonly MPGame mp;
-    readonly TestGame g;
-    public MPCrew(int playerid, string name)
-    {
-        mp = new MPGame(playerid, name);
-        g = Flight.field<TestGame>(mp, "g");
-    }
+    public MPCrew(int playerid, string name) : base(playerid, name) { }
     SHIP_Control ship => g.game.ships.Values.First(s => s.shipclass == "playership");
     IComp cockpit => ship.scripts[14].Values.First();
     public void seat()

@@ -1,11 +1,6 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
-using System.Reflection;
-using System.Runtime.Loader;
 using System.Threading;
 using UnityEngine;
 using UnityEngine.UI;
@@ -16,7 +11,7 @@ using Xunit;
 // projectiles into ore items, kept with the sector and synced to the guests (Msg_31).
 public class J26_AsteroidTests
 {
-    static TestGame play(string save = "test")
+    internal static TestGame play(string save = "test")
     {
         var g = new TestGame();
         g.newgame("survival", "42", save);
@@ -195,8 +190,9 @@ public class J26_AsteroidTests
     [Fact]
     public void TheGuestSeesTheAsteroidsSpawnedMinedAndGoneOnTheHost()
     {
-        using var p = new SpacePair();
+        using var p = new GamePair("SpacePeer");
         dynamic host = p.host, guest = p.guest;
+        p.crew();
         Assert.Equal((string)host.asteroids, (string)guest.asteroids);//from the sector in the universe sent at the join
         string start = host.asteroids;
 
@@ -225,102 +221,12 @@ public class J26_AsteroidTests
     }
 }
 
-// J25-J27 over the network: two games, each in its own load context (own statics, engine loop and data folder), the
-// host's multiplayer game and a guest that joined it from the server list over the Photon stand-in.
-public sealed class SpacePair : IDisposable
+// One game of a GamePair (J26, J27): its asteroids, items and markers, read through strings and numbers.
+public class SpacePeer : PeerGame
 {
-    class Context : AssemblyLoadContext
-    {
-        static readonly string[] own = { "Assembly-CSharp", "UnityEngine", "Photon", "Steamworks", "Player", "Game.Tests" };
-        public Context(string name) : base(name) { }
-        protected override Assembly Load(AssemblyName name) =>
-            Array.IndexOf(own, name.Name) >= 0 ? LoadFromAssemblyPath(Path.Combine(AppContext.BaseDirectory, name.Name + ".dll")) : null;
-    }
-    public readonly dynamic host, guest;
-
-    public SpacePair()
-    {
-        foreach (string port in new[] { "PHOTON_PORT", "STEAM_PORT" })
-        {
-            var l = new TcpListener(IPAddress.Loopback, 0);
-            l.Start();
-            Environment.SetEnvironmentVariable(port, ((IPEndPoint)l.LocalEndpoint).Port.ToString());
-            l.Stop();
-        }
-        host = peer("host", 11, "Hosty");
-        guest = peer("guest", 22, "Guesty");
-        until(() => host.online && guest.online, "the Photon icons");
-        host.hostgame();
-        until(() => host.stage == 5, "the host's game");
-        until(() => guest.servers.Contains("Hosty"), "the server in the list", 10);
-        guest.join("Hosty");
-        until(() => guest.stage == 5, "the guest in the game");
-        until(() => host.seen && guest.seen, "each other");
-    }
-    static dynamic peer(string name, int id, string player) =>
-        Activator.CreateInstance(new Context(name).LoadFromAssemblyName(new AssemblyName("Game.Tests")).GetType("SpacePeer"), id, player);
-
-    // steps both games until the condition holds (20 s at most); the host steps every hostevery frames
-    public void until(Func<bool> done, string what, int hostevery = 1)
-    {
-        var end = DateTime.UtcNow.AddSeconds(20);
-        int frame = 0;
-        while (!done())
-        {
-            if (DateTime.UtcNow > end) Assert.Fail("timed out waiting for " + what + "\nHOST:\n" + (string)host.log + "\nGUEST:\n" + (string)guest.log);
-            if (++frame % hostevery == 0) host.step();
-            guest.step();
-            Thread.Sleep(1);
-        }
-    }
-    public void Dispose() { host?.Dispose(); guest?.Dispose(); }
-}
-
-// One game of a SpacePair, inside its own load context: read through strings and numbers.
-public class SpacePeer : IDisposable
-{
-    public readonly TestGame g;
-    readonly List<string> logs = new List<string>();
-
-    public SpacePeer(int playerid, string name)
-    {
-        string photon = Environment.GetEnvironmentVariable("PHOTON_PORT"), steam = Environment.GetEnvironmentVariable("STEAM_PORT");
-        g = new TestGame(start: false);
-        Environment.SetEnvironmentVariable("PHOTON_PORT", photon);
-        Environment.SetEnvironmentVariable("STEAM_PORT", steam);
-        Directory.CreateDirectory(Path.Combine(g.data, "Data"));
-        File.WriteAllText(Path.Combine(g.data, "Data", "PlayerSettings.json"), JsonUtility.ToJson(new PlayerInfo { playerid = playerid, name = name, color = 2, headtype = 1 }));
-        Application.logMessageReceived += (text, stack, type) => logs.Add(type + ": " + text);
-        g.root = UnityPlayer.BuildScene();
-        g.step(20);
-    }
-    public void step() => g.step();
-    public string log => string.Join("\n", logs);
-    public string errors => string.Join("\n", g.errors);
-    public int stage => g.netctrl.gamestage;
-    public bool online => g.refs.menu.integrationphoton.color == Color.green;
-    public bool seen => g.netctrl.mpplayers.Any(p => p.inuse);
-
-    public void hostgame()
-    {
-        g.canvctrl.togglecanvas(1);
-        g.canvctrl.setgametype("survival");
-        g.canvctrl.setseed("42");
-        g.canvctrl.setsavename("space");
-        g.canvctrl.setmultisingle(2);
-        g.canvctrl.setnetprovider(NetProvider.PHOTON, true);
-        g.canvctrl.startgame();
-    }
-    Transform serverrows => g.refs.menu.servertemplate.transform.parent;
-    public string servers => string.Join("\n", Enumerable.Range(1, Math.Max(0, serverrows.childCount - 1)).Select(i => serverrows.GetChild(i).GetChild(0).GetComponent<Text>().text));
-    public void join(string hostname)
-    {
-        for (int i = 1; i < serverrows.childCount; i++)
-            if (serverrows.GetChild(i).GetChild(0).GetComponent<Text>().text.Contains(hostname)) { serverrows.GetChild(i).GetChild(1).GetComponent<Button>().onClick.Invoke(); return; }
-    }
+    public SpacePeer(int playerid, string name) : base(playerid, name) { }
     public void say(string text) => g.say(text);
     public void creative() => g.press(KeyCode.F1);
-    public void Dispose() => g.Dispose();
 
     // the asteroids: id@position in the sector:solid cells:sum of their hp
     public string asteroids => string.Join(" ", g.game.asteroids.Values.OrderBy(a => a.id).Select(a =>

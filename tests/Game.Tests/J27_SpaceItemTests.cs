@@ -7,21 +7,13 @@ using Xunit;
 // the marker actions when a player reaches one; Msg_43).
 public class J27_SpaceItemTests
 {
-    static TestGame play(string save = "test")
-    {
-        var g = new TestGame();
-        g.newgame("survival", "42", save);
-        g.closeoverlay();
-        g.step(5);
-        return g;
-    }
     static Vec3 insector(TestGame g, Transform t) => new Vec3(t.position) - g.game.getunivcoord();
     static void walk(TestGame g, Vector3 by) { g.plctrl.transf.position += by; g.refs.pl.rb.position = g.plctrl.transf.position; }
 
     [Fact]
     public void ItemsDroppedInSpaceFloatThereUntilPickedUp()
     {
-        using var g = play();
+        using var g = J26_AsteroidTests.play();
         SpaceHands.spacewalk(g);
         Assert.Equal(-1, g.plctrl.dockedidship);
         int ore = g.datactrl.itemdata["ironore"].index, food = g.datactrl.itemdata["foodration"].index;
@@ -57,7 +49,7 @@ public class J27_SpaceItemTests
     [Fact]
     public void FarItemsAreHiddenAndItemsAndMarkersAreKeptWithTheSector()
     {
-        using var g = play("drift");
+        using var g = J26_AsteroidTests.play("drift");
         SpaceHands.spacewalk(g);
         SpaceHands.drop(g, "ironore");
         Active_Items item = Assert.Single(g.game.items.Values);
@@ -91,7 +83,7 @@ public class J27_SpaceItemTests
     [Fact]
     public void AMissionBeaconEndsItsObjectiveAndTheStationBeaconBringsItsStation()
     {
-        using var g = play();
+        using var g = J26_AsteroidTests.play();
         Active_Marker station = Assert.Single(g.game.markers.Values);
         Assert.StartsWith("Cyblu Station ", station.name);
         Assert.Equal("spacestation^2^" + station.name, station.action);//shipclass^faction^name of the ships it brings
@@ -134,8 +126,9 @@ public class J27_SpaceItemTests
     [Fact]
     public void TheGuestAndTheHostSeeEachOthersItemsAndTheBeacons()
     {
-        using var p = new SpacePair();
+        using var p = new GamePair("SpacePeer");
         dynamic host = p.host, guest = p.guest;
+        p.crew();
         Assert.Equal((string)host.markers, (string)guest.markers);//the station beacon, from the sector sent at the join
         host.spacewalk();
         guest.spacewalk();

@@ -1,8 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Reflection;
-using System.Runtime.Loader;
 using System.Threading;
 using UnityEngine;
 using UnityEngine.UI;
@@ -224,104 +222,33 @@ public class J30_PdaTests
         Assert.Empty(g.errors);
     }
 
-    // a game in its own load context, as another process on this machine
-    class GameProcess : AssemblyLoadContext
-    {
-        static readonly string[] own = { "Assembly-CSharp", "UnityEngine", "Photon", "Steamworks", "Player", "Game.Tests" };
-        public GameProcess(string name) : base(name) { }
-        protected override Assembly Load(AssemblyName name) =>
-            Array.IndexOf(own, name.Name) >= 0 ? LoadFromAssemblyPath(Path.Combine(AppContext.BaseDirectory, name.Name + ".dll")) : null;
-        public dynamic create(string type, params object[] args) =>
-            Activator.CreateInstance(LoadFromAssemblyName(new AssemblyName("Game.Tests")).GetType(type), args);
-    }
-    dynamic host, guest;
-    // steps both games until the condition holds (20 s at most)
-    void until(Func<bool> done, int hostevery = 1)
-    {
-        var end = DateTime.UtcNow.AddSeconds(20);
-        for (int frame = 1; !done(); frame++)
-        {
-            Assert.True(DateTime.UtcNow < end, "timed out");
-            if (frame % hostevery == 0) host.step();
-            guest.step();
-            Thread.Sleep(1);
-        }
-    }
-    // the guest picks the host in its server list; true when it got in
-    bool join()
-    {
-        until(() => ((string)guest.servers).Contains("Hosty"), 10);
-        guest.join("Hosty");
-        until(() => guest.stage == 5 || guest.stage == 0);
-        return guest.stage == 5;
-    }
-
     // the roster's ban puts a player on the ban list; unban there lets the player in again (kick and ban: J09)
     [Fact]
     public void RosterBanListUnbansAPlayer()
     {
-        foreach (string port in new[] { "PHOTON_PORT", "STEAM_PORT" })
-        {
-            var l = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
-            l.Start();
-            Environment.SetEnvironmentVariable(port, ((System.Net.IPEndPoint)l.LocalEndpoint).Port.ToString());
-            l.Stop();
-        }
-        host = new GameProcess("host").create("PdaHost");
-        guest = new GameProcess("guest").create("MPGame", 22, "Guesty");
-        try
-        {
-            until(() => host.online && guest.online("PHOTON"));
-            host.hostgame();
-            until(() => host.stage == 5);
-            Assert.True(join());
-            host.roster("Guesty", 2);//ban
-            until(() => guest.stage == 0);
-            Assert.Equal("Guesty", host.bans);
-            Assert.Equal("22", host.banned);
-            Assert.False(join());
+        using var p = new GamePair("PeerGame", "PdaHost");
+        dynamic host = p.host, guest = p.guest;
+        p.crew();
+        host.roster("Guesty", 2);//ban
+        p.until(() => guest.stage == 0, "the ban");
+        Assert.Equal("Guesty", host.bans);
+        Assert.Equal("22", host.banned);
+        Assert.False(p.join());
 
-            host.unban("Guesty");
-            Assert.Equal("", host.banned);
-            Assert.True(host.popup("Un-banned Guesty"));
-            Assert.Equal("", host.bans);
-            Assert.True(join());
-            Assert.Contains("2) <color=yellow>[Lt.]</color> Guesty", (string)host.rosterlines);
-            Assert.Equal("", (string)host.errors + guest.errors);
-        }
-        finally { host?.Dispose(); guest?.Dispose(); }
+        host.unban("Guesty");
+        Assert.Equal("", host.banned);
+        Assert.True(host.popup("Un-banned Guesty"));
+        Assert.Equal("", host.bans);
+        Assert.True(p.join());
+        Assert.Contains("2) <color=yellow>[Lt.]</color> Guesty", (string)host.rosterlines);
+        Assert.Equal("", (string)host.errors + guest.errors);
     }
 }
 
-// A hosting game inside its own load context: its PDA's roster and ban list.
-public class PdaHost : IDisposable
+// The hosting game of a GamePair (see PeerGame): its PDA's roster and ban list.
+public class PdaHost : PeerGame
 {
-    readonly TestGame g;
-    public PdaHost()
-    {
-        string photon = Environment.GetEnvironmentVariable("PHOTON_PORT"), steam = Environment.GetEnvironmentVariable("STEAM_PORT");
-        g = new TestGame(start: false);
-        Environment.SetEnvironmentVariable("PHOTON_PORT", photon);//the hub the other game uses too
-        Environment.SetEnvironmentVariable("STEAM_PORT", steam);
-        Directory.CreateDirectory(Path.Combine(g.data, "Data"));
-        File.WriteAllText(Path.Combine(g.data, "Data", "PlayerSettings.json"), JsonUtility.ToJson(new PlayerInfo { playerid = 11, name = "Hosty" }));
-        g.root = UnityPlayer.BuildScene();
-        g.step(20);
-    }
-    public void step() => g.step();
-    public bool online => g.refs.menu.integrationphoton.color == Color.green;
-    public int stage => g.netctrl.gamestage;
-    public string errors => string.Join("\n", g.errors);
-    public void hostgame()
-    {
-        g.canvctrl.togglecanvas(1);
-        g.canvctrl.setgametype("survival");
-        g.canvctrl.setseed("42");
-        g.canvctrl.setsavename("crew");
-        g.canvctrl.setmultisingle(2);
-        g.canvctrl.setnetprovider(NetProvider.PHOTON, true);
-        g.canvctrl.startgame();
-    }
+    public PdaHost(int playerid, string name) : base(playerid, name) { }
     Transform[] rows(GameObject template)
     {
         g.step();//a rebuilt list drops its old rows at the end of the frame
@@ -336,5 +263,4 @@ public class PdaHost : IDisposable
     public void unban(string name) => rows(g.refs.pda.bantemplate).First(r => text(r) == name).GetChild(1).GetComponent<Button>().onClick.Invoke();
     public string banned => string.Join(",", g.game.univ.banned);
     public bool popup(string text) => J30_PdaTests.popup(g, text);
-    public void Dispose() => g.Dispose();
 }

@@ -1,7 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
+using System.Runtime.Loader;
+using System.Threading;
 using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
 
 // The game started as stubs/Player starts it, in a fresh scene and its own data folder; a test steps its frames.
 public sealed class TestGame : IDisposable
@@ -21,7 +26,14 @@ public sealed class TestGame : IDisposable
         owndata = data == null;
         this.data = data ?? Path.Combine(Path.GetTempPath(), "adrorium-test-" + Guid.NewGuid().ToString("N"));
         Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", this.data);
-        // its own Photon and Steam hubs, away from any other game on this machine
+        freeports();
+        Application.logMessageReceived += (text, stack, type) => { if (type == LogType.Error || type == LogType.Exception) errors.Add(text + "\n" + stack); };
+        if (start) root = UnityPlayer.BuildScene();
+    }
+
+    // its own Photon and Steam hubs on free ports, away from any other game on this machine
+    public static void freeports()
+    {
         foreach (string port in new[] { "PHOTON_PORT", "STEAM_PORT" })
         {
             var l = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
@@ -29,8 +41,6 @@ public sealed class TestGame : IDisposable
             Environment.SetEnvironmentVariable(port, ((System.Net.IPEndPoint)l.LocalEndpoint).Port.ToString());
             l.Stop();
         }
-        Application.logMessageReceived += (text, stack, type) => { if (type == LogType.Error || type == LogType.Exception) errors.Add(text + "\n" + stack); };
-        if (start) root = UnityPlayer.BuildScene();
     }
 
     public T get<T>() where T : Component => root.GetComponent<T>();
@@ -191,4 +201,133 @@ public sealed class TestGame : IDisposable
         Engine.Reset();
         if (owndata) try { Directory.Delete(data, true); } catch (IOException) { }
     }
+}
+
+// Two games in one test, as two processes on this machine: each the game as stubs/Player builds it, in its own load context
+// (own statics, engine loop and data folder), the host (player 11, Hosty) and a guest (22, Guesty) on the hubs of free ports.
+public sealed class GamePair : IDisposable
+{
+    sealed class Context : AssemblyLoadContext
+    {
+        static readonly string[] own = { "Assembly-CSharp", "UnityEngine", "Photon", "Steamworks", "Player", "Game.Tests" };
+        public Context(string name) : base(name) { }
+        protected override Assembly Load(AssemblyName name) =>
+            Array.IndexOf(own, name.Name) >= 0 ? LoadFromAssemblyPath(Path.Combine(AppContext.BaseDirectory, name.Name + ".dll")) : null;
+    }
+    public readonly dynamic host, guest;
+    readonly int seconds;
+
+    // the games are PeerGame types of this assembly: the guest's, and the host's when it differs
+    public GamePair(string type, string hosttype = null, int seconds = 20)
+    {
+        TestGame.freeports();
+        host = game("host", hosttype ?? type, 11, "Hosty");
+        guest = game("guest", type, 22, "Guesty");
+        this.seconds = seconds;
+    }
+    static dynamic game(string context, string type, int playerid, string name) =>
+        Activator.CreateInstance(new Context(context).LoadFromAssemblyName(new AssemblyName("Game.Tests")).GetType(type), playerid, name);
+
+    // steps both games until the condition holds; the host steps every hostevery frames
+    public void until(Func<bool> done, string what, int hostevery = 1)
+    {
+        var end = DateTime.UtcNow.AddSeconds(seconds);
+        for (int frame = 1; !done(); frame++)
+        {
+            if (DateTime.UtcNow > end) Assert.Fail("timed out waiting for " + what + "\nHOST:\n" + (string)host.log + "\nGUEST:\n" + (string)guest.log);
+            if (frame % hostevery == 0) host.step();
+            guest.step();
+            Thread.Sleep(1);
+        }
+    }
+    // the guest picks the host's line in its server list; true when it got in, false when refused
+    public bool join()
+    {
+        until(() => ((string)guest.servers).Contains("Hosty"), "the server in the list", 10);//the list refreshes each 3 s of the menu
+        guest.join("Hosty");
+        Assert.Equal(2, (int)guest.stage);
+        until(() => guest.stage == 5 || guest.stage == 0, "the join reply");
+        return guest.stage == 5;
+    }
+    // the host's multiplayer game over Photon, the guest in it and both seeing each other
+    public void crew()
+    {
+        until(() => host.online("PHOTON") && guest.online("PHOTON"), "the menus' Photon icons");
+        host.hostgame();
+        until(() => host.stage == 5, "the host's game");
+        Assert.True(join());
+        until(() => host.seen != "" && guest.seen != "", "each other");
+    }
+    public void Dispose() { host?.Dispose(); guest?.Dispose(); }
+}
+
+// One game of a GamePair, inside its own load context: the game as stubs/Player starts it, with its own data folder and
+// player, on the hubs the pair set up; read through strings and numbers.
+public class PeerGame : IDisposable
+{
+    public readonly TestGame g;
+    readonly List<string> logs = new List<string>();
+
+    public PeerGame(int playerid, string name)
+    {
+        string photon = Environment.GetEnvironmentVariable("PHOTON_PORT"), steam = Environment.GetEnvironmentVariable("STEAM_PORT");
+        g = new TestGame(start: false);
+        Environment.SetEnvironmentVariable("PHOTON_PORT", photon);//the hub the other game uses too
+        Environment.SetEnvironmentVariable("STEAM_PORT", steam);
+        Directory.CreateDirectory(Path.Combine(g.data, "Data"));
+        File.WriteAllText(Path.Combine(g.data, "Data", "PlayerSettings.json"), JsonUtility.ToJson(new PlayerInfo { playerid = playerid, name = name, color = 2, headtype = 1 }));
+        Application.logMessageReceived += (text, stack, type) => logs.Add(type + ": " + text);
+        g.root = UnityPlayer.BuildScene();
+        g.step(20);
+    }
+
+    public virtual void step() => g.step();
+    public virtual string log => string.Join("\n", logs);
+    public string errors => string.Join("\n", g.errors);
+    public int stage => g.netctrl.gamestage;
+    public bool online(string provider) => (provider == "PHOTON" ? g.refs.menu.integrationphoton : g.refs.menu.integrationsteam).color == Color.green;
+
+    // a multiplayer new game through the new-game menu
+    public void hostgame(string provider = "PHOTON", string password = "", string savename = "crew")
+    {
+        g.canvctrl.togglecanvas(1);
+        g.canvctrl.setgametype("survival");
+        g.canvctrl.setseed("42");
+        g.canvctrl.setsavename(savename);
+        g.canvctrl.setmultisingle(2);
+        g.canvctrl.setnetprovider(provider == "PHOTON" ? NetProvider.PHOTON : NetProvider.STEAM, true);
+        g.canvctrl.setpassword(password);
+        g.canvctrl.settogglepass(password.Length > 0);
+        g.canvctrl.startgame();
+    }
+
+    Transform serverrows => g.refs.menu.servertemplate.transform.parent;
+    public string servers
+    {
+        get
+        {
+            var l = new List<string>();
+            for (int i = 1; i < serverrows.childCount; i++) l.Add(serverrows.GetChild(i).GetChild(0).GetComponent<Text>().text);
+            return string.Join("\n", l);
+        }
+    }
+    public void join(string hostname)
+    {
+        for (int i = 1; i < serverrows.childCount; i++)
+            if (serverrows.GetChild(i).GetChild(0).GetComponent<Text>().text.Contains(hostname)) { serverrows.GetChild(i).GetChild(1).GetComponent<Button>().onClick.Invoke(); return; }
+    }
+
+    // the other players' bodies here: connection:name
+    public string seen
+    {
+        get
+        {
+            var l = new List<string>();
+            foreach (NETWORK_Control.MPPlayer p in g.netctrl.mpplayers) if (p.inuse) l.Add(p.conid + ":" + p.name);
+            return string.Join(",", l);
+        }
+    }
+    public List<string> chat => g.chat();
+
+    public void Dispose() => g.Dispose();
 }
