@@ -1,6 +1,7 @@
 // Stand-in for Unity's physics, kept plain: colliders are shapes for the queries (box, sphere, capsule, and
 // a mesh's bounds as a box), honouring layer masks and triggers; Rigidbody (Rigidbody.cs) integrates its
-// velocities each fixed step. There is no collision response, and trigger and collision messages are not raised.
+// velocities each fixed step. After each step a trigger overlapping another collider (one of the two on a body)
+// raises OnTriggerEnter, and OnTriggerExit when they part. There is no collision response and no collision messages.
 using System;
 using System.Collections.Generic;
 
@@ -28,6 +29,12 @@ namespace UnityEngine
         // the collider in world space; false when it has no shape (a mesh collider without mesh)
         internal virtual bool shape(out Shape s) { s = default; return false; }
         internal bool active => !destroyed && enabled && gameObject != null && gameObject.activeInHierarchy;
+        // the body the collider moves with: a Rigidbody on its object or the nearest parent
+        internal Rigidbody body()
+        {
+            for (Transform t = transform; t != null; t = t.parentraw) { Rigidbody rb = t.gameObject.existing<Rigidbody>(); if (rb != null) return rb; }
+            return null;
+        }
         // the mesh of a MeshFilter on the same object: a collider added beside it takes its size
         internal Mesh ownmesh() => gameObject.existing<MeshFilter>()?.sharedMesh;
     }
@@ -148,8 +155,72 @@ namespace UnityEngine
             foreach (Joint j in joints.ToArray()) j.hold();
             foreach (Rigidbody rb in bodies.ToArray()) rb.step(dt);
             foreach (Joint j in joints.ToArray()) j.step();
+            triggers();
         }
-        internal static void reset() { colliders.Clear(); bodies.Clear(); joints.Clear(); gravity = new Vector3(0f, -9.81f, 0f); queriesHitTriggers = true; }
+        internal static void reset() { colliders.Clear(); bodies.Clear(); joints.Clear(); touching.Clear(); gravity = new Vector3(0f, -9.81f, 0f); queriesHitTriggers = true; }
+
+        // the trigger pairs that overlapped at the last step (a trigger, the other collider)
+        static List<(Collider, Collider)> touching = new List<(Collider, Collider)>();
+        // each active trigger against each other active collider, one of the two on a body and not both on the same one:
+        // OnTriggerEnter to both when they overlap now and did not, OnTriggerExit when they no longer do (or one is gone)
+        static void triggers()
+        {
+            var trig = new List<(Collider c, Rigidbody rb, Shape s, float r)>();
+            foreach (Collider c in colliders)
+                if (c.isTrigger && c.active && c.shape(out Shape s)) trig.Add((c, c.body(), s, s.h.magnitude));
+            var now = new List<(Collider, Collider)>();
+            if (trig.Count > 0)
+            {
+                bool anybody = trig.Exists(t => t.rb != null);
+                int k = 0;
+                foreach (Collider c in colliders)
+                {
+                    // a trigger meets the triggers before it only (each pair once)
+                    int upto = c.isTrigger && k < trig.Count && trig[k].c == c ? k++ : trig.Count;
+                    if (upto == 0 || !c.active) continue;
+                    Rigidbody rb = c.body();
+                    if (rb == null && !anybody) continue;
+                    Shape s = default;
+                    float r = -1f;
+                    for (int i = 0; i < upto; i++)
+                    {
+                        var t = trig[i];
+                        if (t.rb == rb || t.c == c || !meet(t.c.gameObject.layer, c.gameObject.layer)) continue;
+                        if (r < 0f) { if (!c.shape(out s)) break; r = s.h.magnitude; }
+                        if ((s.c - t.s.c).sqrMagnitude > (r + t.r) * (r + t.r)) continue;
+                        if (s.kind == Shape.Sphere ? t.s.overlapsphere(s.c, s.r) : t.s.overlapbox(s)) now.Add((t.c, c));
+                    }
+                }
+            }
+            List<(Collider, Collider)> last = touching;
+            touching = now;
+            var was = new HashSet<(Collider, Collider)>(last);
+            var isnow = new HashSet<(Collider, Collider)>(now);
+            foreach (var p in last) if (!isnow.Contains(p)) message(p, "OnTriggerExit");
+            foreach (var p in now) if (!was.Contains(p)) message(p, "OnTriggerEnter");
+        }
+        // the project's layer collision matrix is not part of the source: a ship's body (ShipRB, boxes round its hull)
+        // holds the ship's inside (blocks, walls, buttons, items, crew) within it all the time, so it meets none of those layers
+        static readonly int shipinside = LayerMask.GetMask("Default", "Player", "OtherPlayer", "ShipHull", "Button", "Item", "ShipInt", "ShipWall", "ShipIntNoCol");
+        static bool meet(int a, int b)
+        {
+            int ship = LayerMask.NameToLayer("ShipRB");
+            return !(a == ship && (shipinside & 1 << b) != 0 || b == ship && (shipinside & 1 << a) != 0);
+        }
+        // the message to the objects of both colliders (and of their bodies), each told of the other
+        static void message((Collider a, Collider b) p, string name)
+        {
+            tell(p.a, p.b, name);
+            tell(p.b, p.a, name);
+        }
+        static void tell(Collider to, Collider other, string name)
+        {
+            GameObject g = to.gameObject;
+            if (g == null || g.destroyed || !g.activeInHierarchy) return;
+            g.SendMessage(name, other);
+            GameObject bg = to.body()?.gameObject;
+            if (bg != null && bg != g) bg.SendMessage(name, other);
+        }
 
         // the active colliders in the layer mask, triggers as the query asks
         static IEnumerable<(Collider, Shape)> candidates(int layerMask, QueryTriggerInteraction q)
