@@ -131,19 +131,6 @@ public class J20
         else g.netctrl.decodemessageclient(data, data.Length, 0);
         g.step();
     }
-
-    // another player's avatar at a place of the ship, seen by the engine's trigger of a block
-    public Collider avatar(Vector3 localpos)
-    {
-        GameObject pl = new GameObject("PLAYER-2") { layer = LayerMask.NameToLayer("OtherPlayer") };
-        pl.transform.parent = ship.transf;
-        pl.transform.localPosition = localpos;
-        SphereCollider col = pl.AddComponent<SphereCollider>();
-        col.radius = 0.3f;
-        return col;
-    }
-    // the engine's trigger message: a collider entered or left a trigger of the part
-    public void trigger(GameObject part, Collider other, bool enter) { part.SendMessage(enter ? "OnTriggerEnter" : "OnTriggerExit", other); g.step(); }
 }
 
 public class J20_ComponentTests
@@ -167,18 +154,9 @@ public class J20_ComponentTests
         t.click(door, 2);
         Assert.Equal(2, t.state(door));
 
-        // automatic: opens while a player stands at it
+        // automatic: a press that doesn't fit the state (open) changes nothing
         t.click(door, 3);
         Assert.Equal(4, t.state(door));
-        Collider pl = t.avatar(t.go(door).transform.localPosition);
-        t.trigger(t.go(door), pl, true);
-        Assert.Equal(5, t.state(door));
-        pl.transform.localPosition += new Vector3(0, 0, 5);
-        t.trigger(t.go(door), pl, false);
-        Assert.Equal(4, t.state(door));
-        Assert.Equal(new[] { 3, 2, 4, 5, 4 }, w.of<Msg_49_SyncCompState>().Select(x => x.state));
-
-        // a press that doesn't fit the state (open while automatic) changes nothing
         t.press(door, 1);
         Assert.Equal(4, t.state(door));
 
@@ -189,7 +167,19 @@ public class J20_ComponentTests
         Assert.True(t.child(door, "BUTTON-0").activeSelf);
         t.click(door, 0);
         Assert.Equal(1, t.state(door));
-        Assert.Equal(5, w.of<Msg_49_SyncCompState>().Count(x => x.state > 1));
+
+        // on again and automatic: it opens when the player walks (right, from the deck's middle) into its zone and
+        // closes when the player walks back out
+        t.ship.updatebutton(549);
+        g.step();
+        Assert.Equal(2, t.state(door));
+        t.click(door, 3);
+        g.closeoverlay();
+        g.hold(KeyCode.D, 80);
+        Assert.Equal(5, t.state(door));
+        g.hold(KeyCode.A, 80);
+        Assert.Equal(4, t.state(door));
+        Assert.Equal(new[] { 3, 2, 4, 1, 4, 5, 4 }, w.of<Msg_49_SyncCompState>().Select(x => x.state));
         Assert.Empty(g.errors);
     }
 

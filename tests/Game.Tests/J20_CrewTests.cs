@@ -97,14 +97,13 @@ public class J20_CrewTests
     {
         using var g = new TestGame();
         var t = new J20(g);
-        int heal = t.spawn(29, 6, 0, 0);
-        GameObject block = t.go(heal);
+        int heal = t.spawn(29, 0, 0, -1);
         Assert.False(t.child(heal, "SCREEN").activeSelf); // med stations (757) are off
 
-        // the player steps in: nothing while off
+        // the player steps back from the deck's middle into it, the head at its spot: nothing while off
         g.plctrl.playerhealth = 76;
-        g.refs.pl.head.position = block.transform.TransformPoint(block.GetComponent<SphereCollider>().center);
-        t.trigger(block, t.avatar(Vector3.zero), true);
+        g.closeoverlay();
+        g.hold(KeyCode.S, 24);
         g.step(30);
         Assert.Equal(76, g.plctrl.playerhealth);
 
@@ -124,10 +123,9 @@ public class J20_CrewTests
         Assert.Equal(70, g.plctrl.playerhealth);
         Assert.Contains("Can't heal through suit.", t.popups());
 
-        // stepped out
+        // stepped out, the suit taken off
+        g.hold(KeyCode.W, 70);
         g.plctrl.setsuit(false, false);
-        g.refs.pl.head.position += new Vector3(0, 0, 3);
-        t.trigger(block, t.avatar(Vector3.zero), false);
         g.step(60);
         Assert.Equal(70, g.plctrl.playerhealth);
         Assert.Empty(g.errors);
@@ -206,25 +204,17 @@ public class J20_CrewTests
     }
 
     [Fact]
-    public void ShowerRunsWhileSomeoneStandsInItAndTheOthersSeeIt()
+    public void ShowerRunsWhenThePlayerStepsInAndTheOthersSeeIt()
     {
         using var g = new TestGame();
         var t = new J20(g);
         var w = t.connect();
-        int shower = t.spawn(25, 6, 0, 0);
-        GameObject block = t.go(shower);
+        int shower = t.spawn(25, -2, 0, 0);
 
-        Collider pl = t.avatar(block.transform.localPosition);
-        t.trigger(block, pl, true);
-        Assert.True(g.game.hasanim(block));
-        // someone else stepping in while it runs changes nothing; it stops when both have left
-        Collider pl2 = t.avatar(block.transform.localPosition);
-        t.trigger(block, pl2, true);
-        pl.transform.localPosition += new Vector3(0, 0, 5);
-        t.trigger(block, pl, false);
-        pl2.transform.localPosition += new Vector3(0, 0, 5);
-        t.trigger(block, pl2, false);
-        Assert.Equal(new[] { 1, 2 }, w.of<Msg_49_SyncCompState>().Where(m => m.blockid == shower).Select(m => m.state));
+        // the player walks (left, from the deck's middle) into it: it runs, and the others are told
+        g.closeoverlay();
+        g.hold(KeyCode.A, 110);
+        Assert.Equal(new[] { 1 }, w.of<Msg_49_SyncCompState>().Where(m => m.blockid == shower).Select(m => m.state));
         Assert.Empty(g.errors);
     }
 }

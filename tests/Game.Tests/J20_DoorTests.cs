@@ -148,21 +148,8 @@ public class J20_DoorTests
         using var g = new TestGame();
         var t = new J20(g);
         var w = t.connect();
-        int elevator = t.spawn(39, 6, 0, 0), lift1 = t.spawn(94, 8, 0, 0), lift2 = t.spawn(94, 8, 2, 0);
-
-        // the elevator goes up when a player steps on its lower pad, and tells the others (Msg_44 OPEN)
-        GameObject pad1 = t.child(elevator, "SUBCOMP-1-39"), pad2 = t.child(elevator, "SUBCOMP-2-39");
-        Collider pl = t.avatar(Vector3.zero);
-        pl.transform.position = pad1.transform.position;
-        t.trigger(pad1, pl, true);
-        Assert.True(g.game.hasanim(t.go(elevator)));
-        var m = w.of<Msg_44_Compcmd>().Single();
-        Assert.Equal((elevator, CMD.OPEN), (m.compid, m.cmd));
-        // someone standing on the lower pad keeps it from coming down
-        Thread.Sleep(600);
-        t.trigger(pad2, pl, true);
-        Assert.Contains("Elevator is obstructed.", t.popups());
-        Assert.Single(w.of<Msg_44_Compcmd>());
+        int elevator = t.spawn(39, -2, 0, 0), lift1 = t.spawn(94, -1, 0, -2), lift2 = t.spawn(94, -1, 2, -2);
+        GameObject pad1 = t.child(elevator, "SUBCOMP-1-39");
 
         // lifts name each other on their screens; a call brings the cabin, a destination button sends it on
         Assert.Equal("Destination-" + lift2, t.child(lift1, "BUTTON-" + lift2).GetComponentInChildren<TextMesh>().text);
@@ -184,17 +171,34 @@ public class J20_DoorTests
         g.plctrl.onChatEntered("/renamelift Cargo");
         Assert.Contains("Not looking at a Lift block!", t.popups());
 
-        // elevators and lifts switched off
+        // elevators and lifts switched off: the lift refuses, and so does the elevator when the player walks (left,
+        // from the deck's middle) onto its lower pad
         t.ship.updatebutton(540);
         g.step();
-        Thread.Sleep(600);
-        t.trigger(pad1, pl, true);
-        Assert.Contains("Elevator has no power. Start from cockpit.", t.popups());
-        Assert.Single(w.of<Msg_44_Compcmd>());
         Assert.False(t.child(lift1, "SCREENS").activeSelf);
         t.click(lift2, 0);
         Assert.Equal((0, 1), (t.state(lift1), t.state(lift2)));
         Assert.Contains("No power, start from cockpit.", t.popups());
+        g.closeoverlay();
+        g.hold(KeyCode.A, 110);
+        Assert.Contains("Elevator has no power. Start from cockpit.", t.popups());
+        Assert.False(g.game.hasanim(t.go(elevator)));
+        g.hold(KeyCode.D, 110);
+
+        // on again: the elevator goes up when the player steps on its lower pad, and tells the others (Msg_44 OPEN)
+        t.ship.updatebutton(540);
+        g.step();
+        Thread.Sleep(600);
+        g.hold(KeyCode.A, 110);
+        Assert.True(g.game.hasanim(t.go(elevator)));
+        var m = w.of<Msg_44_Compcmd>().Single();
+        Assert.Equal((elevator, CMD.OPEN), (m.compid, m.cmd));
+        // someone still on the lower pad keeps it from coming down: the player flies up into the upper pad's zone
+        Thread.Sleep(600);
+        g.press(KeyCode.F1);
+        g.flyto(g.plctrl.transf.position + g.plctrl.transf.up * 1.1f);
+        Assert.Contains("Elevator is obstructed.", t.popups());
+        Assert.Single(w.of<Msg_44_Compcmd>());
         Assert.Empty(g.errors);
     }
 }
