@@ -173,7 +173,8 @@ public class REFERENCES_Control : MonoBehaviour
         ui.texting.gameObject.SetActive(false);
         ui.dragimage.gameObject.SetActive(false);
 
-        //the player: a body (rigidbody of 100 kg without gravity, capsule) with the head on top, cameras, hand and helmet on the head
+        //the player: a body PLAYER-0 (rigidbody of 100 kg without gravity, capsule) with the head on top, cameras, hand and helmet on the head
+        pl.transf.name = "PLAYER-0";
         pl.rb = pl.transf.GetComponent<Rigidbody>();
         pl.rb.mass = 100;
         pl.rb.useGravity = false;

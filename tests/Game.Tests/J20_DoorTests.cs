@@ -148,7 +148,7 @@ public class J20_DoorTests
         using var g = new TestGame();
         var t = new J20(g);
         var w = t.connect();
-        int elevator = t.spawn(39, 6, 0, 0), lift1 = t.spawn(94, 8, 0, 0), lift2 = t.spawn(94, 8, 2, 0);
+        int elevator = t.spawn(39, 6, 0, 0), lift1 = t.spawn(94, 0, 0, 2, 180), lift2 = t.spawn(94, 0, 2, 2, 180);//the lifts ahead of the player, one above the other, doors towards it
 
         // the elevator goes up when a player steps on its lower pad, and tells the others (Msg_44 OPEN)
         GameObject pad1 = t.child(elevator, "SUBCOMP-1-39"), pad2 = t.child(elevator, "SUBCOMP-2-39");
@@ -164,23 +164,45 @@ public class J20_DoorTests
         Assert.Contains("Elevator is obstructed.", t.popups());
         Assert.Single(w.of<Msg_44_Compcmd>());
 
-        // lifts name each other on their screens; a call brings the cabin, a destination button sends it on
+        // lifts name each other on their screens
         Assert.Equal("Destination-" + lift2, t.child(lift1, "BUTTON-" + lift2).GetComponentInChildren<TextMesh>().text);
         Assert.Equal("BUTTON-" + lift1, t.go(lift2).GetComponentsInChildren<Transform>(true).First(x => x.name.StartsWith("BUTTON") && x.gameObject.activeSelf).name);
-        t.click(lift1, 0);
+        // the player walks up to the lower lift and calls it (the cabin comes), steps in, turns to its screen and sends it up: the lift carries the player
+        PLAYER_Control p = g.plctrl;
+        Transform cabin1 = t.go(lift1).transform, cabin2 = t.go(lift2).transform;
+        int lamp = t.ship.blocksbytype[41].Keys.Single();//before the upper lift
+        KeyCode button = (KeyCode)p.bindings[0, 18];
+        g.closeoverlay();
+        g.hold(KeyCode.W, 40);
+        g.lookat(t.child(lift1, "BUTTON-0").transform.position);
+        g.press(button);
         Assert.Equal((1, 0), (t.state(lift1), t.state(lift2)));
         Assert.Contains("Something's comming!", t.popups());
-        t.click(lift1, lift2);
+        g.lookat(cabin1.position + cabin1.up * 1.2f);
+        Input.SetKey(KeyCode.W, true);
+        Assert.True(g.stepuntil(() => cabin1.InverseTransformPoint(p.transf.position).z < 0.1f, 200));
+        Input.SetKey(KeyCode.W, false);
+        g.step(20);
+        g.lookat(t.child(lift1, "BUTTON-" + lift2).transform.position);
+        Assert.Equal((2, lift1, lift2), (p.interact.type, p.interact.blockid, p.interact.buttonid));
+        Vector3 inside = cabin1.InverseTransformPoint(p.transf.position);
+        g.press(button);
         Assert.Equal((0, 1), (t.state(lift1), t.state(lift2)));
+        Thread.Sleep(600); // the lift moves what stands in it 0.4 s later
+        g.step(5);
+        Assert.True((cabin2.InverseTransformPoint(p.transf.position) - inside).magnitude < 0.05f, "at " + p.transf.localPosition);
+        Assert.Equal(1, p.magboots); // standing on the upper deck
         Assert.Equal(new[] { 0, lift2 }, w.of<Msg_17_Sendpress>().Select(x => x.buttonid));
 
-        // a lift deck renamed by the player looking at it: its own screen and the other lift's button show the name
-        t.look(t.child(lift2, "BUTTON-0"));
+        // a lift deck renamed by the player looking at it (from inside, at its call button): its own screen and the other lift's button show the name
+        g.lookat(t.child(lift2, "BUTTON-0").transform.position);
+        Assert.Equal((lift2, 0), (p.interact.blockid, p.interact.buttonid));
         g.plctrl.onChatEntered("/renamelift Bridge");
         g.step();
         Assert.Equal("Bridge", t.child(lift2, "LOCATION").GetComponent<TextMesh>().text);
         Assert.Equal("Bridge", t.child(lift1, "BUTTON-" + lift2).GetComponentInChildren<TextMesh>().text);
-        t.look(pad1);
+        g.lookat(t.go(lamp).transform.position);
+        Assert.Equal(41, p.interact.blocktype);
         g.plctrl.onChatEntered("/renamelift Cargo");
         Assert.Contains("Not looking at a Lift block!", t.popups());
 
@@ -192,7 +214,8 @@ public class J20_DoorTests
         Assert.Contains("Elevator has no power. Start from cockpit.", t.popups());
         Assert.Single(w.of<Msg_44_Compcmd>());
         Assert.False(t.child(lift1, "SCREENS").activeSelf);
-        t.click(lift2, 0);
+        g.lookat(t.child(lift2, "BUTTON-0").transform.position);
+        g.press(button);
         Assert.Equal((0, 1), (t.state(lift1), t.state(lift2)));
         Assert.Contains("No power, start from cockpit.", t.popups());
         Assert.Empty(g.errors);

@@ -120,23 +120,29 @@ public class J20_ShipTests
         Assert.Equal((g.datactrl.itemdata["bullet33mm"].index, 0), (shot.proj.type, shot.proj.passself));
         Assert.Contains(w.of<Msg_49_SyncCompState>(), x => x.blockid == turret);
 
-        // an anti-personnel turret on a hostile ship shoots at the player within 15 m
+        // an anti-personnel turret on a hostile ship shoots at the player within 15 m: the player flies over (creative flight),
+        // round to 20 m before it, then on to 5 m
         int other = g.game.spawnship("wreckage1", 0, false, false, "Wreck", new Vec3(t.ship.transf.position + new Vector3(60, 0, 0)), new Vec3(), g.game.univ.center3, false);
         SHIP_Control wreck = g.game.ships[other];
         wreck.spawncube(157, -1, 0, 3, 0, 0, 0, 0, true);
         wreck.updatebutton(756); // its intruder defence
         Transform ap = wreck.cubes[wreck.blocksbytype[157].Keys.Single()].cubetr;
-        GameObject body = new GameObject("PLAYER-" + g.datactrl.playerinfo.playerid) { layer = LayerMask.NameToLayer("Player") };
-        body.AddComponent<CapsuleCollider>();
-        body.transform.position = g.refs.pl.head.position = ap.position + ap.forward * 20;
+        PLAYER_Control p = g.plctrl;
+        Vector3 front = ap.position + ap.forward * 20;
+        g.closeoverlay();
+        g.press(KeyCode.F1);
+        g.flyto(new Vector3(p.transf.position.x, front.y, front.z));
+        g.flyto(front);
         g.step(100);
+        Assert.Single(w.of<Msg_26_Spawnproj>());
+        g.flyto(ap.position + ap.forward * 5);
         int shots = w.of<Msg_26_Spawnproj>().Count;
-        Assert.Equal(1, shots);
-        body.transform.position = g.refs.pl.head.position = ap.position + ap.forward * 5;
         g.step(100); // it looks three times a second, and lets one in three go
         var aimed = w.of<Msg_26_Spawnproj>().Skip(1).ToList();
-        Assert.NotEmpty(aimed);
+        Assert.True(w.of<Msg_26_Spawnproj>().Count > shots);
         Assert.All(aimed, x => Assert.Equal((g.datactrl.itemdata["bullet33mmslow"].index, g.datactrl.playerinfo.playerid), (x.proj.type, x.proj.targetplayeridonly)));
+        // those while the player keeps still go at its head
+        Assert.All(aimed.Skip(shots - 1), x => Assert.True(Vector3.Angle(Quaternion.Euler(x.proj.rot.getVector3()) * Vector3.forward, g.refs.pl.head.position - x.proj.pos.getVector3()) < 1f));
         Assert.Empty(g.errors);
     }
 
