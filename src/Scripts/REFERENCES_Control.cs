@@ -208,7 +208,9 @@ public class REFERENCES_Control : MonoBehaviour
             }
             GameObject body = new GameObject("RB");
             body.transform.SetParent(vehicle.transform, false);
-            body.AddComponent<Rigidbody>().useGravity = false;
+            Rigidbody rb = body.AddComponent<Rigidbody>();
+            rb.useGravity = false;
+            if (i > 1) rb.mass = 1000000000;//fighter and pod: their planet pull (gravity 1e10) falls 10 m/s a second at the greatest mass a body takes
         }
     }
 

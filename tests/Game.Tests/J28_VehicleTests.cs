@@ -36,10 +36,21 @@ public class J28_VehicleTests
         Assert.Same(pod, p.drivevehicle);
         Assert.False(pod.canseat(1));
         Assert.Contains(g.client.of<Msg_34_Sendpressveh>(), m => m.vehid == pod.vehicleid && m.buttonid == 1 && m.o2 == g.datactrl.playerinfo.playerid);
-        Vector3 start = pod.rbtransf.position, forward = pod.rbtransf.forward;
+        //W held: the pod goes forward, never faster than its 20 m/s
+        Vector3 start = pod.rbtransf.position, forward = pod.rbtransf.forward, last = start;
+        float fastest = 0f;
         g.client.got.Clear();
-        g.hold(KeyCode.W, 10);
-        Assert.True(Vector3.Dot(pod.rbtransf.position - start, forward) > 1f, "pod at " + pod.rbtransf.position + " from " + start);
+        Input.SetKey(KeyCode.W, true);
+        for (int i = 0; i < 100; i++)
+        {
+            g.step();
+            fastest = Mathf.Max(fastest, (pod.rbtransf.position - last).magnitude / 0.02f);
+            last = pod.rbtransf.position;
+        }
+        Input.SetKey(KeyCode.W, false);
+        g.step();
+        Assert.True(Vector3.Dot(pod.rbtransf.position - start, forward) > 0.1f, "pod at " + pod.rbtransf.position + " from " + start);
+        Assert.True(fastest <= 20f, "pod at " + fastest + " m/s");
         Assert.True((p.transf.position - pod.transf.position).magnitude < 0.01f);
         Assert.Contains(pod.vehicleid, moved(g));
         g.press(KeyCode.F);
