@@ -1,5 +1,5 @@
 // Stand-in for the Unity player loop: keeps the scene's objects, calls the MonoBehaviour messages,
-// steps coroutines and deferred Destroy, and advances Time. The program paces frames to real
+// steps coroutines, awaited continuations (the main thread's SynchronizationContext) and deferred Destroy, and advances Time. The program paces frames to real
 // time (Run); a test steps frames directly (Step).
 using System;
 using System.Collections.Generic;
@@ -18,13 +18,21 @@ namespace UnityEngine
         internal static bool quitting;
         // run after each fixed step (physics)
         internal static event Action fixedstep;
+        // the main thread's SynchronizationContext, as Unity's: an await's continuation runs in the frame loop, after Update
+        sealed class MainThread : System.Threading.SynchronizationContext
+        {
+            readonly System.Collections.Concurrent.ConcurrentQueue<(System.Threading.SendOrPostCallback, object)> posted = new System.Collections.Concurrent.ConcurrentQueue<(System.Threading.SendOrPostCallback, object)>();
+            public override void Post(System.Threading.SendOrPostCallback d, object state) => posted.Enqueue((d, state));
+            internal void run() { while (posted.TryDequeue(out var p)) guard(() => p.Item1(p.Item2)); }
+        }
+        static MainThread mainthread = new MainThread();
 
         // forgets the whole scene and restarts the clock (tests)
         public static void Reset()
         {
             foreach (GameObject g in objects.ToArray()) { g.destroyed = true; foreach (Component c in g.components) c.destroyed = true; }
             objects.Clear(); behaviours.Clear(); destroys.Clear();
-            fixedaccum = 0f; quitting = false;
+            fixedaccum = 0f; quitting = false; mainthread = new MainThread();
             Time.reset(); Physics.reset(); Input.reset(); Application.resetlog();
         }
 
@@ -50,6 +58,7 @@ namespace UnityEngine
         // OnGUI, end of frame (deferred Destroy, the keys' Down and Up edges end)
         public static void Step(float dt = 0.02f)
         {
+            System.Threading.SynchronizationContext.SetSynchronizationContext(mainthread);
             Time.advance(dt);
             foreach (MonoBehaviour mb in running())
                 if (!mb.started) { mb.started = true; object r = call(mb, "Start", null); if (r is System.Collections.IEnumerator e) mb.StartCoroutine(e); }
@@ -66,6 +75,7 @@ namespace UnityEngine
                 stepcoroutines(Coroutine.Phase.Fixed);
             }
             foreach (MonoBehaviour mb in running()) if (mb.started) call(mb, "Update", null);
+            mainthread.run();
             stepcoroutines(Coroutine.Phase.Update);
             foreach (MonoBehaviour mb in running()) if (mb.started) call(mb, "LateUpdate", null);
             GUI.labels.Clear();
