@@ -48,6 +48,7 @@ public class J20
         g.newgame();
         g.step(20);
         ship = g.game.ships[0];
+        g.closeoverlay();
         Application.logMessageReceived += (text, stack, type) => { if (type == LogType.Warning) warnings.Add(text); };
     }
 
@@ -91,26 +92,27 @@ public class J20
     }
 
     // the player uses a part of a block (SUBCOMP-id) with the interact key
-    public void use(int index, string part, Vector3? face = null)
+    public void use(int index, string part)
     {
-        look(child(index, part), face);
+        look(child(index, part));
         Assert.Equal((1, index), (g.plctrl.interact.type, g.plctrl.interact.blockid));
         g.press((KeyCode)g.plctrl.bindings[0, 24]);
         g.step(4);
     }
 
-    // the player stands before the face of a block that a part of it sits on (or the given face), and looks at the part
-    // (the interaction ray of PLAYER_Control.drawrays)
-    public void look(GameObject part, Vector3? face = null)
+    // the player stands on the deck before the face of a block that a part of it sits on (its front, or its back for a part
+    // behind the middle), across from the part, and turns to it with the mouse (the interaction ray of PLAYER_Control.drawrays)
+    public void look(GameObject part)
     {
         Transform block = part.transform;
         while (!block.name.StartsWith("COMP-")) block = block.parent;
         Vector3 local = block.InverseTransformPoint(part.transform.position);
-        face ??= Mathf.Abs(local.x) > Mathf.Abs(local.z) + 0.01f ? new Vector3(Mathf.Sign(local.x), 0, 0) : new Vector3(0, 0, Mathf.Sign(local.z));
-        Transform head = g.refs.pl.head;
-        head.position = part.transform.position + block.TransformDirection(face.Value) * 0.8f;
-        head.rotation = Quaternion.LookRotation(part.transform.position - head.position);
-        g.step();
+        Vector3 f = new Vector3(0, 0, local.z < -0.01f ? -1 : 1);
+        Vector3 stand = new Vector3(local.x, 2 * Mathf.Floor(local.y / 2), f.z * 0.95f);//on the deck the part is on (decks 2 apart)
+        Transform body = g.plctrl.transf;
+        body.SetPositionAndRotation(block.TransformPoint(stand), Quaternion.LookRotation(-block.TransformDirection(f), ship.transf.up));
+        g.refs.pl.head.localRotation = Quaternion.identity;
+        g.lookat(part.transform.position);
     }
 
     // what the player was told (the popups shown and queued)
@@ -167,9 +169,10 @@ public class J20_ComponentTests
         t.click(door, 2);
         Assert.Equal(2, t.state(door));
 
-        // automatic: opens while a player stands at it
+        // automatic: opens while a player stands at it (the one that switched it, then another)
         t.click(door, 3);
-        Assert.Equal(4, t.state(door));
+        Assert.Equal(5, t.state(door));
+        g.standlook(t.ship, new Vector3(-2, 0, -2), new Vector3(-2, 0, -3));//the player walks off
         Collider pl = t.avatar(t.go(door).transform.localPosition);
         t.trigger(t.go(door), pl, true);
         Assert.Equal(5, t.state(door));

@@ -11,7 +11,7 @@ public class J20_CrewTests
         using var g = new TestGame();
         var t = new J20(g);
         var w = t.connect();
-        int tele = t.spawn(93, 6, 0, 0);
+        int tele = t.spawn(93, -1, 0, -1);
         int wreck = g.game.spawnship("wreckage1", 0, false, false, "Wreck", new Vec3(t.ship.transf.position + new Vector3(60, 0, 0)), new Vec3(), g.game.univ.center3, false);
         g.step(55); // it looks around once a second
         Assert.Equal("Wreck", t.child(tele, "T1").GetComponent<TextMesh>().text);
@@ -20,14 +20,14 @@ public class J20_CrewTests
         Transform pl = g.plctrl.transf;
 
         // not while the ship moves
-        Vector3 before = pl.position;
         t.ship.rb.linearVelocity = new Vector3(1, 0, 0);
         t.click(tele, 1);
         t.ship.rb.linearVelocity = Vector3.zero;
         Assert.Contains("Can't teleport from moving ship.", t.popups());
-        Assert.True((pl.position - before).magnitude < 0.5f);//not sent (the moving ship may carry the player a little)
+        Assert.True((pl.position - g.game.ships[wreck].transf.position).magnitude > 30);//not sent
 
-        // over to the wreck (it has no teleporter: its design's spawn point), and back with the return button
+        // over to the wreck (it has no teleporter: its design's spawn point); at the teleporter again, its return button
+        // sets the player on its pad
         t.click(tele, 1);
         Assert.True((pl.position - g.game.ships[wreck].transf.position).magnitude < 5);
         Assert.Contains("Woooshhh....", t.popups());

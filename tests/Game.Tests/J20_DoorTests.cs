@@ -13,7 +13,7 @@ public class J20_DoorTests
         using var g = new TestGame();
         var t = new J20(g);
         var w = t.connect();
-        int sign = t.spawn(19, 6, 0, 0), bridge = t.spawn(121, 7, 0, 0), board = t.spawn(23, 8, 0, 0), hatch = t.spawn(34, 9, 0, 0);
+        int sign = t.spawn(19, -2, 0, -1), bridge = t.spawn(121, -1, 0, -1), board = t.spawn(23, 0, 0, -1), hatch = t.spawn(34, 1, 0, -1);
 
         // sign rotor: each press flips it, the press goes to the others (Msg_17)
         t.click(sign, 1);
@@ -44,13 +44,13 @@ public class J20_DoorTests
         Assert.Equal(new[] { 2, 1, 2 }, w.of<Msg_49_SyncCompState>().Where(m => m.blockid == board).Select(m => m.state));
 
         // hatch: opened by the player's use on its lid, busy while it moves, closed again after (Msg_44)
-        t.use(hatch, "SUBCOMP-188", Vector3.up);
+        t.use(hatch, "SUBCOMP-188");
         Assert.Equal(1, t.state(hatch));
-        t.use(hatch, "SUBCOMP-188", Vector3.up);
+        t.use(hatch, "SUBCOMP-188");
         Assert.Equal(1, t.state(hatch));
         Assert.Contains("Busy.", t.popups());
         g.stepuntil(() => !g.game.hasanim(t.go(hatch)), 200);
-        t.use(hatch, "SUBCOMP-188", Vector3.up);
+        t.use(hatch, "SUBCOMP-188");
         Assert.Equal(0, t.state(hatch));
         Assert.Equal(new[] { 1, 0 }, w.of<Msg_44_Compcmd>().Where(m => m.compid == hatch).Select(m => m.data1));
         Assert.Empty(g.errors);
@@ -62,7 +62,7 @@ public class J20_DoorTests
         using var g = new TestGame();
         var t = new J20(g);
         var w = t.connect();
-        int cargo = t.spawn(166, 6, 0, 0);
+        int cargo = t.spawn(166, -1, 0, -1);
         Assert.True(t.child(cargo, "SCREEN").activeSelf);
 
         // in space: the pressure difference stops the player
@@ -148,7 +148,7 @@ public class J20_DoorTests
         using var g = new TestGame();
         var t = new J20(g);
         var w = t.connect();
-        int elevator = t.spawn(39, 6, 0, 0), lift1 = t.spawn(94, 8, 0, 0), lift2 = t.spawn(94, 8, 2, 0);
+        int elevator = t.spawn(39, 0, 0, 1), lift1 = t.spawn(94, -2, 0, 1), lift2 = t.spawn(94, -2, 2, 1);
 
         // the elevator goes up when a player steps on its lower pad, and tells the others (Msg_44 OPEN)
         GameObject pad1 = t.child(elevator, "SUBCOMP-1-39"), pad2 = t.child(elevator, "SUBCOMP-2-39");

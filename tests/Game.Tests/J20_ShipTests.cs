@@ -13,7 +13,7 @@ public class J20_ShipTests
         using var g = new TestGame();
         var t = new J20(g);
         var w = t.connect();
-        int panel = t.spawn(24, 6, 0, 0);
+        int panel = t.spawn(24, -1, 0, -1);
         int energy = t.ship.blocksbytype[15].Keys.Single(), elec = t.ship.blocksbytype[16].Keys.Single(), door = t.ship.blocksbytype[35].Keys.Single();
 
         // the button panel works without power of its own: doors off and on again
@@ -146,7 +146,7 @@ public class J20_ShipTests
         using var g = new TestGame();
         var t = new J20(g);
         int tank = t.ship.blocksbytype[11].Keys.Single(), battery = t.ship.blocksbytype[10].Keys.Single();
-        int screen = t.spawn(17, 6, 0, 0), reactor = t.spawn(26, 7, 0, 0), holder = t.spawn(58, 8, 0, 0), holiday = t.spawn(27, 9, 0, 0);
+        int screen = t.spawn(17, 6, 0, 0), reactor = t.spawn(26, 7, 0, 0), holder = t.spawn(58, 0, 0, -1), holiday = t.spawn(27, 9, 0, 0);
         g.step(50);
 
         // tank and battery bars show how full their grid is
