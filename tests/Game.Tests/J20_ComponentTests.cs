@@ -75,13 +75,6 @@ public class J20
     public GameObject go(int index) => ship.cubes[index].cube;
     public GameObject child(int index, string name) => go(index).GetComponentsInChildren<Transform>(true).First(t => t.name == name).gameObject;
 
-    // a press as the cockpit's keys and the ship's code make it (pressButton with the player's id, to be shared)
-    public void press(int index, int button, int buttontype = 1)
-    {
-        ship.scripts[ship.cubes[index].type][index].pressButton(button, buttontype, g.datactrl.playerinfo.playerid, true, false);
-        g.step();
-    }
-
     // the player presses a button of a block: looks at its BUTTON-id part and presses the use key
     public void click(int index, int button)
     {
@@ -111,8 +104,9 @@ public class J20
         Vector3 stand = new Vector3(local.x, 2 * Mathf.Floor(local.y / 2), f.z * 0.95f);//on the deck the part is on (decks 2 apart)
         Transform body = g.plctrl.transf;
         body.SetPositionAndRotation(block.TransformPoint(stand), Quaternion.LookRotation(-block.TransformDirection(f), ship.transf.up));
+        g.refs.pl.head.localPosition = new Vector3(0, 1.2f, 0.043f);//a standing player's head (REFERENCES_Control)
         g.refs.pl.head.localRotation = Quaternion.identity;
-        g.lookat(part.transform.position);
+        g.aim(part.transform);
     }
 
     // what the player was told (the popups shown and queued)
@@ -181,13 +175,14 @@ public class J20_ComponentTests
         Assert.Equal(4, t.state(door));
         Assert.Equal(new[] { 3, 2, 4, 5, 4 }, w.of<Msg_49_SyncCompState>().Select(x => x.state));
 
-        // a press that doesn't fit the state (open while automatic) changes nothing
-        t.press(door, 1);
+        // a client's press that doesn't fit the state (open while automatic; the button is hidden here) changes nothing
+        t.receive(new Msg_17_Sendpress { shipid = 0, blockid = door, buttonid = 1, buttontype = 1 }, true);
         Assert.Equal(4, t.state(door));
 
         // doors switched off at the console: closed, only the maintenance lever opens them halfway
-        t.ship.updatebutton(549);
-        g.step();
+        int elec = t.ship.blocksbytype[16].Keys.Single();
+        t.click(elec, 0);
+        t.click(elec, 549);
         Assert.Equal(0, t.state(door));
         Assert.True(t.child(door, "BUTTON-0").activeSelf);
         t.click(door, 0);

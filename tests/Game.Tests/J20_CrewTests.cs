@@ -36,7 +36,9 @@ public class J20_CrewTests
         Assert.Equal(2, w.of<Msg_49_SyncCompState>().Count(m => m.blockid == tele));
 
         // teleporters switched off: the list empties
-        t.ship.updatebutton(753);
+        int energy = t.ship.blocksbytype[15].Keys.Single();
+        t.click(energy, 0);
+        t.click(energy, 753);
         g.step(55);
         Assert.False(t.child(tele, "BUTTON-1").activeSelf);
         Assert.Empty(g.errors);
@@ -80,7 +82,9 @@ public class J20_CrewTests
         t.use(dock, "SUBCOMP-191");
         Assert.False(g.plctrl.suiton);
         Assert.Equal(2, t.state(dock));
-        t.ship.updatebutton(543);
+        int elec = t.ship.blocksbytype[16].Keys.Single();
+        t.click(elec, 0);
+        t.click(elec, 543);
         int kept = t.ship.storegrow1[dock][1].time;
         g.step(155);
         Assert.Equal(kept, t.ship.storegrow1[dock][1].time);
@@ -108,9 +112,12 @@ public class J20_CrewTests
         g.step(30);
         Assert.Equal(76, g.plctrl.playerhealth);
 
-        // switched on: 1.5 every half second, up to 80
-        t.ship.updatebutton(757);
-        g.step();
+        // switched on at the electronics console, the player back in it: 1.5 every half second, up to 80
+        int elec = t.ship.blocksbytype[16].Keys.Single();
+        t.click(elec, 0);
+        t.click(elec, 757);
+        g.refs.pl.head.position = block.transform.TransformPoint(block.GetComponent<SphereCollider>().center);
+        t.trigger(block, t.avatar(Vector3.zero), true);
         Assert.True(t.child(heal, "SCREEN").activeSelf);
         g.step(30);
         Assert.InRange(g.plctrl.playerhealth, 77, 79.9f);

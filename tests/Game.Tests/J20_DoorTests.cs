@@ -57,13 +57,20 @@ public class J20_DoorTests
     }
 
     [Fact]
-    public void CargoDoorOpensOnlyWithAirOutsideOrFromTheCockpitAndNotWhileOffline()
+    public void CargoDoorOpensOnlyWithAirOutsideOrFromItsConsoleAndNotWhileOffline()
     {
         using var g = new TestGame();
         var t = new J20(g);
         var w = t.connect();
-        int cargo = t.spawn(166, -1, 0, -1);
+        int cargo = t.spawn(166, -1, 0, -1), panel = t.spawn(24, 1, 0, -1);
         Assert.True(t.child(cargo, "SCREEN").activeSelf);
+        // air outside, as the ship's once-a-second look for planets would find it: set just after that look
+        void air()
+        {
+            t.ship.planethaso2 = true;
+            g.stepuntil(() => !t.ship.planethaso2, 60);
+            t.ship.planethaso2 = true;
+        }
 
         // in space: the pressure difference stops the player
         t.click(cargo, 1);
@@ -71,29 +78,31 @@ public class J20_DoorTests
         Assert.Contains("Pressure difference too high! Override from cockpit.", t.popups());
         Assert.Empty(w.of<Msg_17_Sendpress>());
 
-        // the cockpit's "all cargo doors open/close" overrides it
-        t.ship.updatebutton(554);
-        g.step();
+        // the button panel's "all cargo doors open/close" overrides it
+        t.click(panel, 554);
         Assert.Equal(1, t.state(cargo));
-        t.ship.updatebutton(555);
-        g.step();
+        t.click(panel, 555);
         Assert.Equal(0, t.state(cargo));
 
         // on a planet with air the player opens and closes it; the others get the press with the new state
-        t.ship.planethaso2 = true;
+        air();
         t.click(cargo, 1);
         Assert.Equal(1, t.state(cargo));
         t.click(cargo, 1);
         Assert.Equal(0, t.state(cargo));
-        Assert.Equal(new[] { 1, 0 }, w.of<Msg_17_Sendpress>().Select(m => m.buttontype));
+        Assert.Equal(new[] { 1, 0 }, w.of<Msg_17_Sendpress>().Where(m => m.blockid == cargo).Select(m => m.buttontype));
 
-        // cargo doors switched off: screen dark, the press is refused
-        t.ship.updatebutton(547);
-        g.step();
+        // cargo doors switched off at their console (547): screen dark, the press is refused; on again, it opens
+        t.click(panel, 547);
         Assert.False(t.child(cargo, "SCREEN").activeSelf);
         t.click(cargo, 1);
         Assert.Equal(0, t.state(cargo));
         Assert.Contains("Cargodoors  are offline.\nStart them from cockpit.", t.popups());
+        t.click(panel, 547);
+        Assert.True(t.child(cargo, "SCREEN").activeSelf);
+        air();
+        t.click(cargo, 1);
+        Assert.Equal(1, t.state(cargo));
         Assert.Empty(g.errors);
     }
 
@@ -131,8 +140,9 @@ public class J20_DoorTests
         Assert.True(t.child(airlock, "BUTTON-22").activeSelf);
 
         // airlocks switched off: screens dark, the manual lever of door 1 lets the ship's air in (door 2 shuts)
-        t.ship.updatebutton(558);
-        g.step();
+        int elec = t.ship.blocksbytype[16].Keys.Single();
+        t.click(elec, 0);
+        t.click(elec, 558);
         Assert.Equal(110219, t.state(airlock));
         Assert.False(t.child(airlock, "SCREENS").activeSelf);
         long o2 = t.ship.gridid[4].stored;
@@ -185,8 +195,9 @@ public class J20_DoorTests
         Assert.Contains("Not looking at a Lift block!", t.popups());
 
         // elevators and lifts switched off
-        t.ship.updatebutton(540);
-        g.step();
+        int elec = t.ship.blocksbytype[16].Keys.Single();
+        t.click(elec, 0);
+        t.click(elec, 540);
         Thread.Sleep(600);
         t.trigger(pad1, pl, true);
         Assert.Contains("Elevator has no power. Start from cockpit.", t.popups());

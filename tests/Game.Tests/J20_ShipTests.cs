@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -58,37 +59,37 @@ public class J20_ShipTests
         var t = new J20(g);
         var w = t.connect();
         int c1 = t.ship.blocksbytype[14].Keys.Single();
-        int c2 = t.spawn(14, 6, 0, 0), old = t.spawn(20, 8, 0, 0);
+        int c2 = t.spawn(14, -2, 0, -1), old = t.spawn(20, 0, 0, -1);
 
-        t.press(c1, 2);
+        t.click(c1, 2);
         Assert.Equal(0, t.state(c1));
         Assert.Contains("Power up the cockpit first.", t.popups());
 
         // first power up: cameras, modes and the drive; the others get the new state (Msg_49)
-        t.press(c1, 0);
+        t.click(c1, 0);
         Assert.Equal(POWER | DRIVE, t.state(c1) & (POWER | DRIVE));
         var m = w.of<Msg_49_SyncCompState>().Single();
         Assert.Equal((c1, t.state(c1), 1), (m.blockid, m.state, m.state2));
 
         // a second cockpit powers up without the drive, and takes it over when asked
-        t.press(c2, 0);
+        t.click(c2, 0);
         Assert.Equal(POWER, t.state(c2) & (POWER | DRIVE));
-        t.press(c2, 2);
+        t.click(c2, 2);
         Assert.Equal(DRIVE, t.state(c2) & DRIVE);
         Assert.Equal(0, t.state(c1) & DRIVE);
         Assert.Contains(w.of<Msg_17_Sendpress>(), x => x.blockid == c1 && x.buttonid == -15);
 
         // weapon groups toggle
-        t.press(c2, 21);
+        t.click(c2, 21);
         Assert.Equal(GAT, t.state(c2) & GAT);
 
-        // the legacy cockpit: power, cameras and drive at once; unknown buttons do nothing
-        t.press(old, 26);
+        // the legacy cockpit: power, cameras and drive at once; a client's unknown button does nothing
+        t.click(old, 26);
         Assert.Equal(0, t.state(old));
-        t.press(old, 0);
+        t.click(old, 0);
         Assert.Equal(0b111111111, t.state(old));
         int state = t.state(old);
-        t.press(old, 99);
+        t.receive(new Msg_17_Sendpress { shipid = 0, blockid = old, buttonid = 99 }, true);
         Assert.Equal(state, t.state(old));
         Assert.Contains("Button 99 NYI", t.warnings);
         Assert.Equal(state, w.of<Msg_49_SyncCompState>().Last(x => x.blockid == old).state);
@@ -102,25 +103,29 @@ public class J20_ShipTests
         var t = new J20(g);
         var w = t.connect();
         int cockpit = t.ship.blocksbytype[14].Keys.Single(), turret = t.ship.blocksbytype[12].Keys.Single();
-        t.press(cockpit, 0);
-        t.press(cockpit, 21);
+        // seated at the cockpit: its power and the gatlings group on its panel, then the drive (inventory key)
+        t.use(cockpit, "SUBCOMP-100");
+        Flight.press(g, t.comp(cockpit), 0);
+        Flight.press(g, t.comp(cockpit), 21);
+        g.press(KeyCode.Tab);
 
-        // closed: the cockpit's trigger fires nothing
-        t.press(cockpit, -10);
+        // closed: the trigger (fire key) fires nothing
+        g.press(KeyCode.Mouse0);
         g.step(5);
         Assert.Empty(w.of<Msg_26_Spawnproj>());
 
         // gatlings opened from the cockpit: the turret opens and fires a 33 mm bullet (the others see the shot, Msg_49)
-        t.press(cockpit, 250);
+        Flight.press(g, t.comp(cockpit), 250);
         Assert.Equal(1, t.ship.systemstats[2, 50]);
         Assert.True(g.game.hasanim(t.go(turret)));
-        t.press(cockpit, -10);
+        g.press(KeyCode.Mouse0);
         g.step(5);
         var shot = w.of<Msg_26_Spawnproj>().Single();
         Assert.Equal((g.datactrl.itemdata["bullet33mm"].index, 0), (shot.proj.type, shot.proj.passself));
         Assert.Contains(w.of<Msg_49_SyncCompState>(), x => x.blockid == turret);
 
         // an anti-personnel turret on a hostile ship shoots at the player within 15 m
+        g.press(KeyCode.Tab);//out of the drive
         int other = g.game.spawnship("wreckage1", 0, false, false, "Wreck", new Vec3(t.ship.transf.position + new Vector3(60, 0, 0)), new Vec3(), g.game.univ.center3, false);
         SHIP_Control wreck = g.game.ships[other];
         wreck.spawncube(157, -1, 0, 3, 0, 0, 0, 0, true);
@@ -146,7 +151,8 @@ public class J20_ShipTests
         using var g = new TestGame();
         var t = new J20(g);
         int tank = t.ship.blocksbytype[11].Keys.Single(), battery = t.ship.blocksbytype[10].Keys.Single();
-        int screen = t.spawn(17, 6, 0, 0), reactor = t.spawn(26, 7, 0, 0), holder = t.spawn(58, 0, 0, -1), holiday = t.spawn(27, 9, 0, 0);
+        int screen = t.spawn(17, 6, 0, 0), reactor = t.spawn(26, 7, 0, 0), holder = t.spawn(58, 0, 0, -1), holiday = t.spawn(27, 1, 0, -1);
+        int energy = t.ship.blocksbytype[15].Keys.Single(), elec = t.ship.blocksbytype[16].Keys.Single();
         g.step(50);
 
         // tank and battery bars show how full their grid is
@@ -154,14 +160,13 @@ public class J20_ShipTests
         Assert.InRange(t.child(tank, "INBSo2").transform.localScale.y, (float)o2.stored / o2.maxstore - 0.05f, (float)o2.stored / o2.maxstore + 0.05f);
         Assert.InRange(t.child(battery, "BAR").transform.localScale.y, (float)aux.stored / aux.maxstore - 0.05f, (float)aux.stored / aux.maxstore + 0.05f);
 
-        // the screen: the ship's name and size; dark while screens (759) are off
+        // the screen: the ship's name and size; dark while screens (759, electronics console) are off
         Assert.Equal("Drifter", t.child(screen, "SHIPNAME").GetComponent<TextMesh>().text);
         Assert.StartsWith("7x9x2 decks", t.child(screen, "STATS").GetComponent<TextMesh>().text);
-        t.ship.updatebutton(759);
-        g.step();
+        t.click(elec, 0);
+        t.click(elec, 759);
         Assert.False(t.child(screen, "SCREEN").activeSelf);
-        t.ship.updatebutton(759);
-        g.step();
+        t.click(elec, 759);
         Assert.True(t.child(screen, "SCREEN").activeSelf);
 
         // the reactor glows only while it runs (153)
@@ -171,7 +176,8 @@ public class J20_ShipTests
         g.say("/fillgrids");//its fuel store among them, at the next power tick
         Assert.True(g.stepuntil(() => t.ship.gridid[7].on, 100));
         long main = t.ship.gridid[1].gen;
-        foreach (int button in new[] { 150, 151, 152, 153 }) { t.ship.updatebutton(button); g.step(); }//on, heatsinks cooled and synced by the fuel, run
+        t.click(energy, 0);
+        foreach (int button in new[] { 150, 151, 152, 153 }) t.click(energy, button);//on, heatsinks cooled and synced by the fuel, run
         Assert.Equal(1, t.ship.systemstats[1, 53]);
         Assert.True(t.child(reactor, "GLOW").activeSelf);
         Assert.True(g.stepuntil(() => t.ship.gridid[1].gen == main + 500, 100), "main " + main + " -> " + t.ship.gridid[1].gen);
@@ -192,8 +198,12 @@ public class J20_ShipTests
         Assert.Equal(welder, plctrl.inv[1][1].type);
         Assert.Equal(0, t.child(holder, "SUBCOMP-101").transform.childCount);
 
-        // the holiday decoration shows one of its five looks
+        // the holiday decoration shows one of its five looks; its button opens the game's store page
         Assert.Single(Enumerable.Range(0, 5), i => t.child(holiday, "H" + i).activeSelf);
+        var logs = new List<string>();
+        Application.logMessageReceived += (text, stack, type) => logs.Add(text);
+        t.click(holiday, 0);
+        Assert.Contains("OpenURL: https://store.steampowered.com/app/1285690/Adrorium", logs);
         Assert.Empty(g.errors);
     }
 
@@ -219,15 +229,17 @@ public class J20_ShipTests
         t.spawn(9, 10, 0, 0);
         t.ship.refill("add", 5, 5000);
         g.step(50);
-        t.ship.updatebutton(310);
-        t.ship.updatebutton(317);
-        g.step();
+        int cockpit = t.ship.blocksbytype[14].Keys.Single();
+        t.use(cockpit, "SUBCOMP-100");//seated at the cockpit: its power and the boosters on its panel, then the drive
+        Flight.press(g, t.comp(cockpit), 0);
+        Flight.press(g, t.comp(cockpit), 310);
+        g.press(KeyCode.Tab);
+        Flight.hold(g, KeyCode.LeftShift, 1);//fired
         Assert.Equal((true, false), (flame(t, ahead), flame(t, back)));
-        t.ship.updatebutton(314);
-        g.step();
+        t.connect();//reverse mode from a client's panel, while the ship speeds on
+        t.receive(new Msg_17_Sendpress { shipid = 0, blockid = cockpit, buttonid = 314, state = 2 }, true);
         Assert.Equal((false, true), (flame(t, ahead), flame(t, back)));
-        t.ship.updatebutton(317);
-        g.step();
+        Flight.hold(g, KeyCode.LeftShift, 1);
         Assert.Equal((false, false), (flame(t, ahead), flame(t, back)));
 
         // the generator gone and the batteries drained: dark, still, the automaton stops

@@ -27,8 +27,18 @@ static class Flight
         g.step(30);//the player is found in the ship twice a second
         return (ship, ck);
     }
-    // a button on the cockpit's panels
-    public static void press(TestGame g, IComp cockpit, int button) => cockpit.pressButton(button, 0, g.datactrl.playerinfo.playerid, true, false);
+    // a button on the cockpit's panel as the seated pilot presses it: out of the drive (the inventory key), the seat slid
+    // and the head tilted to it with the mouse, the press key, back to the drive
+    public static void press(TestGame g, IComp cockpit, int button)
+    {
+        bool driving = g.plctrl.magboots == 6;
+        if (driving) g.press(KeyCode.Tab);
+        SHIP_Control ship = g.game.ships.Values.First(s => s.cubes.Length > cockpit.BLOCKID && s.cubes[cockpit.BLOCKID].cubectrl == cockpit);
+        Transform part = ship.cubes[cockpit.BLOCKID].cube.GetComponentsInChildren<Transform>(true).First(t => t.name == "BUTTON-" + button);
+        Assert.True(g.aim(part), "BUTTON-" + button + " not in sight (the ray on " + g.plctrl.interact.buttonid + ")");
+        g.press((KeyCode)g.plctrl.bindings[0, 18]);
+        if (driving) g.press(KeyCode.Tab);
+    }
     // holds a key for some frames
     public static void hold(TestGame g, KeyCode key, int frames) { Input.SetKey(key, true); g.step(frames); Input.SetKey(key, false); g.step(); }
     // the ship's body and its transform moved to a place

@@ -167,6 +167,26 @@ public sealed class TestGame : IDisposable
         Input.SetAxis("Axis 1", 0f);
         step();
     }
+    // the mouse turns to a part of a block, again while the interaction ray is not on it, 1.2 s at most (a cockpit's
+    // buttons have their colliders only while a player is within 2 m, as its once-a-second check finds)
+    public bool aim(Transform part)
+    {
+        for (int i = 0; i < 20; i++)
+        {
+            lookat(part.position);
+            if (ison(part)) return true;
+        }
+        return false;
+    }
+    // the interaction ray on a part: a BUTTON-id or a SUBCOMP-id of the block
+    public bool ison(Transform part)
+    {
+        Transform block = part;
+        while (!block.name.StartsWith("COMP-")) block = block.parent;
+        string[] name = part.name.Split('-');
+        var i = plctrl.interact;
+        return i.blockid == int.Parse(block.name.Split('-')[1]) && (name[0] == "BUTTON" ? i.type == 2 && i.buttonid == int.Parse(name[1]) : i.type == 1 && i.subcompid == int.Parse(name[1]));
+    }
     // creative flight (on with F2, creative on) carries the player 6 cm a frame along its own axes: to a point, then on its boots again
     public void flyto(Vector3 target)
     {
