@@ -48,6 +48,7 @@ public class J20
         g.newgame();
         g.step(20);
         ship = g.game.ships[0];
+        g.closeoverlay();
         Application.logMessageReceived += (text, stack, type) => { if (type == LogType.Warning) warnings.Add(text); };
     }
 
@@ -74,13 +75,6 @@ public class J20
     public GameObject go(int index) => ship.cubes[index].cube;
     public GameObject child(int index, string name) => go(index).GetComponentsInChildren<Transform>(true).First(t => t.name == name).gameObject;
 
-    // a press as the cockpit's keys and the ship's code make it (pressButton with the player's id, to be shared)
-    public void press(int index, int button, int buttontype = 1)
-    {
-        ship.scripts[ship.cubes[index].type][index].pressButton(button, buttontype, g.datactrl.playerinfo.playerid, true, false);
-        g.step();
-    }
-
     // the player presses a button of a block: looks at its BUTTON-id part and presses the use key
     public void click(int index, int button)
     {
@@ -91,26 +85,28 @@ public class J20
     }
 
     // the player uses a part of a block (SUBCOMP-id) with the interact key
-    public void use(int index, string part, Vector3? face = null)
+    public void use(int index, string part)
     {
-        look(child(index, part), face);
+        look(child(index, part));
         Assert.Equal((1, index), (g.plctrl.interact.type, g.plctrl.interact.blockid));
         g.press((KeyCode)g.plctrl.bindings[0, 24]);
         g.step(4);
     }
 
-    // the player stands before the face of a block that a part of it sits on (or the given face), and looks at the part
-    // (the interaction ray of PLAYER_Control.drawrays)
-    public void look(GameObject part, Vector3? face = null)
+    // the player stands on the deck before the face of a block that a part of it sits on (its front, or its back for a part
+    // behind the middle), across from the part, and turns to it with the mouse (the interaction ray of PLAYER_Control.drawrays)
+    public void look(GameObject part)
     {
         Transform block = part.transform;
         while (!block.name.StartsWith("COMP-")) block = block.parent;
         Vector3 local = block.InverseTransformPoint(part.transform.position);
-        face ??= Mathf.Abs(local.x) > Mathf.Abs(local.z) + 0.01f ? new Vector3(Mathf.Sign(local.x), 0, 0) : new Vector3(0, 0, Mathf.Sign(local.z));
-        Transform head = g.refs.pl.head;
-        head.position = part.transform.position + block.TransformDirection(face.Value) * 0.8f;
-        head.rotation = Quaternion.LookRotation(part.transform.position - head.position);
-        g.step();
+        Vector3 f = new Vector3(0, 0, local.z < -0.01f ? -1 : 1);
+        Vector3 stand = new Vector3(local.x, 2 * (float)System.Math.Floor(local.y / 2), f.z * 0.95f);//on the deck the part is on (decks 2 apart)
+        Transform body = g.plctrl.transf;
+        (body.position, body.rotation) = (block.TransformPoint(stand), Quaternion.LookRotation(-block.TransformDirection(f), ship.transf.up));
+        g.refs.pl.head.localPosition = new Vector3(0, 1.2f, 0.043f);//a standing player's head (REFERENCES_Control)
+        g.refs.pl.head.localRotation = Quaternion.identity;
+        g.aim(part.transform);
     }
 
     // what the player was told (the popups shown and queued)
@@ -154,32 +150,31 @@ public class J20_ComponentTests
         t.click(door, 2);
         Assert.Equal(2, t.state(door));
 
-        // automatic: a press that doesn't fit the state (open) changes nothing
+        // automatic: opens while a player stands at it (the one that switched it), closes when the player walks off and
+        // opens again when the player walks back
         t.click(door, 3);
+        Assert.Equal(5, t.state(door));
+        g.closeoverlay();
+        g.hold(KeyCode.S, 80);
         Assert.Equal(4, t.state(door));
-        t.press(door, 1);
+        g.hold(KeyCode.W, 80);
+        Assert.Equal(5, t.state(door));
+        g.hold(KeyCode.S, 80);
+        Assert.Equal(4, t.state(door));
+
+        // a client's press that doesn't fit the state (open while automatic; the button is hidden here) changes nothing
+        t.receive(new Msg_17_Sendpress { shipid = 0, blockid = door, buttonid = 1, buttontype = 1 }, true);
         Assert.Equal(4, t.state(door));
 
         // doors switched off at the console: closed, only the maintenance lever opens them halfway
-        t.ship.updatebutton(549);
-        g.step();
+        int elec = t.ship.blocksbytype[16].Keys.Single();
+        t.click(elec, 0);
+        t.click(elec, 549);
         Assert.Equal(0, t.state(door));
         Assert.True(t.child(door, "BUTTON-0").activeSelf);
         t.click(door, 0);
         Assert.Equal(1, t.state(door));
-
-        // on again and automatic: it opens when the player walks (right, from the deck's middle) into its zone and
-        // closes when the player walks back out
-        t.ship.updatebutton(549);
-        g.step();
-        Assert.Equal(2, t.state(door));
-        t.click(door, 3);
-        g.closeoverlay();
-        g.hold(KeyCode.D, 80);
-        Assert.Equal(5, t.state(door));
-        g.hold(KeyCode.A, 80);
-        Assert.Equal(4, t.state(door));
-        Assert.Equal(new[] { 3, 2, 4, 1, 4, 5, 4 }, w.of<Msg_49_SyncCompState>().Select(x => x.state));
+        Assert.Equal(new[] { 3, 2, 4, 5, 4, 5, 4 }, w.of<Msg_49_SyncCompState>().Select(x => x.state).Where(x => x > 1));
         Assert.Empty(g.errors);
     }
 

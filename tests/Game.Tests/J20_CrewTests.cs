@@ -11,7 +11,7 @@ public class J20_CrewTests
         using var g = new TestGame();
         var t = new J20(g);
         var w = t.connect();
-        int tele = t.spawn(93, 6, 0, 0);
+        int tele = t.spawn(93, -1, 0, -1);
         int wreck = g.game.spawnship("wreckage1", 0, false, false, "Wreck", new Vec3(t.ship.transf.position + new Vector3(60, 0, 0)), new Vec3(), g.game.univ.center3, false);
         g.step(55); // it looks around once a second
         Assert.Equal("Wreck", t.child(tele, "T1").GetComponent<TextMesh>().text);
@@ -20,14 +20,14 @@ public class J20_CrewTests
         Transform pl = g.plctrl.transf;
 
         // not while the ship moves
-        Vector3 before = pl.position;
         t.ship.rb.linearVelocity = new Vector3(1, 0, 0);
         t.click(tele, 1);
         t.ship.rb.linearVelocity = Vector3.zero;
         Assert.Contains("Can't teleport from moving ship.", t.popups());
-        Assert.True((pl.position - before).magnitude < 0.5f);//not sent (the moving ship may carry the player a little)
+        Assert.True((pl.position - g.game.ships[wreck].transf.position).magnitude > 30);//not sent
 
-        // over to the wreck (it has no teleporter: its design's spawn point), and back with the return button
+        // over to the wreck (it has no teleporter: its design's spawn point); at the teleporter again, its return button
+        // sets the player on its pad
         t.click(tele, 1);
         Assert.True((pl.position - g.game.ships[wreck].transf.position).magnitude < 5);
         Assert.Contains("Woooshhh....", t.popups());
@@ -36,7 +36,9 @@ public class J20_CrewTests
         Assert.Equal(2, w.of<Msg_49_SyncCompState>().Count(m => m.blockid == tele));
 
         // teleporters switched off: the list empties
-        t.ship.updatebutton(753);
+        int energy = t.ship.blocksbytype[15].Keys.Single();
+        t.click(energy, 0);
+        t.click(energy, 753);
         g.step(55);
         Assert.False(t.child(tele, "BUTTON-1").activeSelf);
         Assert.Empty(g.errors);
@@ -80,7 +82,9 @@ public class J20_CrewTests
         t.use(dock, "SUBCOMP-191");
         Assert.False(g.plctrl.suiton);
         Assert.Equal(2, t.state(dock));
-        t.ship.updatebutton(543);
+        int elec = t.ship.blocksbytype[16].Keys.Single();
+        t.click(elec, 0);
+        t.click(elec, 543);
         int kept = t.ship.storegrow1[dock][1].time;
         g.step(155);
         Assert.Equal(kept, t.ship.storegrow1[dock][1].time);
@@ -107,10 +111,14 @@ public class J20_CrewTests
         g.step(30);
         Assert.Equal(76, g.plctrl.playerhealth);
 
-        // switched on: 1.5 every half second, up to 80
-        t.ship.updatebutton(757);
-        g.step();
+        // switched on at the electronics console, the player back on that spot: 1.5 every half second, up to 80
+        Transform pl = g.plctrl.transf;
+        (Vector3 spot, Quaternion facing) = (pl.position, pl.rotation);
+        int elec = t.ship.blocksbytype[16].Keys.Single();
+        t.click(elec, 0);
+        t.click(elec, 757);
         Assert.True(t.child(heal, "SCREEN").activeSelf);
+        (pl.position, pl.rotation) = (spot, facing);
         g.step(30);
         Assert.InRange(g.plctrl.playerhealth, 77, 79.9f);
         g.step(60);

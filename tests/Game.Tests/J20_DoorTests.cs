@@ -13,7 +13,7 @@ public class J20_DoorTests
         using var g = new TestGame();
         var t = new J20(g);
         var w = t.connect();
-        int sign = t.spawn(19, 6, 0, 0), bridge = t.spawn(121, 7, 0, 0), board = t.spawn(23, 8, 0, 0), hatch = t.spawn(34, 9, 0, 0);
+        int sign = t.spawn(19, -2, 0, -1), bridge = t.spawn(121, -1, 0, -1), board = t.spawn(23, 0, 0, -1), hatch = t.spawn(34, 1, 0, -1);
 
         // sign rotor: each press flips it, the press goes to the others (Msg_17)
         t.click(sign, 1);
@@ -44,26 +44,33 @@ public class J20_DoorTests
         Assert.Equal(new[] { 2, 1, 2 }, w.of<Msg_49_SyncCompState>().Where(m => m.blockid == board).Select(m => m.state));
 
         // hatch: opened by the player's use on its lid, busy while it moves, closed again after (Msg_44)
-        t.use(hatch, "SUBCOMP-188", Vector3.up);
+        t.use(hatch, "SUBCOMP-188");
         Assert.Equal(1, t.state(hatch));
-        t.use(hatch, "SUBCOMP-188", Vector3.up);
+        t.use(hatch, "SUBCOMP-188");
         Assert.Equal(1, t.state(hatch));
         Assert.Contains("Busy.", t.popups());
         g.stepuntil(() => !g.game.hasanim(t.go(hatch)), 200);
-        t.use(hatch, "SUBCOMP-188", Vector3.up);
+        t.use(hatch, "SUBCOMP-188");
         Assert.Equal(0, t.state(hatch));
         Assert.Equal(new[] { 1, 0 }, w.of<Msg_44_Compcmd>().Where(m => m.compid == hatch).Select(m => m.data1));
         Assert.Empty(g.errors);
     }
 
     [Fact]
-    public void CargoDoorOpensOnlyWithAirOutsideOrFromTheCockpitAndNotWhileOffline()
+    public void CargoDoorOpensOnlyWithAirOutsideOrFromItsConsoleAndNotWhileOffline()
     {
         using var g = new TestGame();
         var t = new J20(g);
         var w = t.connect();
-        int cargo = t.spawn(166, 6, 0, 0);
+        int cargo = t.spawn(166, -1, 0, -1), panel = t.spawn(24, 1, 0, -1);
         Assert.True(t.child(cargo, "SCREEN").activeSelf);
+        // air outside, as the ship's once-a-second look for planets would find it: set just after that look
+        void air()
+        {
+            t.ship.planethaso2 = true;
+            g.stepuntil(() => !t.ship.planethaso2, 60);
+            t.ship.planethaso2 = true;
+        }
 
         // in space: the pressure difference stops the player
         t.click(cargo, 1);
@@ -71,29 +78,31 @@ public class J20_DoorTests
         Assert.Contains("Pressure difference too high! Override from cockpit.", t.popups());
         Assert.Empty(w.of<Msg_17_Sendpress>());
 
-        // the cockpit's "all cargo doors open/close" overrides it
-        t.ship.updatebutton(554);
-        g.step();
+        // the button panel's "all cargo doors open/close" overrides it
+        t.click(panel, 554);
         Assert.Equal(1, t.state(cargo));
-        t.ship.updatebutton(555);
-        g.step();
+        t.click(panel, 555);
         Assert.Equal(0, t.state(cargo));
 
         // on a planet with air the player opens and closes it; the others get the press with the new state
-        t.ship.planethaso2 = true;
+        air();
         t.click(cargo, 1);
         Assert.Equal(1, t.state(cargo));
         t.click(cargo, 1);
         Assert.Equal(0, t.state(cargo));
-        Assert.Equal(new[] { 1, 0 }, w.of<Msg_17_Sendpress>().Select(m => m.buttontype));
+        Assert.Equal(new[] { 1, 0 }, w.of<Msg_17_Sendpress>().Where(m => m.blockid == cargo).Select(m => m.buttontype));
 
-        // cargo doors switched off: screen dark, the press is refused
-        t.ship.updatebutton(547);
-        g.step();
+        // cargo doors switched off at their console (547): screen dark, the press is refused; on again, it opens
+        t.click(panel, 547);
         Assert.False(t.child(cargo, "SCREEN").activeSelf);
         t.click(cargo, 1);
         Assert.Equal(0, t.state(cargo));
         Assert.Contains("Cargodoors  are offline.\nStart them from cockpit.", t.popups());
+        t.click(panel, 547);
+        Assert.True(t.child(cargo, "SCREEN").activeSelf);
+        air();
+        t.click(cargo, 1);
+        Assert.Equal(1, t.state(cargo));
         Assert.Empty(g.errors);
     }
 
@@ -131,8 +140,9 @@ public class J20_DoorTests
         Assert.True(t.child(airlock, "BUTTON-22").activeSelf);
 
         // airlocks switched off: screens dark, the manual lever of door 1 lets the ship's air in (door 2 shuts)
-        t.ship.updatebutton(558);
-        g.step();
+        int elec = t.ship.blocksbytype[16].Keys.Single();
+        t.click(elec, 0);
+        t.click(elec, 558);
         Assert.Equal(110219, t.state(airlock));
         Assert.False(t.child(airlock, "SCREENS").activeSelf);
         long o2 = t.ship.gridid[4].stored;
@@ -148,20 +158,23 @@ public class J20_DoorTests
         using var g = new TestGame();
         var t = new J20(g);
         var w = t.connect();
-        int elevator = t.spawn(39, -2, 0, 0);
+        int elevator = t.spawn(39, -2, 0, 0), elec = t.ship.blocksbytype[16].Keys.Single();
+        Transform pl = g.plctrl.transf;
+        (Vector3 start, Quaternion facing) = (pl.position, pl.rotation);
 
-        // switched off: the elevator refuses when the player walks (left, from the deck's middle) onto its lower pad
-        t.ship.updatebutton(540);
-        g.step();
+        // switched off at the electronics console: the elevator refuses when the player walks (left, from the deck's middle)
+        // onto its lower pad
+        t.click(elec, 0);
+        t.click(elec, 540);
+        (pl.position, pl.rotation) = (start, facing);
         g.closeoverlay();
         g.hold(KeyCode.A, 110);
         Assert.Contains("Elevator has no power. Start from cockpit.", t.popups());
         Assert.False(g.game.hasanim(t.go(elevator)));
-        g.hold(KeyCode.D, 110);
 
         // on again: the elevator goes up when the player steps on its lower pad, and tells the others (Msg_44 OPEN)
-        t.ship.updatebutton(540);
-        g.step();
+        t.click(elec, 540);
+        (pl.position, pl.rotation) = (start, facing);
         Thread.Sleep(600);
         g.hold(KeyCode.A, 110);
         Assert.True(g.game.hasanim(t.go(elevator)));
@@ -227,12 +240,12 @@ public class J20_DoorTests
         g.plctrl.onChatEntered("/renamelift Cargo");
         Assert.Contains("Not looking at a Lift block!", t.popups());
 
-        // switched off: the lift refuses
-        t.ship.updatebutton(540);
-        g.step();
+        // switched off at the electronics console: the lift refuses
+        int elec = t.ship.blocksbytype[16].Keys.Single();
+        t.click(elec, 0);
+        t.click(elec, 540);
         Assert.False(t.child(lift1, "SCREENS").activeSelf);
-        g.lookat(t.child(lift2, "BUTTON-0").transform.position);
-        g.press(button);
+        t.click(lift2, 0);
         Assert.Equal((0, 1), (t.state(lift1), t.state(lift2)));
         Assert.Contains("No power, start from cockpit.", t.popups());
         Assert.Empty(g.errors);
