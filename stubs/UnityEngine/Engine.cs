@@ -1,6 +1,6 @@
 // Stand-in for the Unity player loop: keeps the scene's objects, calls the MonoBehaviour messages,
-// steps coroutines, awaited continuations (the main thread's SynchronizationContext) and deferred Destroy, and advances Time. The program paces frames to real
-// time (Run); a test steps frames directly (Step).
+// steps coroutines, awaited continuations (the main thread's SynchronizationContext) and deferred
+// Destroy, and advances Time. The program paces frames to real time (Run); a test steps frames directly (Step).
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -54,7 +54,7 @@ namespace UnityEngine
             foreach (MonoBehaviour mb in behaviours.ToArray()) if (!mb.destroyed) call(mb, "OnApplicationQuit", null);
         }
 
-        // one frame of dt seconds: Start, fixed steps (FixedUpdate, physics), Update, coroutines, LateUpdate,
+        // one frame of dt seconds: Start, fixed steps (FixedUpdate, physics), Update, awaited continuations, coroutines, LateUpdate,
         // OnGUI, end of frame (deferred Destroy, the keys' Down and Up edges end)
         public static void Step(float dt = 0.02f)
         {
