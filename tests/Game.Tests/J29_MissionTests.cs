@@ -11,23 +11,25 @@ using Xunit;
 public class J29_MissionTests
 {
     // a new game; the player goes to the sector's station (its marker spawns the ship when someone comes near) and the
-    // ship's cockpit targets it
-    static SHIP_Control tostation(TestGame g)
+    // ship's cockpit targets it; the player walks back into the ship and switches the electronics console on at its button
+    static (J20, SHIP_Control) tostation(TestGame g)
     {
-        g.newgame();
+        var t = new J20(g);
         g.plctrl.creative_debug1();
         g.plctrl.onChatEntered("/tp spacestation");
         Assert.True(g.stepuntil(() => g.game.ships.Values.Any(s => s.shipclass == "spacestation"), 100));
         SHIP_Control station = g.game.ships.Values.First(s => s.shipclass == "spacestation");
         g.game.ships[0].networkcommand("settargetship", station.shipid);
         g.step(5);
-        return station;
+        walkinto(g, t.ship);
+        t.click(console(g).BLOCKID, 0);
+        return (t, station);
     }
     static COMP_ConsElectronics console(TestGame g) => (COMP_ConsElectronics)g.game.ships[0].scripts[16].Values.First();
     // the console's mission list as its screen shows it
     static string offered(TestGame g) => console(g).transf.Find("MISS").GetComponent<TextMesh>().text;
-    // the player presses the console's n-th mission button
-    static void take(TestGame g, int n) => console(g).pressButton(n, 1, g.datactrl.playerinfo.playerid, true, false);
+    // the player looks at the button beside the n-th row of the console's mission list and presses the use key
+    static void take(J20 t, int n) => t.click(console(t.g).BLOCKID, n);
     static MissionActive mission(TestGame g, string identifier) => g.game.missions.Values.First(m => m.identifier == identifier);
     static int count(TestGame g, string item) => g.plctrl.itemcount[g.datactrl.itemdata[item].index];
     static PlayerScores scores(TestGame g) => JsonUtility.FromJson<PlayerScores>(File.ReadAllText(Path.Combine(g.data, "Data", "PlayerScores")));
@@ -72,11 +74,11 @@ public class J29_MissionTests
     public void StationOffersMissionsAtTheConsoleTheAcceptedOnesAreFinishedAndPaid()
     {
         using var g = new TestGame();
-        SHIP_Control station = tostation(g);
+        (J20 t, SHIP_Control station) = tostation(g);
         Assert.Equal("Signal\nVisit\nDrone hunt\nJump\nDelivery", offered(g));
 
-        take(g, 5);//Delivery: bring five iron ore; the player has 14
-        take(g, 2);//Visit: board a space station
+        take(t, 5);//Delivery: bring five iron ore; the player has 14
+        take(t, 2);//Visit: board a space station
         g.step(5);
         Assert.Equal("Signal\nDrone hunt\nJump", offered(g));
         Assert.Equal(new[] { "m_reach", "m_disable", "m_jump" }, station.storemiss[0]);
@@ -102,12 +104,14 @@ public class J29_MissionTests
     public void ReachDisableAndJumpObjectivesFollowTheWorld()
     {
         using var g = new TestGame();
-        SHIP_Control station = tostation(g);
-        take(g, 1);//Signal: a beacon 1200 m from the station
+        (J20 t, SHIP_Control station) = tostation(g);
+        take(t, 1);//Signal: a beacon 1200 m from the station
         byte[] data = Utils.serializeNetMsg(new Msg_13_AquireMission(0, console(g).BLOCKID, station.shipid, 0, 1, "m_disable"), false);
         g.netctrl.decodemessageserver(data, data.Length, 1);
         g.step(5);
         Assert.Equal("Visit\nJump\nDelivery", offered(g));
+        take(t, 2);//Jump: to a neighbouring sector, two rows below the first pressed
+        Assert.Equal("Visit\nDelivery", offered(g));
 
         Active_Marker beacon = g.game.markers.Values.Single(m => m.name == "Signal beacon");
         Assert.InRange(Vector3.Distance(beacon.transf.position, station.transf.position), 1200, 1210);
@@ -126,11 +130,9 @@ public class J29_MissionTests
         Assert.Equal(2, count(g, "antibiotics"));
         Assert.Equal(10 + 50 + 5, scores(g).Sscore);//the signal, the hunt, a ship disabled
 
-        take(g, 2);//Jump: to a neighbouring sector
-        g.step(2);
         int target = mission(g, "m_jump").objectives[3].data1[0].y;
         Assert.Contains(target, g.game.galaxymap.sectors[g.game.univ.currentsector].neighbors);
-        walkinto(g, g.game.ships[0]);
+        walkinto(g, t.ship);
         g.plctrl.onChatEntered("/mfmjump " + g.game.galaxymap.sectors[target].printindex);
         g.step(10);
         Assert.Equal(target, g.game.univ.currentsector);
@@ -184,10 +186,8 @@ public class J29_MissionTests
     public void TakenUnknownAndUntargetedMissionsAreRefused()
     {
         using var g = new TestGame();
-        var warnings = new System.Collections.Generic.List<string>();
-        Application.logMessageReceived += (text, stack, type) => { if (type == LogType.Warning) warnings.Add(text); };
-        SHIP_Control station = tostation(g);
-        take(g, 5);//Delivery, taken here
+        (J20 t, SHIP_Control station) = tostation(g);
+        take(t, 5);//Delivery, taken here
         foreach (int block in new[] { console(g).BLOCKID, 40 })//then asked for by a client; the second at no console
         {
             byte[] data = Utils.serializeNetMsg(new Msg_13_AquireMission(0, block, station.shipid, 0, 1, "m_fetch"), false);
@@ -195,8 +195,8 @@ public class J29_MissionTests
         }
         g.step(2);
         Assert.Single(g.game.missions.Values, m => m.identifier == "m_fetch");
-        Assert.Contains("Failed to find mission:m_fetch for ship:1 block:0 current:m_reach,m_enter,m_disable,m_jump", warnings);
-        Assert.Contains("Missing energy console block for mission, id:40", warnings);
+        Assert.Contains("Failed to find mission:m_fetch for ship:1 block:0 current:m_reach,m_enter,m_disable,m_jump", t.warnings);
+        Assert.Contains("Missing energy console block for mission, id:40", t.warnings);
 
         g.plctrl.onChatEntered("/givemission m_nosuch");//creative is on
         Assert.True(popup(g, "There is no mission:m_nosuch"));
@@ -204,8 +204,7 @@ public class J29_MissionTests
         g.game.ships[0].networkcommand("settargetship", -1);
         g.step(2);
         Assert.Equal("No response", offered(g));
-        take(g, 1);
-        g.step(2);
+        Assert.Equal(0, console(g).transf.Find("MISS").childCount);//no mission button to press
         Assert.Equal(2, g.game.missions.Count);//the starting one and Delivery
         Assert.Equal(4, station.storemiss[0].Count);
         Assert.Empty(g.errors);
