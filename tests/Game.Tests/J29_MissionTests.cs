@@ -110,7 +110,7 @@ public class J29_MissionTests
         g.netctrl.decodemessageserver(data, data.Length, 1);
         g.step(5);
         Assert.Equal("Visit\nJump\nDelivery", offered(g));
-        take(t, 2);//Jump: to a neighbouring sector, two rows below the first pressed
+        take(t, 2);//Jump: to a neighbouring sector (row 2, now that Signal and Drone hunt are taken)
         Assert.Equal("Visit\nDelivery", offered(g));
 
         Active_Marker beacon = g.game.markers.Values.Single(m => m.name == "Signal beacon");
