@@ -317,7 +317,6 @@ public partial class DATA_Control : MonoBehaviour
     }
     public void settinggra1(int a)
     {
-        a = 0;
         if (a == tempappsettings.g1 && !initialload)
             return;
         tempappsettings.g1 = refs.menu.g1.value = a;
