@@ -680,7 +680,7 @@ public partial class SHIP_Control : MonoBehaviour
         Transform t2 = ship.cubes[ship.dockport].cube.transform;
 
         
-        int heading = Mathf.RoundToInt((t1.localEulerAngles.y + 360) % 360 / 90);
+        int heading = Mathf.RoundToInt((t1.localEulerAngles.y + 360) % 360 / 90) % 4;
         Vector3 rawdirection = new Vector3();
 
         if (heading == 1) {rawdirection = t2.right;}
