@@ -40,7 +40,7 @@ public class COMP_Hydrop : IComp
 
 		if(shipstore.Count > 0)
 			for(int i=0; i<shipstore.Count && i<plants.Count ;i++)
-	    		if(shipstore[i].itemtype > 0)
+	    		if(shipstore[i] != null && shipstore[i].itemtype > 0)
 				{
 					int tmptime = shipstore[i].time; //== resets timer
 					cmd(CMD.PLANT,i,shipstore[i].itemtype,false); //==has different effects when server/client
