@@ -272,11 +272,15 @@ public class FormulaSolver
 
         for (int ix = 0; ix < tree.Count - 1; ix++)
         {
-            if (tree[ix].type == '-' && (tree[ix + 1].type == 'L' || tree[ix + 1].type == 'P' || tree[ix + 1].type == 'A') && (ix == 0 || System.Array.IndexOf<char>(canstartnegative, tree[ix - 1].type) > -1))
+            if (tree[ix].type == '-' && (tree[ix + 1].type == 'L' || tree[ix + 1].type == 'P' || tree[ix + 1].type == 'A' || tree[ix + 1].type == '(' || tree[ix + 1].type == 'c' || tree[ix + 1].type == 'n') && (ix == 0 || System.Array.IndexOf<char>(canstartnegative, tree[ix - 1].type) > -1))
             {
                 if (toprint != null) toprint.Add("MERGED  " + tree[ix].ToString() + tree[ix + 1].ToString() + " to -1*" + tree[ix + 1].ToString());
-                tree[ix] = new Operation('C', -1f);
-                tree.Insert(ix + 1, new Operation('*'));
+                int end = operandend(tree, ix + 1);
+                while (end + 2 < tree.Count && tree[end + 1].type == '^') end = operandend(tree, tree[end + 2].type == '-' ? end + 3 : end + 2);
+                tree.Insert(end + 1, new Operation(')'));
+                tree[ix] = new Operation('(');
+                tree.Insert(ix + 1, new Operation('C', -1f));
+                tree.Insert(ix + 2, new Operation('*'));
                 ix--;
             }
         }
@@ -461,6 +465,18 @@ public class FormulaSolver
         List<Operation> newstack = new List<Operation>();
         liniarizetree(tree[0], newstack);
         return newstack.ToArray();
+    }
+    private static int operandend(List<Operation> tree, int s)
+    {
+        if (s >= tree.Count) return tree.Count - 1;
+        int e = s, lv = 0;
+        if (tree[e].type == 'P' || tree[e].type == 'A' || tree[e].type == 'c' || tree[e].type == 'n') e++;
+        for (; e < tree.Count; e++)
+        {
+            if (tree[e].type == '(') lv++; else if (tree[e].type == ')') lv--;
+            if (lv <= 0) break;
+        }
+        return e < tree.Count ? e : tree.Count - 1;
     }
     static void liniarizetree(Operation op, List<Operation> newstack)
     {
