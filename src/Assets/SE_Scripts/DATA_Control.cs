@@ -871,7 +871,7 @@ public partial class DATA_Control : MonoBehaviour
                 recipe.ingred[inga] = new Ingredient()
                 {
                     type = itemdata[recipe.ingredients[inga]].index,
-                    count = recipe.ingredientcount[inga],
+                    count = inga < recipe.ingredientcount.Length ? recipe.ingredientcount[inga] : 0,
                 };
             }
         }
