@@ -493,7 +493,7 @@ public partial class DATA_Control : MonoBehaviour
                                 }
                                 else
                                 {
-                                    modsaudios.Add(meshname, new Data_Audio() {bytes = new byte[]{12,12,12,12,12,12}, id = meshname});
+                                    modsaudios[meshname] = new Data_Audio() {bytes = new byte[]{12,12,12,12,12,12}, id = meshname};
                                     Debug.LogWarning(Application.platform.ToString()+" does not suport audio modding, "+meshname+" not loaded.");
                                 }
                             }
