@@ -248,7 +248,7 @@ public partial class GAME_Control : MonoBehaviour {
 		plctrl.dockedidship = -1;
 		plctrl.dockedidvehicle = -1;
 
-		if(refs.menu.modtextpanel.text != "None") {
+		if(refs.menu.modtextpanel.text != "None" || (univ != null && univ.storedmoddata != null && univ.storedmoddata.modnames.Length > 0)) {
 			ConfigData moddata = datactrl.readmods("");
 			datactrl.loadresourcess(datactrl.vanilladata, moddata );
 		}
