@@ -634,7 +634,7 @@ public partial class GAME_Control : MonoBehaviour
         univ.politics[s2, s1] = s3;
       }
     }
-    for (int i = 0; i < maxsize; i++)
+    for (int i = 0; i <= maxsize; i++)
     {
       univ.politics[i, i] = 1000;
     }
