@@ -446,6 +446,7 @@ public partial class GAME_Control : MonoBehaviour
         {
             AnimData script = data[i];
             AnimAction anim = initanimchild(parent, script, null);
+            AnimAction headanim = anim;
             if (enquee)
             {
                 lastanim.nextanim = anim;
@@ -473,7 +474,7 @@ public partial class GAME_Control : MonoBehaviour
             }
             if (script.loop)
             {
-                anim.nextanim = (animations[animations.Count - 1]);
+                anim.nextanim = (headanim);
             }
         }
     }
