@@ -23,11 +23,12 @@ public class ServerInfo{
 internal class ServerListing
     {
         private bool callbacksinitialised;
+        private Callback<LobbyMatchList_t> lobbyListCallback;
 
         public ServerListInfo[] getservers() {
             if (Steam.isConnected) SteamMatchmaking.RequestLobbyList();
             if (Steam.isConnected && !callbacksinitialised) { 
-                Callback<LobbyMatchList_t>.Create(new Callback<LobbyMatchList_t>.DispatchDelegate(this.onLobbyList));
+                lobbyListCallback = Callback<LobbyMatchList_t>.Create(new Callback<LobbyMatchList_t>.DispatchDelegate(this.onLobbyList));
                 SteamMatchmaking.AddRequestLobbyListResultCountFilter(60);
                 callbacksinitialised = true;
             }
