@@ -1,5 +1,6 @@
 using Steamworks;
 using System;
+using System.Collections.Generic;
 using UnityEngine;
 
 internal class SteamServer : ServerAdapter
@@ -37,6 +38,7 @@ internal class SteamServer : ServerAdapter
         private ReliableStackReceive[] reliablerec;
 
         private bool callbackscreated;
+        private readonly List<object> callbackrefs = new List<object>();
         private int maxconnections;
         private int servermaxconlen;
 
@@ -119,12 +121,12 @@ internal class SteamServer : ServerAdapter
 
             if (!callbackscreated)
             {
-                Callback<LobbyCreated_t>.Create(new Callback<LobbyCreated_t>.DispatchDelegate(this.OnLobbyCreated));
-                Callback<P2PSessionRequest_t>.Create(new Callback<P2PSessionRequest_t>.DispatchDelegate(this.OnP2PSessionRequest));
-                Callback<LobbyEnter_t>.Create(new Callback<LobbyEnter_t>.DispatchDelegate(this.OnLobbyEntered));
-                Callback<GameLobbyJoinRequested_t>.Create(new Callback<GameLobbyJoinRequested_t>.DispatchDelegate(this.onJoinRequest));
-                Callback<P2PSessionConnectFail_t>.Create(new Callback<P2PSessionConnectFail_t>.DispatchDelegate(this.OnP2PSessionConnectFail));
-                Callback<SocketStatusCallback_t>.Create(new Callback<SocketStatusCallback_t>.DispatchDelegate(this.OnSocketStatusCallback));
+                callbackrefs.Add(Callback<LobbyCreated_t>.Create(new Callback<LobbyCreated_t>.DispatchDelegate(this.OnLobbyCreated)));
+                callbackrefs.Add(Callback<P2PSessionRequest_t>.Create(new Callback<P2PSessionRequest_t>.DispatchDelegate(this.OnP2PSessionRequest)));
+                callbackrefs.Add(Callback<LobbyEnter_t>.Create(new Callback<LobbyEnter_t>.DispatchDelegate(this.OnLobbyEntered)));
+                callbackrefs.Add(Callback<GameLobbyJoinRequested_t>.Create(new Callback<GameLobbyJoinRequested_t>.DispatchDelegate(this.onJoinRequest)));
+                callbackrefs.Add(Callback<P2PSessionConnectFail_t>.Create(new Callback<P2PSessionConnectFail_t>.DispatchDelegate(this.OnP2PSessionConnectFail)));
+                callbackrefs.Add(Callback<SocketStatusCallback_t>.Create(new Callback<SocketStatusCallback_t>.DispatchDelegate(this.OnSocketStatusCallback)));
                 callbackscreated = true;
             }
             return true;
@@ -281,7 +283,7 @@ internal class SteamServer : ServerAdapter
                     stats.rec((int)bytesread);
                     for (int FromIndex = 0; FromIndex < maxconnectionlength; FromIndex++)
                     {
-                        if (senderP2P == serverconnections2[FromIndex])
+                        if (serverconnections1[FromIndex] && senderP2P == serverconnections2[FromIndex])
                         {
                             byte myindex = recBuffer[bytesread-1];
                             if (!CONSTS.reliablemsgindexes[recBuffer[0]])
@@ -409,6 +411,7 @@ internal class SteamServer : ServerAdapter
 
         //RELIABLE STUFF
         private bool callbackscreated = false;
+        private readonly List<object> callbackrefs = new List<object>();
         private bool isconnectingorconnected;
         private ReliableStackSend reliablesend;
         private ReliableStackReceive reliablerec;
@@ -440,12 +443,12 @@ internal class SteamServer : ServerAdapter
             SteamNetworking.AllowP2PPacketRelay(true);
             if (!callbackscreated)
             {
-                Callback<LobbyEnter_t>.Create(new Callback<LobbyEnter_t>.DispatchDelegate(this.OnLobbyEntered));
+                callbackrefs.Add(Callback<LobbyEnter_t>.Create(new Callback<LobbyEnter_t>.DispatchDelegate(this.OnLobbyEntered)));
                 callbackscreated = true;
-                Callback<P2PSessionRequest_t>.Create(new Callback<P2PSessionRequest_t>.DispatchDelegate(this.OnP2PSessionRequest));
-                Callback<GameLobbyJoinRequested_t>.Create(new Callback<GameLobbyJoinRequested_t>.DispatchDelegate(this.onJoinRequest));
-                Callback<P2PSessionConnectFail_t>.Create(new Callback<P2PSessionConnectFail_t>.DispatchDelegate(this.OnP2PSessionConnectFail));
-                Callback<SocketStatusCallback_t>.Create(new Callback<SocketStatusCallback_t>.DispatchDelegate(this.OnSocketStatusCallback));
+                callbackrefs.Add(Callback<P2PSessionRequest_t>.Create(new Callback<P2PSessionRequest_t>.DispatchDelegate(this.OnP2PSessionRequest)));
+                callbackrefs.Add(Callback<GameLobbyJoinRequested_t>.Create(new Callback<GameLobbyJoinRequested_t>.DispatchDelegate(this.onJoinRequest)));
+                callbackrefs.Add(Callback<P2PSessionConnectFail_t>.Create(new Callback<P2PSessionConnectFail_t>.DispatchDelegate(this.OnP2PSessionConnectFail)));
+                callbackrefs.Add(Callback<SocketStatusCallback_t>.Create(new Callback<SocketStatusCallback_t>.DispatchDelegate(this.OnSocketStatusCallback)));
             }
             SteamMatchmaking.JoinLobby((CSteamID)UInt64.Parse(_lobbyid));
             connectedat = Utils.now;
@@ -500,6 +503,12 @@ internal class SteamServer : ServerAdapter
         }
 
         void OnLobbyEntered(LobbyEnter_t result) {
+            if (result.m_EChatRoomEnterResponse != (uint)EChatRoomEnterResponse.k_EChatRoomEnterResponseSuccess) {
+                Debug.Log("Failed to join lobby " + result.m_ulSteamIDLobby + " response:" + result.m_EChatRoomEnterResponse);
+                isconnectingorconnected = false;
+                if (onDisconnected != null) onDisconnected(0);
+                return;
+            }
             lobbyID = (CSteamID)result.m_ulSteamIDLobby;
             string tempSteamID = SteamMatchmaking.GetLobbyData(lobbyID, "hostid");
             hostid = (CSteamID)UInt64.Parse(tempSteamID);            
@@ -544,6 +553,7 @@ internal class SteamServer : ServerAdapter
 
         public void Update() {
             timer05s -= Time.deltaTime; if (timer05s < 0) { timer05s = 0.5f; if (haspeers) {checkdisconnects(); } }
+            if (haspeers) readpackets();
             timer2s -= Time.deltaTime; if (timer2s < 0f) { timer2s = 2f;
                 send(new Msg_14_Ping() { stamp = Utils.now, myping=_ping, session = session, playtime = Mathf.RoundToInt(0.001f * Utils.elapsed(connectedat)) });
             }
@@ -555,6 +565,8 @@ internal class SteamServer : ServerAdapter
         private P2PSessionState_t _sesionstate;
         void checkdisconnects() {
             if (!SteamNetworking.GetP2PSessionState(hostid, out _sesionstate)) { Disconnect(14); return; }
+        }
+        void readpackets() {
             while (SteamNetworking.IsP2PPacketAvailable(out uint messageSize, 0))
             {
                 if(SteamNetworking.ReadP2PPacket(recBuffer, (uint)recBuffer.Length, out uint bytesread, out CSteamID senderP2P, 0) == true)
