@@ -522,7 +522,7 @@ public partial class PLAYER_Control : MonoBehaviour
                                     {
                                         int smoved = itemstack(inv[fromTo[c]][i], inv[4][t]);
                                         itemsmoved += smoved;
-                                        canvctrl.additem(itemtype, smoved);
+                                        canvctrl.additem(itemtype, -smoved);
                                     }
                                 }
                                 for (int t = 1; t < inv[4].Length && inv[fromTo[c]][i].type > 0; t++) //otyher belt
@@ -531,7 +531,7 @@ public partial class PLAYER_Control : MonoBehaviour
                                     {
                                         int smoved = itemstack(inv[fromTo[c]][i], inv[4][t]);
                                         itemsmoved += smoved;
-                                        canvctrl.additem(itemtype, smoved);
+                                        canvctrl.additem(itemtype, -smoved);
                                     }
                                 }
                             }
