@@ -173,7 +173,7 @@ public partial class SHIP_Control : MonoBehaviour {
         Data_Loot ld = datactrl.lootdata[lootidentifier];
         int currentslot = 1;
 
-		if (Random.Range (0, ld.chanceempty + 1) < 100) {
+		if (Random.Range (0, 100) >= ld.chanceempty) {
 			for (int i = 0; i < ld.items.Length; i++) {
 				if (currentslot >= ld.maxitems) {
 					break;
@@ -601,6 +601,9 @@ public partial class SHIP_Control : MonoBehaviour {
 							for(int r = 0; r < 1000; r++){
 								Item fetched = new Item ();
 								int foundnumber = Mathf.Min(slot.size,items[i].size);
+								if (foundnumber <= 0) {
+									break;
+								}
 								items[i].size-=foundnumber;
 								plctrl.itemstack (slot, fetched, foundnumber);
 								fetcheditems.Add (fetched);
