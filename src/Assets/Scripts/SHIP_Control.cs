@@ -161,7 +161,7 @@ public partial class SHIP_Control : MonoBehaviour
     }
     public string updatewalls(bool buildordestroy, Vector3 pos1, int rot, Vector3 pos2)//rot=0 for x+1 pos, =1 for z+1
     {
-        rot = Mathf.RoundToInt(((rot + 360) % 360) / 90f);
+        rot = Mathf.RoundToInt(((rot + 360) % 360) / 90f) % 4;
         if (rot == 2)
         {
             rot = 0;
@@ -201,7 +201,11 @@ public partial class SHIP_Control : MonoBehaviour
             {
                 return "Can't spawn under hull.";
             }
-            string[] _dcks = wallstosave == null ? new string[0] : wallstosave.Split('|');
+            if (wallstosave == null)
+            {
+                wallstosave = "";
+            }
+            string[] _dcks = wallstosave.Split('|');
             string _maketorn = "";
 
             string _new = Mathf.RoundToInt(pos1.x) + "," + Mathf.RoundToInt(pos1.z) + "," + rot + ",1";
@@ -382,6 +386,7 @@ public partial class SHIP_Control : MonoBehaviour
                 _new += "|";
             }
         }
+        string _oldwalls = wallstosave, _oldfloors = floorstosave;
         _tmpsplitter = wallstosave.Split('|');
         wallstosave = "";
         for (int i = 0; i < _tmpsplitter.Length; i++)
@@ -427,6 +432,8 @@ public partial class SHIP_Control : MonoBehaviour
         string _r = spawnhull(_new, wallstosave, floorstosave, "", "", thicknesstosave, deckheighttosave);
         if (_r != "ok")
         {
+            wallstosave = _oldwalls;
+            floorstosave = _oldfloors;
             return _r;
         }
         if (netctrl.cansend)
