@@ -33,6 +33,7 @@ public class Node
         set
         {
             _go = value;
+            transf = value != null ? value.transform : null;
         }
     }
     public void addmesh(Mesh mesh,Material mat)
