@@ -203,6 +203,7 @@ internal class ReliableStackReceive
         if (msgindex == start)
         {
             //direct call Process
+            quee[msgindex] = null;
             if (Process != null)
                 Process(msg, length, conid);
             start = (start + 1) % 256;
@@ -225,7 +226,7 @@ internal class ReliableStackReceive
                         break;
                     start = (start + 1) % 256;
                 }
-                for (int i = 0; i < end; i++)
+                for (int i = 0; start == i && i < end; i++)
                 {
                     if (!check(i))
                         break;
@@ -242,8 +243,10 @@ internal class ReliableStackReceive
     {
         if (quee[index] == null)
             return false;
+        byte[] queued = quee[index];
+        quee[index] = null;
         if (Process != null)
-            Process(quee[index], queemsglen[index], conid);
+            Process(queued, queemsglen[index], conid);
         return true;
     }
     public int getnetwindowsize()
