@@ -118,7 +118,7 @@ public class COMP_Teleporter : IComp
                 shipids[nextid] = target.shipid;
             }
 
-            if(shipids[nextid] == target.shipid)
+            if(shipids[nextid] == target.shipid && (target.transf.transform.position-transf.position).magnitude < 300)
             {      
                 nextid++;
                 if(nextid>9)
@@ -129,7 +129,7 @@ public class COMP_Teleporter : IComp
         for(int n=nextid; n<10; n++)
         {
             //Check if target changed
-            if(shipids[nextid] > -1)
+            if(shipids[n] > -1)
             {
                 texts[n].gameObject.SetActive(false);
                 buttons[n].SetActive(false);
