@@ -796,8 +796,11 @@ public partial class PLAYER_Control : MonoBehaviour
                 }
             }
 
-            transf.position = drivevehicle.getseatpos(seatblocktype);
-            transf.rotation = drivevehicle.getseatrot(seatblocktype);
+            if (drivevehicle != null)
+            {
+                transf.position = drivevehicle.getseatpos(seatblocktype);
+                transf.rotation = drivevehicle.getseatrot(seatblocktype);
+            }
 
             if(seatblocktype == 1)
             {
