@@ -330,7 +330,7 @@ public partial class PLAYER_Control : MonoBehaviour
                     else
                     {
                         int team = -3;
-                        int.TryParse(where, out team);
+                        if (!int.TryParse(where, out team)) team = -3;
                         int id2 = -1,id1= -1;
                         float distancemin = 10000000000000000;
                         foreach (SHIP_Control ship in this.gamectrl.ships.Values)
