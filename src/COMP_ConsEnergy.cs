@@ -529,7 +529,7 @@ public class COMP_ConsEnergy : IComp
         foreach (ScreenData s in screens)
         {
             if (s.subsyst > 0)
-                s.go.SetActive(shipctrl.systemstats[s.subsyst,s.systid] == 1);
+                s.go.SetActive(ison && haspower && shipctrl.systemstats[s.subsyst,s.systid] == 1);
         }
         bool playMolly = false;
         bool playflashlight = false;
