@@ -385,12 +385,13 @@ public class COMP_Holder : IComp
         {
             bool hasequip = transf.GetChild(i-1).childCount>0;
 
-            if(hasequip&&store[i].type==0)
+            if(hasequip&&(store[i].type==0||loaded[i-1]!=meshname(store[i].type)))
             {
                 MonoBehaviour.Destroy(transf.GetChild(i-1).GetChild(0).gameObject);
                 loaded[i-1]="";
+                hasequip=false;
             }
-            else if(!hasequip&&store[i].type>0)
+            if(!hasequip&&store[i].type>0)
             {
                 loaded[i-1] = datactrl.itemiddata[store[i].type].equipmesh;
                 if(loaded[i-1]==null||loaded[i-1].Length==0)
@@ -411,6 +412,12 @@ public class COMP_Holder : IComp
 
             }
         }
+    }
+
+    private string meshname(int type)
+    {
+        string mesh = datactrl.itemiddata[type].equipmesh;
+        return (mesh==null||mesh.Length==0)?"i_default":mesh;
     }
 
     public void onDestroy(bool dropitems)
