@@ -737,7 +737,7 @@ public partial class GAME_Control : MonoBehaviour
 
     public int targetnextasteroid(int shipid, int previd, float range)
     {
-        if (previd < 0) { var o = targetasteroidcombined(shipid, range); return o.y; }
+        if (previd < 0) { return targetasteroid(shipid, range); }
 
         bool reached = false;
 
@@ -755,6 +755,9 @@ public partial class GAME_Control : MonoBehaviour
                 }
                 continue;
             }
+
+            float nextdist = (fieldpos - val.transf.position).sqrMagnitude;
+            if (nextdist > range) { continue; }
 
             return val.id;
         }
