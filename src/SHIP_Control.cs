@@ -332,7 +332,7 @@ public partial class SHIP_Control : MonoBehaviour
 
         Vector3 currspeed = rb.angularVelocity;
         float currspeedmag = currspeed.magnitude;
-        int genforce = Mathf.Min(150, (spdthrrotele + spdthrrotwater));
+        int genforce = Mathf.Min(150, ((gridid[0].stored > gridid[0].tempconsume && consthrrotele > 0 ? spdthrrotele : 0) + (gridid[3].stored > gridid[3].tempconsume && consthrrotwater > 0 ? spdthrrotwater : 0)));
         float alignfactor = (Vector3.Dot(cam.forward, transf.forward) + Vector3.Dot(cam.up, transf.up)) / 2f;
         float alignfactordiff = alignfactor - _alignfactor;
         _alignfactor = alignfactor;
