@@ -405,6 +405,10 @@ class SUBCOMP_Buttons{
         {
             shipctrl.Timer01s += onspeedchanged;
         }
+        if (text_dock != null)
+        {
+            shipctrl.onDockUpdate += ondockchanged;
+        }
         if (text_spdrot != null)
         {
             shipctrl.Timer01s += onrotchanged;
@@ -1346,7 +1350,7 @@ class SUBCOMP_Buttons{
     {
         if (preventupdate) return;
         missionlist = new List<MissionData>();
-        if (shipctrl.targettype == (int)CMD.ACT_TRGSETSHIPID && shipctrl.targetid>-1)
+        if (shipctrl.targettype == (int)CMD.ACT_TRGSETSHIPID && shipctrl.targetid>-1 && gamectrl.ships.ContainsKey(shipctrl.targetid))
         {
             SHIP_Control othershipctrl = gamectrl.ships[shipctrl.targetid];
             foreach (KeyValuePair<int, List<string>> m in othershipctrl.storemiss)
