@@ -1105,7 +1105,7 @@ public class COMP_Cockpit : IComp {
 			//aim turrets
 			shipctrl.aimturrets(shipctrl.transf.InverseTransformPoint(playerhead.position + playerhead.forward * 400f), false, activeweapons, true);
 			updateplayerheadpos = true;
-		} else if(thirdpersontype >= STATE.CAMTURRETONE && thirdpersontype < STATE.CAMTURRETGROUP) { //turretview
+		} else if(thirdpersontype >= STATE.CAMTURRETONE && thirdpersontype <= STATE.CAMTURRETGROUP) { //turretview
 			//break views
 			if(key.boosters) {
 				cmd(CMD.COCKPITNEWTYPE, 0, 0, true);
