@@ -8,6 +8,7 @@ public partial class SHIP_Control : MonoBehaviour {
         if (newdesign == null || newdesign.Length < 2 || !newdesign.Contains("|") || !newdesign.Contains(",")) { planneddesignvolume.Clear(); return; }
         string[] s0 = newdesign.Split('|');
         if (s0.Length < 2) { planneddesignvolume.Clear(); return; }
+        planneddesignvolume.Clear();
         try {
             int basey = int.Parse(s0[0]);
             for (int l=1; l<s0.Length; l++) {
