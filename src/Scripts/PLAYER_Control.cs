@@ -526,6 +526,7 @@ public partial class PLAYER_Control : MonoBehaviour
             {
                 downhitdist = 100;
                 selectlastraw = null;
+                selectlastrawdown = null;
                 selectrotateto = null;
             }
             if (hitobject != null)
