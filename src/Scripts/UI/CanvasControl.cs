@@ -195,7 +195,7 @@ public partial class PLAYER_Control : MonoBehaviour
 						}
 					}
 					// item slot 1 == toolbelt
-					bool flag27 = !this.interact.isinteracting && this.dockedidship > -1 && this.magboots != 6 && this.magboots != 11 && this.inv[1][this.beltselect].type > 0  && datactrl.itemiddata[this.inv[1][this.beltselect].type].type == "tool";
+					bool flag27 = !this.interact.isinteracting && this.dockedidship > -1 && gamectrl.ships.ContainsKey(this.dockedidship) && this.magboots != 6 && this.magboots != 11 && this.inv[1][this.beltselect].type > 0  && datactrl.itemiddata[this.inv[1][this.beltselect].type].type == "tool";
 					if (flag27)
 					{
 						ship = gamectrl.ships[this.dockedidship];
