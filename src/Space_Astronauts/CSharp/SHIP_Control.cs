@@ -597,7 +597,7 @@ public partial class SHIP_Control : MonoBehaviour
             {
                 Vector2 ra = UnityEngine.Random.insideUnitCircle * 200;
                 Vector3 checkplus = new Vector3(ra.x, 0, ra.y);
-                ai_checkpoint = checkplus + transf.position + transf.forward * 20;
+                ai_checkpoint = checkplus + transf.forward * 20;
             }
             else
             {
