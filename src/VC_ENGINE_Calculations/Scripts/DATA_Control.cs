@@ -518,7 +518,7 @@ public partial class DATA_Control : MonoBehaviour
 
                         newtriarray.Add(index);
                         verts.Add(overts[intparser[0] - 1]);
-                        uv.Add(datspl.Length > 1 ? ouvs[intparser[1] - 1] : new Vector2());
+                        uv.Add(datspl.Length > 1 && datspl[1].Length > 0 ? ouvs[intparser[1] - 1] : new Vector2());
                         normals.Add(datspl.Length > 2 ? onormals[intparser[2] - 1] : new Vector3());
                         index++;
                     }
