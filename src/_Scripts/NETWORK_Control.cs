@@ -1446,7 +1446,7 @@ public class NETWORK_Control : MonoBehaviour
 
     void processmsg11(Msg_11_Chatprivate msg)
     {
-        if(msg.recipient.ToLower() == datactrl.playerinfo.name.Replace(" ", ""))
+        if(msg.recipient.ToLower() == datactrl.playerinfo.name.Replace(" ", "").ToLower())
         {
             plctrl.printinchat("(PRIVATE)" + msg.sender + ":" + msg.text);
         }
