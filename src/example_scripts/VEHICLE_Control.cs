@@ -230,7 +230,7 @@ public class VEHICLE_Control : MonoBehaviour, IVehicle
     public void destroyvehicle(bool explosionvfx)
     {
         gamectrl.removevehicle(vehicleid);
-        for (int i = 0; i < transf.childCount; i++)
+        for (int i = transf.childCount - 1; i >= 0; i--)
         {
             GameObject child = transf.GetChild(i).gameObject;
             if (child.name.StartsWith("PLAYER"))
