@@ -1012,7 +1012,7 @@ public class COMP_ConsElectronics : COMP_ConsEnergy
             return;
 		}
 
-		if (shipctrl.targettype == 1 && shipctrl.targetid > -1)
+		if (shipctrl.targettype == 1 && shipctrl.targetid > -1 && gamectrl.ships.ContainsKey(shipctrl.targetid))
 		{
             SHIP_Control shipctrlother = gamectrl.ships[shipctrl.targetid];
 
