@@ -34,7 +34,8 @@ public class FormulaSolverTests
     public void MinusDivisionModuloAndNegatedPerlinKeepTheirOrder()
     {
         foreach (var (formula, expected) in new[] { ("a = 6; a - 2 + 3", 7f), ("a = 6; a - 2 - 3", 1f), ("a = 6; a * 3 - 4 / 2 + 1", 17f),
-            ("a = 6; a / 3 * 2", 4f), ("10 % 4", 2f), ("a = 6; a * 7 % 4", 2f) })
+            ("a = 6; a / 3 * 2", 4f), ("10 % 4", 2f), ("a = 6; a * 7 % 4", 2f), ("a = 2; 8 / -a", -4f), ("a = 2; 2 ^ -a", 0.25f),
+            ("a = 3; -a ^ 2", -9f), ("-(1 + 2) * 2", -6f), ("a = 2; 7 - -clamp01(a) * 3", 10f) })
             Assert.Equal(expected, FormulaSolver.process(formula, false).execute(0, 0, 0));
         Assert.Equal(-Perlin(0.6f, 3.4f, 5.8f), FormulaSolver.process("-Perlin(2)", false).execute(0.3f, 1.7f, 2.9f), 5);
     }

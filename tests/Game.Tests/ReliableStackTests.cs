@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using Xunit;
 
 public class ReliableStackTests
@@ -21,6 +22,21 @@ public class ReliableStackTests
         rec.Received(sent[0], 3);
         Assert.Equal(new byte[] { 10, 11, 12 }, got);
         Assert.True(rec.canprocessonspot());
+    }
+
+    [Fact]
+    public void ReceiverDeliversEachMessageOnceOverTheIndexWrap()
+    {
+        var got = new List<int>();
+        var rec = new ReliableStackReceive((m, len, con) => got.Add(m[1] + 256 * m[2]), (r, con) => Assert.Fail(r), 1);
+        var order = new List<int>();
+        for (int n = 0; n < 600; n++) order.Add(n);
+        order.RemoveAll(n => n == 253 || n == 254);// across the wrap: 255 and the next lap's first come before them
+        order.InsertRange(order.IndexOf(256) + 1, new[] { 253, 254 });
+        order.Remove(302);// a lap later, one comes two ahead
+        order.Insert(order.IndexOf(300), 302);
+        foreach (int n in order) rec.Received(new byte[] { 40, (byte)n, (byte)(n / 256), (byte)n }, 4);
+        Assert.Equal(Enumerable.Range(0, 600), got);
     }
 
     [Fact]
