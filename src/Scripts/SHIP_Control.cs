@@ -119,7 +119,7 @@ public partial class SHIP_Control : MonoBehaviour
                     string invql = prop + "|";
                     for (int j = 0; j < ql.Count; j++)
                     {
-                        invql = invql + ql[j].time + "," + ql[j].itemtype + (j == ql.Count - 1 ? "" : ",");
+                        invql = invql + (ql[j] == null ? "0,0" : ql[j].time + "," + ql[j].itemtype) + (j == ql.Count - 1 ? "" : ",");
                     }
                     if (invql.Length > 5)
                     {
