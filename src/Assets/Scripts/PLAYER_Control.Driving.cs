@@ -7,7 +7,7 @@ using Steamworks;
 public partial class PLAYER_Control : MonoBehaviour
 {
     //helper for interactions - make sure its
-#if false //InteractData is the class in Scripts/SHIP/Ship.2.cs
+#if false //InteractData is the class in PLAYER_Control.NestedTypes.cs
     public struct InteractData
     {
         public int entityid;
