@@ -951,26 +951,22 @@ public class PDA_Control : MonoBehaviour
         float num4 = (designer_corners[1].position - designer_corners[0].position).magnitude;
         float num5 = (designer_corners[1].position - designer_corners[2].position).magnitude;
         float num6 = ((a * a - b * b) / num4 + num4) / 2f;
-        bool flag = num6 > num4 || num6 < 0f;
-        if (flag)//overflow x
+        if (num6 > num4 || num6 < 0f)//overflow x
         {
             return;
         }
         float num7 = num6 / num4;
-        bool flag2 = num7 > 1f || num7 < 0f;
-        if (flag2)//normalized x
+        if (num7 > 1f || num7 < 0f)//normalized x
         {
             return;
         }
         float num8 = ((b * b - num3 * num3) / num5 + num5) / 2f;
-        bool flag3 = num8 > num5 || num8 < 0f;
-        if (flag3)//overflow y
+        if (num8 > num5 || num8 < 0f)//overflow y
         {
             return;
         }
         float num9 = (num5 - num8) / num5;
-        bool flag4 = num9 > 1f || num9 < 0f;
-        if (flag4)//normalized y
+        if (num9 > 1f || num9 < 0f)//normalized y
         {
             return;
         }

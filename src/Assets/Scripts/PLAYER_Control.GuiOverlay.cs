@@ -12,78 +12,65 @@ public partial class PLAYER_Control : MonoBehaviour
 {
 	private void OnGUI()
 	{
-		bool flag = netctrl.gamestage >= 5;
-		if (flag)
+		if (netctrl.gamestage >= 5)
 		{
-			bool flag2 = !this.showgui;
-			if (!flag2)
+			if (this.showgui)
 			{
-				bool flag3 = this.gamepause;
-				if (!flag3)
+				if (!this.gamepause)
 				{
 					bool cansend = netctrl.cansend;
 					if (cansend)
 					{
 						Vector2Int netwindowsize = netctrl.getnetwindowsize();
-						bool flag4 = netwindowsize.x > -1 && netwindowsize.y > -1;
-						if (flag4)
+						if (netwindowsize.x > -1 && netwindowsize.y > -1)
 						{
 							GUI.Label(new Rect((float)Screen.width * 0.01f, (float)Screen.height * 0.125f, 1000f, 1000f), "NET QUEUE: ↑" + netwindowsize.x.ToString() + " ↓" + netwindowsize.y.ToString());
 						}
 					}
-					bool flag5 = this.showdebug && netctrl.ismultiplayer;
-					if (flag5)
+					if (this.showdebug && netctrl.ismultiplayer)
 					{
 						int num = 0;
 						GUI.Label(new Rect(300f, 85f, 20f, 20f), "Net msg. counts:", this.guiStyle);
 						for (int i = 0; i < netctrl.msgcounts.Length; i++)
 						{
-							bool flag6 = netctrl.msgcounts[i] > 0;
-							if (flag6)
+							if (netctrl.msgcounts[i] > 0)
 							{
 								GUI.Label(new Rect(30f, (float)(100 + num * 15), 100f, 20f), i.ToString() + ":" + netctrl.msgcounts[i].ToString(), this.guiStyle);
 								num++;
 							}
 						}
 					}
-					bool flag7 = this.showdebug;
-					if (flag7)
+					if (this.showdebug)
 					{
 						foreach (Active_Marker active_Marker in gamectrl.markers.Values)
 						{
-							bool flag8 = active_Marker.name.Length < 1 && active_Marker.image.Length < 1;
-							if (flag8)
+							if (active_Marker.name.Length < 1 && active_Marker.image.Length < 1)
 							{
 								Vector3 vector = this.refs.pl.camera2.WorldToScreenPoint(active_Marker.transf.position);
-								bool flag9 = vector.z > 0f;
-								if (flag9)
+								if (vector.z > 0f)
 								{
 									GUI.Label(new Rect(vector.x - 4f, (float)Screen.height - vector.y - 4f, 30f, 30f), "+");
 								}
 							}
 						}
 					}
-					bool flag10 = this.showdebug;
-					if (flag10)
+					if (this.showdebug)
 					{
 						foreach (IVehicle vehicle in gamectrl.vehicles.Values)
 						{
 							Vector3 vector2 = this.refs.pl.camera2.WorldToScreenPoint(vehicle.transf.position);
-							bool flag11 = vector2.z > 0f;
-							if (flag11)
+							if (vector2.z > 0f)
 							{
 								GUI.Label(new Rect(vector2.x - 4f, (float)Screen.height - vector2.y - 4f, 30f, 30f), "o-o");
 							}
 						}
 					}
-					bool flag12 = !this.interact.isinteracting;
-					if (flag12)
+					if (!this.interact.isinteracting)
 					{
 						bool cansend2 = netctrl.cansend;
 						if (cansend2)
 						{
-							bool flag13 = !this.hideplayernames;
-							if (flag13)
+							if (!this.hideplayernames)
 							{
 								using (IEnumerator<NETWORK_Control.MPPlayer> enumerator3 = ((IEnumerable<NETWORK_Control.MPPlayer>)netctrl.mpplayers).GetEnumerator())
 								{
@@ -95,12 +82,10 @@ public partial class PLAYER_Control : MonoBehaviour
 										{
 											Vector3 vector3 = p.head.position - this.transf.position;
 											float mag = vector3.magnitude;
-											bool flag14 = this.showdebug || !this.shownamesonproximityonly || mag <= 10000f;
-											if (flag14)
+											if (this.showdebug || !this.shownamesonproximityonly || mag <= 10000f)
 											{
 												Vector3 vector4 = this.refs.pl.camera2.WorldToScreenPoint(p.head.position);
-												bool flag15 = vector4.z > 0f;
-												if (flag15)
+												if (vector4.z > 0f)
 												{
 													GUI.Label(new Rect(vector4.x - 11f, (float)Screen.height - vector4.y - 10f, 100f, 100f), p.name);
 												}
@@ -111,25 +96,21 @@ public partial class PLAYER_Control : MonoBehaviour
 							}
 						}
 					}
-					bool flag16 = !this.interact.isinteracting;
-					if (flag16)
+					if (!this.interact.isinteracting)
 					{
 						using (List<GAME_Control.HighlightedMissionGo>.Enumerator enumerator4 = gamectrl.missionhighlatego.GetEnumerator())
 						{
 							while (enumerator4.MoveNext())
 							{
 								GAME_Control.HighlightedMissionGo mgo = enumerator4.Current;
-								bool flag17 = mgo.tr != null;
-								if (flag17)
+								if (mgo.tr != null)
 								{
 									Vector3 vector5 = this.refs.pl.camera2.WorldToScreenPoint(mgo.tr.position);
-									bool flag18 = vector5.z > 0f;
-									if (flag18)
+									if (vector5.z > 0f)
 									{
 										GUI.Label(new Rect(vector5.x + 90f, (float)Screen.height - vector5.y - 33f, 600f, 600f), "<size=50><color=white>" + mgo.text + "</color></size>");
 									}
-									bool flag19 = vector5.z > 0f;
-									if (flag19)
+									if (vector5.z > 0f)
 									{
 										GUI.DrawTexture(new Rect(vector5.x - 40f, (float)Screen.height - vector5.y - 40f, 126f, 126f), this.refs.mat.highlightimg);
 									}
@@ -137,14 +118,12 @@ public partial class PLAYER_Control : MonoBehaviour
 							}
 						}
 					}
-					bool flag20 = this.showdebug || (this.magboots == 6 && this.drivecockpit_ship != null);
-					if (flag20)
+					if (this.showdebug || (this.magboots == 6 && this.drivecockpit_ship != null))
 					{
 						float num2 = 0f;
 						int num3 = -1;
 						Vector3 position = this.transf.position;
-						bool flag21 = this.showdebug;
-						if (flag21)
+						if (this.showdebug)
 						{
 							num2 = 100000f;
 						}
@@ -153,20 +132,17 @@ public partial class PLAYER_Control : MonoBehaviour
 							num2 = this.drivecockpit_ship.sensorrange;
                             num3 = this.drivecockpit_ship.targettype == 18 ? this.drivecockpit_ship.targetid : -1;
 						}
-						bool flag22 = num2 > 10f;
-						if (flag22)
+						if (num2 > 10f)
 						{
 							foreach (Active_Asteroid active_Asteroid in gamectrl.asteroids.Values)
 							{
 								Vector3 position2 = active_Asteroid.obj.transform.position;
 								Vector3 vector6 = position - position2;
 								float mag2 = vector6.magnitude;
-								bool flag23 = mag2 > num2;
-								if (!flag23)
+								if (!(mag2 > num2))
 								{
 									Vector3 vector7 = this.refs.pl.camera2.WorldToScreenPoint(position2);
-									bool flag24 = vector7.z > 0f;
-									if (flag24)
+									if (vector7.z > 0f)
 									{
 										GUI.Label(new Rect(vector7.x - 11f, (float)Screen.height - vector7.y - 10f, 190f, 190f), " O    " + active_Asteroid.mainresource + "\n\t" + Utils.disttostring(mag2) + ((num3 == active_Asteroid.id) ? ("\n\n\n" + active_Asteroid.resname) : ""));
 									}
@@ -175,8 +151,7 @@ public partial class PLAYER_Control : MonoBehaviour
 						}
 					}
 					SHIP_Control ship;
-                    bool flag25 = !this.interact.isinteracting && this.dockedidship > -1 && gamectrl.ships.ContainsKey(this.dockedidship);
-					if (flag25)
+					if (!this.interact.isinteracting && this.dockedidship > -1 && gamectrl.ships.ContainsKey(this.dockedidship))
 					{
 						ship = gamectrl.ships[this.dockedidship];
 						foreach (int key in datactrl.automatonblocks)
@@ -186,8 +161,7 @@ public partial class PLAYER_Control : MonoBehaviour
 								Transform cubetr = ship.cubes[keyValuePair.Key].cubetr;
 								Vector3 position3 = cubetr.position + cubetr.up * 1.2f;
 								Vector3 vector8 = this.refs.pl.camera2.WorldToScreenPoint(position3);
-								bool flag26 = vector8.z > 0f && vector8.z > 0f;
-								if (flag26)
+								if (vector8.z > 0f && vector8.z > 0f)
 								{
 									GUI.Label(new Rect(vector8.x - 11f, (float)Screen.height - vector8.y - 10f, 100f, 100f), "AX-" + keyValuePair.Key.ToString(), this.guiStylemedium);
 								}
@@ -195,8 +169,7 @@ public partial class PLAYER_Control : MonoBehaviour
 						}
 					}
 					// item slot 1 == toolbelt
-					bool flag27 = !this.interact.isinteracting && this.dockedidship > -1 && gamectrl.ships.ContainsKey(this.dockedidship) && this.magboots != 6 && this.magboots != 11 && this.inv[1][this.beltselect].type > 0  && datactrl.itemiddata[this.inv[1][this.beltselect].type].type == "tool";
-					if (flag27)
+					if (!this.interact.isinteracting && this.dockedidship > -1 && gamectrl.ships.ContainsKey(this.dockedidship) && this.magboots != 6 && this.magboots != 11 && this.inv[1][this.beltselect].type > 0  && datactrl.itemiddata[this.inv[1][this.beltselect].type].type == "tool")
 					{
 						ship = gamectrl.ships[this.dockedidship];
 						foreach (Run_Comp run_Comp in ship.cubes)
@@ -205,8 +178,7 @@ public partial class PLAYER_Control : MonoBehaviour
 							{
 								Vector3 position4 = run_Comp.cube.transform.position;
 								Vector3 vector9 = this.refs.pl.camera2.WorldToScreenPoint(position4);
-								bool flag28 = vector9.z > 0f;
-								if (flag28)
+								if (vector9.z > 0f)
 								{
 									Vector3 vector10 = this.transf.position - position4;
 									float num4 = Mathf.Clamp(vector10.sqrMagnitude, 4f, 64f);
@@ -220,8 +192,7 @@ public partial class PLAYER_Control : MonoBehaviour
                         {
 							Vector3 breachpos = breachData.node.pos;
 							Vector3 breachpos_ = this.refs.pl.camera2.WorldToScreenPoint(breachpos);
-							bool flag28 = breachpos_.z > 0f;
-							if (flag28)
+							if (breachpos_.z > 0f)
 							{
 								Vector3 vector10 = this.transf.position - breachpos;
 								float num4 = Mathf.Clamp(vector10.sqrMagnitude, 4f, 64f);
@@ -230,21 +201,17 @@ public partial class PLAYER_Control : MonoBehaviour
 							}
 						}
 					}
-					bool flag29 = this.interact.crosshair == "c_plant";
-					if (flag29)
+					if (this.interact.crosshair == "c_plant")
 					{
 						int type = this.inv[1][this.beltselect].type;
-						bool flag30 = type > 0;
-						if (flag30)
+						if (type > 0)
 						{
 							Data_Item data_Item = datactrl.itemiddata[type];
 							string seeddata = data_Item.seeddata;
-							bool flag31 = seeddata != null && seeddata.Length > 0;
-							if (flag31)
+							if (seeddata != null && seeddata.Length > 0)
 							{
 								string[] array = seeddata.Split(';', StringSplitOptions.None);
-                                bool flag34 = array.Length > 3;
-								if (flag34)
+								if (array.Length > 3)
 								{
 									string[] array2 = array[3].Split(',', StringSplitOptions.None);
 									for (int j = 0; j < array2.Length; j += 2)
@@ -258,22 +225,17 @@ public partial class PLAYER_Control : MonoBehaviour
 							}
 						}
 					}
-					bool flag35 = this.interact.entitytype == 1 && this.interact.blocktype > 0;
-					if (flag35)
+					if (this.interact.entitytype == 1 && this.interact.blocktype > 0)
 					{
-						bool flag36 = datactrl.blockiddata[this.interact.blocktype].growcount > 0;
-						if (flag36)
+						if (datactrl.blockiddata[this.interact.blocktype].growcount > 0)
 						{
 							ship = gamectrl.ships[this.interact.entityid];
-							bool flag37 = ship.storegrow1.ContainsKey(this.interact.blockid);
-							if (flag37)
+							if (ship.storegrow1.ContainsKey(this.interact.blockid))
 							{
 								List<GrowData> list = ship.storegrow1[this.interact.blockid];
-								bool flag38 = list.Count > 0;
-								if (flag38)
+								if (list.Count > 0)
 								{
-									bool flag39 = list[0] != null && list[0].itemtype > 0 && list[0].time > 1;
-									if (flag39)
+									if (list[0] != null && list[0].itemtype > 0 && list[0].time > 1)
 									{
 										GUI.Label(new Rect((float)(Screen.width / 2 - 70), (float)(Screen.height / 2 + 40), 340f, 100f), datactrl.itemiddata[list[0].itemtype].name + "\nGrow in " + Utils.formattime(list[0].time), this.guiStyle);
 									}
@@ -281,30 +243,24 @@ public partial class PLAYER_Control : MonoBehaviour
 							}
 						}
 					}
-					bool flag40 = this.interact.entitytype == 1;
-					if (flag40)
+					if (this.interact.entitytype == 1)
 					{
-						bool flag41 = !this.interact.isinteracting && this.magboots != 6 && this.magboots != 11 && this.inv[1][this.beltselect].type > 0;
-						if (flag41)
+						if (!this.interact.isinteracting && this.magboots != 6 && this.magboots != 11 && this.inv[1][this.beltselect].type > 0)
 						{
 							Data_Item data_Item3 = datactrl.itemiddata[this.inv[1][this.beltselect].type];
-							bool flag42 = data_Item3.type == "tool" && data_Item3.tools != null && data_Item3.tools.Length != 0 && gamectrl.ships.ContainsKey(this.interact.entityid);
-							if (flag42)
+							if (data_Item3.type == "tool" && data_Item3.tools != null && data_Item3.tools.Length != 0 && gamectrl.ships.ContainsKey(this.interact.entityid))
 							{
 								ship = gamectrl.ships[this.interact.entityid];
 								bool shipisplayerfaction = ship.shipfaction == this.playerfaction;
-								bool flag43 = this.interact.type == 5 && ship.planneddesign != null && ship.planneddesign.Length > 2;
-								if (flag43)
+								if (this.interact.type == 5 && ship.planneddesign != null && ship.planneddesign.Length > 2)
 								{
-									bool flag44 = !ship.isinside_localpos(this.interact.hullhit2) && ship.isinsideplanned_localpos(this.interact.hullhit2);
-									if (flag44)
+									if (!ship.isinside_localpos(this.interact.hullhit2) && ship.isinsideplanned_localpos(this.interact.hullhit2))
 									{
 										GUI.Label(new Rect((float)(Screen.width / 2), (float)Screen.height * 0.4205f, 600f, 50f), "<color=green>+</color>", this.guiStylelarge);
 									}
 									else
 									{
-										bool flag45 = ship.isinside_localpos(this.interact.hullhit1) && !ship.isinsideplanned_localpos(this.interact.hullhit1);
-										if (flag45)
+										if (ship.isinside_localpos(this.interact.hullhit1) && !ship.isinsideplanned_localpos(this.interact.hullhit1))
 										{
 											GUI.Label(new Rect((float)(Screen.width / 2), (float)Screen.height * 0.4205f, 600f, 50f), "<color=red>-</color>", this.guiStylelarge);
 										}
@@ -317,22 +273,18 @@ public partial class PLAYER_Control : MonoBehaviour
 								for (int k = 0; k < data_Item3.tools.Length; k++)
 								{
 									Data_Item_Tool data_Item_Tool = data_Item3.tools[k];
-									bool flag47 = this.interact.distance > data_Item_Tool.range || array3[Mathf.Clamp(data_Item_Tool.slot, 0, 2)];
-									if (!flag47)
+									if (!(this.interact.distance > data_Item_Tool.range || array3[Mathf.Clamp(data_Item_Tool.slot, 0, 2)]))
 									{
 										string text3 = data_Item_Tool.action;
 										int num8 = (this.playermorale > 95f) ? 100 : ((this.playermorale > 90f) ? 50 : 0);
-										bool flag48 = text3 == "dismantle" && ship.shipfaction == this.playerfaction;
-										if (flag48)
+										if (text3 == "dismantle" && ship.shipfaction == this.playerfaction)
 										{
 											text3 = "disassemble";
 										}
-										bool flag49 = this.interact.type == 10;
-										if (flag49)
+										if (this.interact.type == 10)
 										{
                                             // breach with block
-											bool flag50 = text3 == "fixbreach" && ship.breaches.ContainsKey(this.interact.blockid);
-											if (flag50)
+											if (text3 == "fixbreach" && ship.breaches.ContainsKey(this.interact.blockid))
 											{
 												BreachData breachData = ship.breaches[this.interact.blockid];
 												string text4 = "Fix breach M";
@@ -348,23 +300,19 @@ public partial class PLAYER_Control : MonoBehaviour
 													"\n"
 												});
 											}
-											bool flag51 = this.toolaction == text3 && this.interact.blockid == this.toolid;
-											if (flag51)
+											if (this.toolaction == text3 && this.interact.blockid == this.toolid)
 											{
 												flag46 = true;
 											}
 										}
-										bool flag52 = this.interact.type == 1;
-										if (flag52)
+										if (this.interact.type == 1)
 										{
 											Run_Comp run_Comp2 = ship.cubes[this.interact.blockid];
 											Data_Block data_Block = datactrl.blockiddata[run_Comp2.type];
 											text2 = data_Block.name;
-											bool flag53 = text3 == "pickup";
-											if (flag53)
+											if (text3 == "pickup")
 											{
-												bool flag54 = shipisplayerfaction && data_Block.pickupitem != null && datactrl.itemdata.ContainsKey(data_Block.pickupitem);
-												if (flag54)
+												if (shipisplayerfaction && data_Block.pickupitem != null && datactrl.itemdata.ContainsKey(data_Block.pickupitem))
 												{
 													text = string.Concat(new string[]
 													{
@@ -381,11 +329,9 @@ public partial class PLAYER_Control : MonoBehaviour
 											}
 											else
                                             {
-                                                bool flag55 = text3 == "repair";
-												if (flag55)
+												if (text3 == "repair")
 												{
-													bool flag56 = run_Comp2.hp < data_Block.maxhp && !data_Block.isbreach;
-													if (flag56)
+													if (run_Comp2.hp < data_Block.maxhp && !data_Block.isbreach)
 													{
 														text = string.Concat(new string[]
 														{
@@ -403,8 +349,7 @@ public partial class PLAYER_Control : MonoBehaviour
 												}
 												else
 												{
-													bool flag57 = text3 == "fixbreach";
-													if (flag57)
+													if (text3 == "fixbreach")
 													{
 														bool isbreach = data_Block.isbreach;
 														if (isbreach)
@@ -443,11 +388,9 @@ public partial class PLAYER_Control : MonoBehaviour
 													}
 													else
 													{
-														bool flag58 = text3 == "adddeck";
-														if (flag58)
+														if (text3 == "adddeck")
 														{
-															bool flag59 = data_Block.index == 175;
-															if (flag59)
+															if (data_Block.index == 175)
 															{
 																Ingredient[] ingred2 = datactrl.recipedata["adddeck"].ingred;
 																string text6 = "";
@@ -483,8 +426,7 @@ public partial class PLAYER_Control : MonoBehaviour
 														}
 														else
 														{
-															bool flag60 = text3.StartsWith("move");
-															if (flag60)
+															if (text3.StartsWith("move"))
 															{
 																text = string.Concat(new string[]
 																{
@@ -502,8 +444,7 @@ public partial class PLAYER_Control : MonoBehaviour
 															}
 															else
 															{
-																bool flag61 = text3.StartsWith("rotate");
-																if (flag61)
+																if (text3.StartsWith("rotate"))
 																{
 																	text = string.Concat(new string[]
 																	{
@@ -521,8 +462,7 @@ public partial class PLAYER_Control : MonoBehaviour
 																}
 																else
 																{
-																	bool flag62 = text3 == "upgrade" && run_Comp2.hp == data_Block.maxhp && data_Block.upgraderecipe != null;
-																	if (flag62)
+																	if (text3 == "upgrade" && run_Comp2.hp == data_Block.maxhp && data_Block.upgraderecipe != null)
 																	{
 																		Data_Recipe upgraderecipe = data_Block.upgraderecipe;
 																		string text7 = "";
@@ -563,8 +503,7 @@ public partial class PLAYER_Control : MonoBehaviour
 													}
 												}
 											}
-											bool flag63 = text3 == "destroy";
-											if (flag63)
+											if (text3 == "destroy")
 											{
 												text = string.Concat(new string[]
 												{
@@ -580,17 +519,14 @@ public partial class PLAYER_Control : MonoBehaviour
 											}
 											else
                                             {
-                                                bool flag64 = text3 == "dismantle" || text3 == "disassemble";
-                                                if (flag64)
+                                                if (text3 == "dismantle" || text3 == "disassemble")
                                                 {
-                                                    bool flag65 = data_Block.identifier != "turret" && !data_Block.isbreach && data_Block.index != 175 && !data_Block.persistentalien;
-                                                    if (flag65)
+                                                    if (data_Block.identifier != "turret" && !data_Block.isbreach && data_Block.index != 175 && !data_Block.persistentalien)
                                                     {
                                                         bool isplayerfaction = ship.shipfaction == this.playerfaction;
                                                         string text8 = "";
                                                         Data_Recipe data_Recipe = isplayerfaction ? data_Block.disassemblerecipe : data_Block.dismantlerecipe;
-                                                        bool flag66 = data_Recipe != null;
-                                                        if (flag66)
+                                                        if (data_Recipe != null)
                                                         {
                                                             Ingredient[] ingred3 = data_Recipe.ingred;
                                                             foreach (Ingredient ingredient4 in ingred3)
@@ -617,8 +553,7 @@ public partial class PLAYER_Control : MonoBehaviour
                                                 }
                                             }
                                             // and is tool active (after)
-                                            bool flag67 = this.toolaction == text3 && run_Comp2.index == this.toolid;
-											if (flag67)
+											if (this.toolaction == text3 && run_Comp2.index == this.toolid)
 											{
 												flag46 = true;
 											}
@@ -626,12 +561,10 @@ public partial class PLAYER_Control : MonoBehaviour
 										else
                                         {
                                             // structural is allowed even if not tool active (all)
-                                            bool flag71 = this.interact.type == 5;
-											if (flag71)
+											if (this.interact.type == 5)
 											{
 												// addhull and removehull is for all, not just actively tool
-												bool flag72 = text3 == "addhull";
-												if (flag72)
+												if (text3 == "addhull")
 												{
 													int num13 = datactrl.itemdata["patchplates"].index;
 													int num14 = this.itemcount[num13] + (this.accesstoshipinventory ? this.shipitemcount[num13] : 0);
@@ -650,8 +583,7 @@ public partial class PLAYER_Control : MonoBehaviour
 													});
 													array3[Mathf.Clamp(data_Item_Tool.slot, 0, 2)] = true;
 												}
-												bool flag73 = text3 == "removehull";
-												if (flag73)
+												if (text3 == "removehull")
 												{
 													text = string.Concat(new string[]
 													{
@@ -666,20 +598,17 @@ public partial class PLAYER_Control : MonoBehaviour
 													array3[Mathf.Clamp(data_Item_Tool.slot, 0, 2)] = true;
 												}
 												// and is tool active
-												bool flag74 = this.toolaction == text3;
-												if (flag74)
+												if (this.toolaction == text3)
 												{
 													Vector3 vector11 = text3 == "addhull" ? Vector3Extensions.Round(this.interact.hullhit2) :
 														text3 == "removehull" ? Vector3Extensions.Round(this.interact.hullhit1) :
                                                         (Vector3Extensions.Round(this.interact.hullhit1) + Vector3Extensions.Round(this.interact.hullhit2)) * 0.5f;
-													bool flag75 = Mathf.RoundToInt(vector11.x * 2f) * 10000 + Mathf.RoundToInt(vector11.y * 2f) * 100 + Mathf.RoundToInt(vector11.z * 2f) + 100000 == this.toolid;
-													if (flag75)
+													if (Mathf.RoundToInt(vector11.x * 2f) * 10000 + Mathf.RoundToInt(vector11.y * 2f) * 100 + Mathf.RoundToInt(vector11.z * 2f) + 100000 == this.toolid)
 													{
 														flag46 = true;
 													}
 												}
-												bool flag76 = text3 == "breach";
-												if (flag76)
+												if (text3 == "breach")
 												{
 													text = string.Concat(new string[]
 													{
@@ -697,11 +626,9 @@ public partial class PLAYER_Control : MonoBehaviour
 											else
                                             {
                                                 // structural is allowed even if not tool active (all, continued)
-                                                bool flag80 = this.interact.type == 4;
-												if (flag80)
+												if (this.interact.type == 4)
 												{
-													bool flag81 = text3 == "removedeck";
-													if (flag81)
+													if (text3 == "removedeck")
 													{
 														text = string.Concat(new string[]
 														{
@@ -716,12 +643,10 @@ public partial class PLAYER_Control : MonoBehaviour
 														array3[Mathf.Clamp(data_Item_Tool.slot, 0, 2)] = true;
 													}
 													// and is tool active
-													bool flag82 = this.toolaction == text3;
-													if (flag82)
+													if (this.toolaction == text3)
 													{
 														Vector3 vector12 = (Vector3Extensions.Round(this.interact.hullhit1) + Vector3Extensions.Round(this.interact.hullhit2)) * 0.5f;
-														bool flag83 = Mathf.RoundToInt(vector12.x * 2f) * 10000 + Mathf.RoundToInt(vector12.y * 2f) * 100 + Mathf.RoundToInt(vector12.z * 2f) + 100000 == this.toolid;
-														if (flag83)
+														if (Mathf.RoundToInt(vector12.x * 2f) * 10000 + Mathf.RoundToInt(vector12.y * 2f) * 100 + Mathf.RoundToInt(vector12.z * 2f) + 100000 == this.toolid)
 														{
 															flag46 = true;
 														}
@@ -730,11 +655,9 @@ public partial class PLAYER_Control : MonoBehaviour
 												else
                                                 {
                                                     // structural is allowed even if not tool active (all, continued)
-                                                    bool flag87 = this.interact.type == 3;
-													if (flag87)
+													if (this.interact.type == 3)
 													{
-														bool flag88 = text3 == "removewall";
-														if (flag88)
+														if (text3 == "removewall")
 														{
 															text = string.Concat(new string[]
 															{
@@ -749,12 +672,10 @@ public partial class PLAYER_Control : MonoBehaviour
 															array3[Mathf.Clamp(data_Item_Tool.slot, 0, 2)] = true;
 														}
 														// and is tool active
-														bool flag89 = this.toolaction == text3;
-														if (flag89)
+														if (this.toolaction == text3)
 														{
 															Vector3 vector13 = (Vector3Extensions.Round(this.interact.hullhit1) + Vector3Extensions.Round(this.interact.hullhit2)) * 0.5f;
-															bool flag90 = Mathf.RoundToInt(vector13.x * 2f) * 10000 + Mathf.RoundToInt(vector13.y * 2f) * 100 + Mathf.RoundToInt(vector13.z * 2f) + 100000 == this.toolid;
-															if (flag90)
+															if (Mathf.RoundToInt(vector13.x * 2f) * 10000 + Mathf.RoundToInt(vector13.y * 2f) * 100 + Mathf.RoundToInt(vector13.z * 2f) + 100000 == this.toolid)
 															{
 																flag46 = true;
 															}
@@ -765,34 +686,28 @@ public partial class PLAYER_Control : MonoBehaviour
                                         }
 									}
 								}
-								bool flag91 = this.interact.type == 1;
-								if (flag91)
+								if (this.interact.type == 1)
 								{
 									Data_Block data_Block2 = datactrl.blockiddata[this.interact.blocktype];
-									bool flag92 = data_Block2.upgradeadjacentprint != null;
-									if (flag92)
+									if (data_Block2.upgradeadjacentprint != null)
 									{
 										text = text + data_Block2.upgradeadjacentprint + "\n";
 									}
 								}
 								int shipfaction = ship.shipfaction;
-								bool flag93 = text.Length > 0 && this.playerfaction != shipfaction && shipfaction != 0 && shipfaction != 5 && gamectrl.univ.politics[this.playerfaction, shipfaction] > -999;
-								if (flag93)
+								if (text.Length > 0 && this.playerfaction != shipfaction && shipfaction != 0 && shipfaction != 5 && gamectrl.univ.politics[this.playerfaction, shipfaction] > -999)
 								{
 									text = "<color=red>Editing this ship will cause reputation loss!!!!</color>\n" + text;
 								}
-								bool flag94 = text2.Length > 0;
-								if (flag94)
+								if (text2.Length > 0)
 								{
 									text = "[" + text2 + "]\n" + text;
 								}
-								bool flag95 = text.Length > 0;
-								if (flag95)
+								if (text.Length > 0)
 								{
 									GUI.Label(new Rect((float)(Screen.width / 2 - 140), (float)Screen.height * 0.71f, 600f, 600f), text, this.guiStyle);
 								}
-								bool flag96 = this.toolaction.Length > 0 && text.Length > 0 && flag46;
-								if (flag96)
+								if (this.toolaction.Length > 0 && text.Length > 0 && flag46)
 								{
 									float num15 = (float)Screen.width;
 									float num16 = (float)Screen.height;
@@ -804,28 +719,23 @@ public partial class PLAYER_Control : MonoBehaviour
 						}
 					}
 					float num17 = this.suiton ? this.playersuitoxygen : this.playershipoxygen;
-					bool flag97 = netctrl.gamestage > 4;
-					if (flag97)
+					if (netctrl.gamestage > 4)
 					{
-						bool flag98 = num17 < this.maxsuito2 / 2f;
-						if (flag98)
+						if (num17 < this.maxsuito2 / 2f)
 						{
-							bool flag99 = num17 >= this.maxsuito2 / 5f;
-							if (flag99)
+							if (num17 >= this.maxsuito2 / 5f)
 							{
 								GUI.Label(new Rect((float)(Screen.width / 2 - 70), (float)(Screen.height / 2 - 40), 340f, 30f), "Oxygen below 50%.", this.guiStyle);
 							}
 							else
 							{
-								bool flag100 = num17 >= this.maxsuito2 / 10f;
-								if (flag100)
+								if (num17 >= this.maxsuito2 / 10f)
 								{
 									GUI.Label(new Rect((float)(Screen.width / 2 - 70), (float)(Screen.height / 2 - 40), 340f, 30f), "Warning, low oxygen! (below 20%)", this.guiStyle);
 								}
 								else
 								{
-									bool flag101 = num17 > 10f;
-									if (flag101)
+									if (num17 > 10f)
 									{
 										GUI.Label(new Rect((float)(Screen.width / 2 - 70), (float)(Screen.height / 2 - 40), 340f, 30f), "Oxygen critical (below 5%), taking damage!! ", this.guiStyle);
 									}
@@ -837,68 +747,53 @@ public partial class PLAYER_Control : MonoBehaviour
 							}
 						}
 						string text9 = "";
-						bool flag102 = this.playerhealth < 20f;
-						if (flag102)
+						if (this.playerhealth < 20f)
 						{
 							text9 += "Injured";
 						}
-						bool flag103 = this.playerfood < 520f;
-						if (flag103)
+						if (this.playerfood < 520f)
 						{
 							text9 += " Hungry";
 						}
-						bool flag104 = this.playerwater < 20f;
-						if (flag104)
+						if (this.playerwater < 20f)
 						{
 							text9 += " Thirsty";
 						}
-						bool flag105 = this.playersleep < 20f;
-						if (flag105)
+						if (this.playersleep < 20f)
 						{
 							text9 += " Tired";
 						}
-						bool flag106 = this.playertoilet < 20f;
-						if (flag106)
+						if (this.playertoilet < 20f)
 						{
 							text9 += " Constipated";
 						}
-						bool flag107 = this.playermorale < 20f;
-						if (flag107)
+						if (this.playermorale < 20f)
 						{
 							text9 += " Frustrated";
 						}
-						bool flag108 = text9.Length > 0;
-						if (flag108)
+						if (text9.Length > 0)
 						{
 							GUI.Label(new Rect((float)(Screen.width / 2 - 70), (float)(Screen.height / 2 + 250), 340f, 30f), text9);
 						}
 					}
-					bool flag109 = !this.gamepause && !this.interact.isinteracting && !this.refs.ui.startupoverlay.activeSelf;
-					if (flag109)
+					if (!this.gamepause && !this.interact.isinteracting && !this.refs.ui.startupoverlay.activeSelf)
 					{
-						bool flag110 = this.magboots == 2;
-						if (flag110)
+						if (this.magboots == 2)
 						{
 							GUI.Label(new Rect((float)(Screen.width / 2 - 150), (float)(Screen.height / 2 + 19), 340f, 30f), "Press G to activate Personal Jet thruster");
 						}
 					}
-					bool flag111 = this.magboots == 5 || this.magboots == 6 || this.magboots == 10;
-					if (flag111)
+					if (this.magboots == 5 || this.magboots == 6 || this.magboots == 10)
 					{
-						bool flag112 = !this.gamepause;
-						if (flag112)
+						if (!this.gamepause)
 						{
-							bool flag113 = !this.interact.isinteracting;
-							if (flag113)
+							if (!this.interact.isinteracting)
 							{
-								bool flag114 = this.seatblocktype > 0;
-								if (flag114)
+								if (this.seatblocktype > 0)
 								{
-									bool flag115 = this.seatblocktype == 14;
-									if (flag115)
+									if (this.seatblocktype == 14)
 									{
-										bool flag116 = this.magboots == 5;
-										if (flag116)
+										if (this.magboots == 5)
 										{
 											GUI.Label(new Rect((float)Screen.width * 0.48f, (float)Screen.height * 0.7f, 50f, 40f), "[Tab]Drive", this.guiStyle);
 										}
@@ -910,8 +805,7 @@ public partial class PLAYER_Control : MonoBehaviour
 									else
                                     {
                                         // bed
-										bool flag117 = this.seatblocktype == 4 && this.drivevehicle != null || this.seatblackscreen;
-										if (flag117)
+										if (this.seatblocktype == 4 && this.drivevehicle != null || this.seatblackscreen)
 										{
 											GUI.DrawTexture(new Rect(0f, 0f, (float)Screen.width, (float)Screen.height), this.refs.mat.sleepingoverlay);
 											GUI.Label(new Rect((float)(Screen.width / 2 - 40), (float)(Screen.height / 2 + 20), 400f, 400f), "Dreaming away.... [F] Wake up & exit\n\tResting: " + this.playersleep.ToString("0.0") + "%");
@@ -925,17 +819,14 @@ public partial class PLAYER_Control : MonoBehaviour
 							}
 						}
 					}
-					bool flag118 = !this.gamepause && this.magboots == 6 && this.drivecockpit_ship != null;
-					if (flag118)
+					if (!this.gamepause && this.magboots == 6 && this.drivecockpit_ship != null)
 					{
 						float magnitude = this.drivecockpit_ship.rb.linearVelocity.magnitude;
-						bool flag119 = this.drivecockpit_old != null && Mathf.Abs(magnitude) > 0.01f;
-						if (flag119)
+						if (this.drivecockpit_old != null && Mathf.Abs(magnitude) > 0.01f)
 						{
 							GUI.Label(new Rect((float)Screen.width * 0.45f, (float)Screen.height * 0.55f, 50f, 40f), Utils.formatspeed(magnitude), this.guiStyle);
 						}
-						bool flag120 = this.drivecockpit_ship.disttoground > 0f && this.drivecockpit_ship.disttospace > 0f;
-						if (flag120)
+						if (this.drivecockpit_ship.disttoground > 0f && this.drivecockpit_ship.disttospace > 0f)
 						{
 							float num18 = (float)Screen.width;
 							float num19 = (float)Screen.height;
@@ -944,39 +835,33 @@ public partial class PLAYER_Control : MonoBehaviour
 							GUI.Label(new Rect(num18 * 0.75f, num19 * 0.21f, num18 * 0.01f, num19 * 0.2f), "--" + Utils.disttostring(this.drivecockpit_ship.disttospace + this.drivecockpit_ship.disttoground), this.guiStyle);
 							GUI.Label(new Rect(num18 * 0.75f, num19 * 0.43f, num18 * 0.01f, num19 * 0.2f), "Orbit  speed:" + this.drivecockpit_ship.orbitspeed.ToString() + " m/s\nOrbit period:" + Utils.formattime(this.drivecockpit_ship.orbittime), this.guiStyle);
 						}
-						bool flag121 = this.drivecockpit_ship.incomingmissiles > 0;
-						if (flag121)
+						if (this.drivecockpit_ship.incomingmissiles > 0)
 						{
 							GUI.Label(new Rect((float)Screen.width * 0.45f, (float)Screen.height * 0.15f, 1000f, 1000f), "Incoming Missiles:" + this.drivecockpit_ship.incomingmissiles.ToString() + "  (" + Utils.disttostring(this.drivecockpit_ship.incomingmissilesdist) + ")", this.guiStylemedium);
 						}
-						bool flag122 = this.drivecockpit_ship.systemstats[3, 11] == 1;
-						if (flag122)
+						if (this.drivecockpit_ship.systemstats[3, 11] == 1)
 						{
 							bool flag123 = this.drivecockpit_ship.systemstats[3, 17] == 1;
 							float num20 = (float)(1080 - Screen.height) * -0.00006f;
-							bool flag124 = this.drivecockpit_ship.systemstats[3, 13] == 1;
-							if (flag124)
+							if (this.drivecockpit_ship.systemstats[3, 13] == 1)
 							{
 								GUI.Label(new Rect((float)Screen.width * (flag123 ? 0.455f : 0.46f), (float)Screen.height * (flag123 ? (0.5f + num20) : 0.53f), 50f, 40f), "/\\", flag123 ? this.guiStylelarge : this.guiStyle);
 							}
 							else
 							{
-								bool flag125 = this.drivecockpit_ship.systemstats[3, 14] == 1;
-								if (flag125)
+								if (this.drivecockpit_ship.systemstats[3, 14] == 1)
 								{
 									GUI.Label(new Rect((float)Screen.width * (flag123 ? 0.455f : 0.46f), (float)Screen.height * (flag123 ? (0.5f + num20) : 0.53f), 50f, 40f), "\\/", flag123 ? this.guiStylelarge : this.guiStyle);
 								}
 								else
 								{
-									bool flag126 = this.drivecockpit_ship.systemstats[3, 15] == 1;
-									if (flag126)
+									if (this.drivecockpit_ship.systemstats[3, 15] == 1)
 									{
 										GUI.Label(new Rect((float)Screen.width * (flag123 ? 0.45f : 0.46f), (float)Screen.height * (flag123 ? (0.49f + num20) : 0.53f), 50f, 40f), "\\_/", flag123 ? this.guiStylelarge : this.guiStyle);
 									}
 									else
                                     {
-										bool flag127 = this.drivecockpit_ship.systemstats[3, 16] == 1;
-										if (flag127)
+										if (this.drivecockpit_ship.systemstats[3, 16] == 1)
 										{
 											GUI.Label(new Rect((float)Screen.width * (flag123 ? 0.45f : 0.46f), (float)Screen.height * (flag123 ? (0.49f + num20) : 0.53f), 50f, 40f), "|_|", flag123 ? this.guiStylelarge : this.guiStyle);
 										}
@@ -984,13 +869,11 @@ public partial class PLAYER_Control : MonoBehaviour
 								}
 							}
 						}
-						bool flag128 = this.showdriveui;
-						if (flag128)
+						if (this.showdriveui)
 						{
 							GUI.Label(new Rect((float)Screen.width * 0.1f, (float)Screen.height * 0.35f, 1000f, 1000f), this.drivecockpit_ship.subsystblockdamagetext, this.guiStyle);
 						}
-						bool flag129 = this.drivecockpit_old != null && this.showdriveui;
-						if (flag129)
+						if (this.drivecockpit_old != null && this.showdriveui)
 						{
 							StringBuilder stringBuilder = new StringBuilder();
 							stringBuilder.Append("\n<color=" + ((this.drivecockpit_ship.systemstatspressable[2, 57] == 0) ? "red" : (this.drivecockpit_ship.weaponreloaded[1] ? "#32CD32" : "orange")) + ">G:" + this.drivecockpit_ship.gridid[8].stored.ToString() + "</color>");
@@ -1000,13 +883,11 @@ public partial class PLAYER_Control : MonoBehaviour
 							GUI.Label(new Rect((float)Screen.width * 0.25f, (float)Screen.height * 0.45f, 1000f, 1000f), stringBuilder.ToString(), this.guiStyle);
 						}
 					}
-					bool flag130 = this.isbuilding && this.buildprint != null && this.buildprint.Length > 0;
-					if (flag130)
+					if (this.isbuilding && this.buildprint != null && this.buildprint.Length > 0)
 					{
 						GUI.Label(new Rect((float)(Screen.width / 2 - 70), (float)Screen.height * 0.8f, 600f, 600f), this.buildprint, this.guiStyle);
 					}
-					bool flag131 = this.showdebug;
-					if (flag131)
+					if (this.showdebug)
 					{
 						Vec3 univcoord = gamectrl.getunivcoord();
 						int num21 = Screen.width - 350;
@@ -1015,8 +896,7 @@ public partial class PLAYER_Control : MonoBehaviour
 						num22 += 20;
 						GUI.Label(new Rect((float)num21, (float)num22, (float)Screen.width, 170f), "Player: x:" + this.transf.position.x.ToString("0.00") + " y:" + this.transf.position.y.ToString("0.00") + " z:" + this.transf.position.z.ToString("0.00"));
 						num22 += 10;
-						bool flag132 = this.interact.entitytype != 0 && this.select != null;
-						if (flag132)
+						if (this.interact.entitytype != 0 && this.select != null)
 						{
 							GUI.Label(new Rect((float)num21, (float)num22, (float)Screen.width, 180f), string.Concat(new string[]
 							{
@@ -1033,8 +913,7 @@ public partial class PLAYER_Control : MonoBehaviour
 							}));
 						}
 						num22 += 10;
-						bool flag133 = this.interact.entitytype != 0 && this.select != null;
-						if (flag133)
+						if (this.interact.entitytype != 0 && this.select != null)
 						{
 							GUI.Label(new Rect((float)num21, (float)num22, (float)Screen.width, 190f), " hit:" + this.select.name);
 						}
@@ -1084,8 +963,7 @@ public partial class PLAYER_Control : MonoBehaviour
 						num22 += 10;
 						GUI.Label(new Rect((float)num21, (float)num22, 400f, 400f), "MEMORY: " + (GC.GetTotalMemory(false) / 1048576L).ToString() + " MB, mags:" + this.magboots.ToString());
 					}
-					bool flag134 = this.showdebug && netctrl.ismultiplayer;
-					if (flag134)
+					if (this.showdebug && netctrl.ismultiplayer)
 					{
 						GUI.Label(new Rect((float)(Screen.width - 660), 80f, (float)Screen.width, 800f), netctrl.getnetstats() + "\nUpdates/s:" + (datactrl.appsettings.g9 * 10f + 5f).ToString() + " MP:" + netctrl.ismultiplayer.ToString() + " Server:" + netctrl.isserver.ToString());
 					}
