@@ -180,7 +180,7 @@ public partial class GAME_Control : MonoBehaviour
     {
         themeupdate();
         netctrl.onFixedUpdate();
-        if (netctrl.gamestage < 5)
+        if (netctrl.gamestage < GameStage.Sandbox)
         {
             return;
         }
@@ -192,7 +192,7 @@ public partial class GAME_Control : MonoBehaviour
 
     private void LateUpdate()
     {
-        if (netctrl.gamestage < 5)
+        if (netctrl.gamestage < GameStage.Sandbox)
         {
             return;
         }
@@ -886,7 +886,7 @@ public partial class GAME_Control : MonoBehaviour
         {
             return;
         }
-        if (netctrl.gamestage < 5)
+        if (netctrl.gamestage < GameStage.Sandbox)
         {
             themetarget = "thememenu";
             return;

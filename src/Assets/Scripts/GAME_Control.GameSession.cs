@@ -170,7 +170,7 @@ public partial class GAME_Control : MonoBehaviour {
 		if(netctrl.ismultiplayer) {
 			netctrl.StartServer(port, autoportforward, netprovider);
 		} else {
-			netctrl.gamestage = 5;
+			netctrl.gamestage = GameStage.Sandbox;
 			netctrl.isserver = true;
 		}
 
@@ -223,7 +223,7 @@ public partial class GAME_Control : MonoBehaviour {
 				netctrl.StopClient();
 			}
 		} else {
-			netctrl.gamestage = 0;
+			netctrl.gamestage = GameStage.Menu;
 			netctrl.isserver = false;
 			pdactrl.updateroster(true);
 			pdactrl.updatebanlist(true);

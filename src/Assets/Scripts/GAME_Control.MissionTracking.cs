@@ -658,7 +658,7 @@ public partial class GAME_Control : MonoBehaviour
 
     public void syncmission(MissionActive mission)
     {
-        if (netctrl.gamestage < 5)
+        if (netctrl.gamestage < GameStage.Sandbox)
             return; // PREVENT CLIENT FROM SENDING EVENTS WHILE STARTING CLIENT
 
         if (netctrl.cansend)

@@ -701,7 +701,7 @@ public partial class GAME_Control : MonoBehaviour
       audiomanager("mfm", true);
       mfmsphere.localPosition -= new Vector3(0, 0, Time.deltaTime * 2);
       yield return wait;
-      if (netctrl.gamestage < 5)
+      if (netctrl.gamestage < GameStage.Sandbox)
         yield break;
     }
     Destroy(mfmeffect);

@@ -9,7 +9,7 @@ public partial class GAME_Control : MonoBehaviour
 
     private void netpossyncserver_playerstats()
     {
-        if (netctrl.gamestage < 5 || netctrl.isserver == false || netctrl.cansend == false) { return; }
+        if (netctrl.gamestage < GameStage.Sandbox || netctrl.isserver == false || netctrl.cansend == false) { return; }
 
         net_counter2s -= 0.02f;
         if (net_counter2s < 0)
@@ -799,7 +799,7 @@ public partial class GAME_Control : MonoBehaviour
 
     public bool rushwave()
     {
-        if (netctrl.gamestage < 5 || netctrl.isserver == false) { return false; }
+        if (netctrl.gamestage < GameStage.Sandbox || netctrl.isserver == false) { return false; }
         if (canvctrl.waveinterval == 0 || univ.wavedifficulty == 0) { return false; }
         if (univ == null || univ.currentsectorref == null) { Debug.LogWarning("Null universe/sector for wavespawner"); return false; }
 
@@ -810,7 +810,7 @@ public partial class GAME_Control : MonoBehaviour
 
     private void wave_onupdate()
     {
-        if (netctrl.gamestage < 5 || netctrl.isserver == false) { return; }
+        if (netctrl.gamestage < GameStage.Sandbox || netctrl.isserver == false) { return; }
         if (canvctrl.waveinterval == 0 || univ.wavedifficulty == 0) { return; }
         if (univ == null || univ.currentsectorref == null) { Debug.LogWarning("Null universe/sector for wavespawner"); return; }
 

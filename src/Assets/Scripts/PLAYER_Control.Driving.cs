@@ -726,7 +726,7 @@ public partial class PLAYER_Control : MonoBehaviour
     //NETWORKING
     public int[] networkupdate(bool bypass = false)
     {
-        if (netctrl.gamestage < 5)
+        if (netctrl.gamestage < GameStage.Sandbox)
         {
             return null;
         }
@@ -763,7 +763,7 @@ public partial class PLAYER_Control : MonoBehaviour
 
     public void networkcomands(string type)
     {
-        if ((netctrl.ismultiplayer && netctrl.cansend == false) || netctrl.gamestage < 5) return;
+        if ((netctrl.ismultiplayer && netctrl.cansend == false) || netctrl.gamestage < GameStage.Sandbox) return;
         if (type == "updinv")
         {
             if (netctrl.isserver == false && netctrl.cansend)
@@ -883,7 +883,7 @@ public partial class PLAYER_Control : MonoBehaviour
         yield return new WaitForSeconds(2f);
         if (issyncinginv)
         {
-            if (netctrl.gamestage == 5)
+            if (netctrl.gamestage == GameStage.Sandbox)
             {
                 networkcomands("updinv");
             }

@@ -12,7 +12,7 @@ public partial class PLAYER_Control : MonoBehaviour
 {
 	private void OnGUI()
 	{
-		if (netctrl.gamestage >= 5)
+		if (netctrl.gamestage >= GameStage.Sandbox)
 		{
 			if (this.showgui)
 			{

@@ -571,7 +571,7 @@ public partial class PLAYER_Control : MonoBehaviour
 		{
 			yield return new WaitForSeconds(0.05f);
 		}
-		if(netctrl.gamestage < 5)
+		if(netctrl.gamestage < GameStage.Sandbox)
 		{
 			yield break;
 		}
@@ -730,7 +730,7 @@ public partial class PLAYER_Control : MonoBehaviour
 		canvctrl.additem(itemdata.index, -1);
 		gamectrl.checkmission("consume", itemdata.index, 1, "", new Vec3(transf.position));
 		yield return new WaitForSeconds(2.1f);
-		if(netctrl.gamestage < 5 || gamectrl.univ.savename + " " + gamectrl.univ.seedhash != beforeconsumme)
+		if(netctrl.gamestage < GameStage.Sandbox || gamectrl.univ.savename + " " + gamectrl.univ.seedhash != beforeconsumme)
 		{
 			yield break;
 		}

@@ -220,7 +220,7 @@ public partial class PLAYER_Control : MonoBehaviour
     //the cursor is free while a menu, the chat or an inventory is open
     public void mouselockcheck()
     {
-        bool locked = netctrl.gamestage >= 5 && !gamepause && !texting && !interact.isinteracting
+        bool locked = netctrl.gamestage >= GameStage.Sandbox && !gamepause && !texting && !interact.isinteracting
             && !refs.menu.logpanel.activeSelf && !refs.ui.startupoverlay.activeSelf
             && Application.platform != RuntimePlatform.Android;
         cursorlocked = locked;

@@ -574,7 +574,7 @@ public partial class PLAYER_Control : MonoBehaviour
             showgui = true;
         }
 
-        if (netctrl.gamestage < 5)
+        if (netctrl.gamestage < GameStage.Sandbox)
         {
             KeyCode keylog = KeyCode.F7;
             try
@@ -595,7 +595,7 @@ public partial class PLAYER_Control : MonoBehaviour
             gamectrl.audiomanager("buttonmolly");
         }
 
-        if (netctrl.gamestage < 5)
+        if (netctrl.gamestage < GameStage.Sandbox)
         {
             return;
         }

@@ -200,7 +200,7 @@ public partial class SHIP_Control : MonoBehaviour
     private IEnumerator delaysetposafterdisable()
     {
         yield return new WaitForSeconds(0.7f);
-        if (netctrl.gamestage < 5)
+        if (netctrl.gamestage < GameStage.Sandbox)
         {
             yield break;
         }

@@ -106,7 +106,7 @@ public class COMP_Door : IComp
 
     bool delayload()
     {
-        if(netctrl.gamestage<5||buttons[0]==null)//waiting for ship to load
+        if(netctrl.gamestage<GameStage.Sandbox||buttons[0]==null)//waiting for ship to load
             return false;
 
         bool on = shipctrl.gridid[0].on;
@@ -576,7 +576,7 @@ public class COMP_Reactor : IComp
     }
     bool startup()
     {
-        if(netctrl.gamestage<5)
+        if(netctrl.gamestage<GameStage.Sandbox)
         {
             return false;
         }

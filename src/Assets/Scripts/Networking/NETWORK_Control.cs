@@ -47,7 +47,7 @@ public class NETWORK_Control : MonoBehaviour
 
     public void init()
     {
-        gamestage = 0;
+        gamestage = GameStage.Menu;
         StartCoroutine(testinternet());
         photoncallbacks = gameObject.AddComponent<PhotonCallbacks>();
         photoncallbacks.init();
@@ -102,7 +102,7 @@ public class NETWORK_Control : MonoBehaviour
 
     private void ondisconnectedfrominternet()
     {
-        if (gamestage == 5 && ismultiplayer == true && cansend) Debug.Log("Lost connection with internet.");
+        if (gamestage == GameStage.Sandbox && ismultiplayer == true && cansend) Debug.Log("Lost connection with internet.");
     }
 
     public T deserialize<T>(byte[] data, int length)
@@ -145,7 +145,7 @@ public class NETWORK_Control : MonoBehaviour
         if(ismultiplayer)
             foreach (MPPlayer mpl in mpplayers)
                 mpl.update();
-        if (ismultiplayer && gamestage == 5)
+        if (ismultiplayer && gamestage == GameStage.Sandbox)
             refs.menu.fpsping.text = isserver ? netserver.getping() : netclient.getping();
     }
 
@@ -210,14 +210,14 @@ public class NETWORK_Control : MonoBehaviour
         
         Debug.Log("SERVER STARTED");
         refs.menu.fpsip.text = (nettype == NetProvider.PHOTON ? "PHOTON" : nettype == NetProvider.STEAM ? "STEAM" : "UNET") + "  SERVER";
-        gamestage = 5;
+        gamestage = GameStage.Sandbox;
     }
 
     public void StopServer()
     {
         netserver.StopServer();
         netserver = null;
-        gamestage = 0;
+        gamestage = GameStage.Menu;
         pdactrl.updateroster(true);
         canvctrl.updateplayerlist(true);
         pdactrl.updatebanlist(true);
@@ -947,7 +947,7 @@ public class NETWORK_Control : MonoBehaviour
     #region messagedecoding
     void processmsg0(Msg_0_Plpos msg, int senderconid)
     {
-        if (gamestage < 5) return;
+        if (gamestage < GameStage.Sandbox) return;
         if (senderconid < mpplayers.Length && mpplayers[senderconid].inuse)
         {
             Vector3 pos = new Vector3(msg.p[(int)MSG_byte.POSX], msg.p[(int)MSG_byte.POSY], msg.p[(int)MSG_byte.POSZ]) * 0.01f;
@@ -1286,7 +1286,7 @@ public class NETWORK_Control : MonoBehaviour
 
             plctrl.printinchat(msg.wasbefore ? "Rejoined the crew." : "Joined the crew.");
             refs.menu.notification.text = "";
-            gamestage = 5;
+            gamestage = GameStage.Sandbox;
             canvctrl.updateplayerlist(false);
             pdactrl.updateroster(false);
             cachedclientid = msg.clientconidfromhost;
@@ -1346,7 +1346,7 @@ public class NETWORK_Control : MonoBehaviour
 
     void processmsg6cl(Msg_6_SyncPlStats msg)
     {
-        if (gamestage < 5) {
+        if (gamestage < GameStage.Sandbox) {
             return; }
         for (int i = 0; i < msg.values.Length - 6; i += 7)  
         {
@@ -1401,7 +1401,7 @@ public class NETWORK_Control : MonoBehaviour
 
     void processmsg9(Msg_9_Updplayerstats msg, int senderconid)
     {
-        if (gamestage < 5) { return; }
+        if (gamestage < GameStage.Sandbox) { return; }
         if (!mpplayers[senderconid].inuse)
         {
             Debug.LogWarning("[N1375]Unable to trigger action for player connection:" + senderconid);
@@ -1602,7 +1602,7 @@ public class NETWORK_Control : MonoBehaviour
 
     bool processmsg23cl(Msg_23_Updshipstats msg)
     {
-        if (gamestage < 5) { return false; }
+        if (gamestage < GameStage.Sandbox) { return false; }
         foreach(ShStatsSerialized ss in msg.change)
         {
             if (!gamectrl.ships.ContainsKey(ss.shipid))
@@ -2147,7 +2147,7 @@ public class NETWORK_Control : MonoBehaviour
         byte action = data[(int)MSG_byte.ACTION];
 
         msgcounts[action]++;
-        if(gamestage < 5 && action != (int)MSG.JOINREPLY)
+        if(gamestage < GameStage.Sandbox && action != (int)MSG.JOINREPLY)
         {
             if(resendcounter > 3)
             {
@@ -2432,7 +2432,7 @@ public class NETWORK_Control : MonoBehaviour
     {
         if (netclient != null) netclient.Disconnect();
         netclient = null;
-        gamestage = 0;
+        gamestage = GameStage.Menu;
         isserver = false;
 
         for (int i = 0; i < mpplayers.Length; i++)

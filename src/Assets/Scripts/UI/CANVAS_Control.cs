@@ -121,7 +121,7 @@ public class CANVAS_Control : MonoBehaviour
                 refs.ui.itemfeed.text = "";
             }
         }
-        if (netctrl.gamestage == 0 && refs.menu.serverlist.activeInHierarchy)
+        if (netctrl.gamestage == GameStage.Menu && refs.menu.serverlist.activeInHierarchy)
         {
             servertimer -= dt;
             if (servertimer <= 0)
@@ -134,7 +134,7 @@ public class CANVAS_Control : MonoBehaviour
 
     void LateUpdate()
     {
-        if (!showtargets || netctrl.gamestage < 5)
+        if (!showtargets || netctrl.gamestage < GameStage.Sandbox)
         {
             return;
         }
@@ -291,7 +291,7 @@ public class CANVAS_Control : MonoBehaviour
     //Starts the new game, or loads the selected save when the load panel is open
     public void startgame()
     {
-        if (netctrl.gamestage != 0)
+        if (netctrl.gamestage != GameStage.Menu)
         {
             return;
         }
@@ -432,7 +432,7 @@ public class CANVAS_Control : MonoBehaviour
 
     void joinserver(ServerListInfo info)
     {
-        if (netctrl.gamestage != 0)
+        if (netctrl.gamestage != GameStage.Menu)
         {
             return;
         }
