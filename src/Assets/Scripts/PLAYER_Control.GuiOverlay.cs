@@ -24,32 +24,32 @@ public partial class PLAYER_Control : MonoBehaviour
 						Vector2Int netwindowsize = netctrl.getnetwindowsize();
 						if (netwindowsize.x > -1 && netwindowsize.y > -1)
 						{
-							GUI.Label(new Rect((float)Screen.width * 0.01f, (float)Screen.height * 0.125f, 1000f, 1000f), "NET QUEUE: ↑" + netwindowsize.x.ToString() + " ↓" + netwindowsize.y.ToString());
+							GUI.Label(new Rect(Screen.width * 0.01f, Screen.height * 0.125f, 1000f, 1000f), "NET QUEUE: ↑" + netwindowsize.x.ToString() + " ↓" + netwindowsize.y.ToString());
 						}
 					}
 					if (this.showdebug && netctrl.ismultiplayer)
 					{
-						int num = 0;
+						int msgrow = 0;
 						GUI.Label(new Rect(300f, 85f, 20f, 20f), "Net msg. counts:", this.guiStyle);
 						for (int i = 0; i < netctrl.msgcounts.Length; i++)
 						{
 							if (netctrl.msgcounts[i] > 0)
 							{
-								GUI.Label(new Rect(30f, (float)(100 + num * 15), 100f, 20f), i.ToString() + ":" + netctrl.msgcounts[i].ToString(), this.guiStyle);
-								num++;
+								GUI.Label(new Rect(30f, 100 + msgrow * 15, 100f, 20f), i.ToString() + ":" + netctrl.msgcounts[i].ToString(), this.guiStyle);
+								msgrow++;
 							}
 						}
 					}
 					if (this.showdebug)
 					{
-						foreach (Active_Marker active_Marker in gamectrl.markers.Values)
+						foreach (Active_Marker marker in gamectrl.markers.Values)
 						{
-							if (active_Marker.name.Length < 1 && active_Marker.image.Length < 1)
+							if (marker.name.Length < 1 && marker.image.Length < 1)
 							{
-								Vector3 vector = this.refs.pl.camera2.WorldToScreenPoint(active_Marker.transf.position);
-								if (vector.z > 0f)
+								Vector3 markerscreenpos = this.refs.pl.camera2.WorldToScreenPoint(marker.transf.position);
+								if (markerscreenpos.z > 0f)
 								{
-									GUI.Label(new Rect(vector.x - 4f, (float)Screen.height - vector.y - 4f, 30f, 30f), "+");
+									GUI.Label(new Rect(markerscreenpos.x - 4f, Screen.height - markerscreenpos.y - 4f, 30f, 30f), "+");
 								}
 							}
 						}
@@ -58,36 +58,36 @@ public partial class PLAYER_Control : MonoBehaviour
 					{
 						foreach (IVehicle vehicle in gamectrl.vehicles.Values)
 						{
-							Vector3 vector2 = this.refs.pl.camera2.WorldToScreenPoint(vehicle.transf.position);
-							if (vector2.z > 0f)
+							Vector3 vehiclescreenpos = this.refs.pl.camera2.WorldToScreenPoint(vehicle.transf.position);
+							if (vehiclescreenpos.z > 0f)
 							{
-								GUI.Label(new Rect(vector2.x - 4f, (float)Screen.height - vector2.y - 4f, 30f, 30f), "o-o");
+								GUI.Label(new Rect(vehiclescreenpos.x - 4f, Screen.height - vehiclescreenpos.y - 4f, 30f, 30f), "o-o");
 							}
 						}
 					}
 					if (!this.interact.isinteracting)
 					{
-						bool cansend2 = netctrl.cansend;
-						if (cansend2)
+						bool netcansend = netctrl.cansend;
+						if (netcansend)
 						{
 							if (!this.hideplayernames)
 							{
-								using (IEnumerator<NETWORK_Control.MPPlayer> enumerator3 = ((IEnumerable<NETWORK_Control.MPPlayer>)netctrl.mpplayers).GetEnumerator())
+								using (IEnumerator<NETWORK_Control.MPPlayer> mpplayerenum = ((IEnumerable<NETWORK_Control.MPPlayer>)netctrl.mpplayers).GetEnumerator())
 								{
-									while (enumerator3.MoveNext())
+									while (mpplayerenum.MoveNext())
 									{
-										NETWORK_Control.MPPlayer p = enumerator3.Current;
+										NETWORK_Control.MPPlayer p = mpplayerenum.Current;
 										bool inuse = p.inuse;
 										if (inuse)
 										{
-											Vector3 vector3 = p.head.position - this.transf.position;
-											float mag = vector3.magnitude;
+											Vector3 headoffset = p.head.position - this.transf.position;
+											float mag = headoffset.magnitude;
 											if (this.showdebug || !this.shownamesonproximityonly || mag <= 10000f)
 											{
-												Vector3 vector4 = this.refs.pl.camera2.WorldToScreenPoint(p.head.position);
-												if (vector4.z > 0f)
+												Vector3 headscreenpos = this.refs.pl.camera2.WorldToScreenPoint(p.head.position);
+												if (headscreenpos.z > 0f)
 												{
-													GUI.Label(new Rect(vector4.x - 11f, (float)Screen.height - vector4.y - 10f, 100f, 100f), p.name);
+													GUI.Label(new Rect(headscreenpos.x - 11f, Screen.height - headscreenpos.y - 10f, 100f, 100f), p.name);
 												}
 											}
 										}
@@ -98,21 +98,21 @@ public partial class PLAYER_Control : MonoBehaviour
 					}
 					if (!this.interact.isinteracting)
 					{
-						using (List<GAME_Control.HighlightedMissionGo>.Enumerator enumerator4 = gamectrl.missionhighlatego.GetEnumerator())
+						using (List<GAME_Control.HighlightedMissionGo>.Enumerator missiongoenum = gamectrl.missionhighlatego.GetEnumerator())
 						{
-							while (enumerator4.MoveNext())
+							while (missiongoenum.MoveNext())
 							{
-								GAME_Control.HighlightedMissionGo mgo = enumerator4.Current;
+								GAME_Control.HighlightedMissionGo mgo = missiongoenum.Current;
 								if (mgo.tr != null)
 								{
-									Vector3 vector5 = this.refs.pl.camera2.WorldToScreenPoint(mgo.tr.position);
-									if (vector5.z > 0f)
+									Vector3 mgoscreenpos = this.refs.pl.camera2.WorldToScreenPoint(mgo.tr.position);
+									if (mgoscreenpos.z > 0f)
 									{
-										GUI.Label(new Rect(vector5.x + 90f, (float)Screen.height - vector5.y - 33f, 600f, 600f), "<size=50><color=white>" + mgo.text + "</color></size>");
+										GUI.Label(new Rect(mgoscreenpos.x + 90f, Screen.height - mgoscreenpos.y - 33f, 600f, 600f), "<size=50><color=white>" + mgo.text + "</color></size>");
 									}
-									if (vector5.z > 0f)
+									if (mgoscreenpos.z > 0f)
 									{
-										GUI.DrawTexture(new Rect(vector5.x - 40f, (float)Screen.height - vector5.y - 40f, 126f, 126f), this.refs.mat.highlightimg);
+										GUI.DrawTexture(new Rect(mgoscreenpos.x - 40f, Screen.height - mgoscreenpos.y - 40f, 126f, 126f), this.refs.mat.highlightimg);
 									}
 								}
 							}
@@ -120,31 +120,31 @@ public partial class PLAYER_Control : MonoBehaviour
 					}
 					if (this.showdebug || (this.magboots == 6 && this.drivecockpit_ship != null))
 					{
-						float num2 = 0f;
-						int num3 = -1;
-						Vector3 position = this.transf.position;
+						float scanrange = 0f;
+						int targetasteroidid = -1;
+						Vector3 selfpos = this.transf.position;
 						if (this.showdebug)
 						{
-							num2 = 100000f;
+							scanrange = 100000f;
 						}
 						else
 						{
-							num2 = this.drivecockpit_ship.sensorrange;
-                            num3 = this.drivecockpit_ship.targettype == 18 ? this.drivecockpit_ship.targetid : -1;
+							scanrange = this.drivecockpit_ship.sensorrange;
+                            targetasteroidid = this.drivecockpit_ship.targettype == 18 ? this.drivecockpit_ship.targetid : -1;
 						}
-						if (num2 > 10f)
+						if (scanrange > 10f)
 						{
-							foreach (Active_Asteroid active_Asteroid in gamectrl.asteroids.Values)
+							foreach (Active_Asteroid asteroid in gamectrl.asteroids.Values)
 							{
-								Vector3 position2 = active_Asteroid.obj.transform.position;
-								Vector3 vector6 = position - position2;
-								float mag2 = vector6.magnitude;
-								if (!(mag2 > num2))
+								Vector3 asteroidpos = asteroid.obj.transform.position;
+								Vector3 asteroidoffset = selfpos - asteroidpos;
+								float asteroiddist = asteroidoffset.magnitude;
+								if (!(asteroiddist > scanrange))
 								{
-									Vector3 vector7 = this.refs.pl.camera2.WorldToScreenPoint(position2);
-									if (vector7.z > 0f)
+									Vector3 asteroidscreenpos = this.refs.pl.camera2.WorldToScreenPoint(asteroidpos);
+									if (asteroidscreenpos.z > 0f)
 									{
-										GUI.Label(new Rect(vector7.x - 11f, (float)Screen.height - vector7.y - 10f, 190f, 190f), " O    " + active_Asteroid.mainresource + "\n\t" + Utils.disttostring(mag2) + ((num3 == active_Asteroid.id) ? ("\n\n\n" + active_Asteroid.resname) : ""));
+										GUI.Label(new Rect(asteroidscreenpos.x - 11f, Screen.height - asteroidscreenpos.y - 10f, 190f, 190f), " O    " + asteroid.mainresource + "\n\t" + Utils.disttostring(asteroiddist) + ((targetasteroidid == asteroid.id) ? ("\n\n\n" + asteroid.resname) : ""));
 									}
 								}
 							}
@@ -156,14 +156,14 @@ public partial class PLAYER_Control : MonoBehaviour
 						ship = gamectrl.ships[this.dockedidship];
 						foreach (int key in datactrl.automatonblocks)
 						{
-							foreach (KeyValuePair<int, IComp> keyValuePair in ship.scripts[key])
+							foreach (KeyValuePair<int, IComp> automatonentry in ship.scripts[key])
 							{
-								Transform cubetr = ship.cubes[keyValuePair.Key].cubetr;
-								Vector3 position3 = cubetr.position + cubetr.up * 1.2f;
-								Vector3 vector8 = this.refs.pl.camera2.WorldToScreenPoint(position3);
-								if (vector8.z > 0f && vector8.z > 0f)
+								Transform cubetr = ship.cubes[automatonentry.Key].cubetr;
+								Vector3 labelpos = cubetr.position + cubetr.up * 1.2f;
+								Vector3 labelscreenpos = this.refs.pl.camera2.WorldToScreenPoint(labelpos);
+								if (labelscreenpos.z > 0f && labelscreenpos.z > 0f)
 								{
-									GUI.Label(new Rect(vector8.x - 11f, (float)Screen.height - vector8.y - 10f, 100f, 100f), "AX-" + keyValuePair.Key.ToString(), this.guiStylemedium);
+									GUI.Label(new Rect(labelscreenpos.x - 11f, Screen.height - labelscreenpos.y - 10f, 100f, 100f), "AX-" + automatonentry.Key.ToString(), this.guiStylemedium);
 								}
 							}
 						}
@@ -172,18 +172,18 @@ public partial class PLAYER_Control : MonoBehaviour
 					if (!this.interact.isinteracting && this.dockedidship > -1 && gamectrl.ships.ContainsKey(this.dockedidship) && this.magboots != 6 && this.magboots != 11 && this.inv[1][this.beltselect].type > 0  && datactrl.itemiddata[this.inv[1][this.beltselect].type].type == "tool")
 					{
 						ship = gamectrl.ships[this.dockedidship];
-						foreach (Run_Comp run_Comp in ship.cubes)
+						foreach (Run_Comp shipcomp in ship.cubes)
 						{
-							if (run_Comp.inuse && (run_Comp.isdamaged || run_Comp.isdamagedred))
+							if (shipcomp.inuse && (shipcomp.isdamaged || shipcomp.isdamagedred))
 							{
-								Vector3 position4 = run_Comp.cube.transform.position;
-								Vector3 vector9 = this.refs.pl.camera2.WorldToScreenPoint(position4);
-								if (vector9.z > 0f)
+								Vector3 comppos = shipcomp.cube.transform.position;
+								Vector3 compscreenpos = this.refs.pl.camera2.WorldToScreenPoint(comppos);
+								if (compscreenpos.z > 0f)
 								{
-									Vector3 vector10 = this.transf.position - position4;
-									float num4 = Mathf.Clamp(vector10.sqrMagnitude, 4f, 64f);
-									float num5 = 20f + (64f - num4) * 1.5f;
-									GUI.DrawTexture(new Rect(vector9.x - num5 * 0.5f, (float)Screen.height - vector9.y - num5 * 0.5f, num5, num5), run_Comp.isdamagedred ? this.refs.mat.repairiconred : run_Comp.isdamageyellow ? this.refs.mat.repairiconyellow : this.refs.mat.repairicon);
+									Vector3 compoffset = this.transf.position - comppos;
+									float compdistsq = Mathf.Clamp(compoffset.sqrMagnitude, 4f, 64f);
+									float iconsize = 20f + (64f - compdistsq) * 1.5f;
+									GUI.DrawTexture(new Rect(compscreenpos.x - iconsize * 0.5f, Screen.height - compscreenpos.y - iconsize * 0.5f, iconsize, iconsize), shipcomp.isdamagedred ? this.refs.mat.repairiconred : shipcomp.isdamageyellow ? this.refs.mat.repairiconyellow : this.refs.mat.repairicon);
 								}
 							}
 						}
@@ -194,32 +194,32 @@ public partial class PLAYER_Control : MonoBehaviour
 							Vector3 breachpos_ = this.refs.pl.camera2.WorldToScreenPoint(breachpos);
 							if (breachpos_.z > 0f)
 							{
-								Vector3 vector10 = this.transf.position - breachpos;
-								float num4 = Mathf.Clamp(vector10.sqrMagnitude, 4f, 64f);
-								float num5 = 10f + (64f - num4) * 0.7f;
-								GUI.DrawTexture(new Rect(breachpos_.x - num5 * 0.5f, (float)Screen.height - breachpos_.y - num5 * 0.5f, num5, num5), breachData.damage > 300 ? this.refs.mat.breachiconred : breachData.damage > 50 ? this.refs.mat.breachiconyellow : this.refs.mat.breachicon);
+								Vector3 breachoffset = this.transf.position - breachpos;
+								float breachdistsq = Mathf.Clamp(breachoffset.sqrMagnitude, 4f, 64f);
+								float breachiconsize = 10f + (64f - breachdistsq) * 0.7f;
+								GUI.DrawTexture(new Rect(breachpos_.x - breachiconsize * 0.5f, Screen.height - breachpos_.y - breachiconsize * 0.5f, breachiconsize, breachiconsize), breachData.damage > 300 ? this.refs.mat.breachiconred : breachData.damage > 50 ? this.refs.mat.breachiconyellow : this.refs.mat.breachicon);
 							}
 						}
 					}
 					if (this.interact.crosshair == "c_plant")
 					{
-						int type = this.inv[1][this.beltselect].type;
-						if (type > 0)
+						int beltitemtype = this.inv[1][this.beltselect].type;
+						if (beltitemtype > 0)
 						{
-							Data_Item data_Item = datactrl.itemiddata[type];
-							string seeddata = data_Item.seeddata;
+							Data_Item seeditem = datactrl.itemiddata[beltitemtype];
+							string seeddata = seeditem.seeddata;
 							if (seeddata != null && seeddata.Length > 0)
 							{
-								string[] array = seeddata.Split(';', StringSplitOptions.None);
-								if (array.Length > 3)
+								string[] seedparts = seeddata.Split(';', StringSplitOptions.None);
+								if (seedparts.Length > 3)
 								{
-									string[] array2 = array[3].Split(',', StringSplitOptions.None);
-									for (int j = 0; j < array2.Length; j += 2)
+									string[] ingredparts = seedparts[3].Split(',', StringSplitOptions.None);
+									for (int j = 0; j < ingredparts.Length; j += 2)
 									{
-										Data_Item data_Item2 = datactrl.itemdata[array2[j]];
-										int num6 = int.Parse(array2[j + 1]);
-										int num7 = this.itemcount[data_Item2.index] + (this.accesstoshipinventory ? this.shipitemcount[data_Item2.index] : 0);
-										GUI.Label(new Rect((float)(Screen.width / 2 - 70), (float)(Screen.height / 2 + 250 + j * 10), 340f, 30f), "<color=" + ((num7 < num6) ? "red" : "white") + ">" + data_Item2.name + " " + num7.ToString() + "/" + num6.ToString() + "</color>", this.guiStyle);
+										Data_Item ingreditem = datactrl.itemdata[ingredparts[j]];
+										int neededcount = int.Parse(ingredparts[j + 1]);
+										int havecount = this.itemcount[ingreditem.index] + (this.accesstoshipinventory ? this.shipitemcount[ingreditem.index] : 0);
+										GUI.Label(new Rect((float)(Screen.width / 2 - 70), (float)(Screen.height / 2 + 250 + j * 10), 340f, 30f), "<color=" + ((havecount < neededcount) ? "red" : "white") + ">" + ingreditem.name + " " + havecount.ToString() + "/" + neededcount.ToString() + "</color>", this.guiStyle);
 									}
 								}
 							}
@@ -232,12 +232,12 @@ public partial class PLAYER_Control : MonoBehaviour
 							ship = gamectrl.ships[this.interact.entityid];
 							if (ship.storegrow1.ContainsKey(this.interact.blockid))
 							{
-								List<GrowData> list = ship.storegrow1[this.interact.blockid];
-								if (list.Count > 0)
+								List<GrowData> growlist = ship.storegrow1[this.interact.blockid];
+								if (growlist.Count > 0)
 								{
-									if (list[0] != null && list[0].itemtype > 0 && list[0].time > 1)
+									if (growlist[0] != null && growlist[0].itemtype > 0 && growlist[0].time > 1)
 									{
-										GUI.Label(new Rect((float)(Screen.width / 2 - 70), (float)(Screen.height / 2 + 40), 340f, 100f), datactrl.itemiddata[list[0].itemtype].name + "\nGrow in " + Utils.formattime(list[0].time), this.guiStyle);
+										GUI.Label(new Rect((float)(Screen.width / 2 - 70), (float)(Screen.height / 2 + 40), 340f, 100f), datactrl.itemiddata[growlist[0].itemtype].name + "\nGrow in " + Utils.formattime(growlist[0].time), this.guiStyle);
 									}
 								}
 							}
@@ -247,8 +247,8 @@ public partial class PLAYER_Control : MonoBehaviour
 					{
 						if (!this.interact.isinteracting && this.magboots != 6 && this.magboots != 11 && this.inv[1][this.beltselect].type > 0)
 						{
-							Data_Item data_Item3 = datactrl.itemiddata[this.inv[1][this.beltselect].type];
-							if (data_Item3.type == "tool" && data_Item3.tools != null && data_Item3.tools.Length != 0 && gamectrl.ships.ContainsKey(this.interact.entityid))
+							Data_Item toolitem = datactrl.itemiddata[this.inv[1][this.beltselect].type];
+							if (toolitem.type == "tool" && toolitem.tools != null && toolitem.tools.Length != 0 && gamectrl.ships.ContainsKey(this.interact.entityid))
 							{
 								ship = gamectrl.ships[this.interact.entityid];
 								bool shipisplayerfaction = ship.shipfaction == this.playerfaction;
@@ -256,116 +256,116 @@ public partial class PLAYER_Control : MonoBehaviour
 								{
 									if (!ship.isinside_localpos(this.interact.hullhit2) && ship.isinsideplanned_localpos(this.interact.hullhit2))
 									{
-										GUI.Label(new Rect((float)(Screen.width / 2), (float)Screen.height * 0.4205f, 600f, 50f), "<color=green>+</color>", this.guiStylelarge);
+										GUI.Label(new Rect((float)(Screen.width / 2), Screen.height * 0.4205f, 600f, 50f), "<color=green>+</color>", this.guiStylelarge);
 									}
 									else
 									{
 										if (ship.isinside_localpos(this.interact.hullhit1) && !ship.isinsideplanned_localpos(this.interact.hullhit1))
 										{
-											GUI.Label(new Rect((float)(Screen.width / 2), (float)Screen.height * 0.4205f, 600f, 50f), "<color=red>-</color>", this.guiStylelarge);
+											GUI.Label(new Rect((float)(Screen.width / 2), Screen.height * 0.4205f, 600f, 50f), "<color=red>-</color>", this.guiStylelarge);
 										}
 									}
 								}
-								string text = "";
-								string text2 = "";
-								bool flag46 = false;
-								bool[] array3 = new bool[3];
-								for (int k = 0; k < data_Item3.tools.Length; k++)
+								string tooltext = "";
+								string targetlabel = "";
+								bool toolontarget = false;
+								bool[] slotused = new bool[3];
+								for (int k = 0; k < toolitem.tools.Length; k++)
 								{
-									Data_Item_Tool data_Item_Tool = data_Item3.tools[k];
-									if (!(this.interact.distance > data_Item_Tool.range || array3[Mathf.Clamp(data_Item_Tool.slot, 0, 2)]))
+									Data_Item_Tool tooldata = toolitem.tools[k];
+									if (!(this.interact.distance > tooldata.range || slotused[Mathf.Clamp(tooldata.slot, 0, 2)]))
 									{
-										string text3 = data_Item_Tool.action;
-										int num8 = (this.playermorale > 95f) ? 100 : ((this.playermorale > 90f) ? 50 : 0);
-										if (text3 == "dismantle" && ship.shipfaction == this.playerfaction)
+										string actionname = tooldata.action;
+										int moralepct = (this.playermorale > 95f) ? 100 : ((this.playermorale > 90f) ? 50 : 0);
+										if (actionname == "dismantle" && ship.shipfaction == this.playerfaction)
 										{
-											text3 = "disassemble";
+											actionname = "disassemble";
 										}
 										if (this.interact.type == 10)
 										{
                                             // breach with block
-											if (text3 == "fixbreach" && ship.breaches.ContainsKey(this.interact.blockid))
+											if (actionname == "fixbreach" && ship.breaches.ContainsKey(this.interact.blockid))
 											{
 												BreachData breachData = ship.breaches[this.interact.blockid];
-												string text4 = "Fix breach M";
-												int num9 = data_Item_Tool.slot;
-												text = string.Concat(new string[]
+												string breachlabel = "Fix breach M";
+												int toolslot = tooldata.slot;
+												tooltext = string.Concat(new string[]
 												{
-													text,
-													text4,
-													num9.ToString(),
+													tooltext,
+													breachlabel,
+													toolslot.ToString(),
 													" Damage:",
 													breachData.damage.ToString(),
-													(num8 > 0) ? (" (High morale->Speed bonus:+" + num8.ToString() + "%)") : "",
+													(moralepct > 0) ? (" (High morale->Speed bonus:+" + moralepct.ToString() + "%)") : "",
 													"\n"
 												});
 											}
-											if (this.toolaction == text3 && this.interact.blockid == this.toolid)
+											if (this.toolaction == actionname && this.interact.blockid == this.toolid)
 											{
-												flag46 = true;
+												toolontarget = true;
 											}
 										}
 										if (this.interact.type == 1)
 										{
-											Run_Comp run_Comp2 = ship.cubes[this.interact.blockid];
-											Data_Block data_Block = datactrl.blockiddata[run_Comp2.type];
-											text2 = data_Block.name;
-											if (text3 == "pickup")
+											Run_Comp targetcomp = ship.cubes[this.interact.blockid];
+											Data_Block targetblock = datactrl.blockiddata[targetcomp.type];
+											targetlabel = targetblock.name;
+											if (actionname == "pickup")
 											{
-												if (shipisplayerfaction && data_Block.pickupitem != null && datactrl.itemdata.ContainsKey(data_Block.pickupitem))
+												if (shipisplayerfaction && targetblock.pickupitem != null && datactrl.itemdata.ContainsKey(targetblock.pickupitem))
 												{
-													text = string.Concat(new string[]
+													tooltext = string.Concat(new string[]
 													{
-														text,
+														tooltext,
 														"Action M",
-														data_Item_Tool.slot.ToString(),
+														tooldata.slot.ToString(),
 														": Pickup ",
-														data_Block.name,
-														(num8 > 0) ? (" (High morale->Speed bonus:+" + num8.ToString() + "%)") : "",
+														targetblock.name,
+														(moralepct > 0) ? (" (High morale->Speed bonus:+" + moralepct.ToString() + "%)") : "",
 														"\n"
 													});
-													array3[Mathf.Clamp(data_Item_Tool.slot, 0, 2)] = true;
+													slotused[Mathf.Clamp(tooldata.slot, 0, 2)] = true;
 												}
 											}
 											else
                                             {
-												if (text3 == "repair")
+												if (actionname == "repair")
 												{
-													if (run_Comp2.hp < data_Block.maxhp && !data_Block.isbreach)
+													if (targetcomp.hp < targetblock.maxhp && !targetblock.isbreach)
 													{
-														text = string.Concat(new string[]
+														tooltext = string.Concat(new string[]
 														{
-															text,
+															tooltext,
 															"Action M",
-															data_Item_Tool.slot.ToString(),
+															tooldata.slot.ToString(),
 															": Repair, HP:",
-															Mathf.CeilToInt((float)run_Comp2.hp * 100f / (float)data_Block.maxhp).ToString(),
+															Mathf.CeilToInt((float)targetcomp.hp * 100f / (float)targetblock.maxhp).ToString(),
 															"%",
-															(num8 > 0) ? (" (High morale->Speed bonus:+" + num8.ToString() + "%)") : "",
+															(moralepct > 0) ? (" (High morale->Speed bonus:+" + moralepct.ToString() + "%)") : "",
 															"\n"
 														});
-														array3[Mathf.Clamp(data_Item_Tool.slot, 0, 2)] = true;
+														slotused[Mathf.Clamp(tooldata.slot, 0, 2)] = true;
 													}
 												}
 												else
 												{
-													if (text3 == "fixbreach")
+													if (actionname == "fixbreach")
 													{
-														bool isbreach = data_Block.isbreach;
+														bool isbreach = targetblock.isbreach;
 														if (isbreach)
 														{
 															Ingredient[] ingred = datactrl.recipedata["fixbreachblock"].ingred;
-															string text5 = "";
+															string breachingreds = "";
 															foreach (Ingredient ingredient in ingred)
 															{
-																int num10 = this.itemcount[ingredient.type] + (this.accesstoshipinventory ? this.shipitemcount[ingredient.type] : 0);
-																text5 = string.Concat(new string[]
+																int breachhave = this.itemcount[ingredient.type] + (this.accesstoshipinventory ? this.shipitemcount[ingredient.type] : 0);
+																breachingreds = string.Concat(new string[]
 																{
-																	text5,
+																	breachingreds,
 																	"<color=",
-																	(num10 >= ingredient.count) ? "green" : "red",
+																	(breachhave >= ingredient.count) ? "green" : "red",
 																	">",
-																	num10.ToString(),
+																	breachhave.ToString(),
 																	"/",
 																	ingredient.count.ToString(),
 																	" ",
@@ -373,129 +373,129 @@ public partial class PLAYER_Control : MonoBehaviour
 																	"</color>   "
 																});
 															}
-															text = string.Concat(new string[]
+															tooltext = string.Concat(new string[]
 															{
-																text,
+																tooltext,
 																"Action M",
-																data_Item_Tool.slot.ToString(),
+																tooldata.slot.ToString(),
 																": Fix hull breach.  ",
-																text5,
-																(num8 > 0) ? (" (High morale->Speed bonus:+" + num8.ToString() + "%)") : "",
+																breachingreds,
+																(moralepct > 0) ? (" (High morale->Speed bonus:+" + moralepct.ToString() + "%)") : "",
 																"\n"
 															});
-															array3[Mathf.Clamp(data_Item_Tool.slot, 0, 2)] = true;
+															slotused[Mathf.Clamp(tooldata.slot, 0, 2)] = true;
 														}
 													}
 													else
 													{
-														if (text3 == "adddeck")
+														if (actionname == "adddeck")
 														{
-															if (data_Block.index == 175)
+															if (targetblock.index == 175)
 															{
-																Ingredient[] ingred2 = datactrl.recipedata["adddeck"].ingred;
-																string text6 = "";
-																foreach (Ingredient ingredient2 in ingred2)
+																Ingredient[] deckingred = datactrl.recipedata["adddeck"].ingred;
+																string deckingreds = "";
+																foreach (Ingredient deckingredient in deckingred)
 																{
-																	int num11 = this.itemcount[ingredient2.type] + (this.accesstoshipinventory ? this.shipitemcount[ingredient2.type] : 0);
-																	text6 = string.Concat(new string[]
+																	int deckhave = this.itemcount[deckingredient.type] + (this.accesstoshipinventory ? this.shipitemcount[deckingredient.type] : 0);
+																	deckingreds = string.Concat(new string[]
 																	{
-																		text6,
+																		deckingreds,
 																		"<color=",
-																		(num11 >= ingredient2.count) ? "green" : "red",
+																		(deckhave >= deckingredient.count) ? "green" : "red",
 																		">",
-																		num11.ToString(),
+																		deckhave.ToString(),
 																		"/",
-																		ingredient2.count.ToString(),
+																		deckingredient.count.ToString(),
 																		" ",
-																		datactrl.itemiddata[ingredient2.type].name,
+																		datactrl.itemiddata[deckingredient.type].name,
 																		"</color>   "
 																	});
 																}
-																text = string.Concat(new string[]
+																tooltext = string.Concat(new string[]
 																{
-																	text,
+																	tooltext,
 																	"Action M",
-																	data_Item_Tool.slot.ToString(),
+																	tooldata.slot.ToString(),
 																	": Add deck.  ",
-																	text6,
-																	(num8 > 0) ? (" (High morale->Speed bonus:+" + num8.ToString() + "%)") : "",
+																	deckingreds,
+																	(moralepct > 0) ? (" (High morale->Speed bonus:+" + moralepct.ToString() + "%)") : "",
 																	"\n"
 																});
-																array3[Mathf.Clamp(data_Item_Tool.slot, 0, 2)] = true;
+																slotused[Mathf.Clamp(tooldata.slot, 0, 2)] = true;
 															}
 														}
 														else
 														{
-															if (text3.StartsWith("move"))
+															if (actionname.StartsWith("move"))
 															{
-																text = string.Concat(new string[]
+																tooltext = string.Concat(new string[]
 																{
-																	text,
+																	tooltext,
 																	"Action M",
-																	data_Item_Tool.slot.ToString(),
+																	tooldata.slot.ToString(),
 																	": Move (",
-																	text3,
+																	actionname,
 																	") block ",
-																	data_Block.name,
-																	(num8 > 0) ? (" (High morale->Speed bonus:+" + num8.ToString() + "%)") : "",
+																	targetblock.name,
+																	(moralepct > 0) ? (" (High morale->Speed bonus:+" + moralepct.ToString() + "%)") : "",
 																	"\n"
 																});
-																array3[Mathf.Clamp(data_Item_Tool.slot, 0, 2)] = true;
+																slotused[Mathf.Clamp(tooldata.slot, 0, 2)] = true;
 															}
 															else
 															{
-																if (text3.StartsWith("rotate"))
+																if (actionname.StartsWith("rotate"))
 																{
-																	text = string.Concat(new string[]
+																	tooltext = string.Concat(new string[]
 																	{
-																		text,
+																		tooltext,
 																		"Action M",
-																		data_Item_Tool.slot.ToString(),
+																		tooldata.slot.ToString(),
 																		": Rotate (",
-																		text3,
+																		actionname,
 																		") block ",
-																		data_Block.name,
-																		(num8 > 0) ? (" (High morale->Speed bonus:+" + num8.ToString() + "%)") : "",
+																		targetblock.name,
+																		(moralepct > 0) ? (" (High morale->Speed bonus:+" + moralepct.ToString() + "%)") : "",
 																		"\n"
 																	});
-																	array3[Mathf.Clamp(data_Item_Tool.slot, 0, 2)] = true;
+																	slotused[Mathf.Clamp(tooldata.slot, 0, 2)] = true;
 																}
 																else
 																{
-																	if (text3 == "upgrade" && run_Comp2.hp == data_Block.maxhp && data_Block.upgraderecipe != null)
+																	if (actionname == "upgrade" && targetcomp.hp == targetblock.maxhp && targetblock.upgraderecipe != null)
 																	{
-																		Data_Recipe upgraderecipe = data_Block.upgraderecipe;
-																		string text7 = "";
-																		foreach (Ingredient ingredient3 in upgraderecipe.ingred)
+																		Data_Recipe upgraderecipe = targetblock.upgraderecipe;
+																		string upgradeingreds = "";
+																		foreach (Ingredient upgradeingredient in upgraderecipe.ingred)
 																		{
-																			int num12 = this.itemcount[ingredient3.type] + (this.accesstoshipinventory ? this.shipitemcount[ingredient3.type] : 0);
-																			text7 = string.Concat(new string[]
+																			int upgradehave = this.itemcount[upgradeingredient.type] + (this.accesstoshipinventory ? this.shipitemcount[upgradeingredient.type] : 0);
+																			upgradeingreds = string.Concat(new string[]
 																			{
-																				text7,
+																				upgradeingreds,
 																				"\n\t<color=",
-																				(num12 >= ingredient3.count) ? "green" : "red",
+																				(upgradehave >= upgradeingredient.count) ? "green" : "red",
 																				">",
-																				num12.ToString(),
+																				upgradehave.ToString(),
 																				"/",
-																				ingredient3.count.ToString(),
+																				upgradeingredient.count.ToString(),
 																				" ",
-																				datactrl.itemiddata[ingredient3.type].name,
+																				datactrl.itemiddata[upgradeingredient.type].name,
 																				"</color> "
 																			});
 																		}
-																		text = string.Concat(new string[]
+																		tooltext = string.Concat(new string[]
 																		{
-																			text,
+																			tooltext,
 																			"Action M",
-																			data_Item_Tool.slot.ToString(),
+																			tooldata.slot.ToString(),
 																			": Upgrade to ",
 																			datactrl.blockdata[upgraderecipe.output].name,
 																			": ",
-																			text7,
-																			(num8 > 0) ? (" (High morale->Speed bonus:+" + num8.ToString() + "%)") : "",
+																			upgradeingreds,
+																			(moralepct > 0) ? (" (High morale->Speed bonus:+" + moralepct.ToString() + "%)") : "",
 																			"\n"
 																		});
-																		array3[Mathf.Clamp(data_Item_Tool.slot, 0, 2)] = true;
+																		slotused[Mathf.Clamp(tooldata.slot, 0, 2)] = true;
 																	}
 																}
 															}
@@ -503,59 +503,59 @@ public partial class PLAYER_Control : MonoBehaviour
 													}
 												}
 											}
-											if (text3 == "destroy")
+											if (actionname == "destroy")
 											{
-												text = string.Concat(new string[]
+												tooltext = string.Concat(new string[]
 												{
-													text,
+													tooltext,
 													"Action M",
-													data_Item_Tool.slot.ToString(),
+													tooldata.slot.ToString(),
 													": Destroy ",
-													data_Block.name,
-													(num8 > 0) ? (" (High morale->Speed bonus:+" + num8.ToString() + "%)") : "",
+													targetblock.name,
+													(moralepct > 0) ? (" (High morale->Speed bonus:+" + moralepct.ToString() + "%)") : "",
 													"\n"
 												});
-												array3[Mathf.Clamp(data_Item_Tool.slot, 0, 2)] = true;
+												slotused[Mathf.Clamp(tooldata.slot, 0, 2)] = true;
 											}
 											else
                                             {
-                                                if (text3 == "dismantle" || text3 == "disassemble")
+                                                if (actionname == "dismantle" || actionname == "disassemble")
                                                 {
-                                                    if (data_Block.identifier != "turret" && !data_Block.isbreach && data_Block.index != 175 && !data_Block.persistentalien)
+                                                    if (targetblock.identifier != "turret" && !targetblock.isbreach && targetblock.index != 175 && !targetblock.persistentalien)
                                                     {
                                                         bool isplayerfaction = ship.shipfaction == this.playerfaction;
-                                                        string text8 = "";
-                                                        Data_Recipe data_Recipe = isplayerfaction ? data_Block.disassemblerecipe : data_Block.dismantlerecipe;
-                                                        if (data_Recipe != null)
+                                                        string partslist = "";
+                                                        Data_Recipe partsrecipe = isplayerfaction ? targetblock.disassemblerecipe : targetblock.dismantlerecipe;
+                                                        if (partsrecipe != null)
                                                         {
-                                                            Ingredient[] ingred3 = data_Recipe.ingred;
-                                                            foreach (Ingredient ingredient4 in ingred3)
+                                                            Ingredient[] partsingred = partsrecipe.ingred;
+                                                            foreach (Ingredient partingredient in partsingred)
                                                             {
-                                                                text8 = text8 + ingredient4.count.ToString() + "*" + datactrl.itemiddata[ingredient4.type].name + "  ";
+                                                                partslist = partslist + partingredient.count.ToString() + "*" + datactrl.itemiddata[partingredient.type].name + "  ";
                                                             }
                                                         }
-                                                        text = string.Concat(new string[]
+                                                        tooltext = string.Concat(new string[]
                                                         {
-                                                        text,
+                                                        tooltext,
                                                         "Action M",
-                                                        data_Item_Tool.slot.ToString(),
+                                                        tooldata.slot.ToString(),
                                                         ": ",
                                                         isplayerfaction ? "Disassemble" : "Dismantle",
                                                         " ",
-                                                        data_Block.name,
+                                                        targetblock.name,
                                                         ":     ",
-                                                        text8,
-                                                        (num8 > 0) ? (" (High morale->Speed bonus:+" + num8.ToString() + "%)") : "",
+                                                        partslist,
+                                                        (moralepct > 0) ? (" (High morale->Speed bonus:+" + moralepct.ToString() + "%)") : "",
                                                         "\n"
                                                         });
-                                                        array3[Mathf.Clamp(data_Item_Tool.slot, 0, 2)] = true;
+                                                        slotused[Mathf.Clamp(tooldata.slot, 0, 2)] = true;
                                                     }
                                                 }
                                             }
                                             // and is tool active (after)
-											if (this.toolaction == text3 && run_Comp2.index == this.toolid)
+											if (this.toolaction == actionname && targetcomp.index == this.toolid)
 											{
-												flag46 = true;
+												toolontarget = true;
 											}
 										}
 										else
@@ -564,63 +564,63 @@ public partial class PLAYER_Control : MonoBehaviour
 											if (this.interact.type == 5)
 											{
 												// addhull and removehull is for all, not just actively tool
-												if (text3 == "addhull")
+												if (actionname == "addhull")
 												{
-													int num13 = datactrl.itemdata["patchplates"].index;
-													int num14 = this.itemcount[num13] + (this.accesstoshipinventory ? this.shipitemcount[num13] : 0);
-													text2 = "Hull";
-													text = string.Concat(new string[]
+													int patchplateindex = datactrl.itemdata["patchplates"].index;
+													int patchplatecount = this.itemcount[patchplateindex] + (this.accesstoshipinventory ? this.shipitemcount[patchplateindex] : 0);
+													targetlabel = "Hull";
+													tooltext = string.Concat(new string[]
 													{
-														text,
+														tooltext,
 														"Action M",
-														data_Item_Tool.slot.ToString(),
+														tooldata.slot.ToString(),
 														": Extend hull  <color=",
-														(num14 > 5) ? "blue>" : "red>",
-														num14.ToString(),
+														(patchplatecount > 5) ? "blue>" : "red>",
+														patchplatecount.ToString(),
 														"/6 Patchplates</color>",
-														(num8 > 0) ? (" (High morale->Speed bonus:+" + num8.ToString() + "%)") : "",
+														(moralepct > 0) ? (" (High morale->Speed bonus:+" + moralepct.ToString() + "%)") : "",
 														"\n"
 													});
-													array3[Mathf.Clamp(data_Item_Tool.slot, 0, 2)] = true;
+													slotused[Mathf.Clamp(tooldata.slot, 0, 2)] = true;
 												}
-												if (text3 == "removehull")
+												if (actionname == "removehull")
 												{
-													text = string.Concat(new string[]
+													tooltext = string.Concat(new string[]
 													{
-														text,
+														tooltext,
 														"Action M",
-														data_Item_Tool.slot.ToString(),
+														tooldata.slot.ToString(),
 														": Remove hull",
-														(num8 > 0) ? (" (High morale->Speed bonus:+" + num8.ToString() + "%)") : "",
+														(moralepct > 0) ? (" (High morale->Speed bonus:+" + moralepct.ToString() + "%)") : "",
 														"\n"
 													});
-													text2 = "Hull";
-													array3[Mathf.Clamp(data_Item_Tool.slot, 0, 2)] = true;
+													targetlabel = "Hull";
+													slotused[Mathf.Clamp(tooldata.slot, 0, 2)] = true;
 												}
 												// and is tool active
-												if (this.toolaction == text3)
+												if (this.toolaction == actionname)
 												{
-													Vector3 vector11 = text3 == "addhull" ? Vector3Extensions.Round(this.interact.hullhit2) :
-														text3 == "removehull" ? Vector3Extensions.Round(this.interact.hullhit1) :
+													Vector3 hullpos = actionname == "addhull" ? Vector3Extensions.Round(this.interact.hullhit2) :
+														actionname == "removehull" ? Vector3Extensions.Round(this.interact.hullhit1) :
                                                         (Vector3Extensions.Round(this.interact.hullhit1) + Vector3Extensions.Round(this.interact.hullhit2)) * 0.5f;
-													if (Mathf.RoundToInt(vector11.x * 2f) * 10000 + Mathf.RoundToInt(vector11.y * 2f) * 100 + Mathf.RoundToInt(vector11.z * 2f) + 100000 == this.toolid)
+													if (Mathf.RoundToInt(hullpos.x * 2f) * 10000 + Mathf.RoundToInt(hullpos.y * 2f) * 100 + Mathf.RoundToInt(hullpos.z * 2f) + 100000 == this.toolid)
 													{
-														flag46 = true;
+														toolontarget = true;
 													}
 												}
-												if (text3 == "breach")
+												if (actionname == "breach")
 												{
-													text = string.Concat(new string[]
+													tooltext = string.Concat(new string[]
 													{
-														text,
+														tooltext,
 														"Action M",
-														data_Item_Tool.slot.ToString(),
+														tooldata.slot.ToString(),
 														": Breach hull",
-														(num8 > 0) ? (" (High morale->Speed bonus:+" + num8.ToString() + "%)") : "",
+														(moralepct > 0) ? (" (High morale->Speed bonus:+" + moralepct.ToString() + "%)") : "",
 														"\n"
 													});
-													text2 = "Hull";
-													array3[Mathf.Clamp(data_Item_Tool.slot, 0, 2)] = true;
+													targetlabel = "Hull";
+													slotused[Mathf.Clamp(tooldata.slot, 0, 2)] = true;
 												}
 											}
 											else
@@ -628,27 +628,27 @@ public partial class PLAYER_Control : MonoBehaviour
                                                 // structural is allowed even if not tool active (all, continued)
 												if (this.interact.type == 4)
 												{
-													if (text3 == "removedeck")
+													if (actionname == "removedeck")
 													{
-														text = string.Concat(new string[]
+														tooltext = string.Concat(new string[]
 														{
-															text,
+															tooltext,
 															"Action M",
-															data_Item_Tool.slot.ToString(),
+															tooldata.slot.ToString(),
 															": Remove Deck",
-															(num8 > 0) ? (" (High morale->Speed bonus:+" + num8.ToString() + "%)") : "",
+															(moralepct > 0) ? (" (High morale->Speed bonus:+" + moralepct.ToString() + "%)") : "",
 															"\n"
 														});
-														text2 = "Deck";
-														array3[Mathf.Clamp(data_Item_Tool.slot, 0, 2)] = true;
+														targetlabel = "Deck";
+														slotused[Mathf.Clamp(tooldata.slot, 0, 2)] = true;
 													}
 													// and is tool active
-													if (this.toolaction == text3)
+													if (this.toolaction == actionname)
 													{
-														Vector3 vector12 = (Vector3Extensions.Round(this.interact.hullhit1) + Vector3Extensions.Round(this.interact.hullhit2)) * 0.5f;
-														if (Mathf.RoundToInt(vector12.x * 2f) * 10000 + Mathf.RoundToInt(vector12.y * 2f) * 100 + Mathf.RoundToInt(vector12.z * 2f) + 100000 == this.toolid)
+														Vector3 deckpos = (Vector3Extensions.Round(this.interact.hullhit1) + Vector3Extensions.Round(this.interact.hullhit2)) * 0.5f;
+														if (Mathf.RoundToInt(deckpos.x * 2f) * 10000 + Mathf.RoundToInt(deckpos.y * 2f) * 100 + Mathf.RoundToInt(deckpos.z * 2f) + 100000 == this.toolid)
 														{
-															flag46 = true;
+															toolontarget = true;
 														}
 													}
 												}
@@ -657,27 +657,27 @@ public partial class PLAYER_Control : MonoBehaviour
                                                     // structural is allowed even if not tool active (all, continued)
 													if (this.interact.type == 3)
 													{
-														if (text3 == "removewall")
+														if (actionname == "removewall")
 														{
-															text = string.Concat(new string[]
+															tooltext = string.Concat(new string[]
 															{
-																text,
+																tooltext,
 																"Action M",
-																data_Item_Tool.slot.ToString(),
+																tooldata.slot.ToString(),
 																": Remove wall",
-																(num8 > 0) ? (" (High morale->Speed bonus:+" + num8.ToString() + "%)") : "",
+																(moralepct > 0) ? (" (High morale->Speed bonus:+" + moralepct.ToString() + "%)") : "",
 																"\n"
 															});
-															text2 = "Wall";
-															array3[Mathf.Clamp(data_Item_Tool.slot, 0, 2)] = true;
+															targetlabel = "Wall";
+															slotused[Mathf.Clamp(tooldata.slot, 0, 2)] = true;
 														}
 														// and is tool active
-														if (this.toolaction == text3)
+														if (this.toolaction == actionname)
 														{
-															Vector3 vector13 = (Vector3Extensions.Round(this.interact.hullhit1) + Vector3Extensions.Round(this.interact.hullhit2)) * 0.5f;
-															if (Mathf.RoundToInt(vector13.x * 2f) * 10000 + Mathf.RoundToInt(vector13.y * 2f) * 100 + Mathf.RoundToInt(vector13.z * 2f) + 100000 == this.toolid)
+															Vector3 wallpos = (Vector3Extensions.Round(this.interact.hullhit1) + Vector3Extensions.Round(this.interact.hullhit2)) * 0.5f;
+															if (Mathf.RoundToInt(wallpos.x * 2f) * 10000 + Mathf.RoundToInt(wallpos.y * 2f) * 100 + Mathf.RoundToInt(wallpos.z * 2f) + 100000 == this.toolid)
 															{
-																flag46 = true;
+																toolontarget = true;
 															}
 														}
 													}
@@ -688,54 +688,54 @@ public partial class PLAYER_Control : MonoBehaviour
 								}
 								if (this.interact.type == 1)
 								{
-									Data_Block data_Block2 = datactrl.blockiddata[this.interact.blocktype];
-									if (data_Block2.upgradeadjacentprint != null)
+									Data_Block aimedblock = datactrl.blockiddata[this.interact.blocktype];
+									if (aimedblock.upgradeadjacentprint != null)
 									{
-										text = text + data_Block2.upgradeadjacentprint + "\n";
+										tooltext = tooltext + aimedblock.upgradeadjacentprint + "\n";
 									}
 								}
 								int shipfaction = ship.shipfaction;
-								if (text.Length > 0 && this.playerfaction != shipfaction && shipfaction != 0 && shipfaction != 5 && gamectrl.univ.politics[this.playerfaction, shipfaction] > -999)
+								if (tooltext.Length > 0 && this.playerfaction != shipfaction && shipfaction != 0 && shipfaction != 5 && gamectrl.univ.politics[this.playerfaction, shipfaction] > -999)
 								{
-									text = "<color=red>Editing this ship will cause reputation loss!!!!</color>\n" + text;
+									tooltext = "<color=red>Editing this ship will cause reputation loss!!!!</color>\n" + tooltext;
 								}
-								if (text2.Length > 0)
+								if (targetlabel.Length > 0)
 								{
-									text = "[" + text2 + "]\n" + text;
+									tooltext = "[" + targetlabel + "]\n" + tooltext;
 								}
-								if (text.Length > 0)
+								if (tooltext.Length > 0)
 								{
-									GUI.Label(new Rect((float)(Screen.width / 2 - 140), (float)Screen.height * 0.71f, 600f, 600f), text, this.guiStyle);
+									GUI.Label(new Rect((float)(Screen.width / 2 - 140), Screen.height * 0.71f, 600f, 600f), tooltext, this.guiStyle);
 								}
-								if (this.toolaction.Length > 0 && text.Length > 0 && flag46)
+								if (this.toolaction.Length > 0 && tooltext.Length > 0 && toolontarget)
 								{
-									float num15 = (float)Screen.width;
-									float num16 = (float)Screen.height;
-									GUI.DrawTexture(new Rect(num15 * 0.35f, num16 * 0.69f, num15 * 0.3f, num16 * 0.02f), this.refs.mat.guitool1);
-									GUI.DrawTexture(new Rect(num15 * 0.352f, num16 * 0.69f, num15 * 0.296f * this.toolstep / this.toolmaxstep, num16 * 0.02f), this.refs.mat.guitool2);
-									GUI.Label(new Rect((float)(Screen.width / 2 - 10), (float)Screen.height * 0.69005f, 600f, 50f), Mathf.CeilToInt(this.toolstep * 100f / this.toolmaxstep).ToString() + "%  " + this.toolaction);
+									float screenw = (float)Screen.width;
+									float screenh = (float)Screen.height;
+									GUI.DrawTexture(new Rect(screenw * 0.35f, screenh * 0.69f, screenw * 0.3f, screenh * 0.02f), this.refs.mat.guitool1);
+									GUI.DrawTexture(new Rect(screenw * 0.352f, screenh * 0.69f, screenw * 0.296f * this.toolstep / this.toolmaxstep, screenh * 0.02f), this.refs.mat.guitool2);
+									GUI.Label(new Rect((float)(Screen.width / 2 - 10), Screen.height * 0.69005f, 600f, 50f), Mathf.CeilToInt(this.toolstep * 100f / this.toolmaxstep).ToString() + "%  " + this.toolaction);
 								}
 							}
 						}
 					}
-					float num17 = this.suiton ? this.playersuitoxygen : this.playershipoxygen;
+					float oxygenleft = this.suiton ? this.playersuitoxygen : this.playershipoxygen;
 					if (netctrl.gamestage > 4)
 					{
-						if (num17 < this.maxsuito2 / 2f)
+						if (oxygenleft < this.maxsuito2 / 2f)
 						{
-							if (num17 >= this.maxsuito2 / 5f)
+							if (oxygenleft >= this.maxsuito2 / 5f)
 							{
 								GUI.Label(new Rect((float)(Screen.width / 2 - 70), (float)(Screen.height / 2 - 40), 340f, 30f), "Oxygen below 50%.", this.guiStyle);
 							}
 							else
 							{
-								if (num17 >= this.maxsuito2 / 10f)
+								if (oxygenleft >= this.maxsuito2 / 10f)
 								{
 									GUI.Label(new Rect((float)(Screen.width / 2 - 70), (float)(Screen.height / 2 - 40), 340f, 30f), "Warning, low oxygen! (below 20%)", this.guiStyle);
 								}
 								else
 								{
-									if (num17 > 10f)
+									if (oxygenleft > 10f)
 									{
 										GUI.Label(new Rect((float)(Screen.width / 2 - 70), (float)(Screen.height / 2 - 40), 340f, 30f), "Oxygen critical (below 5%), taking damage!! ", this.guiStyle);
 									}
@@ -746,34 +746,34 @@ public partial class PLAYER_Control : MonoBehaviour
 								}
 							}
 						}
-						string text9 = "";
+						string ailments = "";
 						if (this.playerhealth < 20f)
 						{
-							text9 += "Injured";
+							ailments += "Injured";
 						}
 						if (this.playerfood < 520f)
 						{
-							text9 += " Hungry";
+							ailments += " Hungry";
 						}
 						if (this.playerwater < 20f)
 						{
-							text9 += " Thirsty";
+							ailments += " Thirsty";
 						}
 						if (this.playersleep < 20f)
 						{
-							text9 += " Tired";
+							ailments += " Tired";
 						}
 						if (this.playertoilet < 20f)
 						{
-							text9 += " Constipated";
+							ailments += " Constipated";
 						}
 						if (this.playermorale < 20f)
 						{
-							text9 += " Frustrated";
+							ailments += " Frustrated";
 						}
-						if (text9.Length > 0)
+						if (ailments.Length > 0)
 						{
-							GUI.Label(new Rect((float)(Screen.width / 2 - 70), (float)(Screen.height / 2 + 250), 340f, 30f), text9);
+							GUI.Label(new Rect((float)(Screen.width / 2 - 70), (float)(Screen.height / 2 + 250), 340f, 30f), ailments);
 						}
 					}
 					if (!this.gamepause && !this.interact.isinteracting && !this.refs.ui.startupoverlay.activeSelf)
@@ -795,11 +795,11 @@ public partial class PLAYER_Control : MonoBehaviour
 									{
 										if (this.magboots == 5)
 										{
-											GUI.Label(new Rect((float)Screen.width * 0.48f, (float)Screen.height * 0.7f, 50f, 40f), "[Tab]Drive", this.guiStyle);
+											GUI.Label(new Rect(Screen.width * 0.48f, Screen.height * 0.7f, 50f, 40f), "[Tab]Drive", this.guiStyle);
 										}
 										else
 										{
-											GUI.Label(new Rect(0f, (float)(Screen.height - 220), 400f, 400f), "[H]Hide drive UI\n[Arrows]Cam pos\n[V]Toggle rot/trans\n[LMB]Fire\n[RMB]Target Select\n[F]Exit\n[MClick]Zoom In\n[1,2,3,4,5]Toggle Weapons\n[X]Target closest enemy\n[W,A,S,D,Q,E,Space,C]Move\n[Ctrl]MFMJ/Cycle Turrets\n[Shift]R. engines/Cycle Turret Types\n[Tab]Stop driving\n[Alt]Change Camera");
+											GUI.Label(new Rect(0f, Screen.height - 220, 400f, 400f), "[H]Hide drive UI\n[Arrows]Cam pos\n[V]Toggle rot/trans\n[LMB]Fire\n[RMB]Target Select\n[F]Exit\n[MClick]Zoom In\n[1,2,3,4,5]Toggle Weapons\n[X]Target closest enemy\n[W,A,S,D,Q,E,Space,C]Move\n[Ctrl]MFMJ/Cycle Turrets\n[Shift]R. engines/Cycle Turret Types\n[Tab]Stop driving\n[Alt]Change Camera");
 										}
 									}
 									else
@@ -807,12 +807,12 @@ public partial class PLAYER_Control : MonoBehaviour
                                         // bed
 										if (this.seatblocktype == 4 && this.drivevehicle != null || this.seatblackscreen)
 										{
-											GUI.DrawTexture(new Rect(0f, 0f, (float)Screen.width, (float)Screen.height), this.refs.mat.sleepingoverlay);
+											GUI.DrawTexture(new Rect(0f, 0f, Screen.width, Screen.height), this.refs.mat.sleepingoverlay);
 											GUI.Label(new Rect((float)(Screen.width / 2 - 40), (float)(Screen.height / 2 + 20), 400f, 400f), "Dreaming away.... [F] Wake up & exit\n\tResting: " + this.playersleep.ToString("0.0") + "%");
 										}
 										else
 										{
-											GUI.Label(new Rect((float)(Screen.width / 2 + 260), (float)(Screen.height - 130), 400f, 400f), "[F] Exit");
+											GUI.Label(new Rect((float)(Screen.width / 2 + 260), Screen.height - 130, 400f, 400f), "[F] Exit");
 										}
 									}
 								}
@@ -821,49 +821,49 @@ public partial class PLAYER_Control : MonoBehaviour
 					}
 					if (!this.gamepause && this.magboots == 6 && this.drivecockpit_ship != null)
 					{
-						float magnitude = this.drivecockpit_ship.rb.linearVelocity.magnitude;
-						if (this.drivecockpit_old != null && Mathf.Abs(magnitude) > 0.01f)
+						float shipspeed = this.drivecockpit_ship.rb.linearVelocity.magnitude;
+						if (this.drivecockpit_old != null && Mathf.Abs(shipspeed) > 0.01f)
 						{
-							GUI.Label(new Rect((float)Screen.width * 0.45f, (float)Screen.height * 0.55f, 50f, 40f), Utils.formatspeed(magnitude), this.guiStyle);
+							GUI.Label(new Rect(Screen.width * 0.45f, Screen.height * 0.55f, 50f, 40f), Utils.formatspeed(shipspeed), this.guiStyle);
 						}
 						if (this.drivecockpit_ship.disttoground > 0f && this.drivecockpit_ship.disttospace > 0f)
 						{
-							float num18 = (float)Screen.width;
-							float num19 = (float)Screen.height;
-							GUI.DrawTexture(new Rect(num18 * 0.75f - num18 * 0.01f, num19 * 0.21f + num18 * 0.006f, num18 * 0.01f, num19 * 0.2f), this.refs.mat.guitool2);
-							GUI.Label(new Rect(num18 * 0.75f, num19 * (0.41f - 0.2f * this.drivecockpit_ship.disttoground / (this.drivecockpit_ship.disttoground + this.drivecockpit_ship.disttospace)), num18 * 0.01f, num19 * 0.2f), "< " + Utils.disttostring(this.drivecockpit_ship.disttoground), this.guiStyle);
-							GUI.Label(new Rect(num18 * 0.75f, num19 * 0.21f, num18 * 0.01f, num19 * 0.2f), "--" + Utils.disttostring(this.drivecockpit_ship.disttospace + this.drivecockpit_ship.disttoground), this.guiStyle);
-							GUI.Label(new Rect(num18 * 0.75f, num19 * 0.43f, num18 * 0.01f, num19 * 0.2f), "Orbit  speed:" + this.drivecockpit_ship.orbitspeed.ToString() + " m/s\nOrbit period:" + Utils.formattime(this.drivecockpit_ship.orbittime), this.guiStyle);
+							float screenw = (float)Screen.width;
+							float screenh = (float)Screen.height;
+							GUI.DrawTexture(new Rect(screenw * 0.75f - screenw * 0.01f, screenh * 0.21f + screenw * 0.006f, screenw * 0.01f, screenh * 0.2f), this.refs.mat.guitool2);
+							GUI.Label(new Rect(screenw * 0.75f, screenh * (0.41f - 0.2f * this.drivecockpit_ship.disttoground / (this.drivecockpit_ship.disttoground + this.drivecockpit_ship.disttospace)), screenw * 0.01f, screenh * 0.2f), "< " + Utils.disttostring(this.drivecockpit_ship.disttoground), this.guiStyle);
+							GUI.Label(new Rect(screenw * 0.75f, screenh * 0.21f, screenw * 0.01f, screenh * 0.2f), "--" + Utils.disttostring(this.drivecockpit_ship.disttospace + this.drivecockpit_ship.disttoground), this.guiStyle);
+							GUI.Label(new Rect(screenw * 0.75f, screenh * 0.43f, screenw * 0.01f, screenh * 0.2f), "Orbit  speed:" + this.drivecockpit_ship.orbitspeed.ToString() + " m/s\nOrbit period:" + Utils.formattime(this.drivecockpit_ship.orbittime), this.guiStyle);
 						}
 						if (this.drivecockpit_ship.incomingmissiles > 0)
 						{
-							GUI.Label(new Rect((float)Screen.width * 0.45f, (float)Screen.height * 0.15f, 1000f, 1000f), "Incoming Missiles:" + this.drivecockpit_ship.incomingmissiles.ToString() + "  (" + Utils.disttostring(this.drivecockpit_ship.incomingmissilesdist) + ")", this.guiStylemedium);
+							GUI.Label(new Rect(Screen.width * 0.45f, Screen.height * 0.15f, 1000f, 1000f), "Incoming Missiles:" + this.drivecockpit_ship.incomingmissiles.ToString() + "  (" + Utils.disttostring(this.drivecockpit_ship.incomingmissilesdist) + ")", this.guiStylemedium);
 						}
 						if (this.drivecockpit_ship.systemstats[3, 11] == 1)
 						{
-							bool flag123 = this.drivecockpit_ship.systemstats[3, 17] == 1;
-							float num20 = (float)(1080 - Screen.height) * -0.00006f;
+							bool largehud = this.drivecockpit_ship.systemstats[3, 17] == 1;
+							float heightadjust = (1080 - Screen.height) * -0.00006f;
 							if (this.drivecockpit_ship.systemstats[3, 13] == 1)
 							{
-								GUI.Label(new Rect((float)Screen.width * (flag123 ? 0.455f : 0.46f), (float)Screen.height * (flag123 ? (0.5f + num20) : 0.53f), 50f, 40f), "/\\", flag123 ? this.guiStylelarge : this.guiStyle);
+								GUI.Label(new Rect(Screen.width * (largehud ? 0.455f : 0.46f), Screen.height * (largehud ? (0.5f + heightadjust) : 0.53f), 50f, 40f), "/\\", largehud ? this.guiStylelarge : this.guiStyle);
 							}
 							else
 							{
 								if (this.drivecockpit_ship.systemstats[3, 14] == 1)
 								{
-									GUI.Label(new Rect((float)Screen.width * (flag123 ? 0.455f : 0.46f), (float)Screen.height * (flag123 ? (0.5f + num20) : 0.53f), 50f, 40f), "\\/", flag123 ? this.guiStylelarge : this.guiStyle);
+									GUI.Label(new Rect(Screen.width * (largehud ? 0.455f : 0.46f), Screen.height * (largehud ? (0.5f + heightadjust) : 0.53f), 50f, 40f), "\\/", largehud ? this.guiStylelarge : this.guiStyle);
 								}
 								else
 								{
 									if (this.drivecockpit_ship.systemstats[3, 15] == 1)
 									{
-										GUI.Label(new Rect((float)Screen.width * (flag123 ? 0.45f : 0.46f), (float)Screen.height * (flag123 ? (0.49f + num20) : 0.53f), 50f, 40f), "\\_/", flag123 ? this.guiStylelarge : this.guiStyle);
+										GUI.Label(new Rect(Screen.width * (largehud ? 0.45f : 0.46f), Screen.height * (largehud ? (0.49f + heightadjust) : 0.53f), 50f, 40f), "\\_/", largehud ? this.guiStylelarge : this.guiStyle);
 									}
 									else
                                     {
 										if (this.drivecockpit_ship.systemstats[3, 16] == 1)
 										{
-											GUI.Label(new Rect((float)Screen.width * (flag123 ? 0.45f : 0.46f), (float)Screen.height * (flag123 ? (0.49f + num20) : 0.53f), 50f, 40f), "|_|", flag123 ? this.guiStylelarge : this.guiStyle);
+											GUI.Label(new Rect(Screen.width * (largehud ? 0.45f : 0.46f), Screen.height * (largehud ? (0.49f + heightadjust) : 0.53f), 50f, 40f), "|_|", largehud ? this.guiStylelarge : this.guiStyle);
 										}
 									}
 								}
@@ -871,34 +871,34 @@ public partial class PLAYER_Control : MonoBehaviour
 						}
 						if (this.showdriveui)
 						{
-							GUI.Label(new Rect((float)Screen.width * 0.1f, (float)Screen.height * 0.35f, 1000f, 1000f), this.drivecockpit_ship.subsystblockdamagetext, this.guiStyle);
+							GUI.Label(new Rect(Screen.width * 0.1f, Screen.height * 0.35f, 1000f, 1000f), this.drivecockpit_ship.subsystblockdamagetext, this.guiStyle);
 						}
 						if (this.drivecockpit_old != null && this.showdriveui)
 						{
-							StringBuilder stringBuilder = new StringBuilder();
-							stringBuilder.Append("\n<color=" + ((this.drivecockpit_ship.systemstatspressable[2, 57] == 0) ? "red" : (this.drivecockpit_ship.weaponreloaded[1] ? "#32CD32" : "orange")) + ">G:" + this.drivecockpit_ship.gridid[8].stored.ToString() + "</color>");
-							stringBuilder.Append("\n<color=" + ((this.drivecockpit_ship.systemstatspressable[2, 67] == 0) ? "red" : (this.drivecockpit_ship.weaponreloaded[2] ? "#32CD32" : "orange")) + ">RL:" + this.drivecockpit_ship.gridid[9].stored.ToString() + "</color>");
-							stringBuilder.Append("\n<color=" + ((this.drivecockpit_ship.systemstatspressable[2, 77] == 0) ? "red" : (this.drivecockpit_ship.weaponreloaded[3] ? "#32CD32" : "orange")) + ">R:" + this.drivecockpit_ship.gridid[10].stored.ToString() + "</color>");
-							stringBuilder.Append("\n<color=" + ((this.drivecockpit_ship.systemstatspressable[2, 87] == 0) ? "red" : (this.drivecockpit_ship.weaponreloaded[4] ? "#32CD32" : "orange")) + ">PC:" + (this.drivecockpit_ship.gridid[2].on ? "9999" : "0") + "</color>");
-							GUI.Label(new Rect((float)Screen.width * 0.25f, (float)Screen.height * 0.45f, 1000f, 1000f), stringBuilder.ToString(), this.guiStyle);
+							StringBuilder ammotext = new StringBuilder();
+							ammotext.Append("\n<color=" + ((this.drivecockpit_ship.systemstatspressable[2, 57] == 0) ? "red" : (this.drivecockpit_ship.weaponreloaded[1] ? "#32CD32" : "orange")) + ">G:" + this.drivecockpit_ship.gridid[8].stored.ToString() + "</color>");
+							ammotext.Append("\n<color=" + ((this.drivecockpit_ship.systemstatspressable[2, 67] == 0) ? "red" : (this.drivecockpit_ship.weaponreloaded[2] ? "#32CD32" : "orange")) + ">RL:" + this.drivecockpit_ship.gridid[9].stored.ToString() + "</color>");
+							ammotext.Append("\n<color=" + ((this.drivecockpit_ship.systemstatspressable[2, 77] == 0) ? "red" : (this.drivecockpit_ship.weaponreloaded[3] ? "#32CD32" : "orange")) + ">R:" + this.drivecockpit_ship.gridid[10].stored.ToString() + "</color>");
+							ammotext.Append("\n<color=" + ((this.drivecockpit_ship.systemstatspressable[2, 87] == 0) ? "red" : (this.drivecockpit_ship.weaponreloaded[4] ? "#32CD32" : "orange")) + ">PC:" + (this.drivecockpit_ship.gridid[2].on ? "9999" : "0") + "</color>");
+							GUI.Label(new Rect(Screen.width * 0.25f, Screen.height * 0.45f, 1000f, 1000f), ammotext.ToString(), this.guiStyle);
 						}
 					}
 					if (this.isbuilding && this.buildprint != null && this.buildprint.Length > 0)
 					{
-						GUI.Label(new Rect((float)(Screen.width / 2 - 70), (float)Screen.height * 0.8f, 600f, 600f), this.buildprint, this.guiStyle);
+						GUI.Label(new Rect((float)(Screen.width / 2 - 70), Screen.height * 0.8f, 600f, 600f), this.buildprint, this.guiStyle);
 					}
 					if (this.showdebug)
 					{
 						Vec3 univcoord = gamectrl.getunivcoord();
-						int num21 = Screen.width - 350;
-						int num22 = 70;
-						GUI.Label(new Rect((float)num21, (float)num22, (float)Screen.width, 150f), "----Player-Status----    errors:" + this.canvctrl.errorcount.ToString() + "   warnings:" + this.canvctrl.warncount.ToString());
-						num22 += 20;
-						GUI.Label(new Rect((float)num21, (float)num22, (float)Screen.width, 170f), "Player: x:" + this.transf.position.x.ToString("0.00") + " y:" + this.transf.position.y.ToString("0.00") + " z:" + this.transf.position.z.ToString("0.00"));
-						num22 += 10;
+						int debugx = Screen.width - 350;
+						int debugy = 70;
+						GUI.Label(new Rect(debugx, debugy, Screen.width, 150f), "----Player-Status----    errors:" + this.canvctrl.errorcount.ToString() + "   warnings:" + this.canvctrl.warncount.ToString());
+						debugy += 20;
+						GUI.Label(new Rect(debugx, debugy, Screen.width, 170f), "Player: x:" + this.transf.position.x.ToString("0.00") + " y:" + this.transf.position.y.ToString("0.00") + " z:" + this.transf.position.z.ToString("0.00"));
+						debugy += 10;
 						if (this.interact.entitytype != 0 && this.select != null)
 						{
-							GUI.Label(new Rect((float)num21, (float)num22, (float)Screen.width, 180f), string.Concat(new string[]
+							GUI.Label(new Rect(debugx, debugy, Screen.width, 180f), string.Concat(new string[]
 							{
 								"Ray:entity:",
 								this.interact.entitytype.ToString(),
@@ -912,13 +912,13 @@ public partial class PLAYER_Control : MonoBehaviour
 								this.interact.subcompid.ToString()
 							}));
 						}
-						num22 += 10;
+						debugy += 10;
 						if (this.interact.entitytype != 0 && this.select != null)
 						{
-							GUI.Label(new Rect((float)num21, (float)num22, (float)Screen.width, 190f), " hit:" + this.select.name);
+							GUI.Label(new Rect(debugx, debugy, Screen.width, 190f), " hit:" + this.select.name);
 						}
-						num22 += 10;
-						GUI.Label(new Rect((float)num21, (float)num22, (float)Screen.width, 200f), string.Concat(new string[]
+						debugy += 10;
+						GUI.Label(new Rect(debugx, debugy, Screen.width, 200f), string.Concat(new string[]
 						{
 							"Seat:",
 							this.seatblocktype.ToString(),
@@ -929,14 +929,14 @@ public partial class PLAYER_Control : MonoBehaviour
 							";spd:",
 							this.localrb.linearVelocity.magnitude.ToString("0.0")
 						}));
-						num22 += 10;
-						GUI.Label(new Rect((float)num21, (float)num22, (float)Screen.width, 210f), "Oxygen:" + num17.ToString() + " Parent:" + this.transf.parent.gameObject.name);
-						num22 += 10;
-						GUI.Label(new Rect((float)num21, (float)num22, (float)Screen.width, 220f), "Cam x ang:" + this.refs.pl.head.localEulerAngles.x.ToString("0.0") + ";mX" + Input.mousePosition.x.ToString("0.") + ";mY:" + Input.mousePosition.y.ToString("0.") + ";hitdist:" + this.interact.distance.ToString("0.00"));
-						num22 += 10;
-						GUI.Label(new Rect((float)num21, (float)num22, (float)Screen.width, 220f), "Global x:" + univcoord.x.ToString("0.00") + "  y: " + univcoord.y.ToString("0.00") + " z: " + univcoord.z.ToString("0.00"));
-						num22 += 10;
-						GUI.Label(new Rect((float)num21, (float)num22, (float)Screen.width, 220f), string.Concat(new string[]
+						debugy += 10;
+						GUI.Label(new Rect(debugx, debugy, Screen.width, 210f), "Oxygen:" + oxygenleft.ToString() + " Parent:" + this.transf.parent.gameObject.name);
+						debugy += 10;
+						GUI.Label(new Rect(debugx, debugy, Screen.width, 220f), "Cam x ang:" + this.refs.pl.head.localEulerAngles.x.ToString("0.0") + ";mX" + Input.mousePosition.x.ToString("0.") + ";mY:" + Input.mousePosition.y.ToString("0.") + ";hitdist:" + this.interact.distance.ToString("0.00"));
+						debugy += 10;
+						GUI.Label(new Rect(debugx, debugy, Screen.width, 220f), "Global x:" + univcoord.x.ToString("0.00") + "  y: " + univcoord.y.ToString("0.00") + " z: " + univcoord.z.ToString("0.00"));
+						debugy += 10;
+						GUI.Label(new Rect(debugx, debugy, Screen.width, 220f), string.Concat(new string[]
 						{
 							"miss:",
 							gamectrl.missions.Count.ToString(),
@@ -953,19 +953,19 @@ public partial class PLAYER_Control : MonoBehaviour
 							" vehi:",
 							gamectrl.vehicles.Count.ToString()
 						}));
-						num22 += 10;
-						GUI.Label(new Rect((float)num21, (float)num22, (float)Screen.width, 220f), "aste:" + gamectrl.asteroids.Count.ToString());
-						foreach (KeyValuePair<string, string> keyValuePair2 in gamectrl.lockedblocks)
+						debugy += 10;
+						GUI.Label(new Rect(debugx, debugy, Screen.width, 220f), "aste:" + gamectrl.asteroids.Count.ToString());
+						foreach (KeyValuePair<string, string> lockedblock in gamectrl.lockedblocks)
 						{
-							num22 += 10;
-							GUI.Label(new Rect((float)num21, (float)num22, 400f, 400f), "LOCKED BLOCK:" + keyValuePair2.Key + ":" + keyValuePair2.Value);
+							debugy += 10;
+							GUI.Label(new Rect(debugx, debugy, 400f, 400f), "LOCKED BLOCK:" + lockedblock.Key + ":" + lockedblock.Value);
 						}
-						num22 += 10;
-						GUI.Label(new Rect((float)num21, (float)num22, 400f, 400f), "MEMORY: " + (GC.GetTotalMemory(false) / 1048576L).ToString() + " MB, mags:" + this.magboots.ToString());
+						debugy += 10;
+						GUI.Label(new Rect(debugx, debugy, 400f, 400f), "MEMORY: " + (GC.GetTotalMemory(false) / 1048576L).ToString() + " MB, mags:" + this.magboots.ToString());
 					}
 					if (this.showdebug && netctrl.ismultiplayer)
 					{
-						GUI.Label(new Rect((float)(Screen.width - 660), 80f, (float)Screen.width, 800f), netctrl.getnetstats() + "\nUpdates/s:" + (datactrl.appsettings.g9 * 10f + 5f).ToString() + " MP:" + netctrl.ismultiplayer.ToString() + " Server:" + netctrl.isserver.ToString());
+						GUI.Label(new Rect(Screen.width - 660, 80f, Screen.width, 800f), netctrl.getnetstats() + "\nUpdates/s:" + (datactrl.appsettings.g9 * 10f + 5f).ToString() + " MP:" + netctrl.ismultiplayer.ToString() + " Server:" + netctrl.isserver.ToString());
 					}
 				}
 			}
