@@ -51,8 +51,8 @@ public class PDA_Control : MonoBehaviour
     public void drawgalaxy(GalaxyMap map)
     {
         this.cleargalaxy();
-        float num = 640f;
-        float num2 = -650f;
+        float scalex = 640f;
+        float scaley = -650f;
         GameObject gameObject = this.refs.pda.map_galaxy_sector.transform.parent.parent.parent.parent.gameObject;
         bool activeSelf = gameObject.activeSelf;
         if (!activeSelf)
@@ -88,7 +88,7 @@ public class PDA_Control : MonoBehaviour
                     gameObject2.GetComponent<Image>().color = Color.cyan;
                 }
             }
-            gameObject2.GetComponent<RectTransform>().anchoredPosition = new Vector2(sectordata.px * num + 7f, sectordata.py * num2 - 23f);
+            gameObject2.GetComponent<RectTransform>().anchoredPosition = new Vector2(sectordata.px * scalex + 7f, sectordata.py * scaley - 23f);
             gameObject2.transform.GetChild(0).GetComponent<Text>().text = sectordata.printindex.ToString();
             gameObject2.GetComponent<Button>().onClick.AddListener(delegate
             {
@@ -98,8 +98,8 @@ public class PDA_Control : MonoBehaviour
                 }
                 else
                 {
-                    int num3 = Mathf.RoundToInt(100f - sectordata.dist * 100f);
-                    this.plctrl.popuptext("Dificulty:" + num3.ToString() + "%\nOres:" + this.gamectrl.getsectorores(num3) + "\n" + this.gamectrl.getwavesectorinfo(num3 * 0.01f));
+                    int difficulty = Mathf.RoundToInt(100f - sectordata.dist * 100f);
+                    this.plctrl.popuptext("Dificulty:" + difficulty.ToString() + "%\nOres:" + this.gamectrl.getsectorores(difficulty) + "\n" + this.gamectrl.getwavesectorinfo(difficulty * 0.01f));
                 }
             });
         }
@@ -118,9 +118,9 @@ public class PDA_Control : MonoBehaviour
     public void setposingalaxy(int sectorid)
     {
         Transform child = this.refs.pda.map_galaxy_sector.transform.parent.GetChild(1);
-        float num = this.gamectrl.galaxymap.sectors[sectorid].px;
-        float num2 = this.gamectrl.galaxymap.sectors[sectorid].py;
-        child.GetComponent<RectTransform>().anchoredPosition = new Vector2(num * 640f + 7f, num2 * -650f - 23f);
+        float sectorx = this.gamectrl.galaxymap.sectors[sectorid].px;
+        float sectory = this.gamectrl.galaxymap.sectors[sectorid].py;
+        child.GetComponent<RectTransform>().anchoredPosition = new Vector2(sectorx * 640f + 7f, sectory * -650f - 23f);
     }
     public void drawsector(List<SectorEntity> map, bool justclear = false)
     {
@@ -142,25 +142,25 @@ public class PDA_Control : MonoBehaviour
         foreach (SectorEntity sectorEntity in map)
         {
             GameObject gameObject2 = UnityEngine.Object.Instantiate<GameObject>(this.refs.pda.map_sector_area, this.refs.pda.map_sector_area.transform.parent);
-            string text = "a_none";
+            string spritename = "a_none";
             if (sectorEntity.type == 0)
             {
-                text = "pda_map_star";
+                spritename = "pda_map_star";
                 gameObject2.name = "Star";
             }
             else if (sectorEntity.type == 1)
             {
-                text = "pda_map_asteroidfield";
+                spritename = "pda_map_asteroidfield";
                 gameObject2.name = "A. Field";
             }
             else if (sectorEntity.type == 2)
             {
-                text = "pda_map_station";
+                spritename = "pda_map_station";
                 gameObject2.name = "Station";
             }
             else if (sectorEntity.type == 3)
             {
-                text = "pda_map_planet";
+                spritename = "pda_map_planet";
                 gameObject2.name = "Planet";
             }
             if (sectorEntity.type == 3)
@@ -169,15 +169,15 @@ public class PDA_Control : MonoBehaviour
                 gameObject3.SetActive(true);
                 gameObject3.GetComponent<Image>().sprite = this.datactrl.imagedata["pda_map_orbit"].sprite;
                 RectTransform rectTransform = gameObject3.GetComponent<Image>().rectTransform;
-                Vector2 vector = new Vector2(1f, 1f);
-                Vector2 vector2 = new Vector2((float)sectorEntity.pos.x * this.mapsize, (float)sectorEntity.pos.z * -this.mapsize);
-                rectTransform.sizeDelta = vector * vector2.magnitude * 2f * 1.01f;
+                Vector2 unitsize = new Vector2(1f, 1f);
+                Vector2 planetpos = new Vector2((float)sectorEntity.pos.x * this.mapsize, (float)sectorEntity.pos.z * -this.mapsize);
+                rectTransform.sizeDelta = unitsize * planetpos.magnitude * 2f * 1.01f;
                 gameObject3.GetComponent<RectTransform>().anchoredPosition = default(Vector2);
                 gameObject3.name = "Orbit";
                 gameObject3.transform.GetChild(0).GetComponent<Text>().text = "";
             }
             gameObject2.SetActive(true);
-            gameObject2.GetComponent<Image>().sprite = this.datactrl.imagedata[text].sprite;
+            gameObject2.GetComponent<Image>().sprite = this.datactrl.imagedata[spritename].sprite;
             gameObject2.GetComponent<Image>().rectTransform.sizeDelta = ((sectorEntity.type == 3) ? new Vector2(30f, 30f) : ((sectorEntity.type == 0) ? new Vector2(30f, 30f) : new Vector2(30f, 30f)));
             Vector2 anchoredPosition = new Vector2((float)sectorEntity.pos.x * this.mapsize, (float)sectorEntity.pos.z * -this.mapsize);
             gameObject2.GetComponent<RectTransform>().anchoredPosition = anchoredPosition;
@@ -203,14 +203,14 @@ public class PDA_Control : MonoBehaviour
         {
             UnityEngine.Object.Destroy(parent.GetChild(i).gameObject);
         }
-        int num = 1;
+        int entryno = 1;
         if (!clear)
         {
             GameObject gameObject = UnityEngine.Object.Instantiate<GameObject>(this.refs.pda.roster, parent);
             gameObject.SetActive(true);
             gameObject.transform.GetChild(0).gameObject.GetComponent<Text>().text = string.Concat(new string[]
             {
-                (num++).ToString(),
+                (entryno++).ToString(),
                 ") <color=",
                 this.netctrl.isserver ? "red>[Cpt.]" : "yellow>[Lt]",
                 "</color> ",
@@ -229,7 +229,7 @@ public class PDA_Control : MonoBehaviour
                         Transform child = gameObject2.transform;
                         child.GetChild(0).gameObject.GetComponent<Text>().text = string.Concat(new string[]
                         {
-                            (num++).ToString(),
+                            (entryno++).ToString(),
                             ") <color=",
                             (i == 0) ? "red>[Cpt.]" : "yellow>[Lt.]",
                             "</color> ",
@@ -337,16 +337,16 @@ public class PDA_Control : MonoBehaviour
                 {
                     GameObject gameObject = UnityEngine.Object.Instantiate<GameObject>(this.refs.pda.mission, this.refs.pda.mission.transform.parent);
                     gameObject.SetActive(true);
-                    string text;
+                    string missiontitle;
                     if (this.datactrl.missiondata.ContainsKey(missionActive.identifier))
                     {
-                        text = this.datactrl.missiondata[missionActive.identifier].title;
+                        missiontitle = this.datactrl.missiondata[missionActive.identifier].title;
                     }
                     else
                     {
-                        text = "INVLID MISSION!!!!!:" + missionActive.identifier;
+                        missiontitle = "INVLID MISSION!!!!!:" + missionActive.identifier;
                     }
-                    gameObject.transform.GetChild(0).GetComponent<Text>().text = text + (missionActive.isselected ? " [Selected]" : "") + "\n\n" + this.gamectrl.printmissionpanel(missionActive, false);
+                    gameObject.transform.GetChild(0).GetComponent<Text>().text = missiontitle + (missionActive.isselected ? " [Selected]" : "") + "\n\n" + this.gamectrl.printmissionpanel(missionActive, false);
                     MissionActive missionActive2 = missionActive;
                     if (missionActive.isselected)
                     {
@@ -397,8 +397,8 @@ public class PDA_Control : MonoBehaviour
             {
                 UnityEngine.Object.Destroy(diplo_template.transform.parent.GetChild(i).gameObject);
             }
-            int num = this.gamectrl.univ.factionnames.Length;
-            for (int index = 0; index < num; index++)
+            int factioncount = this.gamectrl.univ.factionnames.Length;
+            for (int index = 0; index < factioncount; index++)
             {
                 GameObject gameObject = UnityEngine.Object.Instantiate<GameObject>(diplo_template, diplo_template.transform.parent);
                 gameObject.name = index.ToString() ?? "";
@@ -526,9 +526,9 @@ public class PDA_Control : MonoBehaviour
         GameObject designer_templateship = this.refs.pda.designer_templateship;
         Transform parent = designer_templateship.transform.parent;
         parent.destroyChildrenExceptFirst();
-        foreach (KeyValuePair<string, Data_Shipclass> keyValuePair in this.datactrl.designdata)
+        foreach (KeyValuePair<string, Data_Shipclass> designentry in this.datactrl.designdata)
         {
-            appendshiptoshiplist(designer_templateship, parent, keyValuePair.Value, keyValuePair.Key);
+            appendshiptoshiplist(designer_templateship, parent, designentry.Value, designentry.Key);
         }
     }
     private void appendshiptoshiplist(GameObject template, Transform parent, Data_Shipclass ship, string shipclass)//add to the left ship list
@@ -581,10 +581,10 @@ public class PDA_Control : MonoBehaviour
             int icopy = i;
             GameObject gameObject = UnityEngine.Object.Instantiate<GameObject>(designer_templatedeck, parent);
             gameObject.SetActive(true);
-            string text = "Deck " + (icopy + 1).ToString();
-            bool flag = i*2 == -this.designer_firstdeckheight;
-            gameObject.name = text;
-            gameObject.transform.GetChild(0).GetChild(0).GetComponent<Text>().text = (flag ? (">" + text + "<") : text);
+            string deckname = "Deck " + (icopy + 1).ToString();
+            bool isorigin = i*2 == -this.designer_firstdeckheight;
+            gameObject.name = deckname;
+            gameObject.transform.GetChild(0).GetChild(0).GetComponent<Text>().text = (isorigin ? (">" + deckname + "<") : deckname);
             gameObject.transform.GetChild(0).GetComponent<Button>().onClick.AddListener(delegate ()
             {
                 this.designer_loaddeck(icopy);
@@ -617,7 +617,7 @@ public class PDA_Control : MonoBehaviour
                 {
                     this.designer_removedeck(icopy);
                 });
-                if (flag)
+                if (isorigin)
                 {
                     gameObject.transform.GetChild(4).gameObject.SetActive(false);
                 }
@@ -681,9 +681,9 @@ public class PDA_Control : MonoBehaviour
             this.plctrl.popuptext("Can't move up last deck.");
             return;
         }
-        byte[] array = this.shipdesign[deckindex];
+        byte[] moveddeck = this.shipdesign[deckindex];
         this.shipdesign[deckindex] = this.shipdesign[deckindex + 1];
-        this.shipdesign[deckindex + 1] = array;
+        this.shipdesign[deckindex + 1] = moveddeck;
         if (this.designer_selecteddeck == deckindex)
         {
             this.designer_selecteddeck++;
@@ -703,9 +703,9 @@ public class PDA_Control : MonoBehaviour
             this.plctrl.popuptext("Can't move down last deck.");
             return;
         }
-        byte[] array = this.shipdesign[deckindex];
+        byte[] moveddeck = this.shipdesign[deckindex];
         this.shipdesign[deckindex] = this.shipdesign[deckindex - 1];
-        this.shipdesign[deckindex - 1] = array;
+        this.shipdesign[deckindex - 1] = moveddeck;
         if (this.designer_selecteddeck == deckindex)
         {
             this.designer_selecteddeck--;
@@ -723,13 +723,13 @@ public class PDA_Control : MonoBehaviour
         this.designer_deckcount++;
         if (this.designer_deckcount > this.shipdesign.Length)
         {
-            byte[][] array = new byte[this.shipdesign.Length + 1][];
+            byte[][] newdecks = new byte[this.shipdesign.Length + 1][];
             for (int i = 0; i < this.shipdesign.Length; i++)
             {
-                array[i] = this.shipdesign[i];
+                newdecks[i] = this.shipdesign[i];
             }
-            array[array.Length - 1] = new byte[this.shipdesign[0].Length];
-            this.shipdesign = array;
+            newdecks[newdecks.Length - 1] = new byte[this.shipdesign[0].Length];
+            this.shipdesign = newdecks;
         }
         else
         {
@@ -739,10 +739,10 @@ public class PDA_Control : MonoBehaviour
             }
             else
             {
-                byte[] array = this.shipdesign[this.designer_deckcount - 1];
-                for (int i = 0; i < array.Length; i++)
+                byte[] lastdeck = this.shipdesign[this.designer_deckcount - 1];
+                for (int i = 0; i < lastdeck.Length; i++)
                 {
-                    array[i] = 0;
+                    lastdeck[i] = 0;
                 }
             }
         }
@@ -786,8 +786,8 @@ public class PDA_Control : MonoBehaviour
     }
     private void designer_loaddesignfromparameters(string shipclass, DESIGNTYPE designtype, string filename, string design)
     {
-        string[] array = design.Split('|', StringSplitOptions.None);
-        if (array.Length < 2)//0 arguments are not ok
+        string[] designparts = design.Split('|', StringSplitOptions.None);
+        if (designparts.Length < 2)//0 arguments are not ok
         {
             this.plctrl.popuptext("Missing initial deck height");
             return;
@@ -812,33 +812,33 @@ public class PDA_Control : MonoBehaviour
         this.refs.pda.designer_btn_save.SetActive(!designer_readonly);
         this.refs.pda.designer_btn_paste.SetActive(false);
 
-        this.designer_deckcount = array.Length - 1;
-        List<Vector4Int>[] alldecklist = new List<Vector4Int>[array.Length - 1];
+        this.designer_deckcount = designparts.Length - 1;
+        List<Vector4Int>[] alldecklist = new List<Vector4Int>[designparts.Length - 1];
         int minblockx = int.MaxValue;
         int maxblockx = int.MinValue;
         int minblocky = int.MaxValue;
         int maxblocky = int.MinValue;
-        designer_firstdeckheight = int.Parse(array[0]);
-        for (int num = 1; num < array.Length; num++)
+        designer_firstdeckheight = int.Parse(designparts[0]);
+        for (int deck = 1; deck < designparts.Length; deck++)
         {
-            string text = array[num];
-            string[] array2 = text.Split(',', StringSplitOptions.None);
-            if (array2.Length < 4 || array2.Length % 4 != 0)
+            string deckdata = designparts[deck];
+            string[] deckvalues = deckdata.Split(',', StringSplitOptions.None);
+            if (deckvalues.Length < 4 || deckvalues.Length % 4 != 0)
             {
-                this.plctrl.popuptext("Invalid data for deck " + num.ToString());
+                this.plctrl.popuptext("Invalid data for deck " + deck.ToString());
                 return;
             }
             List<Vector4Int> list = new List<Vector4Int>();
-            alldecklist[num - 1] = list;
+            alldecklist[deck - 1] = list;
             try
             {
-                for (int i = 0; i < array2.Length; i += 4)
+                for (int i = 0; i < deckvalues.Length; i += 4)
                 {
                     Vector4Int parsedint = new Vector4Int(
-                        int.Parse(array2[i]),
-                        int.Parse(array2[i + 1]),
-                        int.Parse(array2[i + 2]),
-                        int.Parse(array2[i + 3]));
+                        int.Parse(deckvalues[i]),
+                        int.Parse(deckvalues[i + 1]),
+                        int.Parse(deckvalues[i + 2]),
+                        int.Parse(deckvalues[i + 3]));
                     minblockx = Mathf.Min(minblockx, parsedint.x);
                     maxblockx = Mathf.Max(maxblockx, parsedint.x + parsedint.z - 1);
                     minblocky = Mathf.Min(minblocky, parsedint.y);
@@ -947,32 +947,32 @@ public class PDA_Control : MonoBehaviour
         Transform[] designer_corners = this.refs.pda.designer_corners;
         float a = (raycastHit.point - designer_corners[0].position).magnitude;
         float b = (raycastHit.point - designer_corners[1].position).magnitude;
-        float num3 = (raycastHit.point - designer_corners[2].position).magnitude;
-        float num4 = (designer_corners[1].position - designer_corners[0].position).magnitude;
-        float num5 = (designer_corners[1].position - designer_corners[2].position).magnitude;
-        float num6 = ((a * a - b * b) / num4 + num4) / 2f;
-        if (num6 > num4 || num6 < 0f)//overflow x
+        float c = (raycastHit.point - designer_corners[2].position).magnitude;
+        float canvaswidth = (designer_corners[1].position - designer_corners[0].position).magnitude;
+        float canvasheight = (designer_corners[1].position - designer_corners[2].position).magnitude;
+        float projx = ((a * a - b * b) / canvaswidth + canvaswidth) / 2f;
+        if (projx > canvaswidth || projx < 0f)//overflow x
         {
             return;
         }
-        float num7 = num6 / num4;
-        if (num7 > 1f || num7 < 0f)//normalized x
+        float normx = projx / canvaswidth;
+        if (normx > 1f || normx < 0f)//normalized x
         {
             return;
         }
-        float num8 = ((b * b - num3 * num3) / num5 + num5) / 2f;
-        if (num8 > num5 || num8 < 0f)//overflow y
+        float projy = ((b * b - c * c) / canvasheight + canvasheight) / 2f;
+        if (projy > canvasheight || projy < 0f)//overflow y
         {
             return;
         }
-        float num9 = (num5 - num8) / num5;
-        if (num9 > 1f || num9 < 0f)//normalized y
+        float normy = (canvasheight - projy) / canvasheight;
+        if (normy > 1f || normy < 0f)//normalized y
         {
             return;
         }
 
-        int xblock = Mathf.FloorToInt((float)(this.shipdesignsizex) * num7);
-        int yblock = Mathf.FloorToInt((float)(this.shipdesignsizey) * num9);
+        int xblock = Mathf.FloorToInt(this.shipdesignsizex * normx);
+        int yblock = Mathf.FloorToInt(this.shipdesignsizey * normy);
 
         if (!Input.GetKeyDown(KeyCode.Mouse0) && xblock == this.designer_lastclickx && yblock == this.designer_lastclicky)
         {
@@ -1086,9 +1086,9 @@ public class PDA_Control : MonoBehaviour
         {
             if (this.shipdesign[i].Length < this.shipdesignsizex * (this.shipdesignsizey + 2 * extendindex))
             {
-                byte[] array = new byte[this.shipdesignsizex * (this.shipdesignsizey + 2 * extendindex)];
-                Array.Copy(this.shipdesign[i], array, this.shipdesignsizex * this.shipdesignsizey);
-                this.shipdesign[i] = array;
+                byte[] resized = new byte[this.shipdesignsizex * (this.shipdesignsizey + 2 * extendindex)];
+                Array.Copy(this.shipdesign[i], resized, this.shipdesignsizex * this.shipdesignsizey);
+                this.shipdesign[i] = resized;
             }
             for (int j = this.shipdesign[i].Length - 1; j >= extendindex * this.shipdesignsizex; j--)
             {
@@ -1115,9 +1115,9 @@ public class PDA_Control : MonoBehaviour
         {
             if (this.shipdesign[i].Length < (this.shipdesignsizex + 2 * extendindex) * this.shipdesignsizey)
             {
-                byte[] array = new byte[(this.shipdesignsizex + 2 * extendindex) * this.shipdesignsizey];
-                Array.Copy(this.shipdesign[i], array, this.shipdesignsizex * this.shipdesignsizey);
-                this.shipdesign[i] = array;
+                byte[] resized = new byte[(this.shipdesignsizex + 2 * extendindex) * this.shipdesignsizey];
+                Array.Copy(this.shipdesign[i], resized, this.shipdesignsizex * this.shipdesignsizey);
+                this.shipdesign[i] = resized;
             }
             for (int j = this.shipdesign[i].Length - 1; j >= extendindex; j--)
             {
@@ -1162,51 +1162,51 @@ public class PDA_Control : MonoBehaviour
     private void designer_cretedesignimage()
     {
         Texture2D designertiles = this.datactrl.imagedata["d_designertiles"].sprite.texture;
-        int num = this.shipdesignsizex;
-        int num2 = this.shipdesignsizey;
-        Color[] array = new Color[num * num2 * 100];
+        int sizex = this.shipdesignsizex;
+        int sizey = this.shipdesignsizey;
+        Color[] pixels = new Color[sizex * sizey * 100];
         Color clear = Color.clear;
         Image image2 = this.refs.pda.designer_shipimage.GetComponent<Image>();
         RectTransform component = this.refs.pda.designer_shipimage.GetComponent<RectTransform>();
         this.SetPivotWithoutMoving(component, new Vector2(this.designer_setpivotx, this.designer_setpivoty));
-        component.sizeDelta = new Vector2(10 * num, 10 * num2);
+        component.sizeDelta = new Vector2(10 * sizex, 10 * sizey);
         if (image2.sprite != null)
         {
             UnityEngine.Object.Destroy(image2.sprite.texture);
             UnityEngine.Object.Destroy(image2.sprite);
         }
-        Texture2D texture2D = new Texture2D(num * 10, num2 * 10, TextureFormat.ARGB32, false);
+        Texture2D texture2D = new Texture2D(sizex * 10, sizey * 10, TextureFormat.ARGB32, false);
         texture2D.filterMode = FilterMode.Point;
-        for (int i = 0; i < num2; i++)
+        for (int i = 0; i < sizey; i++)
         {
-            for (int j = 0; j < num; j++)
+            for (int j = 0; j < sizex; j++)
             {
-                byte b = this.shipdesign[this.designer_selecteddeck][i * num + j];
-                int num3 = 10 * (((j < num - 1) ? this.shipdesign[this.designer_selecteddeck][i * num + j + 1] : 0) + ((j > 0) ? this.shipdesign[this.designer_selecteddeck][i * num + j - 1] : 0) * 2);
-                int num4 = 10 * (((i < num2 - 1) ? this.shipdesign[this.designer_selecteddeck][(i + 1) * num + j] : 0) + ((i > 0) ? this.shipdesign[this.designer_selecteddeck][(i - 1) * num + j] : 0) * 2);
+                byte b = this.shipdesign[this.designer_selecteddeck][i * sizex + j];
+                int tiley = 10 * (((j < sizex - 1) ? this.shipdesign[this.designer_selecteddeck][i * sizex + j + 1] : 0) + ((j > 0) ? this.shipdesign[this.designer_selecteddeck][i * sizex + j - 1] : 0) * 2);
+                int tilex = 10 * (((i < sizey - 1) ? this.shipdesign[this.designer_selecteddeck][(i + 1) * sizex + j] : 0) + ((i > 0) ? this.shipdesign[this.designer_selecteddeck][(i - 1) * sizex + j] : 0) * 2);
                 for (int k = i * 10; k < i * 10 + 10; k++)
                 {
                     for (int l = j * 10; l < j * 10 + 10; l++)
                     {
-                        int num5 = k * (num * 10) + l;
+                        int pixel = k * (sizex * 10) + l;
                         clear = Color.clear;
                         if (b>0)
                         {
-                            clear = designertiles.GetPixel(num4 + l % 10, num3 + k % 10);
+                            clear = designertiles.GetPixel(tilex + l % 10, tiley + k % 10);
                         }
-                        else if (k == 0 || l == 0 || l == num * 10 - 1 || k == num2 * 10 - 1)
+                        else if (k == 0 || l == 0 || l == sizex * 10 - 1 || k == sizey * 10 - 1)
                         {
                             clear = Color.red;
                         }
 
-                        array[num5] = clear;
+                        pixels[pixel] = clear;
                     }
                 }
             }
         }
-        texture2D.SetPixels(array);
+        texture2D.SetPixels(pixels);
         texture2D.Apply();
-        image2.sprite = Sprite.Create(texture2D, new Rect(0f, 0f, (float)texture2D.width, (float)texture2D.height), new Vector2(0.5f, 0.5f), (float)Mathf.Max(num * 10, num2 * 10), 0u, SpriteMeshType.FullRect);
+        image2.sprite = Sprite.Create(texture2D, new Rect(0f, 0f, (float)texture2D.width, (float)texture2D.height), new Vector2(0.5f, 0.5f), (float)Mathf.Max(sizex * 10, sizey * 10), 0u, SpriteMeshType.FullRect);
     }
     private void SetPivotWithoutMoving(RectTransform rectTransform, Vector2 pivot)
     {

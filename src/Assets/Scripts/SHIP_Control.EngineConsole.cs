@@ -19,15 +19,15 @@ public partial class SHIP_Control : MonoBehaviour
         {
             Vector3 a = localpos;
             Vector4Int dictkey = new Vector4Int(direction, Mathf.RoundToInt(localpos.x), Mathf.RoundToInt(localpos.y), Mathf.RoundToInt(localpos.z));
-            Vector3 vector = new Vector3[6] { Vector3.up, Vector3.down, Vector3.left, Vector3.right, Vector3.forward, Vector3.back }[direction];
+            Vector3 breachnormal = new Vector3[6] { Vector3.up, Vector3.down, Vector3.left, Vector3.right, Vector3.forward, Vector3.back }[direction];
             Node node = new Node();
             node.name = "EFFECT-" + id;
             node.layer = LayerMask.NameToLayer("Effect");
             node.parent = effectlist;
-            Node obj = node;
-            Vector3 localpos2 = localpos + vector * 0.5f;
-            Vector3 vector2 = ((direction <= 1) ? ((direction != 0) ? default(Vector3) : new Vector3(0f, 1f, 0f)) : new Vector3(0f, 0.5f, 0f));
-            obj.localpos = localpos2 + vector2;
+            Node breachnode = node;
+            Vector3 localpos2 = localpos + breachnormal * 0.5f;
+            Vector3 heightoffset = ((direction <= 1) ? ((direction != 0) ? default(Vector3) : new Vector3(0f, 1f, 0f)) : new Vector3(0f, 0.5f, 0f));
+            breachnode.localpos = localpos2 + heightoffset;
             int breachsize = ((dmg >= 20) ? ((dmg < 100) ? 2 : 3) : 1);
             if (direction > 1)
             {
@@ -67,7 +67,7 @@ public partial class SHIP_Control : MonoBehaviour
             breachData.damage = dmg;
             breachData.id = id;
             breachData.localpos = localpos;
-            breachData.normal = vector;
+            breachData.normal = breachnormal;
             breachData.node = node;
             breachData.dictkey = dictkey;
             breachData.direction = direction;
@@ -144,30 +144,30 @@ public partial class SHIP_Control : MonoBehaviour
 
     public void requestfire(bool fromclient, int playerid, bool weap1, bool weap2, bool weap3, bool weap4, bool weap5)
     {
-        float num = Time.time + ((!fromclient) ? 0.1f : 0.33f);
+        float fireuntil = Time.time + ((!fromclient) ? 0.1f : 0.33f);
         if (weap1)
         {
-            firingdaemon.fireweaponuntil[1] = num;
+            firingdaemon.fireweaponuntil[1] = fireuntil;
             firingdaemon.playerid[1] = playerid;
         }
         if (weap2)
         {
-            firingdaemon.fireweaponuntil[2] = num;
+            firingdaemon.fireweaponuntil[2] = fireuntil;
             firingdaemon.playerid[2] = playerid;
         }
         if (weap3)
         {
-            firingdaemon.fireweaponuntil[3] = num;
+            firingdaemon.fireweaponuntil[3] = fireuntil;
             firingdaemon.playerid[3] = playerid;
         }
         if (weap4)
         {
-            firingdaemon.fireweaponuntil[4] = num;
+            firingdaemon.fireweaponuntil[4] = fireuntil;
             firingdaemon.playerid[4] = playerid;
         }
         if (weap5)
         {
-            firingdaemon.fireweaponuntil[5] = num;
+            firingdaemon.fireweaponuntil[5] = fireuntil;
             firingdaemon.playerid[5] = playerid;
         }
     }
@@ -231,16 +231,16 @@ public partial class SHIP_Control : MonoBehaviour
 
     private void calculatesubsyst(bool printdisabled)
     {
-        int num = 0;
-        int num2 = 0;
-        int[] array = new int[4];
-        int[] array2 = new int[4];
-        int[] array3 = new int[4];
-        int[] array4 = new int[4];
-        int[] array5 = new int[4];
-        int[] array6 = new int[4];
-        int[] array7 = new int[4];
-        List<int>[] obj = new List<int>[3]
+        int subsysthp = 0;
+        int subsystmaxhp = 0;
+        int[] gatlingdamage = new int[4];
+        int[] rocketdamage = new int[4];
+        int[] plasmadamage = new int[4];
+        int[] railgundamage = new int[4];
+        int[] rcsdamage = new int[4];
+        int[] boosterdamage = new int[4];
+        int[] shielddamage = new int[4];
+        List<int>[] subsystlists = new List<int>[3]
         {
             datactrl.subsystsh,
             datactrl.subsystengi,
@@ -248,9 +248,9 @@ public partial class SHIP_Control : MonoBehaviour
         };
         for (int i = 0; i < 3; i++)
         {
-            num = 0;
-            num2 = 0;
-            foreach (int item in obj[i])
+            subsysthp = 0;
+            subsystmaxhp = 0;
+            foreach (int item in subsystlists[i])
             {
                 Data_Block data_Block = datactrl.blockiddata[item];
                 foreach (int key in scripts[item].Keys)
@@ -258,42 +258,42 @@ public partial class SHIP_Control : MonoBehaviour
                     Run_Comp run_Comp = cubes[key];
                     if (run_Comp.group == 9)
                     {
-                        array5[run_Comp.isdamagedred ? 3 : (run_Comp.isdamageyellow ? 2 : (run_Comp.isdamaged ? 1 : 0))]++;
+                        rcsdamage[run_Comp.isdamagedred ? 3 : (run_Comp.isdamageyellow ? 2 : (run_Comp.isdamaged ? 1 : 0))]++;
                     }
                     if (run_Comp.group == 11)
                     {
-                        array6[run_Comp.isdamagedred ? 3 : (run_Comp.isdamageyellow ? 2 : (run_Comp.isdamaged ? 1 : 0))]++;
+                        boosterdamage[run_Comp.isdamagedred ? 3 : (run_Comp.isdamageyellow ? 2 : (run_Comp.isdamaged ? 1 : 0))]++;
                     }
                     if (run_Comp.group == 22)
                     {
-                        array[run_Comp.isdamagedred ? 3 : (run_Comp.isdamageyellow ? 2 : (run_Comp.isdamaged ? 1 : 0))]++;
+                        gatlingdamage[run_Comp.isdamagedred ? 3 : (run_Comp.isdamageyellow ? 2 : (run_Comp.isdamaged ? 1 : 0))]++;
                     }
                     if (run_Comp.group == 23)
                     {
-                        array2[run_Comp.isdamagedred ? 3 : (run_Comp.isdamageyellow ? 2 : (run_Comp.isdamaged ? 1 : 0))]++;
+                        rocketdamage[run_Comp.isdamagedred ? 3 : (run_Comp.isdamageyellow ? 2 : (run_Comp.isdamaged ? 1 : 0))]++;
                     }
                     if (run_Comp.group == 24)
                     {
-                        array4[run_Comp.isdamagedred ? 3 : (run_Comp.isdamageyellow ? 2 : (run_Comp.isdamaged ? 1 : 0))]++;
+                        railgundamage[run_Comp.isdamagedred ? 3 : (run_Comp.isdamageyellow ? 2 : (run_Comp.isdamaged ? 1 : 0))]++;
                     }
                     if (run_Comp.group == 25)
                     {
-                        array3[run_Comp.isdamagedred ? 3 : (run_Comp.isdamageyellow ? 2 : (run_Comp.isdamaged ? 1 : 0))]++;
+                        plasmadamage[run_Comp.isdamagedred ? 3 : (run_Comp.isdamageyellow ? 2 : (run_Comp.isdamaged ? 1 : 0))]++;
                     }
                     if (run_Comp.group == 21)
                     {
-                        array7[run_Comp.isdamagedred ? 3 : (run_Comp.isdamageyellow ? 2 : (run_Comp.isdamaged ? 1 : 0))]++;
+                        shielddamage[run_Comp.isdamagedred ? 3 : (run_Comp.isdamageyellow ? 2 : (run_Comp.isdamaged ? 1 : 0))]++;
                     }
                     if (!data_Block.isdamage)
                     {
-                        num += cubes[key].hp;
+                        subsysthp += cubes[key].hp;
                     }
-                    num2 += data_Block.maxhp;
+                    subsystmaxhp += data_Block.maxhp;
                 }
             }
-            if (num > 0)
+            if (subsysthp > 0)
             {
-                subsyst[i + 1] = Mathf.Clamp(Mathf.RoundToInt(num * 100f / num2), 0, 100);
+                subsyst[i + 1] = Mathf.Clamp(Mathf.RoundToInt(subsysthp * 100f / subsystmaxhp), 0, 100);
             }
             else
             {
@@ -308,8 +308,8 @@ public partial class SHIP_Control : MonoBehaviour
                 if (printdisabled)
                 {
                     Debug.Log((object)(shipname + " Disabled."));
-                    Vector3 vector = pltransf.position - transf.position;
-                    if (vector.sqrMagnitude < 1E+08f)
+                    Vector3 toplayer = pltransf.position - transf.position;
+                    if (toplayer.sqrMagnitude < 1E+08f)
                     {
                         plctrl.popuptitle("<color=" + ((shipfaction == 1) ? "red" : ((shipfaction == 2) ? "grey" : "#32CD32")) + ">Ship disabled.</color>");
                     }
@@ -326,99 +326,99 @@ public partial class SHIP_Control : MonoBehaviour
             string[] colors = new string[4] { "#32CD32", "yellow", "#808000", "red" };
             StringBuilder stringBuilder = new StringBuilder();
 
-            if (array[0] + array[1] + array[2] + array[3] > 0)
+            if (gatlingdamage[0] + gatlingdamage[1] + gatlingdamage[2] + gatlingdamage[3] > 0)
             {
                 stringBuilder.Append("G:");
                 for (int j = 0; j < 4; j++)
                 {
-                    if (array[j] > 0)
+                    if (gatlingdamage[j] > 0)
                     {
                         stringBuilder.Append("<color=" + colors[j] + ">");
-                        stringBuilder.Append(new string('|', array[j]));
+                        stringBuilder.Append(new string('|', gatlingdamage[j]));
                         stringBuilder.Append("</color>");
                     }
                 }
                 stringBuilder.Append("\n");
             }
-            if (array2[0] + array2[1] + array2[2] + array2[3] > 0)
+            if (rocketdamage[0] + rocketdamage[1] + rocketdamage[2] + rocketdamage[3] > 0)
             {
                 stringBuilder.Append("RL:");
                 for (int k = 0; k < 4; k++)
                 {
-                    if (array2[k] > 0)
+                    if (rocketdamage[k] > 0)
                     {
                         stringBuilder.Append("<color=" + colors[k] + ">");
-                        stringBuilder.Append(new string('|', array2[k]));
+                        stringBuilder.Append(new string('|', rocketdamage[k]));
                         stringBuilder.Append("</color>");
                     }
                 }
                 stringBuilder.Append("\n");
             }
-            if (array4[0] + array4[1] + array4[2] + array4[3] > 0)
+            if (railgundamage[0] + railgundamage[1] + railgundamage[2] + railgundamage[3] > 0)
             {
                 stringBuilder.Append("R:");
                 for (int l = 0; l < 4; l++)
                 {
-                    if (array4[l] > 0)
+                    if (railgundamage[l] > 0)
                     {
                         stringBuilder.Append("<color=" + colors[l] + ">");
-                        stringBuilder.Append(new string('|', array4[l]));
+                        stringBuilder.Append(new string('|', railgundamage[l]));
                         stringBuilder.Append("</color>");
                     }
                 }
                 stringBuilder.Append("\n");
             }
-            if (array3[0] + array3[1] + array3[2] + array3[3] > 0)
+            if (plasmadamage[0] + plasmadamage[1] + plasmadamage[2] + plasmadamage[3] > 0)
             {
                 stringBuilder.Append("PC:");
                 for (int m = 0; m < 4; m++)
                 {
-                    if (array3[m] > 0)
+                    if (plasmadamage[m] > 0)
                     {
                         stringBuilder.Append("<color=" + colors[m] + ">");
-                        stringBuilder.Append(new string('|', array3[m]));
+                        stringBuilder.Append(new string('|', plasmadamage[m]));
                         stringBuilder.Append("</color>");
                     }
                 }
                 stringBuilder.Append("\n");
             }
-            if (array6[0] + array6[1] + array6[2] + array6[3] > 0)
+            if (boosterdamage[0] + boosterdamage[1] + boosterdamage[2] + boosterdamage[3] > 0)
             {
                 stringBuilder.Append("\nBST:");
                 for (int n = 0; n < 4; n++)
                 {
-                    if (array6[n] > 0)
+                    if (boosterdamage[n] > 0)
                     {
                         stringBuilder.Append("<color=" + colors[n] + ">");
-                        stringBuilder.Append(new string('|', array6[n]));
+                        stringBuilder.Append(new string('|', boosterdamage[n]));
                         stringBuilder.Append("</color>");
                     }
                 }
                 stringBuilder.Append("\n");
             }
-            if (array5[0] + array5[1] + array5[2] + array5[3] > 0)
+            if (rcsdamage[0] + rcsdamage[1] + rcsdamage[2] + rcsdamage[3] > 0)
             {
                 stringBuilder.Append("RCS:");
-                for (int num3 = 0; num3 < 4; num3++)
+                for (int dmglevel = 0; dmglevel < 4; dmglevel++)
                 {
-                    if (array5[num3] > 0)
+                    if (rcsdamage[dmglevel] > 0)
                     {
-                        stringBuilder.Append("<color=" + colors[num3] + ">");
-                        stringBuilder.Append(new string('|', array5[num3]));
+                        stringBuilder.Append("<color=" + colors[dmglevel] + ">");
+                        stringBuilder.Append(new string('|', rcsdamage[dmglevel]));
                         stringBuilder.Append("</color>");
                     }
                 }
                 stringBuilder.Append("\n");
             }
-            if (array7[0] + array7[1] + array7[2] + array7[3] > 0)
+            if (shielddamage[0] + shielddamage[1] + shielddamage[2] + shielddamage[3] > 0)
             {
                 stringBuilder.Append("\nSH:");
-                for (int num4 = 0; num4 < 4; num4++)
+                for (int dmglevel = 0; dmglevel < 4; dmglevel++)
                 {
-                    if (array7[num4] > 0)
+                    if (shielddamage[dmglevel] > 0)
                     {
-                        stringBuilder.Append("<color=" + colors[num4] + ">");
-                        stringBuilder.Append(new string('|', array7[num4]));
+                        stringBuilder.Append("<color=" + colors[dmglevel] + ">");
+                        stringBuilder.Append(new string('|', shielddamage[dmglevel]));
                         stringBuilder.Append("</color>");
                     }
                 }
@@ -431,7 +431,7 @@ public partial class SHIP_Control : MonoBehaviour
     private void gensubsystblockarray()
     {
         List<int> list = new List<int>();
-        List<int>[] obj = new List<int>[3]
+        List<int>[] subsystlists = new List<int>[3]
         {
             datactrl.subsystsh,
             datactrl.subsystengi,
@@ -439,7 +439,7 @@ public partial class SHIP_Control : MonoBehaviour
         };
         for (int i = 0; i < 3; i++)
         {
-            foreach (int item in obj[i])
+            foreach (int item in subsystlists[i])
             {
                 if (!datactrl.blockiddata[item].isdamage)
                 {
@@ -552,17 +552,17 @@ public partial class SHIP_Control : MonoBehaviour
                 }
                 else if (type == "check5")
                 {
-                    int num;
-                    int num2;
+                    int btn;
+                    int navbtn;
                     if (systemstats[3, 75] == 0)
                     {
-                        for (num = 76; num < 79; num++)
+                        for (btn = 76; btn < 79; btn++)
                         {
-                            systemstats[3, num] = (systemstatspressable[3, num] = 0);
+                            systemstats[3, btn] = (systemstatspressable[3, btn] = 0);
                         }
-                        for (num2 = 90; num2 < 100; num2++)
+                        for (navbtn = 90; navbtn < 100; navbtn++)
                         {
-                            systemstats[3, num2] = (systemstatspressable[3, num2] = 0);
+                            systemstats[3, navbtn] = (systemstatspressable[3, navbtn] = 0);
                         }
                     }
                     else
@@ -580,9 +580,9 @@ public partial class SHIP_Control : MonoBehaviour
                     }
                     if (!sys_get(390))
                     {
-                        for (num = 91; num < 93; num++)
+                        for (btn = 91; btn < 93; btn++)
                         {
-                            systemstats[3, num] = (systemstatspressable[3, num] = 0);
+                            systemstats[3, btn] = (systemstatspressable[3, btn] = 0);
                         }
                     }
                     if (!sys_get(394))
@@ -626,15 +626,15 @@ public partial class SHIP_Control : MonoBehaviour
             }
             else
             {
-                bool flag = gridid[5].on && gridid[4].on;
-                bool flag2 = gridid[2].on;
-                systemstatspressable[3, 11] = (flag ? 1 : 0);
-                if (!flag)
+                bool canh2boosters = gridid[5].on && gridid[4].on;
+                bool canplboosters = gridid[2].on;
+                systemstatspressable[3, 11] = (canh2boosters ? 1 : 0);
+                if (!canh2boosters)
                 {
                     systemstats[3, 11] = 0;
                 }
-                systemstatspressable[3, 12] = (flag2 ? 1 : 0);
-                if (!flag2)
+                systemstatspressable[3, 12] = (canplboosters ? 1 : 0);
+                if (!canplboosters)
                 {
                     systemstats[3, 12] = 0;
                 }
@@ -1011,8 +1011,8 @@ public partial class SHIP_Control : MonoBehaviour
         consthr = 0;
         consthrrotele = 0;
         consthrrotwater = 0;
-        int num = (sys_get(350) ? int.MaxValue : (sys_get(351) ? 30000 : (sys_get(352) ? 1000 : int.MaxValue)));
-        int num2 = (sys_get(353) ? int.MaxValue : (sys_get(354) ? 300 : (sys_get(355) ? 25 : int.MaxValue)));
+        int movlimit = (sys_get(350) ? int.MaxValue : (sys_get(351) ? 30000 : (sys_get(352) ? 1000 : int.MaxValue)));
+        int rotlimit = (sys_get(353) ? int.MaxValue : (sys_get(354) ? 300 : (sys_get(355) ? 25 : int.MaxValue)));
         foreach (KeyValuePair<int, Vector3Int> blockthrust in datactrl.blockthrust)
         {
             if (blockcount[blockthrust.Key] > 0 && systemstats[3, blockthrust.Value.z] == 1)
@@ -1021,10 +1021,10 @@ public partial class SHIP_Control : MonoBehaviour
                 consthr += blockcount[blockthrust.Key] * blockthrust.Value.y;
             }
         }
-        if (spdthr > num)
+        if (spdthr > movlimit)
         {
-            consthr = Mathf.RoundToInt(consthr * 1f * num / spdthr);
-            spdthr = num;
+            consthr = Mathf.RoundToInt(consthr * 1f * movlimit / spdthr);
+            spdthr = movlimit;
         }
         foreach (KeyValuePair<int, Vector3Int> blockthrustrotwater in datactrl.blockthrustrotwater)
         {
@@ -1034,10 +1034,10 @@ public partial class SHIP_Control : MonoBehaviour
                 consthrrotwater += blockcount[blockthrustrotwater.Key] * blockthrustrotwater.Value.y;
             }
         }
-        if (spdthrrotwater > num2)
+        if (spdthrrotwater > rotlimit)
         {
-            consthrrotwater = Mathf.RoundToInt(consthrrotwater * 1f * num2 / spdthrrotwater);
-            spdthrrotwater = num2;
+            consthrrotwater = Mathf.RoundToInt(consthrrotwater * 1f * rotlimit / spdthrrotwater);
+            spdthrrotwater = rotlimit;
         }
         foreach (KeyValuePair<int, Vector3Int> blockthrustrotele in datactrl.blockthrustrotele)
         {
@@ -1047,83 +1047,83 @@ public partial class SHIP_Control : MonoBehaviour
                 consthrrotele += blockcount[blockthrustrotele.Key] * blockthrustrotele.Value.y;
             }
         }
-        int num3 = 0;
-        int num4 = 0;
-        int num5 = 0;
-        int num6 = 0;
-        int num7 = ((sys_get(319) || sys_get(316)) ? 50 : ((!sys_get(320)) ? 999999999 : 120));
-        int num8 = 0;
-        int num9 = 0;
+        int forwardboost = 0;
+        int reverseboost = 0;
+        int forwardacc = 0;
+        int reverseacc = 0;
+        int boostlimit = ((sys_get(319) || sys_get(316)) ? 50 : ((!sys_get(320)) ? 999999999 : 120));
+        int forwardh2 = 0;
+        int reverseh2 = 0;
         if (systemstats[3, 10] == 1)
         {
-            bool flag = systemstats[3, 15] == 1 || systemstats[3, 16] == 1;
-            bool flag2 = systemstats[3, 13] == 1;
+            bool boostersvertical = systemstats[3, 15] == 1 || systemstats[3, 16] == 1;
+            bool boostersforward = systemstats[3, 13] == 1;
             foreach (KeyValuePair<int, List<Consume5Info>> blockboost in datactrl.blockboost)
             {
                 if (blockcount[blockboost.Key] <= 0)
                 {
                     continue;
                 }
-                int num10 = 0;
+                int forwardcount = 0;
                 foreach (IComp value in scripts[blockboost.Key].Values)
                 {
                     if (value != null && value.cmd(CMD.GETISFACINGFORWARD, 0, 0, false))
                     {
-                        num10++;
+                        forwardcount++;
                     }
                 }
-                int num11 = blockcount[blockboost.Key] - num10;
+                int reversecount = blockcount[blockboost.Key] - forwardcount;
                 foreach (Consume5Info item in blockboost.Value)
                 {
                     if (item.gridid == 5)
                     {
-                        num8 += num10 * item.amount;
-                        num9 += num11 * item.amount;
+                        forwardh2 += forwardcount * item.amount;
+                        reverseh2 += reversecount * item.amount;
                         break;
                     }
                 }
-                int num12 = (flag ? blockcount[blockboost.Key] : (flag2 ? num10 : num11));
+                int activeboosters = (boostersvertical ? blockcount[blockboost.Key] : (boostersforward ? forwardcount : reversecount));
                 foreach (Consume5Info item2 in blockboost.Value)
                 {
                     if (sys_get(item2.state1) && sys_get(item2.state2))
                     {
-                        spdboost += num12 * item2.acc;
+                        spdboost += activeboosters * item2.acc;
                     }
                     if (sys_get(item2.state1))
                     {
-                        num3 += num10 * item2.acc;
-                        num4 += num11 * item2.acc;
-                        num5 += num10 * item2.acc;
-                        num6 += num11 * item2.acc;
+                        forwardboost += forwardcount * item2.acc;
+                        reverseboost += reversecount * item2.acc;
+                        forwardacc += forwardcount * item2.acc;
+                        reverseacc += reversecount * item2.acc;
                     }
                 }
             }
-            if (spdboost > num7)
+            if (spdboost > boostlimit)
             {
-                spdboostlimitprocentage = num7 * 1f / spdboost;
-                spdboost = num7;
+                spdboostlimitprocentage = boostlimit * 1f / spdboost;
+                spdboost = boostlimit;
             }
-            if (num3 > num7)
+            if (forwardboost > boostlimit)
             {
-                num3 = num7;
+                forwardboost = boostlimit;
             }
-            if (num4 > num7)
+            if (reverseboost > boostlimit)
             {
-                num4 = num7;
+                reverseboost = boostlimit;
             }
             if (systemstats[3, 14] == 1)
             {
                 spdboost = -spdboost;
             }
         }
-        int num13 = 0;
-        num13 = ((systemstats[3, 13] == 1) ? ((num5 == 0) ? 0 : (num8 * 1000 / num5)) : ((systemstats[3, 14] != 1) ? ((systemstats[3, 15] == 1 || systemstats[3, 16] == 1) ? ((num5 + num6 == 0) ? 0 : ((num9 + num8) * 1000 / (num5 + num6))) : 0) : ((num6 == 0) ? 0 : (num9 * 1000 / num6))));
-        shipstats.boost = num3;
-        shipstats.boostreverse = num4;
-        shipstats.boostvertical = ((num4 + num3 > num7) ? num7 : (num4 + num3));
-        int num14 = ((systemstats[3, 13] == 1) ? shipstats.boost : ((systemstats[3, 14] == 1) ? shipstats.boostreverse : ((systemstats[3, 15] == 1 || systemstats[3, 16] == 1) ? shipstats.boostvertical : 0)));
-        shipstats.boostreal = ((num14 > num7) ? num7 : num14);
-        shipstats.h2consumption = num13;
+        int h2rate = 0;
+        h2rate = ((systemstats[3, 13] == 1) ? ((forwardacc == 0) ? 0 : (forwardh2 * 1000 / forwardacc)) : ((systemstats[3, 14] != 1) ? ((systemstats[3, 15] == 1 || systemstats[3, 16] == 1) ? ((forwardacc + reverseacc == 0) ? 0 : ((reverseh2 + forwardh2) * 1000 / (forwardacc + reverseacc))) : 0) : ((reverseacc == 0) ? 0 : (reverseh2 * 1000 / reverseacc))));
+        shipstats.boost = forwardboost;
+        shipstats.boostreverse = reverseboost;
+        shipstats.boostvertical = ((reverseboost + forwardboost > boostlimit) ? boostlimit : (reverseboost + forwardboost));
+        int currentboost = ((systemstats[3, 13] == 1) ? shipstats.boost : ((systemstats[3, 14] == 1) ? shipstats.boostreverse : ((systemstats[3, 15] == 1 || systemstats[3, 16] == 1) ? shipstats.boostvertical : 0)));
+        shipstats.boostreal = ((currentboost > boostlimit) ? boostlimit : currentboost);
+        shipstats.h2consumption = h2rate;
         shipstats.mov = spdthr;
         shipstats.rot = Mathf.RoundToInt((spdthrrotele + spdthrrotwater) * 16.7f);
         shipstats.version++;

@@ -18,18 +18,18 @@ public partial class SHIP_Control : MonoBehaviour
 		{
 			return null;
 		}
-		long[] array = new long[this.datactrl.grididdata.Count * 5];
+		long[] prevvals = new long[this.datactrl.grididdata.Count * 5];
 		for (int i = 0; i < this.datactrl.grididdata.Count; i++)
 		{
 			Grid grid = this.gridid[this.datactrl.grididdata[i].id];
-			array[i * 5] = grid.gen;
-			array[i * 5 + 1] = grid.cons;
-			array[i * 5 + 2] = grid.stored;
-			array[i * 5 + 3] = grid.maxstore;
-			array[i * 5 + 4] = grid.filltime;
+			prevvals[i * 5] = grid.gen;
+			prevvals[i * 5 + 1] = grid.cons;
+			prevvals[i * 5 + 2] = grid.stored;
+			prevvals[i * 5 + 3] = grid.maxstore;
+			prevvals[i * 5 + 4] = grid.filltime;
 		}
 		Grid[] grids = this.gridid;
-		for (int j = 0; j < (int)grids.Length; j++)
+		for (int j = 0; j < grids.Length; j++)
 		{
 			Grid grid1 = grids[j];
 			grid1.stored = grid1.stored + (grid1.gen - grid1.cons - grid1.tempconsume);
@@ -50,8 +50,8 @@ public partial class SHIP_Control : MonoBehaviour
 			{
 				grid1.filltime = (grid1.gen <= grid1.cons ? grid1.stored : grid1.maxstore - grid1.stored) / (grid1.gen - grid1.cons);
 			}
-			long num1 = grid1.stored + grid1.gen - grid1.cons;
-			grid1.on = (num1 > (long)0 || num1 == (long)0 && grid1.gen > (long)0 ? true : false);
+			long balance = grid1.stored + grid1.gen - grid1.cons;
+			grid1.on = (balance > (long)0 || balance == (long)0 && grid1.gen > (long)0 ? true : false);
 			if (!grid1.on)
 			{
 				grid1.stored = (long)0;
@@ -59,43 +59,43 @@ public partial class SHIP_Control : MonoBehaviour
 		}
 		if (this.systemstats[6, 54] == 1)
 		{
-			bool flag = false;
-			bool flag1 = false;
+			bool shieldcharged = false;
+			bool shieldwasempty = false;
 			int item = this.groups["shields"] * 2;
 			if (item > 12)
 			{
 				item = item * 2;
 			}
-			int num2 = 2147483647;
-			int num3 = 1;
+			int minshield = 2147483647;
+			int minshieldid = 1;
 			for (int k = 1; k <= 6; k++)
 			{
-				if (this.shipshields[k] < this.maxshipshields1 && this.shipshields[k] < num2)
+				if (this.shipshields[k] < this.maxshipshields1 && this.shipshields[k] < minshield)
 				{
-					num2 = this.shipshields[k];
-					num3 = k;
+					minshield = this.shipshields[k];
+					minshieldid = k;
 				}
 			}
-			if (this.shipshields[num3] < this.maxshipshields1)
+			if (this.shipshields[minshieldid] < this.maxshipshields1)
 			{
-				if (this.shipshields[num3] == 0)
+				if (this.shipshields[minshieldid] == 0)
 				{
-					flag1 = true;
+					shieldwasempty = true;
 				}
 				int[] numArray = this.shipshields;
-				int num4 = num3;
-				numArray[num4] = numArray[num4] + item;
-				if (this.shipshields[num3] > this.maxshipshields1)
+				int shieldindex = minshieldid;
+				numArray[shieldindex] = numArray[shieldindex] + item;
+				if (this.shipshields[minshieldid] > this.maxshipshields1)
 				{
-					this.shipshields[num3] = this.maxshipshields1;
+					this.shipshields[minshieldid] = this.maxshipshields1;
 				}
-				flag = true;
+				shieldcharged = true;
 			}
-			if (flag1)
+			if (shieldwasempty)
 			{
 				this.c_tact_shield();
 			}
-			else if (flag)
+			else if (shieldcharged)
 			{
 				SHIP_Control.voidDelegate voidDelegate = this.onShieldsChanged;
 				if (voidDelegate != null)
@@ -105,7 +105,7 @@ public partial class SHIP_Control : MonoBehaviour
 				this.syncshieldsmp();
 			}
 		}
-		ShStatsSerialized shStatsSerializeds1 = this.powerchages(array, true);
+		ShStatsSerialized shStatsSerializeds1 = this.powerchages(prevvals, true);
 		shStatsSerializeds = shStatsSerializeds1;
 		return shStatsSerializeds;
 	}
@@ -113,8 +113,8 @@ public partial class SHIP_Control : MonoBehaviour
 	private void consumepowerupdater(string types)
 	{
 		string[] strArrays = types.Split('|', StringSplitOptions.None);
-		bool flag = false;
-		for (int i = 0; i < (int)strArrays.Length; i = i + 2)
+		bool powerstringdone = false;
+		for (int i = 0; i < strArrays.Length; i = i + 2)
 		{
 			string str1 = strArrays[i];
 			string str2 = strArrays[i + 1];
@@ -144,10 +144,10 @@ public partial class SHIP_Control : MonoBehaviour
 				if (str2 == "1")
 				{
 					this.cockpitupdate("upddispstatpow");
-					if (!flag)
+					if (!powerstringdone)
 					{
 						this.calculatepowerstring();
-						flag = true;
+						powerstringdone = true;
 					}
 				}
 				else if (str2 != "2" && str2 == "3")
@@ -183,12 +183,12 @@ public partial class SHIP_Control : MonoBehaviour
 							intDelegate(7);
 						}
 						int[] numArray = new int[] { 540, 543, 558, 545, 547, 549 };
-						for (int k = 0; k < (int)numArray.Length; k++)
+						for (int k = 0; k < numArray.Length; k++)
 						{
-							int num = numArray[k];
-							if (this.systemstats[num / 100, num % 100] == 1)
+							int sysid = numArray[k];
+							if (this.systemstats[sysid / 100, sysid % 100] == 1)
 							{
-								this.consolectrlpanel(num % 100);
+								this.consolectrlpanel(sysid % 100);
 							}
 						}
 					}
@@ -220,10 +220,10 @@ public partial class SHIP_Control : MonoBehaviour
 				if (str2 == "1")
 				{
 					this.cockpitupdate("upddispstatpow");
-					if (!flag)
+					if (!powerstringdone)
 					{
 						this.calculatepowerstring();
-						flag = true;
+						powerstringdone = true;
 					}
 				}
 				else if (str2 == "3")
@@ -266,10 +266,10 @@ public partial class SHIP_Control : MonoBehaviour
 				if (str2 == "1")
 				{
 					this.cockpitupdate("upddispstatpow");
-					if (!flag)
+					if (!powerstringdone)
 					{
 						this.calculatepowerstring();
-						flag = true;
+						powerstringdone = true;
 					}
 				}
 				else if (str2 == "2")
@@ -278,10 +278,10 @@ public partial class SHIP_Control : MonoBehaviour
 				}
 				else if (str2 == "3")
 				{
-					bool flag1 = (this.systemstats[1, 75] == 1 ? true : this.systemstats[3, 54] == 1);
+					bool plconsumeron = (this.systemstats[1, 75] == 1 || this.systemstats[3, 54] == 1);
 					this.c_engi_bst();
 					this.c_ele_turbine();
-					if (flag1)
+					if (plconsumeron)
 					{
 						this.calculateupkeep();
 					}
@@ -293,9 +293,9 @@ public partial class SHIP_Control : MonoBehaviour
 			{
 				if (str2 == "3")
 				{
-					bool flag2 = this.systemstats[1, 53] == 1;
+					bool reactoron = this.systemstats[1, 53] == 1;
 					this.c_ele_reactor();
-					if (flag2)
+					if (reactoron)
 					{
 						this.calculateupkeep();
 					}
@@ -380,14 +380,14 @@ public partial class SHIP_Control : MonoBehaviour
 				}
 				if (str2 == "3")
 				{
-					bool flag3 = this.sys_get(317);
-					bool flag4 = this.sys_get(465);
-					bool flag5 = this.sys_get(415);
+					bool boostersengaged = this.sys_get(317);
+					bool generatorson = this.sys_get(465);
+					bool fuelcellson = this.sys_get(415);
 					this.c_engi_bst();
 					this.c_ele_generators();
 					this.c_ele_fuelcells();
 					grid2.triggerToggle();
-					if (flag3 != this.sys_get(317) || flag4 != this.sys_get(465) || flag5 != this.sys_get(415))
+					if (boostersengaged != this.sys_get(317) || generatorson != this.sys_get(465) || fuelcellson != this.sys_get(415))
 					{
 						this.calculateupkeep();
 					}
@@ -412,14 +412,14 @@ public partial class SHIP_Control : MonoBehaviour
 				}
 				if (str2 == "3")
 				{
-					bool flag6 = this.sys_get(317);
-					bool flag7 = this.sys_get(465);
-					bool flag8 = this.sys_get(415);
+					bool boostersengaged = this.sys_get(317);
+					bool generatorson = this.sys_get(465);
+					bool fuelcellson = this.sys_get(415);
 					this.c_engi_bst();
 					this.c_ele_generators();
 					this.c_ele_fuelcells();
 					grid3.triggerToggle();
-					if (flag6 != this.sys_get(317) || flag7 != this.sys_get(465) || flag8 != this.sys_get(415))
+					if (boostersengaged != this.sys_get(317) || generatorson != this.sys_get(465) || fuelcellson != this.sys_get(415))
 					{
 						this.calculateupkeep();
 					}
@@ -487,10 +487,10 @@ public partial class SHIP_Control : MonoBehaviour
 				}
 				if (str2 == "3")
 				{
-					bool flag9 = (this.systemstats[1, 53] == 1 ? true : this.systemstats[1, 75] == 1);
-					if (!flag9)
+					bool waterconsumeron = (this.systemstats[1, 53] == 1 || this.systemstats[1, 75] == 1);
+					if (!waterconsumeron)
 					{
-						flag9 = this.systemstats[4, 35] == 1;
+						waterconsumeron = this.systemstats[4, 35] == 1;
 					}
 					this.c_ele_reactor();
 					this.c_ele_turbine();
@@ -499,7 +499,7 @@ public partial class SHIP_Control : MonoBehaviour
 					this.c_ele_electrolyzer();
 					this.c_engi_rcs();
 					this.calculatethrust();
-					if (flag9)
+					if (waterconsumeron)
 					{
 						this.calculateupkeep();
 					}
@@ -547,11 +547,11 @@ public partial class SHIP_Control : MonoBehaviour
 			item.stored = mes.values[i * 5 + 2];
 			item.maxstore = mes.values[i * 5 + 3];
 			item.filltime = mes.values[i * 5 + 4];
-			long num = item.stored + item.gen - item.cons;
-			item.on = (num > (long)0 || num == (long)0 && item.gen > (long)0 ? true : false);
+			long balance = item.stored + item.gen - item.cons;
+			item.on = (balance > (long)0 || balance == (long)0 && item.gen > (long)0 ? true : false);
 		}
 		this.sensorrange = mes.sensorrange;
-		if ((int)mes.toupdate.Length > 0)
+		if (mes.toupdate.Length > 0)
 		{
 			this.consumepowerupdater(mes.toupdate);
 		}
@@ -567,15 +567,15 @@ public partial class SHIP_Control : MonoBehaviour
 		{
 			return;
 		}
-		long[] array = new long[this.datactrl.grididdata.Count * 5];
+		long[] prevvals = new long[this.datactrl.grididdata.Count * 5];
 		for (int i = 0; i < this.datactrl.grididdata.Count; i++)
 		{
 			Grid grid = this.gridid[this.datactrl.grididdata[i].id];
-			array[i * 5] = grid.gen;
-			array[i * 5 + 1] = grid.cons;
-			array[i * 5 + 2] = grid.stored;
-			array[i * 5 + 3] = grid.maxstore;
-			array[i * 5 + 4] = grid.filltime;
+			prevvals[i * 5] = grid.gen;
+			prevvals[i * 5 + 1] = grid.cons;
+			prevvals[i * 5 + 2] = grid.stored;
+			prevvals[i * 5 + 3] = grid.maxstore;
+			prevvals[i * 5 + 4] = grid.filltime;
 		}
 		foreach (Data_Grid grididdatum in this.datactrl.grididdata)
 		{
@@ -589,7 +589,7 @@ public partial class SHIP_Control : MonoBehaviour
 				{
 					continue;
 				}
-				item.maxstore += (long)(vector2Int.y * this.blockcount[vector2Int.x]);
+				item.maxstore += (vector2Int.y * this.blockcount[vector2Int.x]);
 			}
 			if (item.stored < (long)0)
 			{
@@ -599,10 +599,10 @@ public partial class SHIP_Control : MonoBehaviour
 			{
 				if (this.netctrl.isserver && this.shipfaction == this.plctrl.playerfaction && item.gridinfo._associateditem != null)
 				{
-					int num = item.gridinfo._associateditem.index;
+					int itemtype = item.gridinfo._associateditem.index;
 					Item mAX = new Item()
 					{
-						type = num,
+						type = itemtype,
 						size = (int)(item.stored - item.maxstore)
 					};
 					Item[][] itemArray = this.storeitems(mAX);
@@ -610,21 +610,21 @@ public partial class SHIP_Control : MonoBehaviour
 					{
 						UnityEngine.Debug.LogWarning("Failed to store dropped ammo!!");
 					}
-					else if ((int)itemArray[1].Length != 0)
+					else if (itemArray[1].Length != 0)
 					{
-						int num1 = item.gridinfo._associateditem.stack;
-						int num2 = itemArray[1][0].size;
+						int stacksize = item.gridinfo._associateditem.stack;
+						int todrop = itemArray[1][0].size;
 						this.plctrl.popuptext(string.Concat("Dropped ", itemArray[1][0].size.ToString(), " ", item.gridinfo._associateditem.name));
 						for (int j = 0; j < 500; j++)
 						{
-							int num3 = (num2 > num1 ? num1 : num2);
+							int dropsize = (todrop > stacksize ? stacksize : todrop);
 							this.gamectrl.spawnitem(-1, new Item()
 							{
-								type = num,
-								size = num3
+								type = itemtype,
+								size = dropsize
 							}, new Vec3((double)UnityEngine.Random.Range(-0.1f, 0.1f), (double)UnityEngine.Random.Range(0.9f, 1.1f), (double)UnityEngine.Random.Range(-0.1f, 0.1f)), false, this.shipid, true);
-							num2 = num2 - num3;
-							if (num2 <= 0)
+							todrop = todrop - dropsize;
+							if (todrop <= 0)
 							{
 								break;
 							}
@@ -645,7 +645,7 @@ public partial class SHIP_Control : MonoBehaviour
 				{
 					continue;
 				}
-				grid1.gen = grid1.gen + (long)(vector2Int1.y * this.blockcount[vector2Int1.x]);
+				grid1.gen = grid1.gen + (vector2Int1.y * this.blockcount[vector2Int1.x]);
 			}
 			foreach (Vector2Int vector2Int2 in this.datactrl.blockcons[grididdatum1.id])
 			{
@@ -653,41 +653,41 @@ public partial class SHIP_Control : MonoBehaviour
 				{
 					continue;
 				}
-				grid1.cons = grid1.cons + (long)(vector2Int2.y * this.blockcount[vector2Int2.x]);
+				grid1.cons = grid1.cons + (vector2Int2.y * this.blockcount[vector2Int2.x]);
 			}
 			foreach (Vector3Int vector3Int in this.datactrl.blockgenstate[grididdatum1.id])
 			{
-				int num4 = 0;
+				int blockstategen = 0;
 				foreach (IComp value in this.scripts[vector3Int.x].Values)
 				{
 					if ((this.cubes[value.BLOCKID].state >> vector3Int.z & 1) != 1)
 					{
 						continue;
 					}
-					num4 = num4 + vector3Int.y;
+					blockstategen = blockstategen + vector3Int.y;
 				}
-				if (num4 <= 0)
+				if (blockstategen <= 0)
 				{
 					continue;
 				}
-				grid1.gen = grid1.gen + (long)num4;
+				grid1.gen = grid1.gen + blockstategen;
 			}
 			foreach (Vector3Int vector3Int1 in this.datactrl.blockconsstate[grididdatum1.id])
 			{
-				int num5 = 0;
+				int blockstatecons = 0;
 				foreach (IComp component in this.scripts[vector3Int1.x].Values)
 				{
 					if ((this.cubes[component.BLOCKID].state >> vector3Int1.z & 1) != 1)
 					{
 						continue;
 					}
-					num5 = num5 + vector3Int1.y;
+					blockstatecons = blockstatecons + vector3Int1.y;
 				}
-				if (num5 <= 0)
+				if (blockstatecons <= 0)
 				{
 					continue;
 				}
-				this.gridid[grididdatum1.id].cons = this.gridid[grididdatum1.id].cons + (long)num5;
+				this.gridid[grididdatum1.id].cons = this.gridid[grididdatum1.id].cons + blockstatecons;
 			}
 			foreach (Vector4Int vector4Int in this.datactrl.blockgenshipstate[grididdatum1.id])
 			{
@@ -695,8 +695,8 @@ public partial class SHIP_Control : MonoBehaviour
 				{
 					continue;
 				}
-				int num6 = vector4Int.y * this.blockcount[vector4Int.x];
-				grid1.gen = grid1.gen + (long)num6;
+				int shipstategen = vector4Int.y * this.blockcount[vector4Int.x];
+				grid1.gen = grid1.gen + shipstategen;
 			}
 			foreach (Vector4Int vector4Int1 in this.datactrl.blockconsshipstate[grididdatum1.id])
 			{
@@ -704,8 +704,8 @@ public partial class SHIP_Control : MonoBehaviour
 				{
 					continue;
 				}
-				int num7 = vector4Int1.y * this.blockcount[vector4Int1.x];
-				grid1.cons = grid1.cons + (long)num7;
+				int shipstatecons = vector4Int1.y * this.blockcount[vector4Int1.x];
+				grid1.cons = grid1.cons + shipstatecons;
 			}
 			foreach (Consume4Info consume4Info in this.datactrl.blockgenshipstategroup[grididdatum1.id])
 			{
@@ -713,8 +713,8 @@ public partial class SHIP_Control : MonoBehaviour
 				{
 					continue;
 				}
-				int num8 = consume4Info.amount * this.blockcount[consume4Info.blockid];
-				grid1.gen = grid1.gen + Convert.ToInt64((float)num8 * this.groupmulty[consume4Info.groupid]);
+				int groupgen = consume4Info.amount * this.blockcount[consume4Info.blockid];
+				grid1.gen = grid1.gen + Convert.ToInt64(groupgen * this.groupmulty[consume4Info.groupid]);
 			}
 			foreach (Consume4Info consume4Info1 in this.datactrl.blockconsshipstategroup[grididdatum1.id])
 			{
@@ -722,49 +722,49 @@ public partial class SHIP_Control : MonoBehaviour
 				{
 					continue;
 				}
-				int num9 = consume4Info1.amount * this.blockcount[consume4Info1.blockid];
-				grid1.cons = grid1.cons + Convert.ToInt64((float)num9 * this.groupmulty[consume4Info1.groupid]);
+				int groupcons = consume4Info1.amount * this.blockcount[consume4Info1.blockid];
+				grid1.cons = grid1.cons + Convert.ToInt64(groupcons * this.groupmulty[consume4Info1.groupid]);
 			}
 		}
 		if (this.systemstats[3, 10] == 1)
 		{
-			bool flag = (this.systemstats[3, 15] == 1 ? true : this.systemstats[3, 16] == 1);
-			bool flag1 = this.systemstats[3, 13] == 1;
-			foreach (KeyValuePair<int, List<Consume5Info>> keyValuePair in this.datactrl.blockboost)
+			bool boostersvertical = (this.systemstats[3, 15] == 1 || this.systemstats[3, 16] == 1);
+			bool boostersforward = this.systemstats[3, 13] == 1;
+			foreach (KeyValuePair<int, List<Consume5Info>> blockboost in this.datactrl.blockboost)
 			{
-				if (this.blockcount[keyValuePair.Key] <= 0)
+				if (this.blockcount[blockboost.Key] <= 0)
 				{
 					continue;
 				}
-				int num10 = 0;
-				if (flag)
+				int activeboosters = 0;
+				if (boostersvertical)
 				{
-					num10 = this.blockcount[keyValuePair.Key];
+					activeboosters = this.blockcount[blockboost.Key];
 				}
 				else
 				{
-					foreach (IComp value1 in this.scripts[keyValuePair.Key].Values)
+					foreach (IComp booster in this.scripts[blockboost.Key].Values)
 					{
-						if (value1 == null || flag1 != value1.cmd(CMD.GETISFACINGFORWARD, 0, 0, false))
+						if (booster == null || boostersforward != booster.cmd(CMD.GETISFACINGFORWARD, 0, 0, false))
 						{
 							continue;
 						}
-						num10++;
+						activeboosters++;
 					}
 				}
-				foreach (Consume5Info value2 in keyValuePair.Value)
+				foreach (Consume5Info boostinfo in blockboost.Value)
 				{
-					if (!this.sys_get(value2.state1) || !this.sys_get(value2.state2))
+					if (!this.sys_get(boostinfo.state1) || !this.sys_get(boostinfo.state2))
 					{
 						continue;
 					}
-					this.gridid[value2.gridid].cons = this.gridid[value2.gridid].cons + (long)Mathf.RoundToInt(value2.amount * num10 * this.spdboostlimitprocentage);
+					this.gridid[boostinfo.gridid].cons = this.gridid[boostinfo.gridid].cons + Mathf.RoundToInt(boostinfo.amount * activeboosters * this.spdboostlimitprocentage);
 				}
 			}
 		}
 		if (this.airtight)
 		{
-			this.gridid[4].cons = this.gridid[4].cons + (long)this.cacheplayercountconso2;
+			this.gridid[4].cons = this.gridid[4].cons + this.cacheplayercountconso2;
 		}
 		if (this.blockcount[154] > 0)
 		{
@@ -774,27 +774,27 @@ public partial class SHIP_Control : MonoBehaviour
 				grid2.gen = grid2.cons;
 			}
 		}
-		foreach (KeyValuePair<int, int> keyValuePair1 in this.datactrl.blocksensorrange)
+		foreach (KeyValuePair<int, int> sensorblock in this.datactrl.blocksensorrange)
 		{
-			if (this.blockcount[keyValuePair1.Key] <= 0)
+			if (this.blockcount[sensorblock.Key] <= 0)
 			{
 				continue;
 			}
-			this.sensorrange = Mathf.Max(this.sensorrange, keyValuePair1.Value);
+			this.sensorrange = Mathf.Max(this.sensorrange, sensorblock.Value);
 		}
-		foreach (KeyValuePair<int, Vector3Int> keyValuePair2 in this.datactrl.blocksensorrangeshipstate)
+		foreach (KeyValuePair<int, Vector3Int> sensorblockstate in this.datactrl.blocksensorrangeshipstate)
 		{
-			if (this.blockcount[keyValuePair2.Key] <= 0 || this.systemstats[keyValuePair2.Value.y, keyValuePair2.Value.z] != 1)
+			if (this.blockcount[sensorblockstate.Key] <= 0 || this.systemstats[sensorblockstate.Value.y, sensorblockstate.Value.z] != 1)
 			{
 				continue;
 			}
-			this.sensorrange = Mathf.Max(this.sensorrange, keyValuePair2.Value.x);
+			this.sensorrange = Mathf.Max(this.sensorrange, sensorblockstate.Value.x);
 		}
 		foreach (Data_Grid data_Grid in this.datactrl.grididdata)
 		{
 			Grid item1 = this.gridid[data_Grid.id];
-			long num11 = item1.stored + item1.gen - item1.cons;
-			item1.on = (num11 > (long)0 || num11 == (long)0 && item1.gen > (long)0 ? true : false);
+			long balance = item1.stored + item1.gen - item1.cons;
+			item1.on = (balance > (long)0 || balance == (long)0 && item1.gen > (long)0 ? true : false);
 			if (!item1.on)
 			{
 				item1.stored = (long)0;
@@ -805,7 +805,7 @@ public partial class SHIP_Control : MonoBehaviour
 			}
 			item1.filltime = (item1.gen <= item1.cons ? item1.stored : item1.maxstore - item1.stored) / (item1.gen - item1.cons);
 		}
-		ShStatsSerialized shStatsSerializeds = this.powerchages(array, this.netctrl.cansend);
+		ShStatsSerialized shStatsSerializeds = this.powerchages(prevvals, this.netctrl.cansend);
 		if (shStatsSerializeds != null && this.netctrl.cansend)
 		{
 			this.netctrl.sendtoclients(new Msg_23_Updshipstats()
@@ -822,9 +822,9 @@ public partial class SHIP_Control : MonoBehaviour
 			return;
 		}
 		int[] numArray = new int[] { 0, 1, 2, 3, 4, 5 };
-		List<Vector3Int>[] vector3IntList = new List<Vector3Int>[(int)numArray.Length];
-		List<Vector3Int>[] vector3IntList1 = new List<Vector3Int>[(int)numArray.Length];
-		for (int i = 0; i < (int)numArray.Length; i++)
+		List<Vector3Int>[] vector3IntList = new List<Vector3Int>[numArray.Length];
+		List<Vector3Int>[] vector3IntList1 = new List<Vector3Int>[numArray.Length];
+		for (int i = 0; i < numArray.Length; i++)
 		{
 			vector3IntList[i] = new List<Vector3Int>();
 			vector3IntList1[i] = new List<Vector3Int>();
@@ -848,7 +848,7 @@ public partial class SHIP_Control : MonoBehaviour
 			foreach (Vector3Int vector3Int in this.datactrl.blockgenstate[item.id])
 			{
 				int x = 0;
-				int num1 = 0;
+				int statecount = 0;
 				foreach (IComp value in this.scripts[vector3Int.x].Values)
 				{
 					if ((this.cubes[value.BLOCKID].state >> vector3Int.z & 1) != 1)
@@ -856,32 +856,32 @@ public partial class SHIP_Control : MonoBehaviour
 						continue;
 					}
 					x = x + vector3Int.y;
-					num1++;
+					statecount++;
 				}
 				if (x <= 0)
 				{
 					continue;
 				}
-				vector3IntList[i].Add(new Vector3Int(x, vector3Int.x, num1));
+				vector3IntList[i].Add(new Vector3Int(x, vector3Int.x, statecount));
 			}
 			foreach (Vector3Int vector3Int1 in this.datactrl.blockconsstate[item.id])
 			{
-				int num2 = 0;
-				int num3 = 0;
+				int statecons = 0;
+				int statecount = 0;
 				foreach (IComp component in this.scripts[vector3Int1.x].Values)
 				{
 					if ((this.cubes[component.BLOCKID].state >> vector3Int1.z & 1) != 1)
 					{
 						continue;
 					}
-					num2 = num2 + vector3Int1.y;
-					num3++;
+					statecons = statecons + vector3Int1.y;
+					statecount++;
 				}
-				if (num2 <= 0)
+				if (statecons <= 0)
 				{
 					continue;
 				}
-				vector3IntList1[i].Add(new Vector3Int(num2, vector3Int1.x, num3));
+				vector3IntList1[i].Add(new Vector3Int(statecons, vector3Int1.x, statecount));
 			}
 			foreach (Vector4Int vector4Int in this.datactrl.blockgenshipstate[item.id])
 			{
@@ -905,7 +905,7 @@ public partial class SHIP_Control : MonoBehaviour
 				{
 					continue;
 				}
-				vector3IntList[i].Add(new Vector3Int(Convert.ToInt32((float)(consume4Info.amount * this.blockcount[consume4Info.blockid]) * this.groupmulty[consume4Info.groupid]), consume4Info.blockid, this.blockcount[consume4Info.blockid]));
+				vector3IntList[i].Add(new Vector3Int(Convert.ToInt32((consume4Info.amount * this.blockcount[consume4Info.blockid]) * this.groupmulty[consume4Info.groupid]), consume4Info.blockid, this.blockcount[consume4Info.blockid]));
 			}
 			foreach (Consume4Info consume4Info1 in this.datactrl.blockconsshipstategroup[item.id])
 			{
@@ -913,46 +913,46 @@ public partial class SHIP_Control : MonoBehaviour
 				{
 					continue;
 				}
-				vector3IntList1[i].Add(new Vector3Int(Convert.ToInt32((float)(consume4Info1.amount * this.blockcount[consume4Info1.blockid]) * this.groupmulty[consume4Info1.groupid]), consume4Info1.blockid, this.blockcount[consume4Info1.blockid]));
+				vector3IntList1[i].Add(new Vector3Int(Convert.ToInt32((consume4Info1.amount * this.blockcount[consume4Info1.blockid]) * this.groupmulty[consume4Info1.groupid]), consume4Info1.blockid, this.blockcount[consume4Info1.blockid]));
 			}
 		}
 		if (this.systemstats[3, 10] == 1)
 		{
-			bool flag = (this.systemstats[3, 15] == 1 ? true : this.systemstats[3, 16] == 1);
-			bool flag1 = this.systemstats[3, 13] == 1;
-			foreach (KeyValuePair<int, List<Consume5Info>> keyValuePair in this.datactrl.blockboost)
+			bool boostersvertical = (this.systemstats[3, 15] == 1 || this.systemstats[3, 16] == 1);
+			bool boostersforward = this.systemstats[3, 13] == 1;
+			foreach (KeyValuePair<int, List<Consume5Info>> blockboost in this.datactrl.blockboost)
 			{
-				if (this.blockcount[keyValuePair.Key] <= 0)
+				if (this.blockcount[blockboost.Key] <= 0)
 				{
 					continue;
 				}
-				int num4 = 0;
-				if (flag)
+				int activeboosters = 0;
+				if (boostersvertical)
 				{
-					num4 = this.blockcount[keyValuePair.Key];
+					activeboosters = this.blockcount[blockboost.Key];
 				}
 				else
 				{
-					foreach (IComp value in this.scripts[keyValuePair.Key].Values)
+					foreach (IComp value in this.scripts[blockboost.Key].Values)
 					{
-						if (value == null || flag1 != value.cmd(CMD.GETISFACINGFORWARD, 0, 0, false))
+						if (value == null || boostersforward != value.cmd(CMD.GETISFACINGFORWARD, 0, 0, false))
 						{
 							continue;
 						}
-						num4++;
+						activeboosters++;
 					}
 				}
-				foreach (Consume5Info value1 in keyValuePair.Value)
+				foreach (Consume5Info boostinfo in blockboost.Value)
 				{
-					if (!this.sys_get(value1.state1) || !this.sys_get(value1.state2))
+					if (!this.sys_get(boostinfo.state1) || !this.sys_get(boostinfo.state2))
 					{
 						continue;
 					}
-					vector3IntList1[value1.gridid].Add(new Vector3Int(value1.amount * num4, keyValuePair.Key, num4));
+					vector3IntList1[boostinfo.gridid].Add(new Vector3Int(boostinfo.amount * activeboosters, blockboost.Key, activeboosters));
 				}
 			}
 		}
-		for (int j = 0; j < (int)numArray.Length; j++)
+		for (int j = 0; j < numArray.Length; j++)
 		{
 			for (int k = 0; k < vector3IntList[j].Count; k++)
 			{
@@ -968,7 +968,7 @@ public partial class SHIP_Control : MonoBehaviour
 				}
 			}
 		}
-		for (int m = 0; m < (int)numArray.Length; m++)
+		for (int m = 0; m < numArray.Length; m++)
 		{
 			for (int n = 0; n < vector3IntList1[m].Count; n++)
 			{
@@ -984,8 +984,8 @@ public partial class SHIP_Control : MonoBehaviour
 				}
 			}
 		}
-		int num5 = this.powerstringversion;
-		for (int p = 0; p < (int)numArray.Length; p++)
+		int oldversion = this.powerstringversion;
+		for (int p = 0; p < numArray.Length; p++)
 		{
 			if (this.powerstringsgen[p].Count != vector3IntList[p].Count)
 			{
@@ -1024,7 +1024,7 @@ public partial class SHIP_Control : MonoBehaviour
 				}
 			}
 		}
-		if (num5 != this.powerstringversion)
+		if (oldversion != this.powerstringversion)
 		{
 			SHIP_Control.voidDelegate voidDelegate = this.onTextChangedCommand;
 			if (voidDelegate != null)
