@@ -71,26 +71,26 @@ public class PDA_Control : MonoBehaviour
         for (int j = 0; j < map.sectors.Length; j++)
         {
             SectorPosition sectordata = map.sectors[j];
-            GameObject gameObject2 = UnityEngine.Object.Instantiate<GameObject>(this.refs.pda.map_galaxy_sector, this.refs.pda.map_galaxy_sector.transform.parent);
-            gameObject2.SetActive(true);
+            GameObject sectorbutton = UnityEngine.Object.Instantiate<GameObject>(this.refs.pda.map_galaxy_sector, this.refs.pda.map_galaxy_sector.transform.parent);
+            sectorbutton.SetActive(true);
             if (sectordata.iscenter)
             {
-                gameObject2.GetComponent<Image>().color = Color.red;
+                sectorbutton.GetComponent<Image>().color = Color.red;
             }
             else
             {
                 if (!knownsectors.ContainsKey(sectordata.index))//mark unknown sectors by black
                 {
-                    gameObject2.GetComponent<Image>().color = Color.black;
+                    sectorbutton.GetComponent<Image>().color = Color.black;
                 }
                 else if (sectordata.index == currentsector)
                 {
-                    gameObject2.GetComponent<Image>().color = Color.cyan;
+                    sectorbutton.GetComponent<Image>().color = Color.cyan;
                 }
             }
-            gameObject2.GetComponent<RectTransform>().anchoredPosition = new Vector2(sectordata.px * scalex + 7f, sectordata.py * scaley - 23f);
-            gameObject2.transform.GetChild(0).GetComponent<Text>().text = sectordata.printindex.ToString();
-            gameObject2.GetComponent<Button>().onClick.AddListener(delegate
+            sectorbutton.GetComponent<RectTransform>().anchoredPosition = new Vector2(sectordata.px * scalex + 7f, sectordata.py * scaley - 23f);
+            sectorbutton.transform.GetChild(0).GetComponent<Text>().text = sectordata.printindex.ToString();
+            sectorbutton.GetComponent<Button>().onClick.AddListener(delegate
             {
                 if (Input.GetKey(KeyCode.LeftControl))//holding left control to activate jump teleport
                 {
@@ -141,47 +141,47 @@ public class PDA_Control : MonoBehaviour
         }
         foreach (SectorEntity sectorEntity in map)
         {
-            GameObject gameObject2 = UnityEngine.Object.Instantiate<GameObject>(this.refs.pda.map_sector_area, this.refs.pda.map_sector_area.transform.parent);
+            GameObject entityicon = UnityEngine.Object.Instantiate<GameObject>(this.refs.pda.map_sector_area, this.refs.pda.map_sector_area.transform.parent);
             string spritename = "a_none";
             if (sectorEntity.type == 0)
             {
                 spritename = "pda_map_star";
-                gameObject2.name = "Star";
+                entityicon.name = "Star";
             }
             else if (sectorEntity.type == 1)
             {
                 spritename = "pda_map_asteroidfield";
-                gameObject2.name = "A. Field";
+                entityicon.name = "A. Field";
             }
             else if (sectorEntity.type == 2)
             {
                 spritename = "pda_map_station";
-                gameObject2.name = "Station";
+                entityicon.name = "Station";
             }
             else if (sectorEntity.type == 3)
             {
                 spritename = "pda_map_planet";
-                gameObject2.name = "Planet";
+                entityicon.name = "Planet";
             }
             if (sectorEntity.type == 3)
             {
-                GameObject gameObject3 = UnityEngine.Object.Instantiate<GameObject>(this.refs.pda.map_sector_area, this.refs.pda.map_sector_area.transform.parent);
-                gameObject3.SetActive(true);
-                gameObject3.GetComponent<Image>().sprite = this.datactrl.imagedata["pda_map_orbit"].sprite;
-                RectTransform rectTransform = gameObject3.GetComponent<Image>().rectTransform;
+                GameObject orbit = UnityEngine.Object.Instantiate<GameObject>(this.refs.pda.map_sector_area, this.refs.pda.map_sector_area.transform.parent);
+                orbit.SetActive(true);
+                orbit.GetComponent<Image>().sprite = this.datactrl.imagedata["pda_map_orbit"].sprite;
+                RectTransform rectTransform = orbit.GetComponent<Image>().rectTransform;
                 Vector2 unitsize = new Vector2(1f, 1f);
                 Vector2 planetpos = new Vector2((float)sectorEntity.pos.x * this.mapsize, (float)sectorEntity.pos.z * -this.mapsize);
                 rectTransform.sizeDelta = unitsize * planetpos.magnitude * 2f * 1.01f;
-                gameObject3.GetComponent<RectTransform>().anchoredPosition = default(Vector2);
-                gameObject3.name = "Orbit";
-                gameObject3.transform.GetChild(0).GetComponent<Text>().text = "";
+                orbit.GetComponent<RectTransform>().anchoredPosition = default(Vector2);
+                orbit.name = "Orbit";
+                orbit.transform.GetChild(0).GetComponent<Text>().text = "";
             }
-            gameObject2.SetActive(true);
-            gameObject2.GetComponent<Image>().sprite = this.datactrl.imagedata[spritename].sprite;
-            gameObject2.GetComponent<Image>().rectTransform.sizeDelta = ((sectorEntity.type == 3) ? new Vector2(30f, 30f) : ((sectorEntity.type == 0) ? new Vector2(30f, 30f) : new Vector2(30f, 30f)));
+            entityicon.SetActive(true);
+            entityicon.GetComponent<Image>().sprite = this.datactrl.imagedata[spritename].sprite;
+            entityicon.GetComponent<Image>().rectTransform.sizeDelta = ((sectorEntity.type == 3) ? new Vector2(30f, 30f) : ((sectorEntity.type == 0) ? new Vector2(30f, 30f) : new Vector2(30f, 30f)));
             Vector2 anchoredPosition = new Vector2((float)sectorEntity.pos.x * this.mapsize, (float)sectorEntity.pos.z * -this.mapsize);
-            gameObject2.GetComponent<RectTransform>().anchoredPosition = anchoredPosition;
-            gameObject2.transform.GetChild(0).GetComponent<Text>().text = "";
+            entityicon.GetComponent<RectTransform>().anchoredPosition = anchoredPosition;
+            entityicon.transform.GetChild(0).GetComponent<Text>().text = "";
         }
         if (!activeSelf)
         {
@@ -224,9 +224,9 @@ public class PDA_Control : MonoBehaviour
                     NETWORK_Control.MPPlayer pl = this.netctrl.mpplayers[pli];
                     if (pl.inuse)
                     {
-                        GameObject gameObject2 = UnityEngine.Object.Instantiate<GameObject>(this.refs.pda.roster, parent);
-                        gameObject2.SetActive(true);
-                        Transform child = gameObject2.transform;
+                        GameObject playerentry = UnityEngine.Object.Instantiate<GameObject>(this.refs.pda.roster, parent);
+                        playerentry.SetActive(true);
+                        Transform child = playerentry.transform;
                         child.GetChild(0).gameObject.GetComponent<Text>().text = string.Concat(new string[]
                         {
                             (entryno++).ToString(),
@@ -243,16 +243,16 @@ public class PDA_Control : MonoBehaviour
                         
                         if (this.netctrl.isserver && i != 0)
                         {
-                            GameObject gameObject3 = child.GetChild(1).gameObject;
-                            gameObject3.SetActive(true);
-                            gameObject3.GetComponent<Button>().onClick.AddListener(delegate ()
+                            GameObject kickbutton = child.GetChild(1).gameObject;
+                            kickbutton.SetActive(true);
+                            kickbutton.GetComponent<Button>().onClick.AddListener(delegate ()
                             {
                                 this.press_roster_kick(pl.conid, pl.playerrefhostonly.details.playerid, pl.name);
                             });
                         
-                            GameObject gameObject4 = child.GetChild(2).gameObject;
-                            gameObject4.SetActive(true);
-                            gameObject4.GetComponent<Button>().onClick.AddListener(delegate ()
+                            GameObject banbutton = child.GetChild(2).gameObject;
+                            banbutton.SetActive(true);
+                            banbutton.GetComponent<Button>().onClick.AddListener(delegate ()
                             {
                                 this.press_roster_ban(pl.conid, pl.playerrefhostonly.details.playerid, pl.name);
                             });
@@ -274,9 +274,9 @@ public class PDA_Control : MonoBehaviour
         List<int> list = new List<int>(this.gamectrl.univ.banned);
         list.Add(playerid);
         this.gamectrl.univ.banned = list.ToArray();
-        List<string> list2 = new List<string>(this.gamectrl.univ.bannednames);
-        list2.Add(playername);
-        this.gamectrl.univ.bannednames = list2.ToArray();
+        List<string> namelist = new List<string>(this.gamectrl.univ.bannednames);
+        namelist.Add(playername);
+        this.gamectrl.univ.bannednames = namelist.ToArray();
         Debug.Log("Banned player:" + playername);
         this.plctrl.popuptext("Banned " + playername + ", unban from PDA");
         this.updatebanlist(false);
@@ -291,9 +291,9 @@ public class PDA_Control : MonoBehaviour
                 List<string> list = new List<string>(this.gamectrl.univ.bannednames);
                 list.RemoveAt(i);
                 this.gamectrl.univ.bannednames = list.ToArray();
-                List<int> list2 = new List<int>(this.gamectrl.univ.banned);
-                list2.RemoveAt(i);
-                this.gamectrl.univ.banned = list2.ToArray();
+                List<int> idlist = new List<int>(this.gamectrl.univ.banned);
+                idlist.RemoveAt(i);
+                this.gamectrl.univ.banned = idlist.ToArray();
                 this.updatebanlist(false);
                 return;
             }
@@ -347,7 +347,7 @@ public class PDA_Control : MonoBehaviour
                         missiontitle = "INVLID MISSION!!!!!:" + missionActive.identifier;
                     }
                     gameObject.transform.GetChild(0).GetComponent<Text>().text = missiontitle + (missionActive.isselected ? " [Selected]" : "") + "\n\n" + this.gamectrl.printmissionpanel(missionActive, false);
-                    MissionActive missionActive2 = missionActive;
+                    MissionActive missioncopy = missionActive;
                     if (missionActive.isselected)
                     {
                         gameObject.transform.GetChild(1).gameObject.SetActive(false);
@@ -356,12 +356,12 @@ public class PDA_Control : MonoBehaviour
                     {
                         gameObject.transform.GetChild(1).GetComponent<Button>().onClick.AddListener(delegate ()
                         {
-                            this.press_selectedmission(missionActive2);
+                            this.press_selectedmission(missioncopy);
                         });
                     }
                     gameObject.transform.GetChild(2).GetComponent<Button>().onClick.AddListener(delegate ()
                     {
-                        this.press_abandonmission(missionActive2);
+                        this.press_abandonmission(missioncopy);
                     });
                 }
             }
@@ -1166,14 +1166,14 @@ public class PDA_Control : MonoBehaviour
         int sizey = this.shipdesignsizey;
         Color[] pixels = new Color[sizex * sizey * 100];
         Color clear = Color.clear;
-        Image image2 = this.refs.pda.designer_shipimage.GetComponent<Image>();
+        Image shipimage = this.refs.pda.designer_shipimage.GetComponent<Image>();
         RectTransform component = this.refs.pda.designer_shipimage.GetComponent<RectTransform>();
         this.SetPivotWithoutMoving(component, new Vector2(this.designer_setpivotx, this.designer_setpivoty));
         component.sizeDelta = new Vector2(10 * sizex, 10 * sizey);
-        if (image2.sprite != null)
+        if (shipimage.sprite != null)
         {
-            UnityEngine.Object.Destroy(image2.sprite.texture);
-            UnityEngine.Object.Destroy(image2.sprite);
+            UnityEngine.Object.Destroy(shipimage.sprite.texture);
+            UnityEngine.Object.Destroy(shipimage.sprite);
         }
         Texture2D texture2D = new Texture2D(sizex * 10, sizey * 10, TextureFormat.ARGB32, false);
         texture2D.filterMode = FilterMode.Point;
@@ -1206,7 +1206,7 @@ public class PDA_Control : MonoBehaviour
         }
         texture2D.SetPixels(pixels);
         texture2D.Apply();
-        image2.sprite = Sprite.Create(texture2D, new Rect(0f, 0f, (float)texture2D.width, (float)texture2D.height), new Vector2(0.5f, 0.5f), (float)Mathf.Max(sizex * 10, sizey * 10), 0u, SpriteMeshType.FullRect);
+        shipimage.sprite = Sprite.Create(texture2D, new Rect(0f, 0f, (float)texture2D.width, (float)texture2D.height), new Vector2(0.5f, 0.5f), (float)Mathf.Max(sizex * 10, sizey * 10), 0u, SpriteMeshType.FullRect);
     }
     private void SetPivotWithoutMoving(RectTransform rectTransform, Vector2 pivot)
     {

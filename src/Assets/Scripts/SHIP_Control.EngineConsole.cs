@@ -25,9 +25,9 @@ public partial class SHIP_Control : MonoBehaviour
             node.layer = LayerMask.NameToLayer("Effect");
             node.parent = effectlist;
             Node breachnode = node;
-            Vector3 localpos2 = localpos + breachnormal * 0.5f;
+            Vector3 facepos = localpos + breachnormal * 0.5f;
             Vector3 heightoffset = ((direction <= 1) ? ((direction != 0) ? default(Vector3) : new Vector3(0f, 1f, 0f)) : new Vector3(0f, 0.5f, 0f));
-            breachnode.localpos = localpos2 + heightoffset;
+            breachnode.localpos = facepos + heightoffset;
             int breachsize = ((dmg >= 20) ? ((dmg < 100) ? 2 : 3) : 1);
             if (direction > 1)
             {
@@ -1083,18 +1083,18 @@ public partial class SHIP_Control : MonoBehaviour
                     }
                 }
                 int activeboosters = (boostersvertical ? blockcount[blockboost.Key] : (boostersforward ? forwardcount : reversecount));
-                foreach (Consume5Info item2 in blockboost.Value)
+                foreach (Consume5Info boostinfo in blockboost.Value)
                 {
-                    if (sys_get(item2.state1) && sys_get(item2.state2))
+                    if (sys_get(boostinfo.state1) && sys_get(boostinfo.state2))
                     {
-                        spdboost += activeboosters * item2.acc;
+                        spdboost += activeboosters * boostinfo.acc;
                     }
-                    if (sys_get(item2.state1))
+                    if (sys_get(boostinfo.state1))
                     {
-                        forwardboost += forwardcount * item2.acc;
-                        reverseboost += reversecount * item2.acc;
-                        forwardacc += forwardcount * item2.acc;
-                        reverseacc += reversecount * item2.acc;
+                        forwardboost += forwardcount * boostinfo.acc;
+                        reverseboost += reversecount * boostinfo.acc;
+                        forwardacc += forwardcount * boostinfo.acc;
+                        reverseacc += reversecount * boostinfo.acc;
                     }
                 }
             }

@@ -31,30 +31,30 @@ public partial class SHIP_Control : MonoBehaviour
 		Grid[] grids = this.gridid;
 		for (int j = 0; j < grids.Length; j++)
 		{
-			Grid grid1 = grids[j];
-			grid1.stored = grid1.stored + (grid1.gen - grid1.cons - grid1.tempconsume);
-			if (grid1.stored > grid1.maxstore)
+			Grid currentgrid = grids[j];
+			currentgrid.stored = currentgrid.stored + (currentgrid.gen - currentgrid.cons - currentgrid.tempconsume);
+			if (currentgrid.stored > currentgrid.maxstore)
 			{
-				grid1.stored = grid1.maxstore;
+				currentgrid.stored = currentgrid.maxstore;
 			}
-			if (grid1.stored < (long)0)
+			if (currentgrid.stored < (long)0)
 			{
-				grid1.stored = (long)0;
+				currentgrid.stored = (long)0;
 			}
-			grid1.tempconsume = (long)0;
-			if (grid1.gen == grid1.cons)
+			currentgrid.tempconsume = (long)0;
+			if (currentgrid.gen == currentgrid.cons)
 			{
-				grid1.filltime = 0;
+				currentgrid.filltime = 0;
 			}
 			else
 			{
-				grid1.filltime = (grid1.gen <= grid1.cons ? grid1.stored : grid1.maxstore - grid1.stored) / (grid1.gen - grid1.cons);
+				currentgrid.filltime = (currentgrid.gen <= currentgrid.cons ? currentgrid.stored : currentgrid.maxstore - currentgrid.stored) / (currentgrid.gen - currentgrid.cons);
 			}
-			long balance = grid1.stored + grid1.gen - grid1.cons;
-			grid1.on = (balance > (long)0 || balance == (long)0 && grid1.gen > (long)0 ? true : false);
-			if (!grid1.on)
+			long balance = currentgrid.stored + currentgrid.gen - currentgrid.cons;
+			currentgrid.on = (balance > (long)0 || balance == (long)0 && currentgrid.gen > (long)0 ? true : false);
+			if (!currentgrid.on)
 			{
-				grid1.stored = (long)0;
+				currentgrid.stored = (long)0;
 			}
 		}
 		if (this.systemstats[6, 54] == 1)
@@ -105,8 +105,8 @@ public partial class SHIP_Control : MonoBehaviour
 				this.syncshieldsmp();
 			}
 		}
-		ShStatsSerialized shStatsSerializeds1 = this.powerchages(prevvals, true);
-		shStatsSerializeds = shStatsSerializeds1;
+		ShStatsSerialized statchanges = this.powerchages(prevvals, true);
+		shStatsSerializeds = statchanges;
 		return shStatsSerializeds;
 	}
 
@@ -116,32 +116,32 @@ public partial class SHIP_Control : MonoBehaviour
 		bool powerstringdone = false;
 		for (int i = 0; i < strArrays.Length; i = i + 2)
 		{
-			string str1 = strArrays[i];
-			string str2 = strArrays[i + 1];
-			if (str1 == "aux")
+			string gridkey = strArrays[i];
+			string changecode = strArrays[i + 1];
+			if (gridkey == "aux")
 			{
 				Grid item = this.gridid[0];
-				if (str2 == "3")
+				if (changecode == "3")
 				{
 					item.triggerToggle();
 				}
-				if (str2 == "1")
+				if (changecode == "1")
 				{
 					item.triggerGenCons();
 				}
-				if (str2 == "2")
+				if (changecode == "2")
 				{
 					item.triggerStored();
 				}
-				if (str2 == "2")
+				if (changecode == "2")
 				{
 					item.triggerChangedProc();
 				}
-				if (str2 == "4")
+				if (changecode == "4")
 				{
 					item.triggerFill();
 				}
-				if (str2 == "1")
+				if (changecode == "1")
 				{
 					this.cockpitupdate("upddispstatpow");
 					if (!powerstringdone)
@@ -150,7 +150,7 @@ public partial class SHIP_Control : MonoBehaviour
 						powerstringdone = true;
 					}
 				}
-				else if (str2 != "2" && str2 == "3")
+				else if (changecode != "2" && changecode == "3")
 				{
 					SHIP_Control sHIPControl = this;
 					sHIPControl.c_engi_bst();
@@ -194,30 +194,30 @@ public partial class SHIP_Control : MonoBehaviour
 					}
 				}
 			}
-			else if (str1 == "main")
+			else if (gridkey == "main")
 			{
 				Grid grid = this.gridid[1];
-				if (str2 == "1")
+				if (changecode == "1")
 				{
 					grid.triggerGenCons();
 				}
-				if (str2 == "2")
+				if (changecode == "2")
 				{
 					grid.triggerStored();
 				}
-				if (str2 == "2")
+				if (changecode == "2")
 				{
 					grid.triggerChangedProc();
 				}
-				if (str2 == "3")
+				if (changecode == "3")
 				{
 					grid.triggerToggle();
 				}
-				if (str2 == "4")
+				if (changecode == "4")
 				{
 					grid.triggerFill();
 				}
-				if (str2 == "1")
+				if (changecode == "1")
 				{
 					this.cockpitupdate("upddispstatpow");
 					if (!powerstringdone)
@@ -226,7 +226,7 @@ public partial class SHIP_Control : MonoBehaviour
 						powerstringdone = true;
 					}
 				}
-				else if (str2 == "3")
+				else if (changecode == "3")
 				{
 					this.engiupdate("check3");
 					this.engiupdate("check4");
@@ -244,26 +244,26 @@ public partial class SHIP_Control : MonoBehaviour
 					this.calculatethrust();
 				}
 			}
-			else if (str1 == "pl")
+			else if (gridkey == "pl")
 			{
-				Grid item1 = this.gridid[2];
-				if (str2 == "1")
+				Grid plasmagrid = this.gridid[2];
+				if (changecode == "1")
 				{
-					item1.triggerGenCons();
+					plasmagrid.triggerGenCons();
 				}
-				if (str2 == "2")
+				if (changecode == "2")
 				{
-					item1.triggerStored();
+					plasmagrid.triggerStored();
 				}
-				if (str2 == "2")
+				if (changecode == "2")
 				{
-					item1.triggerChangedProc();
+					plasmagrid.triggerChangedProc();
 				}
-				if (str2 == "4")
+				if (changecode == "4")
 				{
-					item1.triggerFill();
+					plasmagrid.triggerFill();
 				}
-				if (str2 == "1")
+				if (changecode == "1")
 				{
 					this.cockpitupdate("upddispstatpow");
 					if (!powerstringdone)
@@ -272,11 +272,11 @@ public partial class SHIP_Control : MonoBehaviour
 						powerstringdone = true;
 					}
 				}
-				else if (str2 == "2")
+				else if (changecode == "2")
 				{
 					this.cockpitupdate("upddispweap");
 				}
-				else if (str2 == "3")
+				else if (changecode == "3")
 				{
 					bool plconsumeron = (this.systemstats[1, 75] == 1 || this.systemstats[3, 54] == 1);
 					this.c_engi_bst();
@@ -289,9 +289,9 @@ public partial class SHIP_Control : MonoBehaviour
 					this.c_tact_shield();
 				}
 			}
-			else if (str1 == "nfuel")
+			else if (gridkey == "nfuel")
 			{
-				if (str2 == "3")
+				if (changecode == "3")
 				{
 					bool reactoron = this.systemstats[1, 53] == 1;
 					this.c_ele_reactor();
@@ -300,85 +300,85 @@ public partial class SHIP_Control : MonoBehaviour
 						this.calculateupkeep();
 					}
 				}
-				Grid item2 = this.gridid[7];
-				if (str2 == "1")
+				Grid nfuelgrid = this.gridid[7];
+				if (changecode == "1")
 				{
-					item2.triggerGenCons();
+					nfuelgrid.triggerGenCons();
 				}
-				if (str2 == "2")
+				if (changecode == "2")
 				{
-					item2.triggerStored();
+					nfuelgrid.triggerStored();
 				}
-				if (str2 == "2")
+				if (changecode == "2")
 				{
-					item2.triggerChangedProc();
+					nfuelgrid.triggerChangedProc();
 				}
-				if (str2 == "3")
+				if (changecode == "3")
 				{
-					item2.triggerToggle();
+					nfuelgrid.triggerToggle();
 				}
-				if (str2 == "4")
+				if (changecode == "4")
 				{
-					item2.triggerFill();
+					nfuelgrid.triggerFill();
 				}
 			}
-			else if (str1 == "ammo33")
+			else if (gridkey == "ammo33")
 			{
-				Grid grid1 = this.gridid[8];
-				if (str2 == "2")
+				Grid ammo33grid = this.gridid[8];
+				if (changecode == "2")
 				{
 					this.cockpitupdate("upddispweap");
 					this.gridid[8].triggerStored();
 				}
-				if (str2 == "2")
+				if (changecode == "2")
 				{
-					grid1.triggerChangedProc();
+					ammo33grid.triggerChangedProc();
 				}
 			}
-			else if (str1 == "ammorocket")
+			else if (gridkey == "ammorocket")
 			{
-				Grid item3 = this.gridid[9];
-				if (str2 == "2")
+				Grid rocketgrid = this.gridid[9];
+				if (changecode == "2")
 				{
 					this.cockpitupdate("upddispweap");
 					this.gridid[9].triggerStored();
 				}
-				if (str2 == "2")
+				if (changecode == "2")
 				{
-					item3.triggerChangedProc();
+					rocketgrid.triggerChangedProc();
 				}
 			}
-			else if (str1 == "ammocone")
+			else if (gridkey == "ammocone")
 			{
-				Grid item4 = this.gridid[10];
-				if (str2 == "2")
+				Grid conegrid = this.gridid[10];
+				if (changecode == "2")
 				{
 					this.cockpitupdate("upddispweap");
 					this.gridid[10].triggerStored();
 				}
-				if (str2 == "2")
+				if (changecode == "2")
 				{
-					item4.triggerChangedProc();
+					conegrid.triggerChangedProc();
 				}
 			}
-			else if (str1 == "h2")
+			else if (gridkey == "h2")
 			{
-				Grid grid2 = this.gridid[5];
-				if (str2 == "1")
+				Grid h2grid = this.gridid[5];
+				if (changecode == "1")
 				{
-					grid2.triggerGenCons();
+					h2grid.triggerGenCons();
 				}
-				if (str2 == "4")
+				if (changecode == "4")
 				{
-					grid2.triggerFill();
+					h2grid.triggerFill();
 				}
-				if (str2 == "2")
+				if (changecode == "2")
 				{
 					this.cockpitupdate("upddispstatpow");
-					grid2.triggerStored();
-					grid2.triggerChangedProc();
+					h2grid.triggerStored();
+					h2grid.triggerChangedProc();
 				}
-				if (str2 == "3")
+				if (changecode == "3")
 				{
 					bool boostersengaged = this.sys_get(317);
 					bool generatorson = this.sys_get(465);
@@ -386,31 +386,31 @@ public partial class SHIP_Control : MonoBehaviour
 					this.c_engi_bst();
 					this.c_ele_generators();
 					this.c_ele_fuelcells();
-					grid2.triggerToggle();
+					h2grid.triggerToggle();
 					if (boostersengaged != this.sys_get(317) || generatorson != this.sys_get(465) || fuelcellson != this.sys_get(415))
 					{
 						this.calculateupkeep();
 					}
 				}
 			}
-			else if (str1 == "o2")
+			else if (gridkey == "o2")
 			{
-				Grid grid3 = this.gridid[4];
-				if (str2 == "1")
+				Grid o2grid = this.gridid[4];
+				if (changecode == "1")
 				{
-					grid3.triggerGenCons();
+					o2grid.triggerGenCons();
 				}
-				if (str2 == "4")
+				if (changecode == "4")
 				{
-					grid3.triggerFill();
+					o2grid.triggerFill();
 				}
-				if (str2 == "2")
+				if (changecode == "2")
 				{
 					this.cockpitupdate("upddispstatpow");
-					grid3.triggerStored();
-					grid3.triggerChangedProc();
+					o2grid.triggerStored();
+					o2grid.triggerChangedProc();
 				}
-				if (str2 == "3")
+				if (changecode == "3")
 				{
 					bool boostersengaged = this.sys_get(317);
 					bool generatorson = this.sys_get(465);
@@ -418,74 +418,74 @@ public partial class SHIP_Control : MonoBehaviour
 					this.c_engi_bst();
 					this.c_ele_generators();
 					this.c_ele_fuelcells();
-					grid3.triggerToggle();
+					o2grid.triggerToggle();
 					if (boostersengaged != this.sys_get(317) || generatorson != this.sys_get(465) || fuelcellson != this.sys_get(415))
 					{
 						this.calculateupkeep();
 					}
 				}
 			}
-			else if (str1 == "n2")
+			else if (gridkey == "n2")
 			{
-				Grid grid4 = this.gridid[6];
-				if (str2 == "1")
+				Grid n2grid = this.gridid[6];
+				if (changecode == "1")
 				{
-					grid4.triggerGenCons();
+					n2grid.triggerGenCons();
 				}
-				if (str2 == "3")
+				if (changecode == "3")
 				{
-					grid4.triggerToggle();
+					n2grid.triggerToggle();
 				}
-				if (str2 == "4")
+				if (changecode == "4")
 				{
-					grid4.triggerFill();
+					n2grid.triggerFill();
 				}
-				if (str2 == "2")
+				if (changecode == "2")
 				{
 					this.cockpitupdate("upddispstatpow");
-					grid4.triggerStored();
-					grid4.triggerChangedProc();
+					n2grid.triggerStored();
+					n2grid.triggerChangedProc();
 				}
 			}
-			else if (str1 == "xe")
+			else if (gridkey == "xe")
 			{
-				Grid item5 = this.gridid[11];
-				if (str2 == "1")
+				Grid xegrid = this.gridid[11];
+				if (changecode == "1")
 				{
-					item5.triggerGenCons();
+					xegrid.triggerGenCons();
 				}
-				if (str2 == "3")
+				if (changecode == "3")
 				{
-					item5.triggerToggle();
+					xegrid.triggerToggle();
 				}
-				if (str2 == "4")
+				if (changecode == "4")
 				{
-					item5.triggerFill();
+					xegrid.triggerFill();
 				}
-				if (str2 == "2")
+				if (changecode == "2")
 				{
-					item5.triggerStored();
-					item5.triggerChangedProc();
+					xegrid.triggerStored();
+					xegrid.triggerChangedProc();
 				}
 			}
-			else if (str1 == "water")
+			else if (gridkey == "water")
 			{
-				Grid grid5 = this.gridid[3];
-				if (str2 == "1")
+				Grid watergrid = this.gridid[3];
+				if (changecode == "1")
 				{
-					grid5.triggerGenCons();
+					watergrid.triggerGenCons();
 				}
-				if (str2 == "4")
+				if (changecode == "4")
 				{
-					grid5.triggerFill();
+					watergrid.triggerFill();
 				}
-				if (str2 == "2")
+				if (changecode == "2")
 				{
 					this.cockpitupdate("upddispstatpow");
-					grid5.triggerStored();
-					grid5.triggerChangedProc();
+					watergrid.triggerStored();
+					watergrid.triggerChangedProc();
 				}
-				if (str2 == "3")
+				if (changecode == "3")
 				{
 					bool waterconsumeron = (this.systemstats[1, 53] == 1 || this.systemstats[1, 75] == 1);
 					if (!waterconsumeron)
@@ -503,35 +503,35 @@ public partial class SHIP_Control : MonoBehaviour
 					{
 						this.calculateupkeep();
 					}
-					grid5.triggerToggle();
+					watergrid.triggerToggle();
 				}
 			}
-			else if (!this.datactrl.griddata.ContainsKey(str1))
+			else if (!this.datactrl.griddata.ContainsKey(gridkey))
 			{
 				continue;
 			}
 			else
 			{
-				Grid grid6 = this.gridid[this.datactrl.griddata[str1].id];
-				if (str2 == "1")
+				Grid othergrid = this.gridid[this.datactrl.griddata[gridkey].id];
+				if (changecode == "1")
 				{
-					grid6.triggerGenCons();
+					othergrid.triggerGenCons();
 				}
-				if (str2 == "2")
+				if (changecode == "2")
 				{
-					grid6.triggerStored();
+					othergrid.triggerStored();
 				}
-				if (str2 == "2")
+				if (changecode == "2")
 				{
-					grid6.triggerChangedProc();
+					othergrid.triggerChangedProc();
 				}
-				if (str2 == "3")
+				if (changecode == "3")
 				{
-					grid6.triggerToggle();
+					othergrid.triggerToggle();
 				}
-				if (str2 == "4")
+				if (changecode == "4")
 				{
-					grid6.triggerFill();
+					othergrid.triggerFill();
 				}
 			}
 		}
@@ -638,22 +638,22 @@ public partial class SHIP_Control : MonoBehaviour
 		this.sensorrange = 0;
 		foreach (Data_Grid grididdatum1 in this.datactrl.grididdata)
 		{
-			Grid grid1 = this.gridid[grididdatum1.id];
-			foreach (Vector2Int vector2Int1 in this.datactrl.blockgen[grididdatum1.id])
+			Grid sumgrid = this.gridid[grididdatum1.id];
+			foreach (Vector2Int genblock in this.datactrl.blockgen[grididdatum1.id])
 			{
-				if (this.blockcount[vector2Int1.x] <= 0)
+				if (this.blockcount[genblock.x] <= 0)
 				{
 					continue;
 				}
-				grid1.gen = grid1.gen + (vector2Int1.y * this.blockcount[vector2Int1.x]);
+				sumgrid.gen = sumgrid.gen + (genblock.y * this.blockcount[genblock.x]);
 			}
-			foreach (Vector2Int vector2Int2 in this.datactrl.blockcons[grididdatum1.id])
+			foreach (Vector2Int consblock in this.datactrl.blockcons[grididdatum1.id])
 			{
-				if (this.blockcount[vector2Int2.x] <= 0)
+				if (this.blockcount[consblock.x] <= 0)
 				{
 					continue;
 				}
-				grid1.cons = grid1.cons + (vector2Int2.y * this.blockcount[vector2Int2.x]);
+				sumgrid.cons = sumgrid.cons + (consblock.y * this.blockcount[consblock.x]);
 			}
 			foreach (Vector3Int vector3Int in this.datactrl.blockgenstate[grididdatum1.id])
 			{
@@ -670,18 +670,18 @@ public partial class SHIP_Control : MonoBehaviour
 				{
 					continue;
 				}
-				grid1.gen = grid1.gen + blockstategen;
+				sumgrid.gen = sumgrid.gen + blockstategen;
 			}
-			foreach (Vector3Int vector3Int1 in this.datactrl.blockconsstate[grididdatum1.id])
+			foreach (Vector3Int consstate in this.datactrl.blockconsstate[grididdatum1.id])
 			{
 				int blockstatecons = 0;
-				foreach (IComp component in this.scripts[vector3Int1.x].Values)
+				foreach (IComp component in this.scripts[consstate.x].Values)
 				{
-					if ((this.cubes[component.BLOCKID].state >> vector3Int1.z & 1) != 1)
+					if ((this.cubes[component.BLOCKID].state >> consstate.z & 1) != 1)
 					{
 						continue;
 					}
-					blockstatecons = blockstatecons + vector3Int1.y;
+					blockstatecons = blockstatecons + consstate.y;
 				}
 				if (blockstatecons <= 0)
 				{
@@ -696,16 +696,16 @@ public partial class SHIP_Control : MonoBehaviour
 					continue;
 				}
 				int shipstategen = vector4Int.y * this.blockcount[vector4Int.x];
-				grid1.gen = grid1.gen + shipstategen;
+				sumgrid.gen = sumgrid.gen + shipstategen;
 			}
-			foreach (Vector4Int vector4Int1 in this.datactrl.blockconsshipstate[grididdatum1.id])
+			foreach (Vector4Int consshipstate in this.datactrl.blockconsshipstate[grididdatum1.id])
 			{
-				if (this.blockcount[vector4Int1.x] <= 0 || this.systemstats[vector4Int1.z, vector4Int1.w] != 1)
+				if (this.blockcount[consshipstate.x] <= 0 || this.systemstats[consshipstate.z, consshipstate.w] != 1)
 				{
 					continue;
 				}
-				int shipstatecons = vector4Int1.y * this.blockcount[vector4Int1.x];
-				grid1.cons = grid1.cons + shipstatecons;
+				int shipstatecons = consshipstate.y * this.blockcount[consshipstate.x];
+				sumgrid.cons = sumgrid.cons + shipstatecons;
 			}
 			foreach (Consume4Info consume4Info in this.datactrl.blockgenshipstategroup[grididdatum1.id])
 			{
@@ -714,16 +714,16 @@ public partial class SHIP_Control : MonoBehaviour
 					continue;
 				}
 				int groupgen = consume4Info.amount * this.blockcount[consume4Info.blockid];
-				grid1.gen = grid1.gen + Convert.ToInt64(groupgen * this.groupmulty[consume4Info.groupid]);
+				sumgrid.gen = sumgrid.gen + Convert.ToInt64(groupgen * this.groupmulty[consume4Info.groupid]);
 			}
-			foreach (Consume4Info consume4Info1 in this.datactrl.blockconsshipstategroup[grididdatum1.id])
+			foreach (Consume4Info consgroup in this.datactrl.blockconsshipstategroup[grididdatum1.id])
 			{
-				if (this.blockcount[consume4Info1.blockid] <= 0 || this.systemstats[consume4Info1.state / 100, consume4Info1.state % 100] != 1)
+				if (this.blockcount[consgroup.blockid] <= 0 || this.systemstats[consgroup.state / 100, consgroup.state % 100] != 1)
 				{
 					continue;
 				}
-				int groupcons = consume4Info1.amount * this.blockcount[consume4Info1.blockid];
-				grid1.cons = grid1.cons + Convert.ToInt64(groupcons * this.groupmulty[consume4Info1.groupid]);
+				int groupcons = consgroup.amount * this.blockcount[consgroup.blockid];
+				sumgrid.cons = sumgrid.cons + Convert.ToInt64(groupcons * this.groupmulty[consgroup.groupid]);
 			}
 		}
 		if (this.systemstats[3, 10] == 1)
@@ -768,10 +768,10 @@ public partial class SHIP_Control : MonoBehaviour
 		}
 		if (this.blockcount[154] > 0)
 		{
-			Grid grid2 = this.gridid[0];
-			if (grid2.gen > grid2.cons)
+			Grid auxgrid = this.gridid[0];
+			if (auxgrid.gen > auxgrid.cons)
 			{
-				grid2.gen = grid2.cons;
+				auxgrid.gen = auxgrid.cons;
 			}
 		}
 		foreach (KeyValuePair<int, int> sensorblock in this.datactrl.blocksensorrange)
@@ -792,18 +792,18 @@ public partial class SHIP_Control : MonoBehaviour
 		}
 		foreach (Data_Grid data_Grid in this.datactrl.grididdata)
 		{
-			Grid item1 = this.gridid[data_Grid.id];
-			long balance = item1.stored + item1.gen - item1.cons;
-			item1.on = (balance > (long)0 || balance == (long)0 && item1.gen > (long)0 ? true : false);
-			if (!item1.on)
+			Grid statusgrid = this.gridid[data_Grid.id];
+			long balance = statusgrid.stored + statusgrid.gen - statusgrid.cons;
+			statusgrid.on = (balance > (long)0 || balance == (long)0 && statusgrid.gen > (long)0 ? true : false);
+			if (!statusgrid.on)
 			{
-				item1.stored = (long)0;
+				statusgrid.stored = (long)0;
 			}
-			if (item1.gen == item1.cons)
+			if (statusgrid.gen == statusgrid.cons)
 			{
 				continue;
 			}
-			item1.filltime = (item1.gen <= item1.cons ? item1.stored : item1.maxstore - item1.stored) / (item1.gen - item1.cons);
+			statusgrid.filltime = (statusgrid.gen <= statusgrid.cons ? statusgrid.stored : statusgrid.maxstore - statusgrid.stored) / (statusgrid.gen - statusgrid.cons);
 		}
 		ShStatsSerialized shStatsSerializeds = this.powerchages(prevvals, this.netctrl.cansend);
 		if (shStatsSerializeds != null && this.netctrl.cansend)
@@ -823,11 +823,11 @@ public partial class SHIP_Control : MonoBehaviour
 		}
 		int[] numArray = new int[] { 0, 1, 2, 3, 4, 5 };
 		List<Vector3Int>[] vector3IntList = new List<Vector3Int>[numArray.Length];
-		List<Vector3Int>[] vector3IntList1 = new List<Vector3Int>[numArray.Length];
+		List<Vector3Int>[] consumerlists = new List<Vector3Int>[numArray.Length];
 		for (int i = 0; i < numArray.Length; i++)
 		{
 			vector3IntList[i] = new List<Vector3Int>();
-			vector3IntList1[i] = new List<Vector3Int>();
+			consumerlists[i] = new List<Vector3Int>();
 			Data_Grid item = this.datactrl.grididdata[numArray[i]];
 			foreach (Vector2Int vector2Int in this.datactrl.blockgen[item.id])
 			{
@@ -837,13 +837,13 @@ public partial class SHIP_Control : MonoBehaviour
 				}
 				vector3IntList[i].Add(new Vector3Int(vector2Int.y * this.blockcount[vector2Int.x], vector2Int.x, this.blockcount[vector2Int.x]));
 			}
-			foreach (Vector2Int vector2Int1 in this.datactrl.blockcons[item.id])
+			foreach (Vector2Int consblock in this.datactrl.blockcons[item.id])
 			{
-				if (this.blockcount[vector2Int1.x] <= 0)
+				if (this.blockcount[consblock.x] <= 0)
 				{
 					continue;
 				}
-				vector3IntList1[i].Add(new Vector3Int(vector2Int1.y * this.blockcount[vector2Int1.x], vector2Int1.x, this.blockcount[vector2Int1.x]));
+				consumerlists[i].Add(new Vector3Int(consblock.y * this.blockcount[consblock.x], consblock.x, this.blockcount[consblock.x]));
 			}
 			foreach (Vector3Int vector3Int in this.datactrl.blockgenstate[item.id])
 			{
@@ -864,24 +864,24 @@ public partial class SHIP_Control : MonoBehaviour
 				}
 				vector3IntList[i].Add(new Vector3Int(x, vector3Int.x, statecount));
 			}
-			foreach (Vector3Int vector3Int1 in this.datactrl.blockconsstate[item.id])
+			foreach (Vector3Int consstate in this.datactrl.blockconsstate[item.id])
 			{
 				int statecons = 0;
 				int statecount = 0;
-				foreach (IComp component in this.scripts[vector3Int1.x].Values)
+				foreach (IComp component in this.scripts[consstate.x].Values)
 				{
-					if ((this.cubes[component.BLOCKID].state >> vector3Int1.z & 1) != 1)
+					if ((this.cubes[component.BLOCKID].state >> consstate.z & 1) != 1)
 					{
 						continue;
 					}
-					statecons = statecons + vector3Int1.y;
+					statecons = statecons + consstate.y;
 					statecount++;
 				}
 				if (statecons <= 0)
 				{
 					continue;
 				}
-				vector3IntList1[i].Add(new Vector3Int(statecons, vector3Int1.x, statecount));
+				consumerlists[i].Add(new Vector3Int(statecons, consstate.x, statecount));
 			}
 			foreach (Vector4Int vector4Int in this.datactrl.blockgenshipstate[item.id])
 			{
@@ -891,13 +891,13 @@ public partial class SHIP_Control : MonoBehaviour
 				}
 				vector3IntList[i].Add(new Vector3Int(vector4Int.y * this.blockcount[vector4Int.x], vector4Int.x, this.blockcount[vector4Int.x]));
 			}
-			foreach (Vector4Int vector4Int1 in this.datactrl.blockconsshipstate[item.id])
+			foreach (Vector4Int consshipstate in this.datactrl.blockconsshipstate[item.id])
 			{
-				if (this.blockcount[vector4Int1.x] <= 0 || this.systemstats[vector4Int1.z, vector4Int1.w] != 1)
+				if (this.blockcount[consshipstate.x] <= 0 || this.systemstats[consshipstate.z, consshipstate.w] != 1)
 				{
 					continue;
 				}
-				vector3IntList1[i].Add(new Vector3Int(vector4Int1.y * this.blockcount[vector4Int1.x], vector4Int1.x, this.blockcount[vector4Int1.x]));
+				consumerlists[i].Add(new Vector3Int(consshipstate.y * this.blockcount[consshipstate.x], consshipstate.x, this.blockcount[consshipstate.x]));
 			}
 			foreach (Consume4Info consume4Info in this.datactrl.blockgenshipstategroup[item.id])
 			{
@@ -907,13 +907,13 @@ public partial class SHIP_Control : MonoBehaviour
 				}
 				vector3IntList[i].Add(new Vector3Int(Convert.ToInt32((consume4Info.amount * this.blockcount[consume4Info.blockid]) * this.groupmulty[consume4Info.groupid]), consume4Info.blockid, this.blockcount[consume4Info.blockid]));
 			}
-			foreach (Consume4Info consume4Info1 in this.datactrl.blockconsshipstategroup[item.id])
+			foreach (Consume4Info consgroup in this.datactrl.blockconsshipstategroup[item.id])
 			{
-				if (this.blockcount[consume4Info1.blockid] <= 0 || this.systemstats[consume4Info1.state / 100, consume4Info1.state % 100] != 1)
+				if (this.blockcount[consgroup.blockid] <= 0 || this.systemstats[consgroup.state / 100, consgroup.state % 100] != 1)
 				{
 					continue;
 				}
-				vector3IntList1[i].Add(new Vector3Int(Convert.ToInt32((consume4Info1.amount * this.blockcount[consume4Info1.blockid]) * this.groupmulty[consume4Info1.groupid]), consume4Info1.blockid, this.blockcount[consume4Info1.blockid]));
+				consumerlists[i].Add(new Vector3Int(Convert.ToInt32((consgroup.amount * this.blockcount[consgroup.blockid]) * this.groupmulty[consgroup.groupid]), consgroup.blockid, this.blockcount[consgroup.blockid]));
 			}
 		}
 		if (this.systemstats[3, 10] == 1)
@@ -948,7 +948,7 @@ public partial class SHIP_Control : MonoBehaviour
 					{
 						continue;
 					}
-					vector3IntList1[boostinfo.gridid].Add(new Vector3Int(boostinfo.amount * activeboosters, blockboost.Key, activeboosters));
+					consumerlists[boostinfo.gridid].Add(new Vector3Int(boostinfo.amount * activeboosters, blockboost.Key, activeboosters));
 				}
 			}
 		}
@@ -970,17 +970,17 @@ public partial class SHIP_Control : MonoBehaviour
 		}
 		for (int m = 0; m < numArray.Length; m++)
 		{
-			for (int n = 0; n < vector3IntList1[m].Count; n++)
+			for (int n = 0; n < consumerlists[m].Count; n++)
 			{
-				for (int o = 0; o < vector3IntList1[m].Count - 1; o++)
+				for (int o = 0; o < consumerlists[m].Count - 1; o++)
 				{
-					if (vector3IntList1[m][n].x <= vector3IntList1[m][o].x)
+					if (consumerlists[m][n].x <= consumerlists[m][o].x)
 					{
 						continue;
 					}
-					Vector3Int vector3Int1 = vector3IntList1[m][n];
-					vector3IntList1[m][n] = vector3IntList1[m][o];
-					vector3IntList1[m][o] = vector3Int1;
+					Vector3Int swap = consumerlists[m][n];
+					consumerlists[m][n] = consumerlists[m][o];
+					consumerlists[m][o] = swap;
 				}
 			}
 		}
@@ -1005,20 +1005,20 @@ public partial class SHIP_Control : MonoBehaviour
 					break;
 				}
 			}
-			if (this.powerstringscons[p].Count != vector3IntList1[p].Count)
+			if (this.powerstringscons[p].Count != consumerlists[p].Count)
 			{
-				this.powerstringscons[p] = vector3IntList1[p];
+				this.powerstringscons[p] = consumerlists[p];
 				this.powerstringversion++;
 			}
 			else
 			{
-				for (int r = 0; r < vector3IntList1[p].Count; r++)
+				for (int r = 0; r < consumerlists[p].Count; r++)
 				{
-					if (vector3IntList1[p][r].x == this.powerstringscons[p][r].x && vector3IntList1[p][r].y == this.powerstringscons[p][r].y && vector3IntList1[p][r].z == this.powerstringscons[p][r].z)
+					if (consumerlists[p][r].x == this.powerstringscons[p][r].x && consumerlists[p][r].y == this.powerstringscons[p][r].y && consumerlists[p][r].z == this.powerstringscons[p][r].z)
 					{
 						continue;
 					}
-					this.powerstringscons[p] = vector3IntList1[p];
+					this.powerstringscons[p] = consumerlists[p];
 					this.powerstringversion++;
 					break;
 				}
@@ -1078,12 +1078,12 @@ public partial class SHIP_Control : MonoBehaviour
 		long[] numArray = new long[this.datactrl.grididdata.Count * 5 + 1];
 		for (int j = 0; j < this.datactrl.grididdata.Count; j++)
 		{
-			Grid item1 = this.gridid[this.datactrl.grididdata[j].id];
-			numArray[j * 5] = item1.gen;
-			numArray[j * 5 + 1] = item1.cons;
-			numArray[j * 5 + 2] = item1.stored;
-			numArray[j * 5 + 3] = item1.maxstore;
-			numArray[j * 5 + 4] = item1.filltime;
+			Grid packedgrid = this.gridid[this.datactrl.grididdata[j].id];
+			numArray[j * 5] = packedgrid.gen;
+			numArray[j * 5 + 1] = packedgrid.cons;
+			numArray[j * 5 + 2] = packedgrid.stored;
+			numArray[j * 5 + 3] = packedgrid.maxstore;
+			numArray[j * 5 + 4] = packedgrid.filltime;
 		}
 		return new ShStatsSerialized()
 		{
